@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using System.Xml;
+using System.Xml.Serialization;
+
+namespace LormeDor.Biometric.External.ExternalModels
+{
+    [XmlRoot("attendances")]
+    public class IikoAttendanceList
+    {
+        /// <summary>
+        /// Each item becomes a sibling attendance element directly under the root, without a
+        /// wrapper.
+        /// </summary>
+        [XmlElement("attendance")]
+        public List<IikoAttendance> Items;
+
+        public IikoAttendanceList()
+        {
+            Items = new List<IikoAttendance>();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace LormeDor.Front.Plugins.JsonRPC.DTO {
+    /// <summary>
+    /// Explicit values 1 and 2 leave 0 as no named identifier type.
+    /// </summary>
+    public enum IdentifierType {
+        CARD = 1,
+        PHONE = 2
+    }
+}
