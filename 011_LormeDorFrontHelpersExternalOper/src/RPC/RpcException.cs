@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Newtonsoft.Json;
 
 namespace LormeDor.Front.Helpers.ExternalOperations.RPC
 {
@@ -12,6 +13,7 @@ namespace LormeDor.Front.Helpers.ExternalOperations.RPC
 
         public readonly string Error;
 
+        [JsonConstructor] // the receiver of a response gets the remote text
         public RpcException(string message) : base(message)
         {
             Error = message;
