@@ -3,9 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Threading;
-using LormeDor.Front.Api.UI;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty;
-using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Data;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.SplittedOrderLogic;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.WaiterApi;
 using LormeDor.Front.Remarked.JsonRpc.RpcMethods;
@@ -13,6 +11,7 @@ using LormeDor.Front.Remarked.JsonRpc.RpcMethods.UpdateReserveLogic;
 using Get.Common.Cache;
 using Microsoft.Owin.Hosting;
 using Newtonsoft.Json;
+using UpdateReserveDTO = LormeDor.Front.Remarked.JsonRpc.RpcMethods.UpdateReserveLogic.UpdateReserveDTO;
 
 namespace LormeDor.Front.Remarked.JsonRpc
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.RemarkedData;
-using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.RemarkedData.Models;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.SplittedOrderLogic;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.SplittedOrderLogic.Models;
 using LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic;

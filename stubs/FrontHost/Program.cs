@@ -1,6 +1,7 @@
 // Stand-in for the cash-desk host program (not the real one): loads a front plugin with its .dll.config, creates its
 // IFrontPlugin class as the host does, and reads typed commands that stand for what the cashier and the host do.
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -59,6 +60,7 @@ namespace FrontHost
         {
             var host = FrontHostState.Current;
             var assembly = Assembly.LoadFrom(pluginPath);
+            ApplyPluginSettings(assembly);
             var type = assembly.GetTypes().FirstOrDefault(t => typeof(IFrontPlugin).IsAssignableFrom(t) && !t.IsAbstract);
             if (type == null)
             {
@@ -74,6 +76,31 @@ namespace FrontHost
             {
                 host.Print("[HOST] the plugin failed to start: " + e.InnerException);
                 return null;
+            }
+        }
+            /// <summary>
+        /// Mono's settings provider reads only the program's own .config, not the domain's: the plugin's application
+        /// settings are applied from its .dll.config here, as the real host's runtime reads them.
+        /// </summary>
+        private static void ApplyPluginSettings(Assembly assembly)
+        {
+            foreach (var type in assembly.GetTypes().Where(t => typeof(ApplicationSettingsBase).IsAssignableFrom(t)))
+            {
+                if (!(ConfigurationManager.GetSection("applicationSettings/" + type.FullName) is ClientSettingsSection section))
+                    continue;
+                var settings = (ApplicationSettingsBase)type.GetProperty("Default", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null);
+                foreach (SettingElement element in section.Settings)
+                {
+                    var property = settings?.Properties[element.Name];
+                    if (property == null)
+                        continue;
+                    var xml = element.Value.ValueXml;
+                    var value = new SettingsPropertyValue(property)
+                    {
+                        SerializedValue = element.SerializeAs == SettingsSerializeAs.Xml ? xml.InnerXml : xml.InnerText
+                    };
+                    settings[element.Name] = value.PropertyValue;
+                }
             }
         }
     }

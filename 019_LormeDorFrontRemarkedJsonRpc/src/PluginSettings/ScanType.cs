@@ -11,6 +11,10 @@ namespace LormeDor.Front.Remarked.JsonRpc.PluginSettings
         /// <summary>
         /// Prefix expects the card id and pin as path segments.
         /// </summary>
-        [EnumMember(Value = "prefix")] Prefix //Ожидаем ссылку вида .../cards/card/xxx-xxx-xxx/pin/xxxxxx
+        [EnumMember(Value = "prefix")] Prefix, //Ожидаем ссылку вида .../cards/card/xxx-xxx-xxx/pin/xxxxxx
+        /// <summary>
+        /// Regex expects a regular expression that the scanned value must match.
+        /// </summary>
+        [EnumMember(Value = "regex")] Regex
     }
 }

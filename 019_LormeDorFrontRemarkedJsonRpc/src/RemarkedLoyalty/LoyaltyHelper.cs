@@ -20,17 +20,16 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Certificates;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.Certificate;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.DiscountsAndGifts;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.GetGuest;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.Transaction;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.TransportApi;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Models;
-using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Views;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Wpfs.Certificates;
 using LormeDor.Front.Remarked.JsonRpc.Methods.SetOrderLogic;
 using LormeDor.Front.Remarked.JsonRpc.Properties;
+using SetOrderDTO = LormeDor.Front.Remarked.JsonRpc.Methods.SetOrderLogic.SetOrderDTO;
 
 namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
 {

@@ -19,7 +19,6 @@ using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.GetGuest;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.Transaction.CheckTransaction;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.SplittedOrderLogic;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.SplittedOrderLogic.Models;
-using LormeDor.Front.Remarked.JsonRpc.Stuff;
 using Resto.Front.Api.Attributes;
 using Resto.Front.Api.Attributes.JetBrains;
 using Resto.Front.Api.Data.Brd;

@@ -10,6 +10,7 @@ using Resto.Front.Api.Data.Organization.Sections;
 using LormeDor.Front.Remarked.JsonRpc.RpcMethods;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
+using UpdateReserveDTO = LormeDor.Front.Remarked.JsonRpc.RpcMethods.UpdateReserveLogic.UpdateReserveDTO;
 
 namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
 {

@@ -6,10 +6,10 @@ using System.Net.Http;
 using System.Web.Http;
 using Newtonsoft.Json;
 using LormeDor.Front.Remarked.JsonRpc.Properties;
-using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Core.Models;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.GetGuest;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.WaiterApi.Models;
 using Resto.Front.Api;
+using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Extensions;
 

@@ -154,7 +154,7 @@ namespace LormeDor.Front.Plugin.SmartKiosk.iiko
 
                     PluginContext.Log.Info(Resources.RefundCode + " " + cachedOrder.KioskRefundData.Code);
 
-                    LormeDor.Plugin.Front.SmartKiosk.WPF.UiDispatcher.DispatcherCallback(() =>
+                    LormeDor.Front.UI.UiDispatcher.DispatcherCallback(() =>
                     {
                         ReturnCodeWPF returnWindow = new ReturnCodeWPF(cachedOrder.KioskRefundData.Code);
                         returnWindow.ShowDialog();

@@ -2,7 +2,7 @@ using System.Windows;
 using System;
 using System.Threading;
 
-namespace LormeDor.Plugin.Back.SmartKiosk.Helpers
+namespace LormeDor.Front.UI
 {
     public class UiDispatcher
     {
@@ -20,6 +20,8 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Helpers
                 Application.Current.Dispatcher.Invoke(Callback);
         }
         public static T DispatcherCallback<T>(Func<T> Callback) => Application.Current?.Dispatcher == null ? default : Application.Current.Dispatcher.Invoke(Callback);
+
+        public static void Execute(Action Callback) => DispatcherCallback(Callback);
 
         private static void Initialize()
         {
