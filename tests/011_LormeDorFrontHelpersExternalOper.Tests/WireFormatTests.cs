@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Text;
+using LormeDor.Front.Helpers.ExternalOperations.ResultImplementation;
+using LormeDor.Front.Helpers.ExternalOperations.ResultImplementation.Models;
+using LormeDor.Front.Helpers.ExternalOperations.RPC;
+using Xunit;
+
+namespace ExternalOperations.Tests
+{
+    public class WireFormatTests
+    {
+        [Fact]
+        public void RequestAndResponseCrossTheWireAsUtf8Json()
+        {
+            var request = Helper.ByteArrayToRequest(Helper.RequestToByteArray(new RpcRequest { Params = new Dictionary<string, object> { ["code"] = "Кофе 1" } }));
+            var response = Helper.ByteArrayToResponse(Helper.ResponseToByteArray(new RpcResponse { Success = false, Exception = new RpcException("нет заказа") }));
+
+            Assert.Equal("Кофе 1", request.Params["code"]);
+            Assert.False(response.Success);
+            Assert.Equal("нет заказа", response.Exception.Error);
+        }
+
+        [Fact]
+        public void UnreadableRequestThrowsAndUnreadableResponseFails()
+        {
+            var garbage = Encoding.UTF8.GetBytes("{not json");
+
+            Assert.Throws<RpcException>(() => Helper.ByteArrayToRequest(garbage));
+            var response = Helper.ByteArrayToResponse(garbage);
+            Assert.False(response.Success);
+            Assert.NotNull(response.Exception);
+        }
+
+        [Fact]
+        public void TypedFailureCarriesItsErrorAndNoValue()
+        {
+            var bytes = ExternalOperationResponse<string>.Failure(new Error(404, "order not found")).ConvertToByteArray();
+
+            var response = bytes.ConvertByteArrayToType<ExternalOperationResponse<string>>();
+
+            Assert.False(response.IsSuccess);
+            Assert.Null(response.Value);
+            Assert.Equal("order not found", response.Error.Message);
+        }
+    }
+}
