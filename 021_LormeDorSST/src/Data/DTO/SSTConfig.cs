@@ -27,6 +27,7 @@ namespace LormeDor.SST.Data.DTO
         public Guid? TakeawayOrderTypeId { get; set; }
         public Guid? OrderTypeId { get; set; }
         public DateTime? LastRevision { get; set; }
+        public SSTTheme Theme { get; set; }
 
         /// <summary>
         /// Member-by-member equality. An exception thrown by any check makes it return false.

@@ -3,6 +3,7 @@ using Resto.Data;
 using Resto.Framework.Data;
 using System;
 using System.Collections.Generic;
+using LormeDor.Front.Plugins.JsonRPC.DTO;
 namespace LormeDor.SST.Data.DTO
 {
     /// <summary>
@@ -10,26 +11,29 @@ namespace LormeDor.SST.Data.DTO
     /// </summary>
     public class SSTHierarchy
     {
-        public List<HierarchicalMenuItem> Items { get; set; }
+        public List<HierarchyMenuItem> Items { get; set; }
         public DateTime? LastRevision { get; set; }
         public SSTHierarchy()
         {
-            Items = new List<HierarchicalMenuItem>();
+            Items = new List<HierarchyMenuItem>();
         }
         /// <summary>
-        /// Converts each entity through the implicit operator on HierarchicalMenuItem. The input
+        /// Converts each entity through the implicit operator on HierarchyMenuItem. The input
         /// order is kept.
         /// </summary>
         public SSTHierarchy(IEnumerable<ProductTreeEntity> entities)
         {
-            Items = new List<HierarchicalMenuItem>();
+            Items = new List<HierarchyMenuItem>();
             foreach (var entity in entities)
             {
-                Items.Add((HierarchicalMenuItem)entity);
+                Items.Add((HierarchyMenuItem)entity);
             }
         }
     }
-    public class HierarchicalMenuItem
+}
+namespace LormeDor.Front.Plugins.JsonRPC.DTO
+{
+    public class HierarchyMenuItem
     {
         public Guid Id { get; set; }
         public string Name { get; set; }
@@ -43,9 +47,9 @@ namespace LormeDor.SST.Data.DTO
         /// An empty ParentId is left as a null PID, which marks a root node. Groups get no Code,
         /// and other entities take theirs from Num.
         /// </summary>
-        public static implicit operator HierarchicalMenuItem(ProductTreeEntity entity)
+        public static implicit operator HierarchyMenuItem(ProductTreeEntity entity)
         {
-            var it = new HierarchicalMenuItem()
+            var it = new HierarchyMenuItem()
             {
                 Id = entity.Id
             };
@@ -64,6 +68,9 @@ namespace LormeDor.SST.Data.DTO
         }
 
     }
+}
+namespace LormeDor.SST.Data.DTO
+{
     public class SettingsMenu
     {
         public List<string> Products { get; set; }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Windows;
 using Resto.BackApi.Core;
 using Resto.BackApi.Core.Plugin;
 using LormeDor.SST.Plugins.Back.AssemblySettings;
@@ -24,7 +23,7 @@ namespace LormeDor.SST.Plugins.Back
                 // match records by it, so it must be set before any tab loads.
                 if (!Guid.TryParse(assembly.GetCustomAttribute<System.Runtime.InteropServices.GuidAttribute>().Value, out AssemblyId))
                 {
-                    MessageBox.Show("Failed getting AssemblyId");
+                    System.Windows.Forms.MessageBox.Show("Failed getting AssemblyId");
                 }
 
                 // When the config fails to load, the getter returns null and no tabs are shown.

@@ -14,7 +14,9 @@ namespace LormeDor.SST.Plugins.Back.Data.DTO
         [Description("Basic")]
         Basic,
         [Description("Sandwitch")]
-        Sandwitch
+        Sandwitch,
+        [Description("Default")]
+        Default
     }
 
     /// <summary>
@@ -121,11 +123,13 @@ namespace LormeDor.SST.Plugins.Back.Data.DTO
         [JsonProperty("rotation")]
         public int Rotation { get; set; }
         [JsonProperty("currencySymbol")]
-        public char CurrencySymbol { get; set; }
+        public string CurrencySymbol { get; set; }
         [JsonProperty("currencyLabel")]
         public string CurrencyLabel { get; set; }
         [JsonProperty("currencyFullLabel")]
         public string CurrencyFullLabel { get; set; }
+        [JsonProperty("currencyName")]
+        public string CurrencyName { get; set; }
         [JsonProperty("kopeckLabel")]
         public string KopeckLabel { get; set; }
         /// <summary>
