@@ -528,9 +528,9 @@ namespace LormeDor.Biometric.ApiClient
 		/// Метод возвращает все записи всех дилеров на сервере
 		/// </summary>
 		/// <returns></returns>
-		public List<Dealer> GetDealers()
+		public List<Company> GetCompany()
 		{
-			var dealers = GetRequest<List<Dealer>>("org_auth/dealer/");
+			var dealers = GetRequest<List<Company>>("org_auth/dealer/");
 
 			return dealers;
 		}
@@ -689,6 +689,17 @@ namespace LormeDor.Biometric.ApiClient
 			{
 				return false;
 			}
+		}
+		/// <summary>
+		/// Метод частичного обновления организации (ExtId).
+		/// </summary>
+		/// <param name="id">Id организации</param>
+		/// <param name="organization">Поля организации для обновления</param>
+		/// <returns></returns>
+		public bool TryPatchOrganization(int id, PatchOrg organization)
+		{
+			var response = PatchRequest($"org_auth/organization/{id}/", organization);
+			return response == HttpStatusCode.OK;
 		}
 		/// <summary>
 		/// Метод удаляет запись об организации

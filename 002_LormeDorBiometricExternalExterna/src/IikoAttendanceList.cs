@@ -5,18 +5,18 @@ using System.Xml.Serialization;
 namespace LormeDor.Biometric.External.ExternalModels
 {
     [XmlRoot("attendances")]
-    public class IikoAttendanceList
+    public class Attendances
     {
         /// <summary>
         /// Each item becomes a sibling attendance element directly under the root, without a
         /// wrapper.
         /// </summary>
         [XmlElement("attendance")]
-        public List<IikoAttendance> Items;
+        public List<Attendance> Attendance;
 
-        public IikoAttendanceList()
+        public Attendances()
         {
-            Items = new List<IikoAttendance>();
+            Attendance = new List<Attendance>();
         }
     }
 }

@@ -74,6 +74,8 @@ namespace LormeDor.Front.DradeNo.JsonRpc
                 // Starting the socket only creates the client; the connection itself is made by
                 // its background loop.
                 StartWs();
+                _subscriptions.Add(PluginContext.Operations.AddButtonToPluginsMenu("DradeNo: Start WS", StartWsButtonHandler));
+                _subscriptions.Add(PluginContext.Operations.AddButtonToPluginsMenu("DradeNo: SetTables", SetTables));
                 PluginContext.Operations.AddNotificationMessage("DradeNoPlugin - Плагин запущен!", "Dradeno Plugin", null);
                 SetCafeSassionStatus();
                 // The failed-update cache is assigned after StartWs, so a message arriving in
@@ -421,7 +423,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc
             PluginContext.Log.Error($"Unhandled exception in app domain", (Exception)e.ExceptionObject);
         }
         /// <summary>
-        /// Detaches only the session subscriptions; the socket and its loop are left running.
+        /// Detaches the session subscriptions and the menu buttons; the socket and its loop are left running.
         /// </summary>
         public void Dispose()
         {

@@ -9,7 +9,6 @@ using Resto.Front.Api.Data.Organization;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Extensions;
 using Resto.Front.Api.Data.Screens;
-using Resto.Front.Api.Exceptions.External;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.Transaction;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Models;

@@ -8,7 +8,7 @@ using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.SplittedOrderLogic;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.WaiterApi;
 using LormeDor.Front.Remarked.JsonRpc.RpcMethods;
 using LormeDor.Front.Remarked.JsonRpc.RpcMethods.UpdateReserveLogic;
-using Get.Common.Cache;
+using LormeDor.Common.Cache;
 using Microsoft.Owin.Hosting;
 using Newtonsoft.Json;
 using UpdateReserveDTO = LormeDor.Front.Remarked.JsonRpc.RpcMethods.UpdateReserveLogic.UpdateReserveDTO;
@@ -35,7 +35,6 @@ namespace LormeDor.Front.Remarked.JsonRpc
     using Resto.Front.Api.Data.Payments;
     using Resto.Front.Api.Data.Screens;
     using Resto.Front.Api.Data.Security;
-    using Resto.Front.Api.Infrastructure;
     using Resto.Front.Api.UI;
     using static Methods.PingLogic.Ping;
 
@@ -90,6 +89,7 @@ namespace LormeDor.Front.Remarked.JsonRpc
                         .Subscribe(_ =>
                         {
                             _cafeSessionClosed = true;
+                            CafeSessionClosed = true;
                             _ordersChangeCache.Clear();
                             _ordersReservesMap.Clear();
                             SplittedOrdersBehavior.OrderIdBySplittedOrderInfo.Clear();
@@ -100,11 +100,14 @@ namespace LormeDor.Front.Remarked.JsonRpc
                         .Subscribe(_ =>
                         {
                             _cafeSessionClosed = false;
+                            CafeSessionClosed = false;
                             SendStaff();
                         }));
 
                     // The websocket and its restart button exist only when reserve sync is on.
                     _subscriptions.Add(PluginContext.Operations.AddButtonToPluginsMenu("Restart WS", RestartWsButtonHandler));
+                    _subscriptions.Add(PluginContext.Operations.AddButtonToPluginsMenu("RemarkedPlugin: Start WS", x => StartWsButtonHandler(x.vm, x.printer)));
+                    _subscriptions.Add(PluginContext.Operations.AddButtonToPluginsMenu("RemarkedPlugin: Send Tables", x => SetTables(x.vm, x.printer)));
                     StartWs();
                 }
 
@@ -188,7 +191,7 @@ namespace LormeDor.Front.Remarked.JsonRpc
                 // same ordered list.
                 var reserve = notStartedReserves[dialogResult];
 
-                var credentials = PluginContext.Operations.AuthenticateByPin("<PIN>");
+                var credentials = PluginContext.Operations.AuthenticateByPin(Settings.Default.UserPin);
                 var session = PluginContext.Operations.CreateEditSession();
                 var orderStub = session.ActivateReserve(reserve);
                 session.AddOrderGuest(reserve.Client.Name, orderStub);
@@ -772,6 +775,7 @@ namespace LormeDor.Front.Remarked.JsonRpc
         public static OrderStateQueue OrdersStateQueue;
         public static ReservesCache ReservesCache;
         private static RPCMethods _rPCMethods = new RPCMethods();
+        private static RpcMethods.PingLogic.RPCMethods _pingRpcMethods = new RpcMethods.PingLogic.RPCMethods();
         private static IReserve _lastReserve;
         private static IOrder _lastOrder;
         private bool _cafeSessionClosed;

@@ -55,13 +55,26 @@ namespace FrontHost
             return 0;
         }
 
+        /// <summary>The plugin's types that load here (WPF windows do not load under Mono).</summary>
+        private static Type[] LoadableTypes(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(Loads).ToArray(); }
+        }
+
+        private static bool Loads(Type type)
+        {
+            try { return type != null && typeof(object).IsAssignableFrom(type); }
+            catch (TypeLoadException) { return false; }
+        }
+
         /// <summary>Creates the plugin's IFrontPlugin class, as the host does at start.</summary>
         public static IFrontPlugin Start(string pluginPath)
         {
             var host = FrontHostState.Current;
             var assembly = Assembly.LoadFrom(pluginPath);
             ApplyPluginSettings(assembly);
-            var type = assembly.GetTypes().FirstOrDefault(t => typeof(IFrontPlugin).IsAssignableFrom(t) && !t.IsAbstract);
+            var type = LoadableTypes(assembly).FirstOrDefault(t => typeof(IFrontPlugin).IsAssignableFrom(t) && !t.IsAbstract);
             if (type == null)
             {
                 host.Print("[HOST] no IFrontPlugin class in " + pluginPath);
@@ -78,15 +91,17 @@ namespace FrontHost
                 return null;
             }
         }
-            /// <summary>
-        /// Mono's settings provider reads only the program's own .config, not the domain's: the plugin's application
+
+        /// <summary>
+        /// Mono's settings provider reads only the program's own .config, not the domain's: the plugin's
         /// settings are applied from its .dll.config here, as the real host's runtime reads them.
         /// </summary>
         private static void ApplyPluginSettings(Assembly assembly)
         {
-            foreach (var type in assembly.GetTypes().Where(t => typeof(ApplicationSettingsBase).IsAssignableFrom(t)))
+            foreach (var type in LoadableTypes(assembly).Where(t => typeof(ApplicationSettingsBase).IsAssignableFrom(t)))
+            foreach (var group in new[] { "applicationSettings/", "userSettings/" })
             {
-                if (!(ConfigurationManager.GetSection("applicationSettings/" + type.FullName) is ClientSettingsSection section))
+                if (!(ConfigurationManager.GetSection(group + type.FullName) is ClientSettingsSection section))
                     continue;
                 var settings = (ApplicationSettingsBase)type.GetProperty("Default", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null);
                 foreach (SettingElement element in section.Settings)

@@ -14,6 +14,7 @@ using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Data.Screens;
 using Resto.Front.Api.Data.Search;
 using Resto.Front.Api.Data.Security;
+using Resto.Front.Api.Data.Session;
 using Resto.Front.Api.Data.View;
 using Resto.Front.Api.Editors;
 using Resto.Front.Api.Editors.Stubs;
@@ -24,7 +25,7 @@ namespace Resto.Front.Api
 {
     public static partial class PluginContext
     {
-        public static INotificationService Notifications => FrontHostState019.Notifications(Host.FrontHostState.Current);
+        public static INotificationService Notifications => Host.FrontHostState.Current.Notifications;
 
         /// <summary>Asks the host to stop this plugin, giving the reason.</summary>
         public static void Shutdown(string reason)
@@ -32,11 +33,6 @@ namespace Resto.Front.Api
             Log.Warn("Shutdown: " + reason);
             Shutdown();
         }
-    }
-
-    internal static class FrontHostState019
-    {
-        internal static INotificationService Notifications(Host.FrontHostState host) => host.Notifications;
     }
 
     public partial interface IIntegrationService
@@ -68,7 +64,7 @@ namespace Resto.Front.Api
         IClient TryGetClientById(Guid id);
         IClient TryGetClientByPhone(string phone, ICredentials credentials);
         IReadOnlyList<IClient> SearchClients(string value, ICredentials credentials, SearchType searchType, ClientFields fields);
-        IClient CreateClient(Guid id, string name, IEnumerable<PhoneDto> phoneDtos, string cardNumber, DateTime dateCreated, ICredentials credentials);
+        IClient CreateClient(Guid id, string name, IEnumerable<PhoneDto> phoneDtos, string cardNumber, DateTime? birthday, ICredentials credentials);
         void ChangeClientName(string name, IClient client, ICredentials credentials);
         void ChangeClientSurname(string surname, IClient client, ICredentials credentials);
         void ChangeClientEmails(IEnumerable<EmailDto> emails, IClient client, ICredentials credentials);
@@ -87,7 +83,7 @@ namespace Resto.Front.Api
 
         IDiscountType TryGetDiscountTypeById(Guid id);
         void AddFlexibleSumDiscount(decimal sum, IDiscountType discountType, IOrder order, ICredentials credentials);
-        void ChangeSelectiveDiscount(IReadOnlyDictionary<Guid, decimal> discountSumByOrderItemId, IOrder order, IDiscountType discountType, ICredentials credentials);
+        void ChangeSelectiveDiscount(IEnumerable<(Guid orderItemId, decimal sum)> discountSumByOrderItemId, IOrder order, IDiscountType discountType, ICredentials credentials);
 
         IProduct GetProductById(Guid id);
         IProduct TryGetProductById(Guid id);
@@ -96,14 +92,16 @@ namespace Resto.Front.Api
         IProductGroup TryGetParentByProductGroup(IProductGroup productGroup);
         IReadOnlyList<IProductSize> GetProductScaleSizes(IProductScale scale);
         Dictionary<ProductAndSize, decimal> GetStopListProductsRemainingAmounts();
-        IOrderProductItem AddOrderProductItem(decimal amount, IProduct product, IOrder order, IOrderGuestItem guest, IProductSize size, ICredentials credentials, OrderItemCourse course = default, decimal? price = null);
+        IOrderProductItem AddOrderProductItem(decimal amount, IProduct product, IOrder order, IOrderGuestItem guest, IProductSize size = null, ICredentials credentials = null, OrderItemCourse course = OrderItemCourse.Main, decimal? price = null);
+        void AddOrderExternalData(string key, string value, IOrder order, ICredentials credentials);
+        IDisposable AddButtonToOrderEditScreen(string caption, Action<(IOrder order, IOperationService os, IViewManager vm)> callback, string iconGeometry);
         void ChangeOrderItemComment(string comment, IOrder order, IOrderCookingItem item, ICredentials credentials);
 
         void AddWarningMessage(string message, string source, TimeSpan? timeout = null);
         void AddOrUpdateCustomData(string key, string value);
         string TryGetCustomData(string key);
         bool TryRemoveCustomData(string key);
-        void TryEditCurrentOrder(Action<(IOrder order, IOperationService os, IViewManager vm)> edit, IViewManager viewManager = null);
+        void TryEditCurrentOrder(Action<(IOrder Order, IOperationService OperationService, IViewManager ViewManager)> edit, IViewManager viewManager = null);
 
         IEditSession CreateEditSession();
         IEntitiesSubmittedEvent SubmitChanges(IEditSession editSession, ICredentials credentials);
@@ -116,8 +114,8 @@ namespace Resto.Front.Api
         IObservable<(IOrder order, Guid[] newOrdersIds, IUser user)> OrderSplittedByCashRegisters { get; }
         IObservable<(IOrder order, IUser user, IViewManager vm)> BeforeDeleteOrder { get; }
         IObservable<IReadOnlyList<IUser>> UserSessionChanged { get; }
-        IObservable<ICafeSession> CafeSessionOpening { get; }
-        IObservable<ICafeSession> CafeSessionClosing { get; }
+        IObservable<(IReceiptPrinter printer, IViewManager vm)> CafeSessionOpening { get; }
+        IObservable<(IReceiptPrinter printer, IViewManager vm)> CafeSessionClosing { get; }
         IObservable<IScreen> ScreenChanged { get; }
         IObservable<(IOrder order, IUser user, IOperationService os, IViewManager vm)> BeforeOrderBill { get; }
         IObservable<(IOrder order, IPointOfSale pos, IOperationService os, IViewManager vm, INavigatingToPaymentScreenOperationContext context)> NavigatingToPaymentScreen { get; }
@@ -171,7 +169,7 @@ namespace Resto.Front.Api
 
 namespace Resto.Front.Api.Data.Common
 {
-    public enum EntityEventType { Created, Updated, Removed }
+    public enum EntityEventType { Created, Updated, Removed, Deleted = Removed }
 
     public class EntityChangedEventArgs<T>
     {
@@ -180,10 +178,8 @@ namespace Resto.Front.Api.Data.Common
         public T Entity { get; }
     }
 
-    public enum Gender { NotSpecified, Male, Female }
-
     public partial interface IPhone { string Value { get; } bool IsMain { get; } }
-    public partial interface IEmail { string Value { get; } bool IsMain { get; } }
+    public partial interface IEmail { string Value { get; } bool IsMain { get; } string Comment { get; } }
 
     public class PhoneDto
     {
@@ -195,6 +191,7 @@ namespace Resto.Front.Api.Data.Common
     {
         public string EmailValue { get; set; }
         public bool IsMain { get; set; }
+        public string Comment { get; set; }
     }
 
     public class PersonFullName
@@ -207,6 +204,7 @@ namespace Resto.Front.Api.Data.Common
 
 namespace Resto.Front.Api.Data.Brd
 {
+    public enum Gender { NotSpecified, Male, Female }
     public enum ReserveStatus { New, Started, Closed }
     public enum ReserveCancelReason { ClientNotAppeared, ClientRefused, Other }
 
@@ -279,7 +277,7 @@ namespace Resto.Front.Api.Data.Security
 
 namespace Resto.Front.Api.Data.Search
 {
-    public enum SearchType { Equals, StartsWith, Contains }
+    public enum SearchType { Equals, StartsWith, Contains, Exact = Equals }
     [Flags]
     public enum ClientFields { None = 0, Name = 1, Phone = 2, CardNumber = 4, Email = 8 }
 }
@@ -293,6 +291,7 @@ namespace Resto.Front.Api.Data.Screens
 {
     public partial interface IScreen { }
     public partial interface IOrderEditScreen : IScreen { IOrder Order { get; } }
+    public partial interface IOrderPayScreen : IScreen { IOrder Order { get; } }
 }
 
 namespace Resto.Front.Api.Data.Cheques
@@ -305,6 +304,23 @@ namespace Resto.Front.Api.Data.Cheques
     public partial class BillCheque
     {
         public System.Xml.Linq.XElement AfterFooter { get; set; }
+    }
+}
+
+namespace Resto.Front.Api.Exceptions
+{
+    /// <summary>The entity was changed by someone else since it was read.</summary>
+    public class EntityModifiedException : Exception
+    {
+        public EntityModifiedException(string message) : base(message) { }
+    }
+
+    /// <summary>Thrown by a payment system to stop the payment action; the host shows the message to the cashier.</summary>
+    public class PaymentActionFailedException : Exception
+    {
+        public PaymentActionFailedException(string message) : this(message, true) { }
+        public PaymentActionFailedException(string message, bool showMessage) : base(message) { ShowMessage = showMessage; }
+        public bool ShowMessage { get; }
     }
 }
 
@@ -378,8 +394,8 @@ namespace Resto.Front.Api.Data.Assortment
 
 namespace Resto.Front.Api.Data.Orders
 {
-    public enum OrderItemCourse { Vip = 0, Main = 1, Second = 2, Third = 3, Fourth = 4 }
-    public enum OrderItemStatus { Added, CookingStarted, CookingCompleted, Served }
+    public enum OrderItemCourse { Unspecified = -1, Vip = 0, Main = 1, Second = 2, Third = 3, Fourth = 4 }
+    public enum OrderItemStatus { Added, Printed, NotCooking = Printed, CookingStarted, CookingCompleted, Served }
 
     public partial interface IOrder : Editors.Stubs.IOrderStub
     {
@@ -393,6 +409,7 @@ namespace Resto.Front.Api.Data.Orders
         bool IsBanquetOrder { get; }
         IReserve Reserve { get; }
         string OriginName { get; }
+        IReadOnlyList<IAppliedDiscountItem> AppliedDiscounts { get; }
     }
 
     public partial interface IDeliveryOrder : IOrder { }
@@ -470,6 +487,13 @@ namespace Resto.Front.Api.Data.Orders
         bool CanApplyByCardNumber { get; }
     }
 
+    /// <summary>A discount applied to the order, with its sum per order item.</summary>
+    public partial interface IAppliedDiscountItem
+    {
+        IDiscountItem Discount { get; }
+        IReadOnlyDictionary<Guid, decimal> DiscountSumByOrderItemId { get; }
+    }
+
     public partial interface IDiscountItem
     {
         decimal DiscountSum { get; }
@@ -526,5 +550,13 @@ namespace Resto.Front.Api.Editors
         IOrder Get(IOrderStub stub);
         IOrderProductItem Get(INewOrderProductItemStub stub);
         IPaymentItem Get(IPaymentItemStub stub);
+    }
+}
+
+namespace Resto.Front.Api
+{
+    public partial interface IOperationService
+    {
+        IReadOnlyList<IProduct> GetActiveProducts();
     }
 }

@@ -1,11 +1,12 @@
 // Stand-in for SharpRaven's RavenClient (the SharpRaven library is not served): sends an event over HTTP to the
 // Sentry store endpoint the DSN names (scheme://key[:secret]@host[:port]/[path/]project) and hands failures to
-// ErrorOnCapture. Written from the calls in this repository only.
+// ErrorOnCapture (a self-signed certificate is accepted on 127.0.0.1 only, where the Sentry stand-in runs). Written from the calls in this repository only.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Text;
 using Newtonsoft.Json;
 using SharpRaven.Data;
@@ -79,6 +80,8 @@ namespace SharpRaven
                 var request = (HttpWebRequest)WebRequest.Create(storeUri);
                 request.Method = "POST";
                 request.ContentType = "application/json";
+                // The Sentry stand-in on 127.0.0.1 has a self-signed certificate; other hosts are checked as usual.
+                request.ServerCertificateValidationCallback = (s, c, chain, errors) => errors == SslPolicyErrors.None || storeUri.IsLoopback;
                 request.Timeout = request.ReadWriteTimeout = (int)Timeout.TotalMilliseconds;
                 request.Headers["X-Sentry-Auth"] = "Sentry sentry_version=7, sentry_client=SharpRaven-standin, sentry_timestamp="
                     + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ", sentry_key=" + publicKey

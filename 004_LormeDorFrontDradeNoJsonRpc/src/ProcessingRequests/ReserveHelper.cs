@@ -17,7 +17,6 @@ using System.Threading;
 using Resto.Front.Api.Data.Organization.Sections;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Organization;
-using Resto.Front.Api.Workplaces;
 
 namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
 {

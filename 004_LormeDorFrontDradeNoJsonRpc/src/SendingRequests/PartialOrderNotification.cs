@@ -33,10 +33,10 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
         }
 
         /// <summary>
-        /// With send set to false the order is only recorded, which seeds the cache without
+        /// With updateCache set to false the order is only recorded, which seeds the cache without
         /// notifying the booking service. The table-move branch sends regardless of this flag.
         /// </summary>
-        public void AddOrUpdate(IOrder orderFromIiko, bool send = true)
+        public void AddOrUpdate(IOrder orderFromIiko, bool updateCache = true)
         {
             if (OrderCollection.TryGetValue(orderFromIiko.Id, out var orderInCollection))
             {
@@ -54,7 +54,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
                     // The entry is removed before sending, so if TableStatusChanged throws, the
                     // order is left out of the cache and the next call treats it as new.
                     OrderCollection.Remove(orderFromIiko.Id);
-                    if (send)
+                    if (updateCache)
                         EntityChangedRequestSender.TableStatusChanged(newOrderPart);
                     OrderCollection[orderFromIiko.Id] = newOrderPart;
                 }
@@ -112,7 +112,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
                     Tables = orderFromIiko.Tables.ToList(),
                     Number = orderFromIiko.Number
                 };
-                if (send)
+                if (updateCache)
                     EntityChangedRequestSender.TableStatusChanged(newOrderPart);
                 OrderCollection[orderFromIiko.Id] = newOrderPart;
             }

@@ -19,7 +19,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Helpers
         {
             try
             {
-                var credentials = PluginContext.Operations.AuthenticateByPin("YOUR_PIN");
+                var credentials = PluginContext.Operations.AuthenticateByPin(Properties.Settings.Default.UserPin);
                 var editSession = PluginContext.Operations.CreateEditSession();
                 var orderStub = editSession.ActivateReserve(reserve);
                 editSession.AddOrderGuest(reserve.Client.Name, orderStub);
@@ -57,7 +57,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Helpers
                 order = banquet.Order ?? CreateOrder(banquet);
                 // Reread so the reserve reflects the order bound by CreateOrder.
                 banquet = PluginContext.Operations.GetReserveById(banquet.Id);
-                var credentials = PluginContext.Operations.AuthenticateByPin("YOUR_PIN");
+                var credentials = PluginContext.Operations.AuthenticateByPin(Properties.Settings.Default.UserPin);
                 var editSession = PluginContext.Operations.CreateEditSession();
                 var user = PluginContext.Operations.GetUser(credentials);
                 editSession.StartBanquet(banquet, user);
@@ -87,7 +87,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Helpers
             try
             {
                 IReadOnlyList<ITable> tables = banquet.Tables;
-                var credentials = PluginContext.Operations.AuthenticateByPin("YOUR_PIN");
+                var credentials = PluginContext.Operations.AuthenticateByPin(Properties.Settings.Default.UserPin);
                 var editSession = PluginContext.Operations.CreateEditSession();
                 //создаем ордер
                 var orderStub = editSession.CreateOrder(tables, null, false, null);

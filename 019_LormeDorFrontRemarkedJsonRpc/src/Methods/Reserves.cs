@@ -1,5 +1,5 @@
 using LormeDor.Front.Remarked.JsonRpc.RpcMethods;
-using Get.Common.Cache;
+using LormeDor.Common.Cache;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Orders;

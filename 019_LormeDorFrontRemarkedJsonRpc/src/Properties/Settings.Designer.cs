@@ -32,5 +32,14 @@ namespace LormeDor.Front.Remarked.JsonRpc.Properties {
                 return ((string)(this["ConfigServerAddress"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string UserPin {
+            get {
+                return ((string)(this["UserPin"]));
+            }
+        }
     }
 }

@@ -39,8 +39,11 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
 
         /// <returns>Response if the server answered with a success code 200 and a valid response
         /// </returns>
-        public async Task<TResponse> PostRequestAsync<TRequest, TResponse>(TRequest requestBody, string endpoint, string source, bool isIikoDataRequest = false, bool isCustomWindowRequest = false, bool configureAwait = true)
+        public async Task<TResponse> PostRequestAsync<TRequest, TResponse>(TRequest requestBody, string postfix, string context, bool isIikoDataRequest = false, bool isCustomWindowRequest = false, bool configureAwait = true,
+            bool makeMessageForDesignerEnabled = false, bool useDelayIndicator = false)
         {
+            var endpoint = postfix;
+            var source = context;
             try
             {
                 // The address from the plugin settings wins; the configured server address is the

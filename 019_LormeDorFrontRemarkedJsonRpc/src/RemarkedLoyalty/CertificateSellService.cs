@@ -8,10 +8,10 @@ using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Screens;
 using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Extensions;
-using Resto.Front.Api.Extensions.UI;
 using Resto.Front.Api.UI;
 using LormeDor.Front.Remarked.JsonRpc.Properties;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 
 namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
 {
@@ -185,7 +185,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                 {
                     inputCertificateNumber = barcodeInputDialogResult.Barcode;
                 }
-                else if (inputDialogResult is Resto.Front.Api.Data.View.StringInputDialogResult stringInputDialogResult)
+                else if (inputDialogResult is Resto.Front.Api.UI.StringInputDialogResult stringInputDialogResult)
                 {
                     inputCertificateNumber = stringInputDialogResult.Result;
                 }

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Cheques;
 using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Extensions;
 using System;
 using System.Reactive.Disposables;
 using System.Xml.Linq;

@@ -10,7 +10,6 @@ using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Wpfs.WebBrowser;
 using Newtonsoft.Json;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
-using Resto.Front.Api.Extensions.UI;
 using Resto.Front.Api.UI;
 using LormeDor.Front.UI;
 

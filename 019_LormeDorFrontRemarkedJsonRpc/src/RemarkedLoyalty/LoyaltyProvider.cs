@@ -58,7 +58,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
         /// retry helper runs under these credentials.
         /// </summary>
         public static readonly ICredentials Credentials =
-            PluginContext.Operations.AuthenticateByPin("<pin>");
+            PluginContext.Operations.AuthenticateByPin(Properties.Settings.Default.UserPin);
 
         public const int DefaultGuestId = 0;
 

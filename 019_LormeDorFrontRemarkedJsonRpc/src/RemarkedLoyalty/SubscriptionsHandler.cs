@@ -26,7 +26,6 @@ using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Organization;
 using Resto.Front.Api.Data.Screens;
 using Resto.Front.Api.Data.Security;
-using Resto.Front.Api.Data.Terminal;
 using Resto.Front.Api.Data.View;
 using Resto.Front.Api.Editors;
 using Resto.Front.Api.Editors.Stubs;

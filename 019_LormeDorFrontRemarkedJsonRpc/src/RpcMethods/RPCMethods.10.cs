@@ -49,7 +49,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
 
                 IClient guestPortable = null;
                 var session = PluginContext.Operations.CreateEditSession();
-                var credentials = PluginContext.Operations.AuthenticateByPin("USER_PIN_PLACEHOLDER");
+                var credentials = PluginContext.Operations.AuthenticateByPin(Properties.Settings.Default.UserPin);
 
                 //обрезать комментарий
                 reserveObj.Comment = (reserveObj.Comment.Length > 250) ? reserveObj.Comment.Substring(0, 250) : reserveObj.Comment;

@@ -1,6 +1,6 @@
 using System.IO;
 using LormeDor.Front.DradeNo.JsonRpc.Cache.DTOs;
-using Common.Cache;
+using LormeDor.Common.Cache;
 using Newtonsoft.Json;
 using Resto.Front.Api;
 

@@ -14,7 +14,7 @@ namespace LormeDor.Biometric.DeviceClient
     /// Digest-authenticated handler and blocks on the result, so none of these methods should be
     /// called from the UI thread.
     /// </summary>
-    public class DeviceClient
+    public partial class Client
     {
         private readonly string _pas;
         private readonly string _login;
@@ -26,7 +26,7 @@ namespace LormeDor.Biometric.DeviceClient
         /// The public login, pas and ip properties are never read here; only the values passed to
         /// this constructor are used for requests.
         /// </summary>
-        public DeviceClient(string ip, string login, string pas)
+        public Client(string ip, string login, string pas)
         {
             _login = login;
             _pas = pas;
@@ -238,9 +238,8 @@ namespace LormeDor.Biometric.DeviceClient
         /// dropped, so "data:image/jpeg;base64,AAAA" yields "AAAA", and a string without a comma is
         /// decoded whole.
         /// </summary>
-        public void SendEmployeeFace(PutFace putFace, string face)
+        public void SendEmployeeFace(string face, string data)
         {
-            var data = JsonConvert.SerializeObject(putFace);
             var imgBase64 = face.Substring(face.IndexOf(',') + 1);
             var buffer = Convert.FromBase64String(imgBase64);
             var path = Environment.CurrentDirectory;

@@ -3,7 +3,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO {
     /// Explicit values 1 and 2 leave 0 as no named identifier type.
     /// </summary>
     public enum IdentifierType {
-        CARD = 1,
-        PHONE = 2
+        Card = 1,
+        Phone = 2
     }
 }

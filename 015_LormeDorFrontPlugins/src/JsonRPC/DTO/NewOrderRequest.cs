@@ -45,6 +45,8 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO
         public NewOrderRequestPackageGroup[] Groups { get; set; }
         [JsonProperty("meta")]
         public Dictionary<string, string> Meta { get; set; }
+        [JsonProperty("amount")]
+        public int Amount { get; set; }
     }
 
     /// <summary>
@@ -91,5 +93,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO
         public Dictionary<string, int> Payments { get; set; }
         [JsonProperty("transactionData")]
         public Dictionary<string, object> TransactionData { get; set; }
+        [JsonProperty("paidOnKiosk")]
+        public bool PaidOnKiosk { get; set; }
     }
 }

@@ -9,5 +9,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO {
         public string PaymentSystemKey { get; set; }
         [JsonProperty("approvedSum")]
         public int ApprovedSum { get; set; }
+        [JsonProperty("receipt")]
+        public Receipt Receipt { get; set; }
     }
 }

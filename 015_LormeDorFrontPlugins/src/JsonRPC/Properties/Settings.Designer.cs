@@ -156,5 +156,16 @@ namespace LormeDor.Front.Plugins.JsonRPC.Properties
                 return ((bool)(this["KitchenSizeNaming"]));
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8002/")]
+        public string TRNApiUrl
+        {
+            get
+            {
+                return ((string)(this["TRNApiUrl"]));
+            }
+        }
     }
 }

@@ -16,7 +16,6 @@ using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Settings;
 using Resto.Front.Api.UI;
-using SST.Data;
 
 namespace LormeDor.Front.Plugins.JsonRPC.Services
 {

@@ -48,7 +48,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Utils
         public static void FillRegistry()
         {
             //getting list of existing operations
-            var operations = PluginContext.Operations.GetExternalOperations();
+            var operations = PluginContext.Operations.GetExternalOperations().GroupBy(o => o.pluginName, o => o.operationName).ToDictionary(g => g.Key, g => g.ToList());
 
             //list of known operations
             externalCommands = new List<string> { additionallPrintOperation, identifyOperation, holdPaymentOperation, holdAuthOperation, cancelPaymentOperation } ;

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using LormeDor.Front.Plugins.JsonRPC.Properties;
 using LormeDor.Front.Plugins.JsonRPC.Serializable;
+using LormeDor.Common.Cache;
 using LormeDor.Front.Plugins.JsonRPC.Services;
 using LormeDor.Front.Plugins.JsonRPC.Utils;
 using Resto.Front.Api;

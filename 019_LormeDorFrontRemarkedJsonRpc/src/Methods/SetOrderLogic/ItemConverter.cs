@@ -15,11 +15,11 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.SetOrderLogic
 		private static bool _requestFromLoyalty;
 		private static List<Guid> _giftedOrderItemsIds;
 		public List<SetOrderDTO.Item> ResultList { get; set; }
-        public ItemConverter(IOrder order, bool requestFromLoyalty = false)
+        public ItemConverter(IOrder order, bool isNeedToSplitOrder = false)
         {
             ResultList = new List<SetOrderDTO.Item>();
-			_requestFromLoyalty = requestFromLoyalty;
-			if (requestFromLoyalty)
+			_requestFromLoyalty = isNeedToSplitOrder;
+			if (isNeedToSplitOrder)
 			{
 				// The gift list is filled only for loyalty requests; other requests never read it,
 				// because IsGiftItem is then null.

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.SplittedOrderLogic.Models;
 using LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Wpf;
-using Get.Common.Cache;
+using LormeDor.Common.Cache;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;

@@ -61,7 +61,7 @@ public partial class CheckTransactionView : Window
             if (this._viewManager.ShowInputDialog("Введите код подтверждения", InputDialogTypes.Number) is NumberInputDialogResult numberResult)
             {
                 this.TextBoxInputCode.Text = numberResult.Number.ToString();
-                this.ConfirmationCode = numberResult.Number;
+                this.ConfirmationCode = (int)numberResult.Number;
             }
         });
     }

@@ -8,7 +8,6 @@ using LormeDor.Front.UI;
 using LormeDor.iiko.Front.Biometric;
 using LormeDor.iiko.Front.Biometric.BioWpf;
 using LormeDor.iiko.Front.Biometric.Cache;
-using LormeDor.iiko.Front.Biometric.Devices;
 using LormeDor.iiko.Front.Biometric.FaceScanner;
 using LormeDor.iiko.Front.Biometric.Helpers;
 using LormeDor.iiko.Front.Biometric.Properties;
@@ -70,7 +69,7 @@ namespace LormeDor.iiko.Front.Biometric
         public static readonly License CurrentModuleId = (License)36029701;
         public static readonly List<License> FaceModuleIds = new List<License>() { (License)36050118, (License)21016318 };
         public static readonly List<License> DeviceModuleIds = new List<License>() { (License)21016318, (License)36029701, (License)36050118 };
-        public static Uri ServerAddress = new Uri("https://acs.biometric-server.example/api/0/");
+        public static Uri ServerAddress = new Uri(Properties.Settings.Default.AcsServerAddress);
         private BiometricApiClient _bioApiClient;
         private IikoApiClient _iikoApiClient;
         private static ApiClient _newApiClient;

@@ -1,6 +1,5 @@
 using LormeDor.Biometric.ApiClient.Models;
 using Resto.Front.Api.V4;
-using Resto.Front.Api.V4.Data.Presentation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,13 +15,12 @@ namespace LormeDor.iiko.Front.Biometric
         private int _zkDBHandle;
         private int _threshold;
         private System.IO.Pipes.NamedPipeClientStream _pipeClient;
-        private IAPIClient _apiClient;
 
-        private List<EmployeeModel> _employees;
+        private List<Employee> _employees;
 
         public event EventHandler<FingerRollEventArgs> FingerRolled;
 
-        public EmployeeModel currentEmployee { get; private set; }
+        public Employee currentEmployee { get; private set; }
 
         private void ZK_OnCapture(bool ActionResult, object ATemplate)
         {           
@@ -40,7 +38,7 @@ namespace LormeDor.iiko.Front.Biometric
                 {
                     // The index returned by the engine cache is compared with fingerprint ids, so
                     // templates must have been added to the cache under those ids.
-                    currentEmployee = _employees.FirstOrDefault(e => e.fingers.Exists(fp => fp.id == returnedFP));
+                    currentEmployee = _employees.FirstOrDefault(e => _fingers.Exists(fp => fp.Owner == e.Id && fp.Id == returnedFP));
 
                     // A matched template that belongs to no loaded employee is skipped silently,
                     // without logging and without an error message.
@@ -48,13 +46,13 @@ namespace LormeDor.iiko.Front.Biometric
                     {
                         // The employee's card is sent as raw UTF-8 with no delimiter, so the
                         // reading end has to split each write as one card.
-                        byte[] bytesToSend = Encoding.UTF8.GetBytes(currentEmployee.card);
-                        _pipeClient.Write(bytesToSend, 0, bytesToSend.Length);
+                        byte[] bytesToSend = Encoding.UTF8.GetBytes(currentEmployee.Card);
+                        _pipeClient?.Write(bytesToSend, 0, bytesToSend.Length);
 
-                        FingerRolled?.Invoke(this, new FingerRollEventArgs(currentEmployee.card));
+                        FingerRolled?.Invoke(this, new FingerRollEventArgs(currentEmployee.Card));
 
                         
-                        PluginContext.Log.Info($"Score: {score}. Rolled {currentEmployee.card} card");
+                        PluginContext.Log.Info($"Score: {score}. Rolled {currentEmployee.Card} card");
                     }                        
                 }
                 else

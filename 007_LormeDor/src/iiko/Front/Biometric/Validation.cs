@@ -7,7 +7,7 @@ namespace LormeDor.iiko.Front.Biometric
 {
     public class Validation
     {
-        private static readonly Settings _config = Settings.Default;
+        private static readonly Properties.Settings _config = Properties.Settings.Default;
 
 
         public static void ConfigValidation()

@@ -1,9 +1,9 @@
 using System;
 using System.Reflection;
-using LormeDor.SST.Plugins.Back;
+using LormeDor.SST.Plugins.Back.Enums;
 using Newtonsoft.Json;
 
-namespace LormeDor.Front.Plugins.JsonRPC.WebSocket.Dto {
+namespace LormeDor.Front.Plugins.JsonRPC.DTO {
     public class AuthResponse {
         /// <summary>
         /// The four parts come from the executing assembly's version, so they track the plugin
@@ -19,6 +19,6 @@ namespace LormeDor.Front.Plugins.JsonRPC.WebSocket.Dto {
         public int Revision => Version.MinorRevision;
         private Version Version { get; } = Assembly.GetExecutingAssembly().GetName().Version;
         public bool SessionState { get; set; }
-        public Enums.WorkingState WorkingMode { get; set; }
+        public WorkingState WorkingMode { get; set; }
     }
 }

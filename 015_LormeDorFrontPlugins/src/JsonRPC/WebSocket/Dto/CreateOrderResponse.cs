@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-namespace LormeDor.Front.Plugins.JsonRPC.WebSocket.Dto {
+namespace LormeDor.Front.Plugins.JsonRPC.DTO {
     /// <summary>
     /// Number is the created order's number, and AdditionalInfo starts as an empty list so it
     /// serialises as [] rather than null.

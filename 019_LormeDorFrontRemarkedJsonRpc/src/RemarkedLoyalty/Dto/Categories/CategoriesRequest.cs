@@ -5,11 +5,9 @@ using Resto.Front.Api;
 using Resto.Front.Api.Attributes.JetBrains;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Common;
-using Resto.Front.Api.Data.Device;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Extensions;
 using Resto.Front.Api.Data.Session;
-using Resto.Front.Api.Data.Views;
 using Resto.Front.Api.UI;
 
 namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.Categories

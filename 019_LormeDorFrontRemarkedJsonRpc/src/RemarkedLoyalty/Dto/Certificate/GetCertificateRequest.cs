@@ -11,7 +11,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.Certificate
         /// IsForSale chooses whether SearchData is looked up among sale offers (true) or among
         /// already issued certificates (false).
         /// </summary>
-        public GetCertificateRequest(string searchData, bool isForSale)
+        public GetCertificateRequest(string searchData, bool isForSale = false)
         {
             SearchData = searchData;
             IsForSale = isForSale;

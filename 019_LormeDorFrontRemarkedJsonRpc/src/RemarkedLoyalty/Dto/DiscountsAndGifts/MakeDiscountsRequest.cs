@@ -5,7 +5,6 @@ using Resto.Front.Api.Attributes.JetBrains;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
-using Resto.Front.Api.ExternalLoyalty;
 using Resto.Front.Api.UI;
 
 namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.DiscountsAndGifts

@@ -174,13 +174,13 @@ namespace LormeDor.iiko.Front.Biometric.Services
 
 					if (attendanceFromCache.Item2)
 					{
-						operationResult = IikoApiClient.Instance.CloseAttendance(preparedAttendance, isNeedToClose: true);
+						operationResult = IikoApiClient.Instance.CloseAttendance(preparedAttendance, checkCache: true);
 
 						ProcessAttendanceRequestResult(operationResult, isOpenAction: false, employeFromRms, preparedAttendance);
 					}
 					else
 					{
-						operationResult = IikoApiClient.Instance.CreateAttendanceFinal(preparedAttendance, isNeedToClose: true);
+						operationResult = IikoApiClient.Instance.CreateAttendanceFinal(preparedAttendance, checkCache: true);
 
 						ProcessAttendanceRequestResult(operationResult, isOpenAction: false, employeFromRms, preparedAttendance);
 					}

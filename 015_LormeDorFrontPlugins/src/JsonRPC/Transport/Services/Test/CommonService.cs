@@ -3,7 +3,6 @@ using AustinHarris.JsonRpc;
 using LormeDor.Front.Plugins.JsonRPC.Transport.Services.Interfaces;
 using Sentry;
 using Resto.Front.Api;
-using Resto.Front.Api.V6;
 using LormeDor.Front.Plugins.RPC.JSON;
 using LormeDor.Front.Plugins.RPC.JSON.Socket;
 

@@ -1,6 +1,5 @@
 using LormeDor.Front.Plugins.JsonRPC.DTO;
 using System.Collections.Concurrent;
-using Resto.Front.Api.Util;
 using Resto.Front.Api;
 
 namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services.Test {

@@ -10,6 +10,7 @@ namespace LormeDor.SST.Plugins.Back.Enums
         Exhibition = 5,
         Full = 10,
         Preorder = 12,
-        TableStation = 15
+        TableStation = 15,
+        ScreenPayment = 20
     }
 }

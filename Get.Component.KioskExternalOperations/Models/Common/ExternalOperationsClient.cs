@@ -6,12 +6,11 @@ using System.Runtime.CompilerServices;
 using Get.Component.ExternalOperations.Exeptions;
 using Get.Component.KioskExternalOperations.Enums;
 using Get.Component.KioskExternalOperations.Handlers;
-using Get.Component.KioskExternalOperations.Models.Common;
 using LormeDor.Binaries.ExternalOperations.RPC;
 using Newtonsoft.Json.Linq;
 using Resto.Front.Api;
 
-namespace Get.Component.KioskExternalOperations
+namespace Get.Component.KioskExternalOperations.Models.Common
 {
     /// <summary>
     /// Registers the kiosk's external operations with the host under the plugin's name and answers
@@ -76,5 +75,13 @@ namespace Get.Component.KioskExternalOperations
             _registrations.ForEach(r => r.Dispose());
             _registrations.Clear();
         }
+    }
+
+    /// <summary>
+    /// The request Params of the order operations: <c>{"orderId": "..."}</c>.
+    /// </summary>
+    internal class OrderRequest
+    {
+        public Guid OrderId { get; set; }
     }
 }
