@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using LormeDor.Front.Plugins.Brilenor.Cache;
@@ -207,7 +208,7 @@ namespace LormeDor.Front.Plugins.Brilenor
             if (orderCheckin.ClientInfo.PaidPoints.HasValue && orderCheckin.ClientInfo.PaidPoints.Value > 0)
           {
             info.PointsToSpend = orderCheckin.ClientInfo.PaidPoints.Value;
-            _checkinCache.AddOrUpdate(order.Id, orderCheckin);
+            _checkinCache.AddOrUpdate(order.Id, info);
 
             var paymentTypes = operations.GetActivePaymentTypes(_processor);
 
@@ -226,7 +227,7 @@ namespace LormeDor.Front.Plugins.Brilenor
           else
           {
             info.PointsToSpend = 0;
-            _checkinCache.AddOrUpdate(order.Id, orderCheckin);
+            _checkinCache.AddOrUpdate(order.Id, info);
           }
         }
       }

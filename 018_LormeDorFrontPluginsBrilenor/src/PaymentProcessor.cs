@@ -15,7 +15,6 @@ using LormeDor.Front.Plugins.Brilenor.WebApiClient;
 using LormeDor.Front.Plugins.Brilenor.WebApiClient.Dto;
 using ApiException = LormeDor.Front.Plugins.Brilenor.WebApiClient.Dto.ApiException;
 using System.Threading;
-using StringResources = LormeDor.Front.Plugins.Brilenor.Properties.Strings;
 using LormeDor.Front.Plugins.Brilenor.Cache;
 using System.Net;
 

@@ -10,6 +10,7 @@ using LormeDor.RavenLicensing;
 using System.Threading.Tasks;
 using SharpRaven.Data;
 using Resto.Front.Api.V5.Extensions;
+using Resto.Front.Api.V5.UI;
 using ApiException = LormeDor.Front.Plugins.Brilenor.WebApiClient.Dto.ApiException;
 
 namespace LormeDor.Front.Plugins.Brilenor

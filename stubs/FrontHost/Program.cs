@@ -58,14 +58,14 @@ namespace FrontHost
         /// <summary>The plugin's types that load here (WPF windows do not load under Mono).</summary>
         private static Type[] LoadableTypes(Assembly assembly)
         {
-            try { return assembly.GetTypes(); }
+            try { return assembly.GetTypes().Where(Loads).ToArray(); }
             catch (ReflectionTypeLoadException e) { return e.Types.Where(Loads).ToArray(); }
         }
 
         private static bool Loads(Type type)
         {
-            try { return type != null && typeof(object).IsAssignableFrom(type); }
-            catch (TypeLoadException) { return false; }
+            try { return type != null && (typeof(ApplicationSettingsBase).IsAssignableFrom(type) | typeof(IFrontPlugin).IsAssignableFrom(type) | true); }
+            catch (Exception) { return false; }
         }
 
         /// <summary>Creates the plugin's IFrontPlugin class, as the host does at start.</summary>

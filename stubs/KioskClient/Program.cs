@@ -16,6 +16,7 @@ namespace KioskClient
                 Console.Error.WriteLine("usage: mono KioskClient.exe <ws://host:port/> <hostname> <mac>");
                 return 2;
             }
+            Console.SetOut(new System.IO.StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
             using (var kiosk = new Kiosk(args[0], args[1], args[2]))
             {
                 kiosk.OnNotification = n => Console.WriteLine("[NOTIFY] " + n.ToString(Formatting.None));

@@ -78,6 +78,6 @@ namespace Resto.UI.Common
     /// <summary>Runs a server call for the UI. Here the call is made at once, so what it stored is there on return.</summary>
     public partial class AsyncCallHelper<T>
     {
-        public T Call(IServiceMethodCall<T> call) => call.Execute();
+        public T Call(IServiceMethodCall<T> call) => Value = call.Execute();
     }
 }

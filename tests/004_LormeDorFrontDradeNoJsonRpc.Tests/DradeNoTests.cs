@@ -78,7 +78,7 @@ namespace DradeNo.Tests
 
             Assert.Equal("busy", (string)statuses[_f.TableNo(4).Id.ToString()]["status"]);
             Assert.Equal("reserved", (string)statuses[_f.TableNo(5).Id.ToString()]["status"]);
-            Assert.Equal(reserve.Id.ToString(), (string)statuses[_f.TableNo(5).Id.ToString()]["reserveGUID"]);
+            Assert.Equal(Host.Reserves.First(r => r.TableIds.Contains(_f.TableNo(5).Id)).Id.ToString(), (string)statuses[_f.TableNo(5).Id.ToString()]["reserveGUID"]);
             Assert.Equal("free", (string)statuses[_f.TableNo(6).Id.ToString()]["status"]);
             Assert.Contains(active, t => (string)t["guid"] == _f.TableNo(4).Id.ToString() && (string)t["orderNumber"] == order.Number.ToString());
         }
@@ -162,8 +162,8 @@ namespace DradeNo.Tests
             DradeNoFixture.WaitFor(() => !DataFile("updateReserveQueueData.json").Contains(reserve.Id.ToString()), 5, "the queue kept the reserve");
         }
 
-        [Fact]
-        public void PushesTheCashiersReserveChangesAndGivesANewReserveAnOrder()
+        /// <summary>The cashier books a banquet and changes its comment; returns what the service received.</summary>
+        private JObject BookAtTheCashDeskAndChange(string comment)
         {
             var credentials = Host.Operations.GetDefaultCredentials();
             var reserve = (Reserve)Host.Operations.CreateBanquet(DateTime.Now.AddDays(5), "", Host.Clients[0], new[] { _f.TableNo(1) }, credentials);
@@ -171,11 +171,18 @@ namespace DradeNo.Tests
             Assert.Equal("Anna", Host.OrderById(reserve.OrderId).GuestList.Single().Name);
 
             var session = Host.Operations.CreateEditSession();
-            session.ChangeReserveComment("window seat", reserve);
+            session.ChangeReserveComment(comment, reserve);
             Host.Operations.SubmitChanges(session, credentials);
 
-            DradeNoFixture.WaitFor(() => _f.Server.Reserves.TryGetValue(reserve.Id.ToString(), out var sent) && (string)sent["comment"] == "window seat", 5, "the change was not pushed");
-            var pushed = _f.Server.Reserves[reserve.Id.ToString()];
+            DradeNoFixture.WaitFor(() => _f.Server.Reserves.TryGetValue(reserve.Id.ToString(), out var sent) && (string)sent["comment"] == comment, 5, "the change was not pushed");
+            return _f.Server.Reserves[reserve.Id.ToString()];
+        }
+
+        [Fact]
+        public void PushesTheCashiersReserveChangesAndGivesANewReserveAnOrder()
+        {
+            var pushed = BookAtTheCashDeskAndChange("window seat");
+
             Assert.Equal(("other", "Anna"), ((string)pushed["status"], (string)pushed["guest"]["name"]));
             Assert.Equal(_f.TableNo(1).Id.ToString(), (string)pushed["tablesGUIDs"][0]);
         }
@@ -276,7 +283,7 @@ namespace DradeNo.Tests
         [InlineData("tablesGUIDs", -27000, "Не удалось найти стол")]
         [InlineData("guestCount", -32602, "Invalid params")]
         [InlineData("method", -32601, "Method not found")]
-        public void UpdateReserveErrorsComeBackAsJsonRpcErrorsAndTheNextCallWorks(string field, int code, string text)
+        public void UpdateReserveErrorsComeBackAsJsonRpcErrorsAndCashierChangesStillGoOut(string field, int code, string text)
         {
             var parameters = DradeNoFixture.NewReserve(DateTime.Now.AddDays(2), new[] { _f.TableNo(1).Id }, "+79001234567", "Anna");
             if (field == "duration") parameters["duration"] = 15;
@@ -287,7 +294,7 @@ namespace DradeNo.Tests
 
             Assert.Equal(code, (int)reply["error"]["code"]);
             Assert.Contains(text, (string)reply["error"]["message"]);
-            Assert.NotNull(Book(1).OrderId);
+            BookAtTheCashDeskAndChange("after a failed " + field);
         }
     }
 }

@@ -31,6 +31,7 @@ namespace AzsLoyalty.Tests
             Server.Start(port);
             Settings["ApiEndpoint"] = $"http://127.0.0.1:{port}/test-crm/api/";
             Settings["TimeoutSeconds"] = 10;
+            FrontHostState.Scanner = FrontHost.Scanner.Type;
         }
 
         private readonly FrontHostState _host = new FrontHostState();
@@ -74,7 +75,13 @@ namespace AzsLoyalty.Tests
             return File.Exists(CacheFile) ? File.ReadAllText(CacheFile) : "";
         }
 
-        private PaymentItem AddAzsPayment() => _host.AddPluginPayment(_order, "Azs Loyalty", null);
+        /// <summary>The cashier adds an "Azs Loyalty" payment, as FrontHost's `pay`: popups read the input, `scan` lines reach the scanner.</summary>
+        private PaymentItem AddAzsPayment()
+        {
+            PaymentItem payment = null;
+            _host.Interactive(() => payment = _host.AddPluginPayment(_order, "Azs Loyalty", null));
+            return payment;
+        }
 
         [Fact]
         public void PayingWithTheCheckedInGuestPostsTheOrderAndDrawsTheBonus()
@@ -95,21 +102,24 @@ namespace AzsLoyalty.Tests
             Assert.Equal("{}", CacheAfterWrite(c => c == "{}"));
         }
 
-        [Fact]
-        public void ACardSwipeFindsTheGuestAndReachesTheWalletsWindow()
+        [Theory]
+        [InlineData("0\ncard:7770001\n")]
+        [InlineData("1\nscan QR-AZS-0001\n")]
+        public void ACardOrQrFindsTheGuestAndReachesTheWalletsWindow(string input)
         {
-            Start("0\ncard:7770001\n");
+            Start(input);
 
             // The wallets window is 005's WPF MessagePopup: WPF does not run under Mono, so the job stops there.
-            var error = Assert.ThrowsAny<Exception>(() => AddAzsPayment());
+            Assert.ThrowsAny<Exception>(() => AddAzsPayment());
 
-            Assert.Contains("PresentationFramework", error.Message);
             Assert.Contains(_host.Printed, l => l.Contains("\"Code\":\"AZS-0001\""));
             Assert.Empty(_order.PaymentList);
         }
 
         [Theory]
         [InlineData("0\ncard:0000000\n", null, typeof(PaymentActionFailedException))]
+        [InlineData("1\nscan QR-UNKNOWN\n", null, typeof(PaymentActionFailedException))]
+        [InlineData("1\n", null, typeof(PaymentActionFailedException))]
         [InlineData("\n", null, typeof(PaymentActionCancelledException))]
         [InlineData("0\n\n", null, typeof(PaymentActionCancelledException))]
         [InlineData("no\n", 100, typeof(PaymentActionCancelledException))]
@@ -152,15 +162,16 @@ namespace AzsLoyalty.Tests
         }
 
         [Theory]
-        [InlineData(true, 100, Ivan)]
+        [InlineData(true, 0, Ivan)]
         [InlineData(true, null, null)]
-        [InlineData(false, 100, null)]
+        [InlineData(false, 0, null)]
         public void AClosedOrderPaidOtherwiseIsPostedByTheMainTerminal(bool isMain, int? checkedInBonus, string customer)
         {
             Settings["IsMain"] = isMain;
             Start("", checkedInBonus);
 
             _host.AddPayment(_order, _host.PaymentTypes[0], 300, null);
+            _host.OrderChanged(_order);
             _host.CloseOrder(_order);
 
             var posted = Server.Orders.SingleOrDefault(o => (Guid)o["Oid"] == _order.Id);

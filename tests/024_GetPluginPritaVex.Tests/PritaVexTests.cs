@@ -44,11 +44,18 @@ namespace PritaVex.Tests
         }
     }
 
-    public class PritaVexTests : IDisposable
+    /// <summary>The FTP server the plugin's settings point at, for the whole class.</summary>
+    public sealed class MarksFtp : IDisposable
     {
-        private const string User = "pritavex", Password = "marks-upload";
+        public FtpServer Server { get; } = new FtpServer(PritaVexTests.User, PritaVexTests.Password);
+        public void Dispose() => Server.Dispose();
+    }
+
+    public class PritaVexTests : IClassFixture<MarksFtp>, IDisposable
+    {
+        internal const string User = "pritavex", Password = "marks-upload";
         private static readonly string Mark = new string('A', 75) + new string('7', 75);
-        private static readonly FtpServer Ftp = new FtpServer(User, Password);
+        private readonly FtpServer Ftp;
         private static readonly FrontHostState Host = new FrontHostState
         {
             DataDirectory = Path.Combine(Path.GetTempPath(), "pritavex-tests-" + Guid.NewGuid().ToString("N"))
@@ -70,8 +77,9 @@ namespace PritaVex.Tests
             Host.Notifications.CafeSessionClosing.Subscribe(x => onCloseSession.Invoke(plugin, new object[] { x.Item1, x.Item2 }));
         }
 
-        public PritaVexTests()
+        public PritaVexTests(MarksFtp ftp)
         {
+            Ftp = ftp.Server;
             FrontHostState.Current = Host;
             Host.CafeSession.IsClosed = false;
             Settings["FtpUrl"] = $"ftp://127.0.0.1:{Ftp.Port}";

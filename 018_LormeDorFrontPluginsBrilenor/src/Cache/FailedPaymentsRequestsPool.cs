@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using LormeDor.Front.Plugins.Brilenor.WebApiClient;
 using LormeDor.Front.Plugins.Brilenor.WebApiClient.Dto;
-using Resto.Front.Api;
 using System.IO;
 using Newtonsoft.Json;
 using Resto.Front.Api.V5;

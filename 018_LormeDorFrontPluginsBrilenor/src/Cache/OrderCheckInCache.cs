@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using LormeDor.Front.Plugins.Brilenor.WebApiClient.Dto;
 using Newtonsoft.Json;
-using Resto.Front.Api;
 using Resto.Front.Api.V5;
 using Resto.Front.Api.V5.Extensions;
 using Resto.Front.Api.V5.UI;

@@ -8,7 +8,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
         [JsonRpcMethod]
         public object GetCurrentTime()
         {
-            return new { CurrentTime = DateTime.Now.ToString("yyyy-MM-ddThh:mm:ss+hh") };
+            return new { CurrentTime = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzzz") };
         }
     }
 }

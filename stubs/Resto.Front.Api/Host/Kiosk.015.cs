@@ -211,7 +211,13 @@ namespace Resto.Front.Api.Host
                     });
                     _host.Print($"[HOST] plugin settings saved: key {record.PluginKey}");
                 }
-                File.WriteAllText(_host.SettingsFile, records.ToString(Formatting.Indented));
+                // Written aside and swapped in, so a reader never sees a half-written file.
+                var written = _host.SettingsFile + ".015.tmp";
+                File.WriteAllText(written, records.ToString(Formatting.Indented));
+                if (File.Exists(_host.SettingsFile))
+                    File.Replace(written, _host.SettingsFile, null);
+                else
+                    File.Move(written, _host.SettingsFile);
             }
         }
     }

@@ -15,7 +15,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Servers.Biometric
 {
-    public class AcsServer : HttpStandIn
+    public class AcsServer : TcpStandIn
     {
         private readonly byte[] _secret = new byte[32];
         private readonly Dictionary<string, List<JObject>> _data = new Dictionary<string, List<JObject>>();
@@ -74,9 +74,10 @@ namespace Servers.Biometric
             lock (_data) return _data[collection].ToList();
         }
 
-        protected override (int, string, string) Answer(HttpListenerRequest request, string body)
+        protected override (int, string, string) Answer(StandInRequest request)
         {
-            var path = request.Url.AbsolutePath.Trim('/');
+            var path = request.Path;
+            var body = request.Body;
             lock (Requests) Requests.Add(request.HttpMethod + " " + path);
             var input = string.IsNullOrWhiteSpace(body) ? new JObject() : JToken.Parse(body) as JObject ?? new JObject();
             switch (path)

@@ -1,5 +1,5 @@
-// Part of the stand-ins for the biometric plugins' outside servers (not the real services): the HttpListener loop
-// on 127.0.0.1 that the access-control server, the POS server's attendance API and the face scanner stand-ins share.
+// Part of the stand-ins for outside servers (not the real services): an HttpListener loop on 127.0.0.1 that a
+// stand-in derives from, answering each request with (status, content type, body).
 using System;
 using System.IO;
 using System.Net;

@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Servers.Biometric
 {
-    public class PosAttendanceServer : HttpStandIn
+    public class PosAttendanceServer : TcpStandIn
     {
         private readonly HashSet<string> _keys = new HashSet<string>();
 
@@ -51,9 +51,10 @@ namespace Servers.Biometric
             foreach (var d in seed["departments"]) Departments.Add(((string)d["id"], (string)d["code"], (string)d["name"]));
         }
 
-        protected override (int, string, string) Answer(HttpListenerRequest request, string body)
+        protected override (int, string, string) Answer(StandInRequest request)
         {
-            var path = request.Url.AbsolutePath.Trim('/');
+            var path = request.Path;
+            var body = request.Body;
             var query = request.QueryString;
             lock (Requests) Requests.Add(request.HttpMethod + " " + path);
             lock (_keys)

@@ -162,9 +162,8 @@ namespace Servers.DradeNo
                 try
                 {
                     var parameters = space < 0 ? null : JToken.Parse(line.Substring(space + 1));
-                    var reply = Call(method, parameters);
-                    if (!reply.Wait(TimeSpan.FromSeconds(30)))
-                        Print("no reply in 30 s");
+                    // The reply is printed when it comes; the plugin does not answer a call it keeps for a retry.
+                    Call(method, parameters).ContinueWith(t => Print("error: " + t.Exception.InnerException.Message), TaskContinuationOptions.OnlyOnFaulted);
                 }
                 catch (Exception e)
                 {

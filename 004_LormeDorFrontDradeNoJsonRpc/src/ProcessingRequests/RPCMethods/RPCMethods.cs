@@ -405,7 +405,6 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests.RPCMethods
                 {
                     reserveId = ReserveHelper.UpdateReserve(requestReserve, editSession, tables, paymentType, out prePayStatus);
                 }
-                ReserveHelper.IsRpcActive = false;
                 return new
                 {
                     reserveGUID = reserveId.ToString(),
@@ -425,6 +424,10 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests.RPCMethods
             {
                 PluginContext.Log.Error($"Error in UpdateReserve method {ex}");
                 throw new JsonRpcException(-27000, $"Error in UpdateReserve method {ex}", null);
+            }
+            finally
+            {
+                ReserveHelper.IsRpcActive = false;
             }
         }
     }

@@ -44,7 +44,7 @@ namespace LormeDor.Front.Plugins.RPC.JSON
         /// The return cache is persisted in the plugin's data storage directory, so it survives
         /// plugin restarts.
         /// </summary>
-        private readonly SerializableCache<Tuple<bool, SSTPaymentInfo>> _returnCache = new SerializableCache<Tuple<bool, SSTPaymentInfo>>(PluginContext.Integration.GetDataStorageDirectoryPath() + @"\returnCache.json");
+        private readonly SerializableCache<Tuple<bool, SSTPaymentInfo>> _returnCache = new SerializableCache<Tuple<bool, SSTPaymentInfo>>(System.IO.Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "returnCache.json"));
         private readonly RPCServer _server;
         /// <summary>
         /// Buttons are created as a field initializer, before the settings version check, so they

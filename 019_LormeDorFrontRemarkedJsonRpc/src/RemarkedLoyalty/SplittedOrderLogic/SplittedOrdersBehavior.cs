@@ -19,7 +19,6 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.SplittedOrderLogic
     {
         public static readonly Dictionary<Guid, decimal> OrdersByBonusSum = new Dictionary<Guid, decimal>();
         public static Dictionary<Guid, Guid> NewOrderIdsBySourceOrderId { get; } = new Dictionary<Guid, Guid>();
-        private static NotificationWindowView NotificationWindowView { get; set; }
         public static IScreen CurrentScreen { get; set; }
         /// <summary>
         /// Persisted to SplittedOrders.json in the plugin data directory, keyed by the master order

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace LormeDor.Biometric.ApiClient.Models {
+namespace LormeDor.Biometric.ApiClient.NewDTOs {
     public class TokenObtainPair
     {
 

@@ -104,8 +104,8 @@ namespace LormeDor.iiko.Front.Biometric
             _bioApiClient = BiometricApiClient.Instance;
             _subscriptions.Add(_bioApiClient);
 
-            // Settings must be loaded before the event subscriptions and UpdateOrg below, which
-            // read SettingsLoader values.
+            // Settings load on a pool thread; UpdateOrg, which reads SettingsLoader values, runs
+            // once they are loaded.
             SettingsLoader.Instance.Resync();
             if (_multiСontrol)
             {
@@ -174,7 +174,7 @@ namespace LormeDor.iiko.Front.Biometric
                 _subscriptions.Add(PluginContext.Operations.AddButtonToPluginsMenu(Properties.Resources.SyncDevices, ResyncDevices));
             }
 
-            UpdateOrg();
+            SettingsLoader.GotSettings += data => UpdateOrg();
         }
         /// <summary>
         /// Only users holding a role named exactly "ACS" may open the attendance window; the

@@ -7,7 +7,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric
     /// <summary>
     /// Настройки из конфига
     /// </summary>
-    public class Settings
+    public class FireBaseSettings
     {
         /// <summary>
         /// Loaded once in the static constructor; stays null if the file is missing or unreadable.
@@ -29,7 +29,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric
             }
         }
 
-        static Settings()
+        static FireBaseSettings()
         {
             _instance = LoadConfig();
         }

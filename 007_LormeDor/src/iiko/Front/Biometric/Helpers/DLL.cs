@@ -40,7 +40,10 @@ namespace LormeDor.iiko.Front.Biometric.Helpers
             {
                 // GetTypeFromProgID returns null when the ProgID is not registered on this
                 // machine.
-                Type type = Type.GetTypeFromProgID("zkemkeeper.ZKEM");
+                Type type;
+                try { type = Type.GetTypeFromProgID("zkemkeeper.ZKEM"); }
+                // a runtime without COM activation (not Windows) has none of them registered
+                catch (NotImplementedException) { return false; }
                 if (type == null)
                 {
                     return false;

@@ -17,7 +17,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.FireBaseApiClient
         private static int _timeout;
         static FireBaseClient()
         {
-            var config = Settings.instance;
+            var config = FireBaseSettings.instance;
             // A null configuration or address makes this static constructor throw, and every later
             // use of the class fails.
             _serverAddress = new Uri(config.firebaseAddress);

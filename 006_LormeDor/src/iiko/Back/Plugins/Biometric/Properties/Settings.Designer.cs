@@ -17,5 +17,21 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Properties {
         
         private void SettingsSavingEventHandler(object sender, global::System.ComponentModel.CancelEventArgs e) {
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://acs.example/api/0/")]
+        public string AcsServerAddress {
+            get {
+                return ((string)(this["AcsServerAddress"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://biometric-api.example/api/0/")]
+        public string ChainServerAddress {
+            get {
+                return ((string)(this["ChainServerAddress"]));
+            }
+        }
     }
 }

@@ -38,7 +38,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Registration
         /// Remote settings server URI.
         /// </summary>
      
-        public static Uri ServerAddress =new System.Uri("https://biometric-api.example/api/0/"); 
+        public static Uri ServerAddress =new System.Uri(Properties.Settings.Default.ChainServerAddress); 
 
         public static int IdCompany;
         

@@ -553,7 +553,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Settings
         /// </summary>
         public static string GetToken(string Login, string Pas)
         {
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri("https://acs.example/api/0/token/"));
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(Properties.Settings.Default.AcsServerAddress + "token/"));
             httpWebRequest.Method = "POST";
             httpWebRequest.ContentType = "application/json";
             httpWebRequest.Timeout = 20000;
@@ -585,7 +585,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Settings
                 try
                 {
                     var backData = new SettingsData();
-                    backData.ServerAddress = new Uri("https://acs.example/api/0/");
+                    backData.ServerAddress = new Uri(Properties.Settings.Default.AcsServerAddress);
                     backData.Login = LoginBox.Text;
                     backData.Pas = PasBox.Text;
                     // The token request comes before anything is saved. If login fails, the
