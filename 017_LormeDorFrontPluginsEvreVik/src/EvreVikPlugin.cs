@@ -3,7 +3,7 @@ using LormeDor.Front.Helpers.ExternalOperations;
 using LormeDor.Front.Helpers.ExternalOperations.RPC;
 using LormeDor.Front.Plugins.ShareWallet.DTO;
 using LormeDor.Front.Plugins.EvreVik.Cache;
-using LormeDor.Front.Plugins.EvreVik.PaymentProcessor;
+using static LormeDor.Front.Plugins.EvreVik.PaymentProcessor;
 using LormeDor.Front.Plugins.EvreVik.Properties;
 using LormeDor.Front.Plugins.EvreVik.WebApiClient;
 using LormeDor.Front.Plugins.EvreVik.WebApiClient.Dto;
@@ -73,6 +73,53 @@ namespace LormeDor.Front.Plugins.EvreVik
 
         private readonly Observer _orderObserver;
         #endregion
+
+        public EvreVikPlugin()
+        {
+            PluginContext.Log.Info("Initializing EvreVik plugin");
+            _subscriptions = new List<IDisposable>();
+
+            var dataDirectory = PluginContext.Integration.GetDataStorageDirectoryPath();
+            _checkinCache = new SerializableCache<OrderCheckin>(Path.Combine(dataDirectory, "checkinCache.json"));
+            _purchaseCache = new SerializableCache<OrderCheckin>(Path.Combine(dataDirectory, "purchaseCache.json"));
+            _cancelCache = new SerializableCache<ApiCancelPointsShareRequest>(Path.Combine(dataDirectory, "cancelCache.json"));
+            _giftCardCache = new SerializableCache<GiftCardCheckin>(Path.Combine(dataDirectory, "giftCardCache.json"));
+            _giftcard_reconciliation_cache = new SerializableCache<ReconciliationRecord>(Path.Combine(dataDirectory, "giftCardReconciliationCache.json"));
+            _giftcard_cancellation_cache = new SerializableCache<ReconciliationRecord>(Path.Combine(dataDirectory, "giftCardCancellationCache.json"));
+            _apiCache = new SerializableCache<ApiPaymentCache>(Path.Combine(dataDirectory, "apiCache.json"));
+
+            checkinToAdd = new OrderCheckin();
+            _gencodeLenght = Properties.Settings.Default.GiftGencodeLenght;
+            TerminalsInfo = GetTerminalsInfo();
+            BasicTerminalInfo = TerminalsInfo.FirstOrDefault(t => t.OriginName == "Basic") ?? new TerminalInfo(true);
+            SolvimexApiClient.CacheForSolvimexApiClient(_apiCache);
+
+            _subscriptions.Add(PluginContext.Operations.RegisterPaymentSystem(new PaymentProcessor(_checkinCache, _purchaseCache, _cancelCache)));
+            _subscriptions.Add(PluginContext.Operations.RegisterPaymentSystem(new GiftCardPaymentProcessor(_giftCardCache, _giftcard_reconciliation_cache)));
+            _subscriptions.Add(PluginContext.Operations.RegisterPaymentSystem(new ShareWallet.WalletPaymentProcessor()));
+            _subscriptions.Add(PluginContext.Operations.RegisterChequeTaskProcessor(new ChequeTaskProcessor(_giftcard_reconciliation_cache, _giftcard_cancellation_cache)));
+
+            _subscriptions.Add(new SubscriptionHandler(_purchaseCache, _checkinCache, _cancelCache, _giftCardCache));
+            _subscriptions.Add(new RequestQueueShareLoyalty(_purchaseCache, _checkinCache, _apiCache));
+            _orderObserver = new Observer(_checkinCache, _purchaseCache, _giftcard_reconciliation_cache);
+            _subscriptions.Add(_orderObserver);
+
+            _subscriptions.Add(PluginContext.Notifications.OrderEditCardSlided.Subscribe(OrderEditCardSlider));
+            _subscriptions.Add(PluginContext.Notifications.OrderEditBarcodeScanned.Subscribe(OrderEditBarcodeScanned));
+
+            // The kiosk calls these by its payment system key (the group) and the operation name.
+            _subscriptions.Add(PluginContext.Operations.RegisterExternalOperation("SHARE_POINTS", "identifyGuest", IdentifyGuest));
+            _subscriptions.Add(PluginContext.Operations.RegisterExternalOperation("SHARE_POINTS", "holdPayment", HoldPaymentPoints));
+            _subscriptions.Add(PluginContext.Operations.RegisterExternalOperation("SHARE_POINTS", "cancelPayment", CancelOrderPointsPayments));
+            _subscriptions.Add(PluginContext.Operations.RegisterExternalOperation("SHARE_POINTS", "registerOrder", RegisterShareOrder));
+            _subscriptions.Add(PluginContext.Operations.RegisterExternalOperation("SHARE_POINTS", "GetOrderAdditionalPrintInfoExternal", GetOrderAdditionalPrintInfoExternal));
+            _subscriptions.Add(PluginContext.Operations.RegisterExternalOperation("GIFT_CARD", "holdAuth", holdAuthGiftCard));
+            _subscriptions.Add(PluginContext.Operations.RegisterExternalOperation("GIFT_CARD", "holdPayment", holdPaymentGiftCard));
+            _subscriptions.Add(PluginContext.Operations.RegisterExternalOperation("GIFT_CARD", "cancelPayment", CancelOrderGiftPayments));
+            _subscriptions.Add(PluginContext.Operations.RegisterExternalOperation("SHARE_WALLET", "holdPayment", HoldPaymentWallet));
+
+            PluginContext.Log.Info("EvreVik plugin is initialized");
+        }
 
         public void CallApiVoidRequest(Guid userSessionId, ReconciliationRecord giftCardCheckin)
         {

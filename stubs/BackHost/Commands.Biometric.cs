@@ -72,6 +72,24 @@ namespace BackHost
             _window.BeginInvoke((Action)button.PerformClick);
         }
 
+        [Command("savefile", "<path>: the next file dialog (e.g. of an export) saves to this path")]
+        private void SaveFile(string path)
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != _window && f.Visible
+                    && Controls(f).OfType<Button>().Any(b => b.Text == "Save") && Controls(f).OfType<ComboBox>().Any(c => c.DropDownStyle == ComboBoxStyle.DropDown));
+                if (dialog == null)
+                    return;
+                timer.Dispose();
+                Controls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                _host.Print($"[HOST] file dialog '{dialog.Text}': {path}");
+                Controls(dialog).OfType<Button>().First(b => b.Text == "Save").PerformClick();
+            };
+            timer.Start();
+        }
+
         [Command("grid", "shows the rows of the current tab's grid")]
         private void Grid(string _)
         {

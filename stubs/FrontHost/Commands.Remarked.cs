@@ -1,5 +1,6 @@
 // Stand-in for the cash-desk host program (not the real one): the typed commands for the reservation plugin (019):
-// the cashier books, activates and cancels reserves, the host tells the plugin of order changes and user sessions.
+// the cashier books, activates and cancels reserves, the host tells the plugin of order changes and user sessions;
+// for its loyalty part: the bill, orders from other origins, storno, deletion and a card slid on the order screen.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -59,6 +60,42 @@ namespace FrontHost
             var user = _host.Users.FirstOrDefault(u => u.Name == parts[0]) ?? throw new InvalidOperationException("no user " + parts[0]);
             user.IsSessionOpen = parts.Length > 1 && parts[1] == "open";
             _host.Notifications.UserSessionChangedSubject.OnNext(new IUser[] { user });
+        }
+
+        [Command("printbill", "prints the bill of the current order (the plugins are told first; their cheque additions print)")]
+        private void PrintBill(string _)
+        {
+            _host.PrintBill(Current);
+            Show("");
+        }
+
+        [Command("neworder", "<origin>: an order made elsewhere (e.g. Web, Waiter) appears on the cash desk and becomes current")]
+        private void NewOrder(string origin)
+        {
+            _current = _host.OrderFromOrigin(origin);
+            _host.Print($"[HOST] order #{_current.Number} {_current.Id} from {origin} created");
+        }
+
+        [Command("storno", "storns the current (closed) order; the storno order becomes current")]
+        private void Storno(string _)
+        {
+            var order = Current;
+            _current = _host.StornOrder(order);
+            _host.Print($"[HOST] order #{order.Number} storned by order #{_current.Number}");
+        }
+
+        [Command("deleteorder", "deletes the current order (the plugins are told first)")]
+        private void DeleteOrder(string _)
+        {
+            _host.DeleteOrder(Current);
+            _host.Print($"[HOST] order #{Current.Number} deleted");
+        }
+
+        [Command("card", "<track>: a card is slid on the current order's screen")]
+        private void Card(string track)
+        {
+            var handled = _host.SlideCard(Current, track);
+            _host.Print($"[HOST] card {track}: " + (handled.Contains(true) ? "handled by a plugin" : "not handled"));
         }
 
         private Reserve FindReserve(string id) =>

@@ -63,7 +63,7 @@ namespace Microsoft.Owin.Hosting
 {
     public static class WebApp
     {
-        /// <summary>Starts serving the url ("http://*:port/" or "http://host:port/"); disposing the result stops it.</summary>
+        /// <summary>Starts serving the url ("http://*:port/" is served on 127.0.0.1, or "http://host:port/"); disposing the result stops it.</summary>
         public static IDisposable Start<TStartup>(string url)
         {
             var builder = new AppBuilder();
@@ -94,7 +94,7 @@ namespace Microsoft.Owin.Hosting
         public IDisposable Listen(string url)
         {
             var listener = new HttpListener();
-            listener.Prefixes.Add(url.Replace("://*:", "://+:"));
+            listener.Prefixes.Add(url.Replace("://*:", "://127.0.0.1:"));
             listener.Start();
             var stop = new CancellationTokenSource();
             Task.Run(async () =>

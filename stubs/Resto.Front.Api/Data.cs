@@ -22,7 +22,7 @@ namespace Resto.Front.Api.Data.Orders
         OrderStatus Status { get; }
         string ExternalNumber { get; }
         Guid LastChangedTerminalId { get; }
-        IReadOnlyList<IOrderItem> Items { get; }
+        IReadOnlyList<IOrderRootItem> Items { get; }
         IReadOnlyList<IDiscountItem> Discounts { get; }
         IReadOnlyDictionary<string, string> ExternalData { get; }
         decimal ResultSum { get; }

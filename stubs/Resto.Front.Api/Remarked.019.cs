@@ -130,6 +130,10 @@ namespace Resto.Front.Api
     public class PluginHandlers<TArg, TResult>
     {
         private readonly List<Func<TArg, TResult>> _handlers = new List<Func<TArg, TResult>>();
+        private readonly Action<List<TResult>> _raised;
+
+        /// <param name="raised">What the host does with the handlers' answers (e.g. prints the cheque additions).</param>
+        public PluginHandlers(Action<List<TResult>> raised = null) { _raised = raised; }
 
         public IDisposable Subscribe(Func<TArg, TResult> handler)
         {
@@ -142,7 +146,9 @@ namespace Resto.Front.Api
         {
             List<Func<TArg, TResult>> handlers;
             lock (_handlers) handlers = new List<Func<TArg, TResult>>(_handlers);
-            return handlers.ConvertAll(h => h(arg));
+            var results = handlers.ConvertAll(h => h(arg));
+            _raised?.Invoke(results);
+            return results;
         }
     }
 
@@ -279,7 +285,7 @@ namespace Resto.Front.Api.Data.Search
 {
     public enum SearchType { Equals, StartsWith, Contains, Exact = Equals }
     [Flags]
-    public enum ClientFields { None = 0, Name = 1, Phone = 2, CardNumber = 4, Email = 8 }
+    public enum ClientFields { None = 0, Name = 1, Phone = 2, CardNumber = 4, Card = CardNumber, Email = 8 }
 }
 
 namespace Resto.Front.Api.Data.Session
@@ -519,7 +525,7 @@ namespace Resto.Front.Api.Editors
     {
         bool HasChanges { get; }
         IOrderStub CreateOrder(IEnumerable<ITable> tables, IClient client, bool isBanquet, IPriceCategory priceCategory = null);
-        IOrderGuestItemStub AddOrderGuest(string name, IOrderStub order);
+        INewOrderGuestItemStub AddOrderGuest(string name, IOrderStub order);
         void BindReserveToOrder(IReserve reserve, IOrderStub order);
         IOrderStub ActivateReserve(IReserve reserve);
         void StartBanquet(IReserve reserve, IUser user);

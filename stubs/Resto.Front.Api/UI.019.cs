@@ -5,7 +5,7 @@ using Resto.Front.Api.Data.View;
 
 namespace Resto.Front.Api.UI
 {
-    public enum ButtonWidth { Default, Buttons2_1, WidthExtraLarge }
+    public enum ButtonWidth { Default, Buttons2_1, WidthExtraLarge, Double, Triple }
 
     public partial interface IViewManager
     {

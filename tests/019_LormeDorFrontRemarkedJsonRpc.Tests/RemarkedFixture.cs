@@ -15,16 +15,22 @@ using Xunit;
 namespace Remarked.Tests
 {
     /// <summary>
-    /// One host, the configuration and booking stand-ins and one plugin for all tests: the plugin keeps its socket,
-    /// settings and caches in static members, as it does in the host's process.
+    /// One host, the configuration, booking, loyalty and transport stand-ins and one plugin for all tests: the plugin keeps
+    /// its socket, settings and caches in static members, as it does in the host's process. The waiter web server's
+    /// port reservation runs the cmd/netsh stand-in (stubs/cmd on the PATH).
     /// </summary>
     public class RemarkedFixture : IDisposable
     {
         public FrontHostState Host { get; } = new FrontHostState();
         public RemarkedConfigServer Config { get; } = new RemarkedConfigServer();
         public RemarkedBookingServer Booking { get; } = new RemarkedBookingServer();
+        public RemarkedLoyaltyServer Loyalty { get; } = new RemarkedLoyaltyServer();
+        public TransportApiServer Transport { get; } = new TransportApiServer();
+        public int WaiterPort { get; } = Servers.Program.FreePort();
         public int ConfigPort { get; } = Servers.Program.FreePort();
         public int BookingPort { get; } = Servers.Program.FreePort();
+        public int LoyaltyPort { get; } = Servers.Program.FreePort();
+        public int TransportPort { get; } = Servers.Program.FreePort();
         public RemarkedPlugin Plugin { get; }
 
         public RemarkedFixture()
@@ -36,27 +42,46 @@ namespace Remarked.Tests
             Host.Halls.Add(new Section { Id = Guid.NewGuid(), Name = "Main hall", TableList = { Table(1), Table(2), Table(3) } });
             Host.Clients.Add(new Client { Id = Guid.NewGuid(), Name = "Anna", Surname = "Petrova", PhoneList = { new Phone { Value = "+79001234567", IsMain = true } } });
             Host.PaymentTypes.Add(new PaymentType { Id = Guid.NewGuid(), Name = "Cash" });
+            Host.PaymentTypes.Add(new PaymentType { Id = Guid.NewGuid(), Name = "Remarked bonuses", PaymentSystemKey = "Remarked" });
+            Host.PaymentTypes.Add(new PaymentType { Id = Guid.NewGuid(), Name = "Remarked certificate", PaymentSystemKey = "Remarked certificate" });
+            Host.DiscountTypes.Add(new DiscountType { Id = DiscountId, Name = "Remarked loyalty", DiscountByFlexibleSum = true, CanApplySelectively = true });
+            Host.Products.Add(new Product { Id = Guid.NewGuid(), Name = "Steak", Number = "102", Price = 900 });
+            Host.Products.Add(new Product { Id = Guid.NewGuid(), Name = "Coffee", Number = "201", Price = 150 });
+            Host.Products.Add(new Product { Id = CertificateDishId, Name = "Gift certificate", Number = "901", Price = 0 });
             FrontHostState.Current = Host;
 
             var settings = JObject.Parse(File.ReadAllText(SettingsFile()));
             settings["reserve"]["ws_address"] = $"ws://127.0.0.1:{BookingPort}/";
+            settings["loyalty"]["address"] = settings["loyalty"]["loyalty_data_address"] = $"http://127.0.0.1:{LoyaltyPort}";
+            settings["loyalty"]["iiko_waiter_settings"]["port"] = WaiterPort;
+            settings["loyalty"]["discount_id"] = DiscountId.ToString();
+            settings["sale_of_certificates"]["dish_guid"] = CertificateDishId.ToString();
+            settings["show_pages"]["show_on_first_opening"]["url"] = $"http://127.0.0.1:{LoyaltyPort}/pages/welcome";
+            settings["show_pages"]["pages_list"][0]["url"] = $"http://127.0.0.1:{LoyaltyPort}/pages/guest-card";
             Config.SettingsJson = settings.ToString();
             Config.Start(ConfigPort);
             Booking.Start(BookingPort);
+            Loyalty.Start(LoyaltyPort);
+            Transport.Start(TransportPort);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(RepoRoot(), "stubs", "cmd") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("NETSH_URLACL_FILE", Path.Combine(Host.DataDirectory, "urlacl.txt"));
+            Directory.CreateDirectory(Host.DataDirectory);
+            SetSetting("TransportApiAddress", $"http://127.0.0.1:{TransportPort}/api/1/");
             SetSetting("ConfigServerAddress", $"http://127.0.0.1:{ConfigPort}");
             SetSetting("UserPin", "0000");
             Plugin = (RemarkedPlugin)Activator.CreateInstance(typeof(RemarkedPlugin));
             WaitFor(() => Booking.Connections == 1, 10, "the plugin did not connect");
         }
 
-        private static string SettingsFile()
+        public static readonly Guid DiscountId = Guid.NewGuid(), CertificateDishId = Guid.NewGuid();
+
+        private static string SettingsFile() => Path.Combine(RepoRoot(), "stubs", "Servers", "Remarked", "remarked-settings.json");
+
+        private static string RepoRoot()
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                var path = Path.Combine(dir.FullName, "stubs", "Servers", "Remarked", "remarked-settings.json");
-                if (File.Exists(path))
-                    return path;
-            }
+                if (File.Exists(Path.Combine(dir.FullName, "stubs", "Servers", "Remarked", "remarked-settings.json")))
+                    return dir.FullName;
             throw new FileNotFoundException("remarked-settings.json");
         }
 
@@ -102,6 +127,8 @@ namespace Remarked.Tests
         {
             Plugin.Dispose();
             Booking.Dispose();
+            Loyalty.Dispose();
+            Transport.Dispose();
             Config.Dispose();
         }
     }

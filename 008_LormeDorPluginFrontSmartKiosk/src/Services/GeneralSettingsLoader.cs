@@ -17,7 +17,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
             // A missing registration yields a new SKRegistration, so the request is still sent
             // with whatever CompanyId that default holds.
             var sk_registration = LoadRegistrationSettings();
-            var URLpath = $"https://plugin-storage.example/api/data/?org={sk_registration.CompanyId}&data_type=SKGeneralSettings";
+            var URLpath = $"{Properties.Settings.Default.PluginStorageUrl}?org={sk_registration.CompanyId}&data_type=SKGeneralSettings";
             var httpMethod = "GET";
             try
             {

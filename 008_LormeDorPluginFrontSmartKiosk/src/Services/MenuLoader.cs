@@ -51,7 +51,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
         {
             var reg = LoadSettingsFromPlugin();
 
-            string url = "https://plugin-storage.example/api/data/?org=" + reg.CompanyId + "&data_type=SKMenu";
+            string url = Properties.Settings.Default.PluginStorageUrl + "?org=" + reg.CompanyId + "&data_type=SKMenu";
             string method = "GET";
             try
             {

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Extensions;
-using SST.Data;
+
 using System;
 using System.Collections.Generic;
 

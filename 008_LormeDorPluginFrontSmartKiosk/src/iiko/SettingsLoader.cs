@@ -1,4 +1,4 @@
-using LormeDor.Plugin.Front.SmartKiosk.DTOs;
+using LormeDor.Plugin.Back.SmartKiosk.AssemblySettings;
 using Newtonsoft.Json;
 using System;
 using System.Reflection;

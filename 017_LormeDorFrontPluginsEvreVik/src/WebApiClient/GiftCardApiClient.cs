@@ -4,7 +4,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using Newtonsoft.Json;
-using static LormeDor.Front.Plugins.EvreVik.WebApiClient.GiftCardDTO;
+using LormeDor.Front.Plugins.EvreVik.WebApiClient.GiftCardDTO;
 
 namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
 {

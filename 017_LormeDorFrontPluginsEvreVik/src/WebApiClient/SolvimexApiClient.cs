@@ -649,7 +649,7 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
                 const string methodUri = "api/transactions/";
                 const string methodCall = "GET";
 
-                Uri uriApi = new Uri("https://webhook.example/");
+                Uri uriApi = new Uri(Settings.Default.WalletStatusEndPoint);
 
                 PluginContext.Log.Info("Call API Auth/Pay/Cancel Share Wallet.");
 
@@ -684,7 +684,7 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
             }
         }
 
-        public static ICredentials GetCredentials(IOperationService service)
+        public static Resto.Front.Api.Data.Security.ICredentials GetCredentials(IOperationService service)
         {
             return service.AuthenticateByPin("<PIN_PLACEHOLDER>");
         }

@@ -41,5 +41,14 @@ namespace LormeDor.Front.Remarked.JsonRpc.Properties {
                 return ((string)(this["UserPin"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api-ru.iiko.services/api/1/")]
+        public string TransportApiAddress {
+            get {
+                return ((string)(this["TransportApiAddress"]));
+            }
+        }
     }
 }

@@ -34,7 +34,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                 _httpClient = new HttpClient(httpClientHandler)
                 {
                     Timeout = TimeSpan.FromMinutes(1),
-                    BaseAddress = new Uri("https://api-ru.iiko.services/api/1/")
+                    BaseAddress = new Uri(Settings.Default.TransportApiAddress)
                 };
 
                 // Blocks synchronously on the token request; the Authorization header below needs

@@ -72,18 +72,18 @@ namespace Resto.Front.Api.Host
         public List<DiscountItem> DiscountList { get; set; } = new List<DiscountItem>();
         public Dictionary<string, string> ExternalDataMap { get; set; } = new Dictionary<string, string>();
 
-        [JsonIgnore] public IReadOnlyList<IOrderItem> Items => ItemList;
+        [JsonIgnore] public IReadOnlyList<IOrderRootItem> Items => ItemList;
         [JsonIgnore] public IReadOnlyList<IDiscountItem> Discounts => DiscountList;
         [JsonIgnore] public IReadOnlyDictionary<string, string> ExternalData => ExternalDataMap;
 
-        /// <summary>Sum of the items less the percent discounts.</summary>
+        /// <summary>Sum of the items less the percent discounts and the flexible-sum discounts.</summary>
         [JsonIgnore] public decimal ResultSum
         {
             get
             {
                 var sum = ItemList.Where(i => !i.Deleted).Sum(i => i.Price * i.Amount);
                 var percent = Math.Min(100m, DiscountList.Sum(d => d.Type.Percent));
-                return sum - Math.Round(sum * percent / 100m, 2);
+                return sum - Math.Round(sum * percent / 100m, 2) - DiscountList.Where(d => d.Type.DiscountByFlexibleSum).Sum(d => d.DiscountSum);
             }
         }
     }

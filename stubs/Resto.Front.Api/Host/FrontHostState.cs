@@ -79,7 +79,8 @@ namespace Resto.Front.Api.Host
             {
                 Id = Guid.NewGuid(),
                 Number = Orders.Count == 0 ? 1 : Orders.Max(o => o.Number) + 1,
-                LastChangedTerminalId = HostTerminal.Id
+                LastChangedTerminalId = HostTerminal.Id,
+                GuestList = { new OrderGuest { Id = Guid.NewGuid(), Name = "Guest 1", Rank = 1 } }
             };
             Orders.Add(order);
             return order;
@@ -87,7 +88,7 @@ namespace Resto.Front.Api.Host
 
         public OrderProductItem AddProduct(Order order, Product product, decimal amount)
         {
-            var item = new OrderProductItem { Id = Guid.NewGuid(), ProductEntity = product, Amount = amount, Price = product.Price };
+            var item = new OrderProductItem { Id = Guid.NewGuid(), ProductEntity = product, Amount = amount, Price = product.Price, GuestId = order.GuestList.FirstOrDefault()?.Id ?? Guid.Empty };
             order.ItemList.Add(item);
             return item;
         }

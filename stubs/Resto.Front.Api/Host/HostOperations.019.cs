@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Brd;
@@ -341,7 +342,6 @@ namespace Resto.Front.Api.Host
         public Subject<(IOrder order, IPointOfSale pos, IOperationService os, IViewManager vm, INavigatingToPaymentScreenOperationContext context)> NavigatingToPaymentScreenSubject { get; } =
             new Subject<(IOrder, IPointOfSale, IOperationService, IViewManager, INavigatingToPaymentScreenOperationContext)>();
         public Subject<(IOrder order, Guid stornedOrderId, IUser user)> OrderStornedSubject { get; } = new Subject<(IOrder, Guid, IUser)>();
-        public Subject<object> StopListChangedSubject { get; } = new Subject<object>();
 
         public IObservable<EntityChangedEventArgs<IReserve>> ReserveChanged => ReserveChangedSubject;
         public IObservable<EntityChangedEventArgs<IOrder>> OrderChanged => OrderChangedSubject;
@@ -354,11 +354,18 @@ namespace Resto.Front.Api.Host
         public IObservable<(IOrder order, IUser user, IOperationService os, IViewManager vm)> BeforeOrderBill => BeforeOrderBillSubject;
         public IObservable<(IOrder order, IPointOfSale pos, IOperationService os, IViewManager vm, INavigatingToPaymentScreenOperationContext context)> NavigatingToPaymentScreen => NavigatingToPaymentScreenSubject;
         public IObservable<(IOrder order, Guid stornedOrderId, IUser user)> OrderStorned => OrderStornedSubject;
-        public IObservable<object> StopListProductsRemainingAmountsChanged => StopListChangedSubject;
+        public IObservable<object> StopListProductsRemainingAmountsChanged => ProductsRemainingAmountsChangedSubject.Select(v => (object)v);
         public PluginHandlers<(CardInputDialogResult card, IOrder order, IOperationService os, IViewManager vm), bool> OrderEditCardSlided { get; } =
             new PluginHandlers<(CardInputDialogResult, IOrder, IOperationService, IViewManager), bool>();
-        public PluginHandlers<Guid, CashCheque> CashChequePrinting { get; } = new PluginHandlers<Guid, CashCheque>();
-        public PluginHandlers<Guid, BillCheque> BillChequePrinting { get; } = new PluginHandlers<Guid, BillCheque>();
+        public PluginHandlers<Guid, CashCheque> CashChequePrinting { get; } = new PluginHandlers<Guid, CashCheque>(cheques => PrintAdded(cheques.Select(c => c?.AfterCheque)));
+        public PluginHandlers<Guid, BillCheque> BillChequePrinting { get; } = new PluginHandlers<Guid, BillCheque>(cheques => PrintAdded(cheques.Select(c => c?.AfterFooter)));
+
+        /// <summary>The host prints what the plugins add to a cheque on the receipt printer.</summary>
+        private static void PrintAdded(IEnumerable<System.Xml.Linq.XElement> documents)
+        {
+            foreach (var document in documents.Where(d => d != null))
+                FrontHostState.Current.PrintDocument(FrontHostState.Current.ReceiptPrinterName, document);
+        }
     }
 
     public class OrderEditScreen : IOrderEditScreen
@@ -417,7 +424,7 @@ namespace Resto.Front.Api.Host
             return order;
         }
 
-        public IOrderGuestItemStub AddOrderGuest(string name, IOrderStub order)
+        public INewOrderGuestItemStub AddOrderGuest(string name, IOrderStub order)
         {
             var guest = new OrderGuest { Id = Guid.NewGuid(), Name = name };
             Change(_ =>

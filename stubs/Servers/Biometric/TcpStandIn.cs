@@ -97,6 +97,11 @@ namespace Servers.Biometric
                 var colon = header.IndexOf(':');
                 request.Headers[header.Substring(0, colon).Trim()] = header.Substring(colon + 1).Trim();
             }
+            if ((request.Headers["Expect"] ?? "").Equals("100-continue", StringComparison.OrdinalIgnoreCase))
+            {
+                var goOn = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
+                stream.Write(goOn, 0, goOn.Length);
+            }
             var body = new MemoryStream();
             if (int.TryParse(request.Headers["Content-Length"], out var length))
             {

@@ -4,8 +4,8 @@
 // card (GUID[.order flag]; unknown: 400) with points, app cart or app order; cashdesk/client/card/new and card/change
 // register and replace cards; cashdesk/products/add keeps the shop's nomenclature; cashdesk/purchase/check, add and
 // cancel check a purchase (points, promo products), spend and accrue points, and give them back. Clients, cards, carts,
-// app orders and promo rules live in memory, seeded from brilenor-seed.json. POST admin/delay (body: milliseconds)
-// makes the service answer late, as a slow network does.
+// app orders and promo rules live in memory, seeded from brilenor-seed.json. POST admin/delay (body: milliseconds, 0:
+// off) stalls the service as a broken network does: each request waits that long and is answered 504, not handled.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,10 +30,10 @@ namespace Servers.Brilenor
 
         public string Name => "brilenor";
 
-        /// <summary>The seed file; by default Brilenor/brilenor-seed.json beside Servers.dll, else under stubs/Servers from the current directory.</summary>
+        /// <summary>The seed file; by default Brilenor/brilenor-seed.json beside Servers.dll or the program, else under stubs/Servers from the current directory.</summary>
         public string SeedFile { get; set; }
 
-        /// <summary>How late the service answers.</summary>
+        /// <summary>While not 0, each request waits this long and is not handled (504).</summary>
         public int DelayMilliseconds { get; set; }
 
         public IReadOnlyDictionary<string, string> Shops { get { lock (_lock) return new Dictionary<string, string>(_shops); } }
@@ -46,6 +46,7 @@ namespace Servers.Brilenor
             var file = SeedFile ?? new[]
             {
                 Path.Combine(Path.GetDirectoryName(typeof(BrilenorLoyaltyServer).Assembly.Location), "Brilenor", "brilenor-seed.json"),
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Brilenor", "brilenor-seed.json"),
                 Path.Combine("stubs", "Servers", "Brilenor", "brilenor-seed.json")
             }.First(File.Exists);
             _seed = JObject.Parse(File.ReadAllText(file));
@@ -68,7 +69,12 @@ namespace Servers.Brilenor
             int status;
             object answer;
             string token = null;
-            try
+            if (DelayMilliseconds > 0 && method != "admin/delay")
+            {
+                Thread.Sleep(DelayMilliseconds);
+                (status, answer) = (504, Error(1, "Сервис недоступен"));
+            }
+            else try
             {
                 var parameters = body.Length > 0 && body.TrimStart().StartsWith("{") ? JObject.Parse(body) : new JObject();
                 foreach (var key in request.QueryString.AllKeys.Where(k => k != null && parameters[k] == null))
@@ -76,8 +82,6 @@ namespace Servers.Brilenor
                 lock (_lock) (status, answer, token) = Handle(request.HttpMethod, method, request.Headers["Token"], parameters, body);
             }
             catch (JsonException e) { (status, answer) = (400, new { Result = 1, ErrorMessage = "bad JSON: " + e.Message }); }
-            if (DelayMilliseconds > 0 && method != "admin/delay")
-                Thread.Sleep(DelayMilliseconds);
             Console.WriteLine($"[brilenor] {request.HttpMethod} {request.Url.PathAndQuery} -> {status}");
             try
             {

@@ -910,7 +910,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
         /// <summary>
         /// Уведомляет бэк о возврате платежа
         /// </summary>
-        [JsonRpcMethod("")]
+        [JsonRpcMethod("PaymentReturned")]
         public void PaymentReturned(Guid? orderId, string message, bool refundStatus = false)
         {
             if (!orderId.HasValue || orderId.Equals(Guid.Empty))

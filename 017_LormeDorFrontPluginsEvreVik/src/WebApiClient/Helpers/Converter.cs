@@ -45,7 +45,7 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient.Helpers
         /// null. Custom data that fails to parse (any required property missing) is ignored and the
         /// next payment is tried.
         /// </summary>
-        public static SSTPaymentInfo TryGetSSTPaymentInfoFromOrder(IOrder order)
+        public static SSTPaymentInfo TryGetSSTPaymentInfoFromOrder(this IOrder order)
         {
             foreach (var payment in order.Payments)
             {
@@ -68,6 +68,18 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient.Helpers
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// The loyalty terminal id of the order: the kiosk's SST code when a kiosk paid it, else the id of the terminal
+        /// table entry named like the order's origin, else the basic terminal's id.
+        /// </summary>
+        public static string GetApiTerminalId(IOrder order, SSTPaymentInfo sstInfo)
+        {
+            if (sstInfo != null)
+                return sstInfo.SSTCode;
+            var terminal = EvreVikPlugin.TerminalsInfo.FirstOrDefault(x => x.OriginName == order.OriginName);
+            return terminal != null ? terminal.TerminalId : EvreVikPlugin.BasicTerminalInfo.TerminalId;
         }
 
         /// <summary>

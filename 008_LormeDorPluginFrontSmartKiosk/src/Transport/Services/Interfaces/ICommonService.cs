@@ -1,4 +1,3 @@
-using LormeDor.Plugin.Front.SmartKiosk.Transport.Services.Implementations;
 
 namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services.Interfaces
 {

@@ -1,5 +1,4 @@
 using LormeDor.Plugin.Front.SmartKiosk.DTOs;
-using LormeDor.Plugin.Front.SmartKiosk.Transport.Services.Implementations;
 using System;
 using System.Collections.Generic;
 

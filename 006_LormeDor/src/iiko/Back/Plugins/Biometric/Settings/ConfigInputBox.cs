@@ -602,6 +602,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Settings
                     backData.Threshold = Convert.ToInt32(Threshold.Text);
                     backData.IikoServerAddress = IikoServerAddress.Text;
                     backData.Chain = Chain.Text;
+                    backData.TimeControlCheck = SettingsLoader.TimeControlCheck;
                     backData.Version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                     if (!passIgnore.Checked)
                     {
