@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using PluginHosting;
 using System.Threading;
 using System.Windows.Forms;
 using Resto.BackApi.Core.Plugin;
@@ -61,17 +62,9 @@ namespace BackHost
         {
             var host = BackHostState.Current;
             var groups = new List<MenuGroup>();
-            Type[] types;
-            try
-            {
-                types = Assembly.LoadFrom(pluginPath).GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                // WPF classes cannot load under Mono: the others still can.
-                host.Print("[HOST] some plugin classes cannot load here: " + e.LoaderExceptions.First().Message);
-                types = e.Types.Where(t => t != null).ToArray();
-            }
+            var assembly = Assembly.LoadFrom(pluginPath);
+            PluginSettingsFile.Apply(assembly);
+            var types = PluginSettingsFile.LoadableTypes(assembly);
             foreach (var type in types.Where(t => IsNavBarPlugin(t)))
             {
                 host.Print($"[HOST] starting {type.FullName}");

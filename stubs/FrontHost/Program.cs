@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Resto.Front.Api;
+using PluginHosting;
 using Resto.Front.Api.Host;
 
 namespace FrontHost
@@ -55,26 +56,14 @@ namespace FrontHost
             return 0;
         }
 
-        /// <summary>The plugin's types that load here (WPF windows do not load under Mono).</summary>
-        private static Type[] LoadableTypes(Assembly assembly)
-        {
-            try { return assembly.GetTypes().Where(Loads).ToArray(); }
-            catch (ReflectionTypeLoadException e) { return e.Types.Where(Loads).ToArray(); }
-        }
-
-        private static bool Loads(Type type)
-        {
-            try { return type != null && (typeof(ApplicationSettingsBase).IsAssignableFrom(type) | typeof(IFrontPlugin).IsAssignableFrom(type) | true); }
-            catch (Exception) { return false; }
-        }
 
         /// <summary>Creates the plugin's IFrontPlugin class, as the host does at start.</summary>
         public static IFrontPlugin Start(string pluginPath)
         {
             var host = FrontHostState.Current;
             var assembly = Assembly.LoadFrom(pluginPath);
-            ApplyPluginSettings(assembly);
-            var type = LoadableTypes(assembly).FirstOrDefault(t => typeof(IFrontPlugin).IsAssignableFrom(t) && !t.IsAbstract);
+            PluginSettingsFile.Apply(assembly);
+            var type = PluginSettingsFile.LoadableTypes(assembly).FirstOrDefault(t => typeof(IFrontPlugin).IsAssignableFrom(t) && !t.IsAbstract);
             if (type == null)
             {
                 host.Print("[HOST] no IFrontPlugin class in " + pluginPath);
@@ -89,33 +78,6 @@ namespace FrontHost
             {
                 host.Print("[HOST] the plugin failed to start: " + e.InnerException);
                 return null;
-            }
-        }
-
-        /// <summary>
-        /// Mono's settings provider reads only the program's own .config, not the domain's: the plugin's
-        /// settings are applied from its .dll.config here, as the real host's runtime reads them.
-        /// </summary>
-        private static void ApplyPluginSettings(Assembly assembly)
-        {
-            foreach (var type in LoadableTypes(assembly).Where(t => typeof(ApplicationSettingsBase).IsAssignableFrom(t)))
-            foreach (var group in new[] { "applicationSettings/", "userSettings/" })
-            {
-                if (!(ConfigurationManager.GetSection(group + type.FullName) is ClientSettingsSection section))
-                    continue;
-                var settings = (ApplicationSettingsBase)type.GetProperty("Default", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null);
-                foreach (SettingElement element in section.Settings)
-                {
-                    var property = settings?.Properties[element.Name];
-                    if (property == null)
-                        continue;
-                    var xml = element.Value.ValueXml;
-                    var value = new SettingsPropertyValue(property)
-                    {
-                        SerializedValue = element.SerializeAs == SettingsSerializeAs.Xml ? xml.InnerXml : xml.InnerText
-                    };
-                    settings[element.Name] = value.PropertyValue;
-                }
             }
         }
     }

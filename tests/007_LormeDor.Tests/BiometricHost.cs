@@ -114,7 +114,8 @@ namespace Biometric.Tests
         /// <summary>A finger on the reader (the reader stand-in raises its capture).</summary>
         protected static void Finger(string template) => ZKFPEngXControl.ZKFPEngX.Place(template);
 
-        protected List<JObject> Events(string type) => Acs.Items("acl/event").Where(e => (string)e["EventType"] == type).ToList();
+        protected List<JObject> Events(string type) =>
+            Acs.Items("acl/event").Where(e => (int)e["EventType"] == (int)Enum.Parse(typeof(LormeDor.Biometric.ApiClient.Models.BiometricEventType), type)).ToList();
 
         public void Dispose()
         {
@@ -122,6 +123,7 @@ namespace Biometric.Tests
             // the plugin's static events outlive it (the host creates it once): the next test's plugin starts clean
             foreach (var type in new[] { "LormeDor.iiko.Front.Biometric.FingerprintListener", "LormeDor.iiko.Front.Biometric.FaceScanner.ScannerWorker" })
                 typeof(BiometricPlugin).Assembly.GetType(type).GetField("EmployeeCardRolled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(LormeDor.Biometric.ApiClient.ApiClient).GetField("MessageNotify", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             AttendanceCache.Instance.Cache.Clear();
             foreach (var item in AttendanceToSendCache.Instance.Cache.List)
                 AttendanceToSendCache.Instance.Cache.Remove(item);

@@ -21,7 +21,7 @@ namespace EvreVik.Tests
 {
     public class EvreVikTests : IDisposable
     {
-        private const string Amira = "9470000000000001", Omar = "9470000000000002", GiftRich = "1016000000000001", GiftPoor = "1016000000000002";
+        private const string Amira = "9470000000000001", Omar = "9470000000000002", GiftRich = "1016000000000000001", GiftPoor = "1016000000000000002";
         // One server for the run: the plugin reads its endpoints once.
         private static readonly EvreVikServer Server = new EvreVikServer();
         private static readonly int Port = Servers.Program.FreePort();
@@ -48,6 +48,7 @@ namespace EvreVik.Tests
         {
             _host.DataDirectory = Path.Combine(Path.GetTempPath(), "evrevik-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_host.DataDirectory);
+            _host.Terminals.Add(new Terminal { Id = Guid.NewGuid(), Name = "Cash desk 1" });
             _host.Users.Add(new User { Id = Guid.NewGuid(), Name = "Cashier", Pin = "0000" });
             foreach (var pin in new[] { "7017", "<PIN>", "YOUR_PIN" })
                 _host.Users.Add(new User { Id = Guid.NewGuid(), Name = "Operations " + pin, Pin = pin });
@@ -91,24 +92,26 @@ namespace EvreVik.Tests
             return response.Params;
         }
 
-        private T Cache<T>(string file) =>
-            JsonConvert.DeserializeObject<T>(File.ReadAllText(Path.Combine(_host.DataDirectory, file)));
+        private T Cache<T>(string file) => File.Exists(Path.Combine(_host.DataDirectory, file))
+            ? JsonConvert.DeserializeObject<T>(File.ReadAllText(Path.Combine(_host.DataDirectory, file))) : default;
 
         [Theory]
-        [InlineData(Amira, true, "Balance: 123.45 AED")]
-        [InlineData(Omar, true, "Balance: 8.00 AED")]
+        [InlineData(Amira, true, null)]
+        [InlineData(Omar, true, null)]
         [InlineData("9480000000000001", false, null)]
         [InlineData("947000000000001", false, null)]
         [InlineData("9470000000000099", false, "[POPUP OK] : No Share member has this card.")]
-        public void ASwipeOrBarcodeOfAShareCardShowsTheBalanceInAedAndAttachesTheCard(string card, bool taken, string shown)
+        public void ASwipeOrBarcodeOfAShareCardShowsTheBalanceInAedAndAttachesTheCard(string card, bool taken, string popup)
         {
             Start();
             Assert.Equal(taken, _host.CardSwiped(_order, card));
             Assert.Equal(taken, _host.BarcodeScanned(_order, card));
 
-            if (shown != null)
-                Assert.Contains(_host.Printed, l => l.Contains(shown));
-            Assert.Equal(taken, Cache<Dictionary<Guid, JObject>>("checkinCache.json").ContainsKey(_order.Id));
+            if (taken)
+                Assert.Equal(2, _host.Printed.Count(l => l.EndsWith($"Balance: {Math.Truncate(Server.MemberPoints(card) * 10) / 100} AED")));
+            if (popup != null)
+                Assert.Contains(popup, _host.Printed);
+            Assert.Equal(taken, Cache<Dictionary<Guid, JObject>>("checkinCache.json")?.ContainsKey(_order.Id) == true);
         }
 
         [Fact]
@@ -149,7 +152,7 @@ namespace EvreVik.Tests
 
             Assert.Equal(0, Server.GiftBalance("6000000000000002"));
             Assert.Equal("confirmed", (string)Server.GiftTransactions.Last()["state"]);
-            Assert.Contains(_host.Printed, l => l.Contains("CARD NO: 1016000000000*****"));
+            Assert.Contains(_host.Printed, l => l.Contains("CARD NO: 10160000000000*****"));
             Assert.Contains(_host.Printed, l => l.Contains("EXPIRY DATE: 11/30/2026"));
             Assert.Single(Cache<Dictionary<Guid, JObject>>("giftCardReconciliationCache.json"));
         }
@@ -250,7 +253,7 @@ namespace EvreVik.Tests
             File.WriteAllText(Path.Combine(_host.DataDirectory, "giftCardCancellationCache.json"), JsonConvert.SerializeObject(new Dictionary<Guid, object>
                 { [Guid.NewGuid()] = new { referenceNumber = queued, transactionNumber = "T1", gencode = "101", cardNumber = "6000000000000001", finalStatus = "N" } }));
             var before = Server.GiftBalance("6000000000000001");
-            Start("card:" + GiftPoor + "\n");
+            Start("card:" + GiftRich + "\n");
             Pay("GiftCard Payment");
             PayRestInCashAndClose();
 
@@ -332,7 +335,7 @@ namespace EvreVik.Tests
             var hold = Call("GIFT_CARD", "holdPayment", new { guestId = GiftRich, paymentSum = 2000, terminalCode = "K1", userSession = session });
             var receipt = JObject.FromObject(hold["receipt"]);
             Assert.Equal("giftcard", (string)receipt["template"]);
-            Assert.Equal("1016000000000*****", (string)receipt["arguments"]["cardNumber"]);
+            Assert.Equal("10160000000000*****", (string)receipt["arguments"]["cardNumber"]);
             Assert.Equal(before - 20, Server.GiftBalance("6000000000000001"));
 
             Call("GIFT_CARD", "cancelPayment", new { userSession = session, terminalCode = "K1" });

@@ -93,7 +93,7 @@ namespace Resto.Front.Api.Host
 
     public partial class User
     {
-        public string Code { get; set; }
+        public string Code { get; set; } = "";
     }
 
     public partial class PaymentItem

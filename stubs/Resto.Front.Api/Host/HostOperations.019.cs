@@ -171,7 +171,16 @@ namespace Resto.Front.Api.Host
             var item = NewPayment(sum, paymentType, false);
             entity.PaymentList.Add(item);
             var processor = _host.PaymentProcessors.FirstOrDefault(p => p.PaymentSystemKey == item.PaymentType.PaymentSystemKey);
-            processor?.OnPaymentAdded(entity, item, (User)credentials, this, null, ViewManager, null);
+            try
+            {
+                processor?.OnPaymentAdded(entity, item, (User)credentials, this, null, ViewManager, null);
+            }
+            catch (Exception)
+            {
+                // A payment system that refuses the payment leaves the order without it.
+                entity.PaymentList.Remove(item);
+                throw;
+            }
             _host.OrderChanged(entity);
             return item;
         }

@@ -386,6 +386,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                 }
 
                 _orderSession.Add("orderId", order.Id);
+                if (Guid.TryParse(userSession, out var sessionGuid)) OrdersDictionary[sessionGuid] = order.Id;
                 PluginContext.Log.Info(JsonConvert.SerializeObject(_orderSession));
 
             }
