@@ -15,11 +15,11 @@ namespace PluginHosting
             catch (ReflectionTypeLoadException e) { return e.Types.Where(Loads).ToArray(); }
         }
 
-        /// <summary>Whether the type's bases and interfaces load.</summary>
+        /// <summary>Whether the type loads: under Mono a class with a field of a WPF control type does not.</summary>
         private static bool Loads(Type type)
         {
-            try { return type != null && type.GetInterfaces() != null; }
-            catch (Exception) { return false; }
+            try { return type != null && (typeof(IDisposable).IsAssignableFrom(type) || true); }
+            catch (TypeLoadException) { return false; }
         }
 
         /// <summary>

@@ -213,14 +213,14 @@ namespace Biometric.Tests
         {
             Data["TimeControlCheck"] = timeControlCheck;
             Pos.Attendances.Add(new Servers.Biometric.PosAttendanceServer.Attendance
-                { Id = "planned", EmployeeId = CashierId.ToString(), DateFrom = DateTime.Now.AddHours(-1), DateTo = DateTime.Now.AddHours(7) });
+                { Id = "6c1a4a2e-0000-4000-8000-000000000001", EmployeeId = CashierId.ToString(), DateFrom = DateTime.Now.AddHours(-1), DateTo = DateTime.Now.AddHours(7) });
             Start("TimeControl");
             WaitFor(() => Printed("fingerprints of 2 employees loaded"));
 
             Finger(CashierFinger);
 
             WaitFor(() => Events(expected).Count == 1);
-            Assert.Equal(1 - deleted, Pos.Attendances.Count(a => a.Id == "planned"));
+            Assert.Equal(1 - deleted, Pos.Attendances.Count(a => a.Id == "6c1a4a2e-0000-4000-8000-000000000001"));
             Assert.Equal(timeControlCheck, AttendanceCache.Instance.Cache.Contains(CashierId));
         }
 

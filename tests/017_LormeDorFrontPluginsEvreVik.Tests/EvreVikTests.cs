@@ -78,6 +78,8 @@ namespace EvreVik.Tests
             return payment;
         }
 
+        private void ToPaymentScreen() => _host.Interactive(() => _host.NavigateToPaymentScreen(_order));
+
         private void PayRestInCashAndClose()
         {
             _host.AddPayment(_order, _host.PaymentTypes[0], _order.ResultSum - _order.PaymentList.Sum(p => p.Sum), null);
@@ -200,7 +202,7 @@ namespace EvreVik.Tests
             Start(answer);
             _host.CardSwiped(_order, Amira);
 
-            _host.Interactive(() => _host.NavigateToPaymentScreen(_order));
+            ToPaymentScreen();
 
             Assert.Contains(_host.Printed, l => l.Contains("Do you want to print a receipt?"));
             Assert.Equal(type, _order.OrderType.Name);
@@ -209,25 +211,27 @@ namespace EvreVik.Tests
         [Fact]
         public void PointsAreEarnedWhenTheOrderClosesAndTheCashChequeGetsTheInvoice()
         {
-            Start();
+            Start("yes\n");
             _host.CardSwiped(_order, Amira);
             var before = Server.MemberPoints("M-1001");
+            ToPaymentScreen();
 
             PayRestInCashAndClose();
 
             Assert.Equal(before + 90, Server.MemberPoints("M-1001"));
-            var cheque = _host.Notifications.CashChequePrinting.Raise(_order.Id).Single().AfterCheque.ToString();
-            Assert.Contains($"INVOICE NO: 600042303{_order.Number:0000}{_order.OpenTime:yyMMddHHmm}", cheque);
-            Assert.Contains("CARD NO: 94*********00001", cheque);
-            Assert.Contains(Server.Baskets, b => (string)b["card_key"] == Amira && (string)b["go_green"] == "N");
+            Assert.Contains($"| INVOICE NO: 600042303{_order.Number:0000}{_order.OpenTime:yyMMddHHmm}", _host.Printed);
+            Assert.Contains("| CARD NO: M-1001", _host.Printed);
+            Assert.Contains("| POINTS EARNED: 90", _host.Printed);
+            Assert.Contains(Server.Baskets, b => (string)b["card_key"] == "M-1001" && (string)b["go_green"] == "N");
         }
 
         [Fact]
         public void EarningThatFailsIsQueuedAndResentWhenTheCashSessionCloses()
         {
-            Start();
+            Start("yes\n");
             _host.CardSwiped(_order, Amira);
             var before = Server.MemberPoints("M-1001");
+            ToPaymentScreen();
             Server.Dispose();
             try
             {
@@ -259,7 +263,7 @@ namespace EvreVik.Tests
 
             _host.ZReport();
 
-            Assert.Equal(before + 12, Server.GiftBalance("6000000000000001"));
+            Assert.Equal(before - 90 + 12, Server.GiftBalance("6000000000000001"));
             var sent = Server.Reconciliations.Last();
             Assert.Equal(_host.CafeSession.OpenTime.ToString("yyyyMMdd"), (string)sent["businessDate"]);
             Assert.Equal(new[] { "N", "Y" }, sent["reconciliationRecords"].Select(r => (string)r["finalStatus"]).OrderBy(s => s));

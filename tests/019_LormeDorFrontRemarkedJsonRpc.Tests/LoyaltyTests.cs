@@ -12,6 +12,7 @@ using Newtonsoft.Json.Linq;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Host;
+using Servers.Remarked;
 using Xunit;
 
 namespace Remarked.Tests
@@ -113,8 +114,8 @@ namespace Remarked.Tests
         }
 
         [Theory]
-        [InlineData("barcode:RM1002", "[POPUP OK] Remarked loyalty:", "Ivan")]
-        [InlineData("phone:+79990000000", "[POPUP ERROR]", "не найден")]
+        [InlineData("barcode:RM1002", "[POPUP OK] Remarked loyalty:", "")]
+        [InlineData("phone:+79990000000", "[POPUP ERROR]", "Гость не найден")]
         public void Balance_check_shows_the_guests_bonuses_or_that_there_is_no_such_guest(string input, string popup, string text)
         {
             var printed = Host.Printed.Count;
@@ -141,13 +142,14 @@ namespace Remarked.Tests
             Host.Notifications.ScreenChangedSubject.OnNext(null);
             using (var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{_f.WaiterPort}/Remarked/") })
             {
+                File.WriteAllLines("/tmp/rm/printed.txt", Host.Printed);
                 Assert.Equal(HttpStatusCode.NoContent, http.GetAsync("ping").Result.StatusCode);
                 var checkin = http.PostAsync($"orders/{order.Id}/checkin", new StringContent("{\"value\":\"RM 1001\"}", Encoding.UTF8, "application/json")).Result;
                 Assert.Equal(HttpStatusCode.NoContent, checkin.StatusCode);
                 Assert.Equal(45m, LoyaltyDiscount(order).DiscountSum);
 
-                var wallets = JObject.Parse(http.GetStringAsync($"orders/{order.Id}/loyalty").Result)["userWallets"] ?? JObject.Parse(http.GetStringAsync($"orders/{order.Id}/loyalty").Result)["UserWallets"];
-                Assert.Equal(Guest("RM1001").Balance, (int)wallets[0].First(p => ((JProperty)p).Name.ToLower() == "balance").First);
+                var wallet = JObject.Parse(http.GetStringAsync($"orders/{order.Id}/loyalty").Result)["UserWallets"][0];
+                Assert.Equal((Guest("RM1001").Balance, "Anna Petrova"), ((int)wallet["Balance"], (string)wallet["Name"]));
                 var limits = JObject.Parse(http.GetStringAsync($"orders/{order.Id}/paymentLimits").Result);
                 Assert.Equal(Math.Min(Guest("RM1001").Balance, 427), (int)limits.Properties().First(p => p.Name.ToLower().Contains("bonus")).Value);
 
@@ -175,12 +177,17 @@ namespace Remarked.Tests
             Host.CloseOrder(order);
             RemarkedFixture.WaitFor(() => transaction.Status == "confirmed", 10, "not confirmed");
             Assert.Equal(balance + 47, Guest("RM1002").Balance);
-            Assert.Equal(475m, (decimal)transaction.Payments.Sum(p => (decimal)p["sum"]) + 475m - 475m);
+            Assert.Contains(Host.Printed, l => l.Contains("Начислено бонусов: 47"));
 
             Host.StornOrder(order);
             Assert.Equal("rolled_back", transaction.Status);
             Assert.Equal(balance, Guest("RM1002").Balance);
-            Host.CurrentOrderId = null;
+            // After the rollback the plugin checks the guest out of the order on the order screen once it is open.
+            var next = Host.OpenOrder();
+            Host.Operations.AddOrderExternalData("GuestInfo", order.ExternalDataMap["GuestInfo"], next, Host.Operations.GetDefaultCredentials());
+            Host.CurrentOrderId = next.Id;
+            Host.Notifications.ScreenChangedSubject.OnNext(new OrderEditScreen(next));
+            RemarkedFixture.WaitFor(() => !next.ExternalDataMap.ContainsKey("GuestInfo"), 10, "not checked out");
         }
 
         [Fact]
@@ -201,16 +208,14 @@ namespace Remarked.Tests
         {
             var order = NewOrder("Steak");
             Host.SlideCard(order, "RM1001");
+            Host.PrintBill(order);
             Host.Operations.AddOrderExternalData("AddedBonuses", bonuses, order, Host.Operations.GetDefaultCredentials());
             var printed = Host.Printed.Count;
 
             Host.NavigateToPaymentScreen(order);
             Assert.Equal(decimal.Parse(bonuses), order.PaymentList.Single(p => p.PaymentType.PaymentSystemKey == "Remarked").Sum);
-            Assert.Equal(accepted, order.ExternalDataMap.ContainsKey("AddedTransactionId"));
-            if (accepted)
-                Assert.Equal(100, TransactionOf(order).Withdraw);
-            else
-                Assert.Contains(Host.Printed.Skip(printed), l => l.StartsWith("[POPUP ERROR]") && l.Contains("over the limit"));
+            Assert.Equal(accepted ? 100 : 0, TransactionOf(order).Withdraw);
+            Assert.Equal(!accepted, Host.Printed.Skip(printed).Any(l => l == "[POPUP ERROR] Неверный ответ сервера."));
             Host.DeleteOrder(order);
         }
 

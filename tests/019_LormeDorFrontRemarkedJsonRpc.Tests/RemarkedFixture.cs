@@ -45,6 +45,7 @@ namespace Remarked.Tests
             Host.PaymentTypes.Add(new PaymentType { Id = Guid.NewGuid(), Name = "Remarked bonuses", PaymentSystemKey = "Remarked" });
             Host.PaymentTypes.Add(new PaymentType { Id = Guid.NewGuid(), Name = "Remarked certificate", PaymentSystemKey = "Remarked certificate" });
             Host.DiscountTypes.Add(new DiscountType { Id = DiscountId, Name = "Remarked loyalty", DiscountByFlexibleSum = true, CanApplySelectively = true });
+            Host.Products.Add(new Product { Id = Guid.NewGuid(), Name = "Soup", Number = "101", Price = 250 });
             Host.Products.Add(new Product { Id = Guid.NewGuid(), Name = "Steak", Number = "102", Price = 900 });
             Host.Products.Add(new Product { Id = Guid.NewGuid(), Name = "Coffee", Number = "201", Price = 150 });
             Host.Products.Add(new Product { Id = CertificateDishId, Name = "Gift certificate", Number = "901", Price = 0 });
@@ -54,6 +55,7 @@ namespace Remarked.Tests
             settings["reserve"]["ws_address"] = $"ws://127.0.0.1:{BookingPort}/";
             settings["loyalty"]["address"] = settings["loyalty"]["loyalty_data_address"] = $"http://127.0.0.1:{LoyaltyPort}";
             settings["loyalty"]["iiko_waiter_settings"]["port"] = WaiterPort;
+            settings["loyalty"]["order_update_time"] = 3600;
             settings["loyalty"]["discount_id"] = DiscountId.ToString();
             settings["sale_of_certificates"]["dish_guid"] = CertificateDishId.ToString();
             settings["show_pages"]["show_on_first_opening"]["url"] = $"http://127.0.0.1:{LoyaltyPort}/pages/welcome";

@@ -14,7 +14,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.iiko
     /// <summary>
     /// The host payment system "SST" of the payments taken on the kiosk (its card terminal; joined from 015
     /// JsonRPC/iiko/SstPaymentProcessor.cs). The kiosk has taken the money when addPayment adds the payment, so
-    /// paying only checks that the order's kiosk data is known. Returning it asks the kiosk that took it (the
+    /// paying only checks that the order's kiosk data is known (addPayment cached it). Returning it asks the kiosk that took it (the
     /// cached Tid) to refund ("ReturnPayment" with the cached refund data); the kiosk answers with PaymentReturned.
     /// </summary>
     public class SstPaymentProcessor : IPaymentProcessor
@@ -38,7 +38,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.iiko
 
         public void PaySilently(decimal sum, IOrder order, IPaymentItem paymentItem, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IPaymentDataContext context)
         {
-            if (string.IsNullOrEmpty((paymentItem.AdditionalData as ExternalPaymentItemAdditionalData)?.CustomData))
+            if (order == null || !_orderCache.TryGetById(order.Id, out _))
                 throw new InvalidOperationException("SST payments are taken on the kiosk only");
             PluginContext.Log.Info($"SST payment {sum} of order #{order.Number} taken on the kiosk");
         }

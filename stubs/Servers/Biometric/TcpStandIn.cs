@@ -42,7 +42,7 @@ namespace Servers.Biometric
                 TcpClient client;
                 try { client = _listener.AcceptTcpClient(); }
                 catch (Exception) { return; }
-                ThreadPool.QueueUserWorkItem(_ => Reply(client));
+                new Thread(() => Reply(client)) { IsBackground = true }.Start();
             }
         }
 

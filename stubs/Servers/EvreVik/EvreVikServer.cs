@@ -4,7 +4,8 @@
 //   /efood/efoodpayment    efood: records the order's basket and answers the points it earns;
 //   /wallet/api            wallet: requestPay (a transaction waiting for the customer) and requestCancel (refunds a paid one);
 //   /webhook/api/transactions/<order id>  the wallet's status: the customer confirms at the second look, paid if the wallet holds the amount;
-//   /gift/<method>         gift cards: balance, redemption, confirmTransaction, reversal, voidTransaction, reconciliation.
+//   /gift/<method>         gift cards: balance, redemption, confirmTransaction, reversal (of an unconfirmed redemption, by its transaction
+//                          number), voidTransaction (by reference), reconciliation (every record's reference must be known).
 // Members, gift cards and wallets live in memory, seeded from evrevik-seed.json; Basic credentials are required (not on /webhook).
 using System;
 using System.Collections.Generic;
@@ -269,7 +270,8 @@ namespace Servers.EvreVik
                 return result;
             }
             var transaction = method == "reversal"
-                ? _giftTransactions.LastOrDefault(t => (string)t["transactionNumber"] == (string)body["originalTransNumber"] && (string)t["cardNumber"] == (string)body["cardNo"])
+                ? _giftTransactions.LastOrDefault(t => (string)t["transactionNumber"] == (string)body["originalTransNumber"] && (string)t["cardNumber"] == (string)body["cardNo"]
+                    && (string)t["state"] == "redeemed")
                 : _giftTransactions.FirstOrDefault(t => (string)t["reference"] == (string)body["referenceNumber"]);
             if (transaction == null)
                 return Fail("404", "Transaction not found");
