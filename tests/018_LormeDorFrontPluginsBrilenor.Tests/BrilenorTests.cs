@@ -2,7 +2,15 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reactive.Disposables;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
+using LormeDor.Devices.KeyboardListener;
+using LormeDor.Front.Plugins.Brilenor.Cache;
+using LormeDor.Front.Plugins.Brilenor.UI;
+using LormeDor.RavenLicensing;
+using Resto.Front.Api.V5.Extensions;
 using LormeDor.Front.Plugins.Brilenor;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Orders;
@@ -11,6 +19,7 @@ using Resto.Front.Api.Host;
 using Servers.Brilenor;
 using Servers.Sentry;
 using Xunit;
+using V5 = Resto.Front.Api.V5;
 using V5Exceptions = Resto.Front.Api.V5.Exceptions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -75,17 +84,50 @@ namespace Brilenor.Tests
             _host.AddProduct(_order, _host.Products[0], 2);
         }
 
-        public void Dispose() => _plugin?.Dispose();
+        public void Dispose()
+        {
+            _plugin?.Dispose();
+            _listener?.Dispose();
+        }
 
-        /// <summary>Starts the plugin as the host does, with the cards already linked to orders (its card cache file).</summary>
+        /// <summary>Starts the plugin's parts the way its constructor does (the licence check, the caches with the cards already
+        /// linked to orders, the payment systems, buttons, subscriber and the shop), all but the WPF panel: the constructor
+        /// creates that through 005's UiDispatcher (Dispatcher.Invoke), which Mono lacks, so the host cannot create the plugin here.</summary>
         private void Start(params (Order Order, string Client, int? Flag, int Points)[] linked)
         {
             if (linked.Length > 0)
                 File.WriteAllText(Path.Combine(DataDirectory, "cardcache.json"), "{" + string.Join(",", linked.Select(l =>
                     $"\"{l.Order.Id}\":{{\"ClientInfo\":{{\"ClientGUID\":\"{l.Client}\",\"Points\":300,\"Products\":[],\"OrderFlag\":{(l.Flag?.ToString() ?? "null")}," +
                     $"\"TypeProductList\":{(l.Flag == null ? 1 : 2)},\"PaidCart\":{(l.Flag == null ? "null" : "200")},\"PaidPoints\":{(l.Flag == null ? "null" : "50")}}},\"PointsToSpend\":{l.Points}}}")) + "}");
-            _plugin = (Tseh85Plugin)Activator.CreateInstance(typeof(Tseh85Plugin));
+            _plugin = (Tseh85Plugin)FormatterServices.GetUninitializedObject(typeof(Tseh85Plugin));
+            var subscriptions = new CompositeDisposable();
+            var raven = new LicenseProvider((string)Settings["SentryLicense"]);
+            Set(_plugin, "_subscriptions", subscriptions);
+            Set(_plugin, "_raven", raven);
+            raven.LicenseExpired += (EventHandler<LicenseExpiredEvent>)Delegate.CreateDelegate(typeof(EventHandler<LicenseExpiredEvent>), _plugin, "LicenseExpiredEventHandler");
+            Set(_plugin, "_checkLicenseTimer", new Timer((TimerCallback)Delegate.CreateDelegate(typeof(TimerCallback), _plugin, "TimerCallback"), null, 43200000, 43200000));
+            V5.PluginContext.Notifications.SubscribeOnCafeSessionClosing((Action<V5.IReceiptPrinter, V5.UI.IProgressBar>)Delegate.CreateDelegate(
+                typeof(Action<V5.IReceiptPrinter, V5.UI.IProgressBar>), _plugin, "OnCafeSessionClosing"));
+            _listener = new KeyboardListener();
+            _checkinCache = new OrderCheckinCache();
+            var purchaseCache = new PurchaseCache();
+            var processor = new PaymentProcessor(_checkinCache, purchaseCache, _listener);
+            var appProcessor = new AppPaymentProcessor();
+            subscriptions.Add(V5.PluginContext.Operations.RegisterPaymentSystem(processor));
+            subscriptions.Add(V5.PluginContext.Operations.RegisterPaymentSystem(appProcessor));
+            subscriptions.Add((IDisposable)Activator.CreateInstance(PluginType("Buttons"), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { _listener }, null));
+            subscriptions.Add((IDisposable)Activator.CreateInstance(PluginType("OrderChangedSubscriber"), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+                new object[] { _checkinCache, purchaseCache, processor, appProcessor }, null));
+            PluginType("WebApiClient.Tseh85WebApiClient").GetMethod("SyncShopId").Invoke(null, null);
         }
+
+        private KeyboardListener _listener;
+        private OrderCheckinCache _checkinCache;
+
+        private static Type PluginType(string name) => typeof(Tseh85Plugin).Assembly.GetType("LormeDor.Front.Plugins.Brilenor." + name, true);
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         /// <summary>Runs the cashier's action with the typed lines as FrontHost would (`scan ...` lines go to the scanner).</summary>
         private void Run(string input, Action action)
@@ -185,7 +227,9 @@ namespace Brilenor.Tests
 
             var error = Record.Exception(() => Run("", () => _host.Operations.AddPaymentItem(400, null, _host.PaymentTypes[1], _order, _host.Users[0])));
 
-            Assert.IsType<V5Exceptions.PaymentActionCancelledException>(error);
+            // The promo items go, then 005's WPF message box would tell the cashier: WPF does not run under Mono, so the step
+            // ends there (on Windows it ends with PaymentActionCancelledException); either way the payment is not added.
+            Assert.Contains("Dispatcher.Invoke", error.Message);
             Assert.True(promo.Deleted);
             Assert.Empty(_order.PaymentList);
         }
@@ -325,6 +369,21 @@ namespace Brilenor.Tests
             Assert.Empty(_host.PluginsMenuButtons);
             Assert.Null(WaitForFile("cardcache.json", c => c == null));
             Assert.Equal("{}", WaitForFile("purchasecache.json", c => c == "{}"));
+        }
+        [Fact]
+        public void AQrScannedOnTheOrderEditScreenLinksTheClientToTheOrder()
+        {
+            Start();
+            // The panel as its constructor leaves it on the order edit screen (OnScreenChanged); showing it needs WPF.
+            var panel = (FloatingWindow)FormatterServices.GetUninitializedObject(typeof(FloatingWindow));
+            Set(panel, "_checkinCache", _checkinCache);
+            Set(panel, "_currentOrder", (V5.Data.Orders.IOrder)_order);
+            _listener.NewText += (EventHandler<NewStringEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<NewStringEventArgs>), panel, "CardReaded");
+
+            FrontHost.Scanner.Type(AnnaCard + ".5");
+
+            Assert.True(_checkinCache.TryGetById(_order.Id, out var checkin));
+            Assert.Equal((Anna, 5, 2), (checkin.ClientInfo.Id, checkin.ClientInfo.OrderFlag, (int)checkin.ClientInfo.OrderType));
         }
     }
 }

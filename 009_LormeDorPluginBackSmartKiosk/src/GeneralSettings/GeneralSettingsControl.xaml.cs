@@ -161,7 +161,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
         //Загружаем через http файл с настройками для перезаливки
         public SKGeneralSettings LoadSettings()
         {
-            Uri uri = new Uri(string.Format("https://plugin-storage.example/api/data/?org={0}&data_type=SKGeneralSettings", Registration.CompanyId));
+            Uri uri = new Uri(string.Format("{0}?org={1}&data_type=SKGeneralSettings", Properties.Settings.Default.PluginStorageUrl, Registration.CompanyId));
             const string method = "GET";
 
             try
@@ -202,7 +202,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
             // The whole settings object is sent every time. raw_data is a JSON string nested
             // inside the JSON body, the same shape LoadSettings unpacks from RawData.
             string parameters = JsonConvert.SerializeObject(GeneralSettings);
-            const string uri = "https://plugin-storage.example/api/data/";
+            string uri = Properties.Settings.Default.PluginStorageUrl;
             const string method = "POST";
             Dictionary<string, object> requestFields = new Dictionary<string, object>()
             {

@@ -33,7 +33,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Helpers
                 Registration = LoadRegistrationSettings();
             }
 
-            string requestString = String.Format("https://plugin-storage.example/api/data/?org={0}&data_type=SKGeneralSettings", Registration.CompanyId);
+            string requestString = String.Format("{0}?org={1}&data_type=SKGeneralSettings", Properties.Settings.Default.PluginStorageUrl, Registration.CompanyId);
             string requestMethod = "GET";
             try
             {
@@ -73,7 +73,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Helpers
 
             string rawData = JsonConvert.SerializeObject(GeneralSettings);
 
-            string requestString = String.Format("https://plugin-storage.example/api/data/");
+            string requestString = String.Format(Properties.Settings.Default.PluginStorageUrl);
             string requestMethod = "POST";
             var dic = new Dictionary<string, object>
             {

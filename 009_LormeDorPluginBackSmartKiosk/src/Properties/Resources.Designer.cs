@@ -334,6 +334,15 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Properties {
         }
         
         /// <summary>
+        ///   Ищет локализованную строку, похожую на Наименование.
+        /// </summary>
+        public static string Name {
+            get {
+                return ResourceManager.GetString("Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Ищет локализованную строку, похожую на N.
         /// </summary>
         public static string Num {
@@ -687,6 +696,15 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Properties {
         public static string TypeNotSpecified {
             get {
                 return ResourceManager.GetString("TypeNotSpecified", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Видимость.
+        /// </summary>
+        public static string Visible {
+            get {
+                return ResourceManager.GetString("Visible", resourceCulture);
             }
         }
         

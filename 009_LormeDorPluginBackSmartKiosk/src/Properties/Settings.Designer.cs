@@ -12,5 +12,14 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://plugin-storage.example/api/data/")]
+        public string PluginStorageUrl {
+            get {
+                return ((string)(this["PluginStorageUrl"]));
+            }
+        }
     }
 }

@@ -185,7 +185,7 @@ namespace Resto.Front.Api.Host
 
         [JsonIgnore] public ItemComment Comment => CommentText == null ? null : new ItemComment(CommentText);
         [JsonIgnore] public IOrderGuestItem Guest => FrontHostState.Current.Orders.SelectMany(o => o.GuestList).FirstOrDefault(g => g.Id == GuestId);
-        [JsonIgnore] public IReadOnlyList<IOrderModifierItem> AssignedModifiers => ModifierList;
+        [JsonIgnore] public IReadOnlyList<IOrderModifierItem> AssignedModifiers => ModifierList.Where(m => !m.Deleted).ToList();
         [JsonIgnore] public IReadOnlyList<ISimpleModifier> AvailableSimpleModifiers => ProductEntity.GetSimpleModifiers(null);
         [JsonIgnore] public IReadOnlyList<IGroupModifier> AvailableGroupModifiers => ProductEntity.GetGroupModifiers(null);
     }

@@ -72,16 +72,17 @@ namespace Resto.Front.Api.Host
         public List<DiscountItem> DiscountList { get; set; } = new List<DiscountItem>();
         public Dictionary<string, string> ExternalDataMap { get; set; } = new Dictionary<string, string>();
 
-        [JsonIgnore] public IReadOnlyList<IOrderRootItem> Items => ItemList;
+        /// <summary>Items deleted before they were printed leave the order; a compound item shows as an IOrderCompoundItem.</summary>
+        [JsonIgnore] public IReadOnlyList<IOrderRootItem> Items => ItemList.Where(i => !i.Deleted || i.PrintTime != null).Select(i => i.RootItem).ToList();
         [JsonIgnore] public IReadOnlyList<IDiscountItem> Discounts => DiscountList;
         [JsonIgnore] public IReadOnlyDictionary<string, string> ExternalData => ExternalDataMap;
 
-        /// <summary>Sum of the items less the percent discounts and the flexible-sum discounts.</summary>
+        /// <summary>Sum of the items (with their modifiers) less the percent discounts and the flexible-sum discounts.</summary>
         [JsonIgnore] public decimal ResultSum
         {
             get
             {
-                var sum = ItemList.Where(i => !i.Deleted).Sum(i => i.Price * i.Amount);
+                var sum = ItemList.Where(i => !i.Deleted).Sum(i => i.Price * i.Amount + i.AssignedModifiers.Sum(m => m.ResultSum));
                 var percent = Math.Min(100m, DiscountList.Sum(d => d.Type.Percent));
                 return sum - Math.Round(sum * percent / 100m, 2) - DiscountList.Where(d => d.Type.DiscountByFlexibleSum).Sum(d => d.DiscountSum);
             }

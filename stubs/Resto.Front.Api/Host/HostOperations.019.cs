@@ -537,18 +537,31 @@ namespace Resto.Front.Api.Host
                 var item = ItemOf(order, productItem);
                 if (productGroup == null && !item.ProductEntity.ModifierIds.Contains(modifier.Id))
                     throw new InvalidOperationException($"{modifier.Name} is no modifier of {item.ProductEntity.Name}");
-                item.ModifierList.Add(new OrderModifierItem { Id = Guid.NewGuid(), ProductEntity = _host.Products.First(p => p.Id == modifier.Id), Amount = amount });
+                // The amount given is per unit of the item; the modifier holds it for the item's whole amount.
+                item.ModifierList.Add(new OrderModifierItem { Id = Guid.NewGuid(), ProductEntity = _host.Products.First(p => p.Id == modifier.Id), Amount = amount * item.Amount });
             });
 
         public void ChangeOrderModifierItemAmount(decimal amount, IOrderStub order, IOrderProductItemStub productItem, IOrderModifierItem modifier) =>
-            Change(_ => ItemOf(order, productItem).ModifierList.First(m => m.Id == modifier.Id).Amount = amount);
+            Change(_ =>
+            {
+                var item = ItemOf(order, productItem);
+                item.ModifierList.First(m => m.Id == modifier.Id).Amount = amount * item.Amount;
+            });
 
         public void DeleteOrderModifierItem(IOrderStub order, IOrderProductItemStub productItem, IOrderModifierItem modifier) =>
             Change(_ => ItemOf(order, productItem).ModifierList.First(m => m.Id == modifier.Id).Deleted = true);
 
         public void DeleteOrderItem(IOrderStub order, IOrderItem item) => Change(_ => ItemOf(order, item as IOrderCookingItemStub).Deleted = true);
         public void ChangeOrderItemComment(string comment, IOrderStub order, IOrderCookingItemStub item) => Change(_ => ItemOf(order, item).CommentText = comment);
-        public void ChangeOrderCookingItemAmount(decimal amount, IOrderCookingItemStub item, IOrderStub order) => Change(_ => ItemOf(order, item).Amount = amount);
+        public void ChangeOrderCookingItemAmount(decimal amount, IOrderCookingItemStub item, IOrderStub order) =>
+            Change(_ =>
+            {
+                var entity = ItemOf(order, item);
+                // Modifier amounts are for the item's whole amount: they follow it.
+                if (entity.Amount != 0)
+                    entity.ModifierList.ForEach(m => m.Amount = m.Amount / entity.Amount * amount);
+                entity.Amount = amount;
+            });
         public void DeleteOrderExternalData(string key, IOrderStub order) => Change(_ => OrderOf(order).ExternalDataMap.Remove(key));
 
         public void DeleteDiscount(IDiscountItem discount, IOrderStub order) =>

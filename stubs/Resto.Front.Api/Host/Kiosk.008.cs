@@ -75,7 +75,45 @@ namespace Resto.Front.Api.Host
         [JsonIgnore] public DateTime? PrintTime => Status == OrderItemStatus.Added ? null : PrintedAt ?? DateTime.Now;
     }
 
-    public partial class OrderCompoundItem : IOrderCompoundItemComponentStub { }
+    public partial class OrderProductItem
+    {
+        /// <summary>The item as IOrder.Items shows it.</summary>
+        [JsonIgnore] internal virtual IOrderRootItem RootItem => this;
+    }
+
+    public partial class OrderCompoundItem : IOrderCompoundItemComponentStub
+    {
+        /// <summary>Ids of the modifiers added to the primary component; the others are the item's common modifiers.</summary>
+        public List<Guid> ComponentModifierIds { get; set; } = new List<Guid>();
+        private OrderCompoundItemView _view;
+        [JsonIgnore] internal override IOrderRootItem RootItem => _view ?? (_view = new OrderCompoundItemView(this));
+    }
+
+    /// <summary>A compound item as the order shows it: an IOrderCompoundItem (not a product item) over the stored item,
+    /// with one component (its primary one).</summary>
+    public class OrderCompoundItemView : IOrderCompoundItem, IOrderCompoundItemComponent
+    {
+        public OrderCompoundItemView(OrderCompoundItem entity) { Entity = entity; }
+        [JsonIgnore] public OrderCompoundItem Entity { get; }
+        public Guid Id => Entity.Id;
+        public decimal Amount => Entity.Amount;
+        public bool Deleted => Entity.Deleted;
+        public OrderItemStatus Status => Entity.Status;
+        public DateTime? PrintTime => Entity.PrintTime;
+        public ItemComment Comment => Entity.Comment;
+        public OrderItemCourse Course => Entity.Course;
+        public IOrderGuestItem Guest => Entity.Guest;
+        public decimal ResultSum => Entity.ResultSum;
+        public decimal? TaxPercent => Entity.TaxPercent;
+        public decimal Price => Entity.Price;
+        public decimal Cost => Entity.Price * Entity.Amount;
+        public IProductSize Size => Entity.Size;
+        public IProduct Product => Entity.PrimaryComponentEntity ?? Entity.ProductEntity;
+        public IOrderCompoundItemComponent PrimaryComponent => this;
+        public IOrderCompoundItemComponent SecondaryComponent => null;
+        public IReadOnlyList<IOrderModifierItem> CommonModifiers => Entity.AssignedModifiers.Where(m => !Entity.ComponentModifierIds.Contains(m.Id)).ToList();
+        public IReadOnlyList<IOrderModifierItem> Modifiers => Entity.AssignedModifiers.Where(m => Entity.ComponentModifierIds.Contains(m.Id)).ToList();
+    }
 
     public partial class OrderCombo : IOrderCombo
     {
@@ -160,17 +198,28 @@ namespace Resto.Front.Api.Host
             return (OrderCompoundItem)compoundItem;
         }
 
-        public void AddOrderModifierItem(decimal amount, IProduct modifier, IProductGroup productGroup, IOrderStub order, IOrderCompoundItemStub compoundItem) =>
-            AddOrderModifierItem(amount, modifier, productGroup, order, (IOrderProductItemStub)compoundItem);
+        /// <summary>The stored compound item of a stub or of the item the order shows.</summary>
+        private static OrderCompoundItem Stored(object item) => item as OrderCompoundItem ?? ((OrderCompoundItemView)item).Entity;
 
-        public void AddOrderModifierItem(decimal amount, IProduct modifier, IProductGroup productGroup, IOrderStub order, IOrderCompoundItemComponentStub component) =>
-            AddOrderModifierItem(amount, modifier, productGroup, order, (IOrderProductItemStub)component);
+        public void AddOrderModifierItem(decimal amount, IProduct modifier, IProductGroup productGroup, IOrderStub order, IOrderCompoundItemStub compoundItem) =>
+            AddOrderModifierItem(amount, modifier, productGroup, order, (IOrderProductItemStub)Stored(compoundItem));
+
+        public void AddOrderModifierItem(decimal amount, IProduct modifier, IProductGroup productGroup, IOrderStub order, IOrderCompoundItemComponentStub component)
+        {
+            var item = Stored(component);
+            AddOrderModifierItem(amount, modifier, productGroup, order, (IOrderProductItemStub)item);
+            Change(_ => item.ComponentModifierIds.Add(item.ModifierList.Last().Id));
+        }
 
         public void DeleteOrderModifierItem(IOrderStub order, IOrderCompoundItem compoundItem, IOrderModifierItem modifier) =>
             Change(_ => ItemOf(order, compoundItem).ModifierList.RemoveAll(m => m.Id == modifier?.Id));
 
         public void ChangeOrderModifierItemAmount(decimal amount, IOrderStub order, IOrderCompoundItem compoundItem, IOrderModifierItem modifier) =>
-            Change(_ => ItemOf(order, compoundItem).ModifierList.First(m => m.Id == modifier.Id).Amount = amount);
+            Change(_ =>
+            {
+                var item = ItemOf(order, compoundItem);
+                item.ModifierList.First(m => m.Id == modifier.Id).Amount = amount * item.Amount;
+            });
 
         public void ChangeOrderCookingItemSize(IProductSize size, IOrderCookingItem item, IOrderStub order) =>
             Change(_ =>

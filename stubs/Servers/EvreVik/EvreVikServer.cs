@@ -254,7 +254,7 @@ namespace Servers.EvreVik
                     return Fail("404", "Card not found");
                 var previous = (decimal)card["balance"];
                 var result = new JObject { ["isSuccessful"] = true, ["currency"] = "AED", ["cardNumber"] = card["cardNumber"], ["expireDate"] = card["expireDate"],
-                    ["referenceNumber"] = "R" + (_giftTransactions.Count + 1).ToString("0000000"), ["previousBalance"] = previous.ToString("0.00", Inv) };
+                    ["referenceNumber"] = (method == "balance" ? "B" : "R") + (_giftTransactions.Count + 1).ToString("0000000"), ["previousBalance"] = previous.ToString("0.00", Inv) };
                 result["balance"] = previous.ToString("0.00", Inv);
                 if (method == "balance")
                     return result;
