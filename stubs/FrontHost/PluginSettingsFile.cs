@@ -18,7 +18,7 @@ namespace PluginHosting
         /// <summary>Whether the type loads: under Mono a class with a field of a WPF control type does not.</summary>
         private static bool Loads(Type type)
         {
-            try { return type != null && (typeof(IDisposable).IsAssignableFrom(type) || true); }
+            try { return type != null && (typeof(ApplicationSettingsBase).IsAssignableFrom(type) || true); }
             catch (TypeLoadException) { return false; }
         }
 

@@ -87,8 +87,24 @@ namespace Microsoft.Owin.Hosting
 
         public global::Owin.IAppBuilder SetWebApi(HttpConfiguration configuration)
         {
+            // Under Mono some loaded types (WPF windows) fail to load when tested; the controller search skips them.
+            configuration.Services.Replace(typeof(System.Web.Http.Dispatcher.IHttpControllerTypeResolver),
+                new System.Web.Http.Dispatcher.DefaultHttpControllerTypeResolver(IsController));
             _server = new HttpServer(configuration);
             return this;
+        }
+
+        private static bool IsController(Type type)
+        {
+            try
+            {
+                return type != null && type.IsClass && type.IsVisible && !type.IsAbstract &&
+                       typeof(System.Web.Http.Controllers.IHttpController).IsAssignableFrom(type) && type.Name.EndsWith("Controller", StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception e) when (e is TypeLoadException || e is System.IO.FileNotFoundException)
+            {
+                return false;
+            }
         }
 
         public IDisposable Listen(string url)

@@ -10,15 +10,12 @@ namespace Resto.Data
 {
     public enum ProductType { DISH, GOODS, MODIFIER, SERVICE, PREPARED }
 
-    /// <summary>A size of a size scale.</summary>
-    public partial class Size : Resto.Framework.Data.PersistedEntity
+    /// <summary>A size the product is sold in.</summary>
+    public partial class ProductSize : Resto.Framework.Data.PersistedEntity
     {
         public LocalizableName Name { get; set; }
         [JsonIgnore] public string NameLocal => Name?.Local;
     }
-
-    /// <summary>A size the product is sold in.</summary>
-    public partial class ProductSize : Size { }
 
     public partial class MeasureUnit : Resto.Framework.Data.PersistedEntity
     {

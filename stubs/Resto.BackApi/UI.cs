@@ -115,7 +115,7 @@ namespace NomenclatureManagement
         public EntityEditorForm(ProductTreeEntity entity, string kind)
         {
             Text = $"{kind}: {entity.Name}";
-            Size = new System.Drawing.Size(400, 400);
+            Size = new Size(400, 400);
             Controls.Add(new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = entity });
         }
     }

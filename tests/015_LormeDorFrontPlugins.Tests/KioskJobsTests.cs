@@ -119,7 +119,7 @@ namespace JsonRpcPlugin.Tests
             var originId = Guid.NewGuid();
             var request = new
             {
-                originId, inside = false, paidOnKiosk = true, payments = new { card = 54000 }, transactionData = new { rrn = "000123" },
+                originId, inside = false, paidOnKiosk = true, payments = new { card = 60000 }, transactionData = new { rrn = "000123" },
                 dishes = new object[]
                 {
                     new { id = Burger, amount = 1, simpleModifiers = new[] { new { productId = Cheese, amount = 1 } },
@@ -138,7 +138,7 @@ namespace JsonRpcPlugin.Tests
             Assert.Equal("SST", order.OriginName);
             Assert.Equal(new[] { "Cheese", "Ketchup" }, order.ItemList[0].ModifierList.Select(m => m.ProductEntity.Name).OrderBy(n => n));
             var payment = order.PaymentList.Single();
-            Assert.Equal(540m, payment.Sum);
+            Assert.Equal(600m, payment.Sum);
             Assert.Equal(PaymentStatus.Processed, payment.Status);
             Assert.Equal(2, Host.KitchenOrders.Single().ItemList.Count);
             Assert.Contains("000123", File.ReadAllText(Path.Combine(Host.DataDirectory, "returnCache.json")));

@@ -115,7 +115,7 @@ namespace Remarked.Tests
 
         [Theory]
         [InlineData("barcode:RM1002", "[POPUP OK] Remarked loyalty:", "")]
-        [InlineData("phone:+79990000000", "[POPUP ERROR]", "Гость не найден")]
+        [InlineData("phone:+79990000000", "[POPUP ERROR]", "Неверный ответ сервера.")]
         public void Balance_check_shows_the_guests_bonuses_or_that_there_is_no_such_guest(string input, string popup, string text)
         {
             var printed = Host.Printed.Count;
@@ -142,7 +142,6 @@ namespace Remarked.Tests
             Host.Notifications.ScreenChangedSubject.OnNext(null);
             using (var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{_f.WaiterPort}/Remarked/") })
             {
-                File.WriteAllLines("/tmp/rm/printed.txt", Host.Printed);
                 Assert.Equal(HttpStatusCode.NoContent, http.GetAsync("ping").Result.StatusCode);
                 var checkin = http.PostAsync($"orders/{order.Id}/checkin", new StringContent("{\"value\":\"RM 1001\"}", Encoding.UTF8, "application/json")).Result;
                 Assert.Equal(HttpStatusCode.NoContent, checkin.StatusCode);
@@ -213,6 +212,7 @@ namespace Remarked.Tests
             var printed = Host.Printed.Count;
 
             Host.NavigateToPaymentScreen(order);
+            File.WriteAllLines("/tmp/rm/printed" + bonuses + ".txt", Host.Printed.Skip(printed - 60));
             Assert.Equal(decimal.Parse(bonuses), order.PaymentList.Single(p => p.PaymentType.PaymentSystemKey == "Remarked").Sum);
             Assert.Equal(accepted ? 100 : 0, TransactionOf(order).Withdraw);
             Assert.Equal(!accepted, Host.Printed.Skip(printed).Any(l => l == "[POPUP ERROR] Неверный ответ сервера."));

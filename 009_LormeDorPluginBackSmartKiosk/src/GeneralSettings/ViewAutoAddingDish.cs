@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Resto.Data;
 using Resto.Framework.Data;
 using SST.Data.Menu;
-using Size = Resto.Data.Size;
 
 namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
 {

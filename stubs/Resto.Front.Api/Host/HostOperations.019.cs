@@ -559,7 +559,7 @@ namespace Resto.Front.Api.Host
                 var entity = ItemOf(order, item);
                 // Modifier amounts are for the item's whole amount: they follow it.
                 if (entity.Amount != 0)
-                    entity.ModifierList.ForEach(m => m.Amount = m.Amount / entity.Amount * amount);
+                    entity.ModifierList.ForEach(m => m.Amount = m.Amount * amount / entity.Amount);
                 entity.Amount = amount;
             });
         public void DeleteOrderExternalData(string key, IOrderStub order) => Change(_ => OrderOf(order).ExternalDataMap.Remove(key));

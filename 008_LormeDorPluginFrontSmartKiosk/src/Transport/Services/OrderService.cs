@@ -345,6 +345,8 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
 
                 if (!needToCreateEmptyOrder)
                 {
+                    // The checks of kept dishes above marked them as read; the basket is read back from the start.
+                    _usedId.Clear();
                     _comboInBasket = order.Combos.Select(c => new NewOrderBasketCombo(c.Id, c.SourceActionId, c.ProgramId, c.Name,
                         c.Amount, c.Price, c.GuestId, c.OrderRootItemsByGroups)).ToList();
 
