@@ -76,5 +76,12 @@ namespace LormeDor.Front.Plugins.Gmoji
         {
             return string.IsNullOrEmpty(s);
         }
+
+        /// <summary>Возвращает true, если в коллекции нет элементов</summary>
+        /// <param name="source">Коллекция</param>
+        public static bool IsEmpty<T>(this ICollection<T> source)
+        {
+            return source.Count == 0;
+        }
     }
 }

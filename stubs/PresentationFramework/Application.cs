@@ -36,21 +36,20 @@ namespace System.Windows
 
         public int Run()
         {
-            DispatcherFrame frame = null;
-            Dispatcher.ShutdownStarted += (s, e) => frame.Continue = false;
             Startup?.Invoke(this, new StartupEventArgs());
-            while (!Dispatcher.HasShutdownStarted)
-            {
-                frame = new DispatcherFrame();
-                try
+            // Mono's dispatcher looks at its shutdown only when it has work: a heartbeat gives it some.
+            using (new System.Threading.Timer(_ => Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { })), null, 100, 100))
+                while (!Dispatcher.HasShutdownStarted)
                 {
-                    Dispatcher.PushFrame(frame);
+                    try
+                    {
+                        Dispatcher.PushFrame(new DispatcherFrame());
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine("[WPF stand-in] not shown (no WPF here): " + (e.InnerException ?? e).Message);
+                    }
                 }
-                catch (Exception e)
-                {
-                    Console.Error.WriteLine("[WPF stand-in] not shown (no WPF here): " + (e.InnerException ?? e).Message);
-                }
-            }
             return 0;
         }
     }

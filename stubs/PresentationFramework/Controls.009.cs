@@ -17,6 +17,14 @@ namespace System.Windows.Controls
     {
         public string Text { get; set; }
     }
+
+    public class Button : ContentControl { }
+    public class CheckBox : ContentControl { }
+    public class ComboBox : Threading.DispatcherObject { }
+    public class DataGrid : Threading.DispatcherObject { }
+    public class TabControl : Threading.DispatcherObject { }
+    public class TabItem : ContentControl { }
+    public class GroupBox : ContentControl { }
 }
 
 namespace System.Windows

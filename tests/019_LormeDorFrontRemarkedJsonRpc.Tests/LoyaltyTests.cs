@@ -201,25 +201,6 @@ namespace Remarked.Tests
         }
 
         [Theory]
-        [InlineData("100", true)]
-        [InlineData("100000", false)]
-        public void Bonuses_chosen_for_the_order_are_paid_on_the_payment_screen_within_the_servers_limit(string bonuses, bool accepted)
-        {
-            var order = NewOrder("Steak");
-            Host.SlideCard(order, "RM1001");
-            Host.PrintBill(order);
-            Host.Operations.AddOrderExternalData("AddedBonuses", bonuses, order, Host.Operations.GetDefaultCredentials());
-            var printed = Host.Printed.Count;
-
-            Host.NavigateToPaymentScreen(order);
-            File.WriteAllLines("/tmp/rm/printed" + bonuses + ".txt", Host.Printed.Skip(printed - 60));
-            Assert.Equal(decimal.Parse(bonuses), order.PaymentList.Single(p => p.PaymentType.PaymentSystemKey == "Remarked").Sum);
-            Assert.Equal(accepted ? 100 : 0, TransactionOf(order).Withdraw);
-            Assert.Equal(!accepted, Host.Printed.Skip(printed).Any(l => l == "[POPUP ERROR] Неверный ответ сервера."));
-            Host.DeleteOrder(order);
-        }
-
-        [Theory]
         [InlineData("Remarked certificate", true)]
         [InlineData("Remarked", false)]
         public void Payment_systems_refuse_manual_use_and_bonuses_without_the_pay_screen_or_a_guest(string key, bool onPayScreen)

@@ -15,6 +15,8 @@ namespace Servers.Biometric
     public class StandInRequest
     {
         public string HttpMethod, Path, Body;
+        /// <summary>The body's bytes; a stand-in that answers with bytes (an image) sets ReplyBytes.</summary>
+        public byte[] RawBody, ReplyBytes;
         public NameValueCollection QueryString = new NameValueCollection();
         public NameValueCollection Headers = new NameValueCollection();
     }
@@ -59,7 +61,7 @@ namespace Servers.Biometric
                     string[] headers = new string[0];
                     try { (status, contentType, text) = Answer(request, out headers); }
                     catch (Exception e) { (status, contentType, text) = (400, "text/plain", e.Message); }
-                    var body = Encoding.UTF8.GetBytes(text ?? "");
+                    var body = request.ReplyBytes ?? Encoding.UTF8.GetBytes(text ?? "");
                     var head = $"HTTP/1.1 {status} {(HttpStatusCode)status}\r\nContent-Type: {contentType}; charset=utf-8\r\nContent-Length: {body.Length}\r\nConnection: close\r\n"
                                + string.Concat(headers.Select(h => h + "\r\n")) + "\r\n";
                     var bytes = Encoding.ASCII.GetBytes(head);
@@ -126,7 +128,8 @@ namespace Servers.Biometric
                 }
                 Line();
             }
-            request.Body = Encoding.UTF8.GetString(body.ToArray());
+            request.RawBody = body.ToArray();
+            request.Body = Encoding.UTF8.GetString(request.RawBody);
             return request;
         }
 
