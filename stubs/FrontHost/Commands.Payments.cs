@@ -26,10 +26,14 @@ namespace FrontHost
                 return;
             }
             var order = Current;
-            decimal? sum = parts.Length > 1 ? decimal.Parse(parts[1], CultureInfo.InvariantCulture) : (decimal?)null;
+            // The last word is the sum when it is a number: a payment system's key may hold spaces.
+            var last = 0m;
+            var numeric = parts.Length > 1 && decimal.TryParse(parts[parts.Length - 1], NumberStyles.Number, CultureInfo.InvariantCulture, out last);
+            decimal? sum = numeric ? last : (decimal?)null;
+            var key = string.Join(" ", parts, 0, numeric ? parts.Length - 1 : parts.Length);
             try
             {
-                _host.Interactive(() => _host.AddPluginPayment(order, parts[0], sum));
+                _host.Interactive(() => _host.AddPluginPayment(order, key, sum));
             }
             finally
             {

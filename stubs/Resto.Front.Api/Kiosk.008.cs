@@ -18,6 +18,8 @@ namespace Resto.Front.Api
 {
     public partial interface IOperationService
     {
+        /// <summary>All orders, deleted and closed ones too (the form without arguments, as the newer API versions have it).</summary>
+        IReadOnlyList<IOrder> GetOrders();
         IReadOnlyList<IDeliveryOrder> GetDeliveryOrders();
         IReadOnlyList<IDeliveryCancelCause> GetDeliveryCancelCauses();
         void CancelNewDelivery(ICredentials credentials, IDeliveryOrder order, IDeliveryCancelCause cause, string comment);

@@ -172,6 +172,24 @@ namespace SmartKioskPluginTests
             }
         }
 
+        [Fact]
+        public void PluginsMenuButtonsResendTheRefundAndReopenTheShift()
+        {
+            var kiosk = Authorized();
+            var session = Guid.NewGuid().ToString();
+            Submit(kiosk, session, Basket(Dish(Cola, 1)));
+            Result(kiosk.Call("addPayment", new { payment = new { key = "card", amount = 12000 }, transactionData = new { rrn = "43" }, userSession = session }));
+            Host.Operations.DeleteOrder(null, Host.Orders.Single());
+            kiosk.WaitNotification("ReturnPayment", 10);
+
+            Host.Input = new System.IO.StringReader("0");
+            Host.PluginsMenuButtons.Single(b => b.Caption == "Повторить возврат").Callback(Host.Operations.ViewManager);
+            Assert.Equal(Host.Orders.Single().Id.ToString(), (string)kiosk.WaitNotification("ReturnPayment", 10)["params"]["orderId"]);
+
+            Host.PluginsMenuButtons.Single(b => b.Caption == "Перезагрузить сервер").Callback(Host.Operations.ViewManager);
+            kiosk.WaitNotification("ReopenShift", 10);
+        }
+
         [Theory]
         [InlineData(31, OrderStatus.Deleted)]
         [InlineData(29, OrderStatus.New)]

@@ -139,6 +139,8 @@ namespace Resto.Front.Api.Host
 
     public partial class HostOperations
     {
+        public IReadOnlyList<IOrder> GetOrders() => _host.Orders.ToList<IOrder>();
+
         public IReadOnlyList<IDeliveryOrder> GetDeliveryOrders() => _host.Orders.OfType<DeliveryOrder>().ToList();
 
         public IReadOnlyList<IDeliveryCancelCause> GetDeliveryCancelCauses() => _host.DeliveryCancelCauses.ToList();

@@ -100,11 +100,19 @@ namespace Resto.Front.Api.Host
             try
             {
                 var waits = 0;
+                var end = false;
                 while (!_interactiveWorker.Join(50))
                 {
                     if (reader.Asking && early.Count > 0)
                     {
                         reader.Answers.Add(early.Dequeue());
+                        continue;
+                    }
+                    if (end)
+                    {
+                        // No more input: the next popup is cancelled.
+                        if (reader.Asking && !reader.Answers.IsAddingCompleted)
+                            reader.Answers.CompleteAdding();
                         continue;
                     }
                     waits = reader.Asking || (_interactiveWorker.ThreadState & ThreadState.WaitSleepJoin) != 0 ? waits + 1 : 0;
@@ -114,9 +122,8 @@ namespace Resto.Front.Api.Host
                     var line = source.ReadLine();
                     if (line == null)
                     {
-                        reader.Answers.CompleteAdding();
-                        _interactiveWorker.Join();
-                        break;
+                        end = true;
+                        continue;
                     }
                     if (Scanner != null && line.StartsWith("scan ") && _interactiveWorker.IsAlive)
                     {

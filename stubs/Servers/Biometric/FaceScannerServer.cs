@@ -5,6 +5,9 @@
 // image's SHA-256) or the card and records an access event with the button pressed (when that button is set up).
 // Over HTTP the panel is POST /panel?button=checkIn[&card=N] with the face image as the body.
 // Started from Servers.exe it loads facescanner-seed.json (login, clock, users with faces).
+// Authentication: a request with a Digest Authorization header must carry valid credentials. A request without one is
+// challenged only when RequireDigest is set: Mono's HttpClient cannot answer a Digest challenge (its digest code throws
+// InvalidProgramException in this Mono build), so under Mono the device runs with its authentication off.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,6 +31,7 @@ namespace Servers.Biometric
         public override string Name => "facescanner";
         public string Login { get; set; } = "admin";
         public string Password { get; set; } = "scanner-pass";
+        public bool RequireDigest { get; set; }
         /// <summary>Users by employee number (the plugin uses the card number).</summary>
         public Dictionary<string, JObject> Users { get; } = new Dictionary<string, JObject>();
         /// <summary>Card number -> employee number.</summary>
@@ -107,7 +111,7 @@ namespace Servers.Biometric
                 var info = Present(request.RawBody.Length > 0 ? request.RawBody : null, request.QueryString["card"], request.QueryString["button"]);
                 return (200, "application/json", info.ToString(Formatting.None));
             }
-            if (!Authorized(request))
+            if ((RequireDigest || request.Headers["Authorization"] != null) && !Authorized(request))
             {
                 string nonce;
                 lock (_nonces) _nonces.Add(nonce = Guid.NewGuid().ToString("N"));

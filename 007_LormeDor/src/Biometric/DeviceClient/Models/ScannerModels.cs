@@ -133,7 +133,7 @@ namespace LormeDor.Biometric.DeviceClient.Models
         public string SearchID { get; set; }
         public int SearchResultPosition { get; set; }
         public int MaxResults { get; set; }
-        /// <summary>Only events with a larger serial number.</summary>
+        /// <summary>Events from this serial number on.</summary>
         public int BeginSerialNo { get; set; }
     }
 

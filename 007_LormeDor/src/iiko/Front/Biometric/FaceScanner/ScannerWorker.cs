@@ -40,7 +40,9 @@ namespace LormeDor.iiko.Front.Biometric.FaceScanner
                 _cache = cache;
                 if (!_client.PingScanner())
                     return false;
-                _lastSerialNo = Events(0).Select(e => e.SerialNo).DefaultIfEmpty(0).Max();
+                _lastSerialNo = 0;
+                for (List<AcsEventInfo> page; (page = Events(_lastSerialNo + 1)).Count > 0;)
+                    _lastSerialNo = page.Max(e => e.SerialNo);
                 _timer = new Timer(_ => Poll(), null, 1000, 1000);
                 return true;
             }
@@ -53,11 +55,11 @@ namespace LormeDor.iiko.Front.Biometric.FaceScanner
                 return _lastStatus.TryGetValue(employee.Card ?? "", out var status) && status == "checkIn";
         }
 
-        private List<AcsEventInfo> Events(int after)
+        private List<AcsEventInfo> Events(int from)
         {
             var search = new AcsEventSearch
             {
-                AcsEventCond = new AcsEventCond { SearchID = Guid.NewGuid().ToString(), SearchResultPosition = 0, MaxResults = 30, BeginSerialNo = after }
+                AcsEventCond = new AcsEventCond { SearchID = Guid.NewGuid().ToString(), SearchResultPosition = 0, MaxResults = 30, BeginSerialNo = from }
             };
             return _client.GetAcsEvents(search)?.AcsEvent?.InfoList ?? new List<AcsEventInfo>();
         }
@@ -68,7 +70,7 @@ namespace LormeDor.iiko.Front.Biometric.FaceScanner
                 return;
             try
             {
-                foreach (var info in Events(_lastSerialNo).OrderBy(e => e.SerialNo))
+                foreach (var info in Events(_lastSerialNo + 1).OrderBy(e => e.SerialNo))
                 {
                     _lastSerialNo = Math.Max(_lastSerialNo, info.SerialNo);
                     var employee = _cache.Employees.FirstOrDefault(e => e.Card == info.EmployeeNoString);
