@@ -92,9 +92,9 @@ namespace SmartKiosk.Back.Tests
             _host.PluginSettings.Where(s => s.PluginKey == key && !s.Deleted)
                 .SelectMany(s => PluginSettingsService.Deserialize(s.RawValue)).OfType<TextBox>().FirstOrDefault(s => s.Key == name)?.Value;
 
-        private SKRegistration Register(string name)
+        private SKRegistration Register(string name, Guid? id = default)
         {
-            var registration = new SKRegistration { CompanyId = Guid.NewGuid(), CompanyName = name };
+            var registration = new SKRegistration { CompanyId = name == null ? id : Guid.NewGuid(), CompanyName = name };
             var form = (Form)Activator.CreateInstance(Type("Registration.RegistrationForm"), WpfControl(Type("Registration.SKRegistrationControl")));
             Answer("OK");
             Call(form.GetType(), form, "SaveSettings", registration);
@@ -237,21 +237,25 @@ namespace SmartKiosk.Back.Tests
         public void StoreAnswersDecideTheOutcome()
         {
             var helper = Type("Helpers.GeneralSettingsHelper");
-            Answer("OK", "OK");
-            Assert.False((bool)Call(helper, null, "TryLoadSettings"));      // no registration: the store answers 404
+            Register(null, null);
+            Answer("OK");
+            Assert.False((bool)Call(helper, null, "TryLoadSettings"));     // nothing stored: 404, empty settings
             Assert.True(Shown("404"));
-            // No registration: org is null, the store refuses (400) and its answer comes back as the error.
-            var error = Assert.Throws<Exception>(() => Call(helper, null, "TrySaveSettings"));
-            Assert.Contains("org is missing", error.Message);
+            Assert.Empty(((SKGeneralSettings)helper.GetField("GeneralSettings").GetValue(null)).ProductSettings);
+            // No company id: the store refuses the save (400) and its answer comes back as the error.
+            Assert.Contains("org is missing", Assert.Throws<Exception>(() => Call(helper, null, "TrySaveSettings")).Message);
 
-            Type("Helpers.GeneralSettingsHelper").GetField("Registration", Any).SetValue(null, null);
+            helper.GetField("Registration", Any).SetValue(null, null);
             var registration = Register("Cafe");
+            Answer("OK");
+            Call(helper, null, "TryLoadSettings");
             var sizes = new SKProductSettings { ProductId = _margherita.Id, SizeSettings = { new SKSizeSettings { SizeId = _margherita.ProductSizes[1].Id, SizeName = "40 cm" } } };
-            helper.GetField("GeneralSettings").SetValue(null, new SKGeneralSettings { ProductSettings = { sizes } });
+            ((SKGeneralSettings)helper.GetField("GeneralSettings").GetValue(null)).ProductSettings.Add(sizes);
             Assert.True((bool)Call(helper, null, "TrySaveSettings"));      // 201
-            Assert.True((bool)Call(helper, null, "TryLoadSettings"));       // 200
+            helper.GetField("GeneralSettings").SetValue(null, null);
+            Assert.True((bool)Call(helper, null, "TryLoadSettings"));      // 200
+            Assert.Equal(_margherita.ProductSizes[1].Id, StoredSettings(registration).ProductSettings.Single().SizeSettings.Single().SizeId);
             Assert.False(((SKGeneralSettings)helper.GetField("GeneralSettings").GetValue(null)).ProductSettings.Single().SizeSettings.Single().IsVisible);
-            Assert.Equal(registration.CompanyId, ((SKRegistration)helper.GetField("Registration", Any).GetValue(null)).CompanyId);
         }
     }
 }

@@ -77,9 +77,10 @@ namespace Gmoji.Tests
 
             FrontHost.Scanner.Type("4650001112224441");
 
-            for (var i = 0; i < 100 && !_host.Printed.Any(l => l.StartsWith("[NOTIFICATION Gmoji] Найден")); i++)
+            bool Shown() { lock (_host.Printed) return _host.Printed.Contains("[NOTIFICATION Gmoji] Найден активный джипон. Имя товара:Пицца Маргарита"); }
+            for (var i = 0; i < 100 && !Shown(); i++)
                 Thread.Sleep(50);
-            Assert.Contains("[NOTIFICATION Gmoji] Найден активный джипон. Имя товара:Пицца Маргарита", _host.Printed);
+            Assert.True(Shown());
         }
 
         [Theory]
