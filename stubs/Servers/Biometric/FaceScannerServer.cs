@@ -96,7 +96,7 @@ namespace Servers.Biometric
                 if (employeeNo != null)
                 {
                     info["employeeNoString"] = employeeNo;
-                    info["name"] = Users[employeeNo]["name"];
+                    info["name"] = Users[employeeNo]["name"] ?? Users[employeeNo]["Name"];
                 }
                 Events.Add(info);
                 return info;
