@@ -172,6 +172,8 @@ namespace Biometric.Tests
         {
             base.Dispose();
             Scanner.Dispose();
+            foreach (var field in new[] { "_scannerMain", "_scannerСontrol" })
+                typeof(BiometricApiClient).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(BiometricApiClient.Instance, false);
         }
     }
 }

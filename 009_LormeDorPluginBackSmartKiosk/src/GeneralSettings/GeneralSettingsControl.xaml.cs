@@ -185,6 +185,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
             }
             catch (WebException ex)
             {
+                ex.Response?.Close();
                 MessageBox.Show("Failed to get SKGeneralSettings:\n" + ex.Message);
             }
             catch (Exception ex)
@@ -213,7 +214,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
             try
             {
                 HttpWebRequest request = ApiRequest(new Uri(uri), method, requestFields);
-                var response = (HttpWebResponse)request.GetResponse();
+                using (var response = (HttpWebResponse)request.GetResponse())
                 // Only 201 Created counts as success; any other status returns false.
                 if (response.StatusCode == HttpStatusCode.Created)
                 {

@@ -37,7 +37,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Helpers
             string requestMethod = "GET";
             try
             {
-                HttpWebResponse response = (HttpWebResponse)ApiRequest(new Uri(requestString), requestMethod).GetResponse();
+                using (HttpWebResponse response = (HttpWebResponse)ApiRequest(new Uri(requestString), requestMethod).GetResponse())
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -52,6 +52,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Helpers
             }
             catch (WebException e)
             {
+                e.Response?.Close();
                 MessageBox.Show("Failed to get SKGeneralSettings:\n" + e.Message);
             }
             catch (Exception e)
@@ -83,7 +84,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Helpers
             };
             try
             {
-                var response = (HttpWebResponse)ApiRequest(new Uri(requestString), requestMethod, dic).GetResponse();
+                using (var response = (HttpWebResponse)ApiRequest(new Uri(requestString), requestMethod, dic).GetResponse())
                 // Only 201 Created counts as success; any other status returns false.
                 if (response.StatusCode == HttpStatusCode.Created)
                 {
