@@ -5,12 +5,11 @@ using Resto.BackApi.Core.Plugin;
 using LormeDor.Plugin.Back.SmartKiosk.AssemblySettings;
 using LormeDor.Plugin.Back.SmartKiosk.GeneralSettings;
 using LormeDor.Plugin.Back.SmartKiosk.Registration;
-using LormeDor.Plugin.Back.SmartKiosk.Terminals;
 
 namespace LormeDor.Plugin.Back.SmartKiosk
 {
     /// <summary>
-    /// Navigation bar plugin that adds the SmartKiosk general settings, registration and terminal tabs to the back office.
+    /// Navigation bar plugin that adds the SmartKiosk general settings and registration tabs to the back office.
     /// </summary>
     public class ConfigurationPlugin : INavBarPlugin
     {
@@ -32,8 +31,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk
                     var menuItems = new List<BaseMenuItem>
                     {
                         new MenuItem(new SSTGeneralSettingsTab(Properties.Resources.GeneralSettings), Properties.Resources.GeneralSettings),
-                        new MenuItem(new SSTRegistrationTab(Properties.Resources.Registration), Properties.Resources.Registration),
-                        new MenuItem(new SSTTerminalsTab(Properties.Resources.TerminalsSettings), Properties.Resources.TerminalsSettings)
+                        new MenuItem(new SSTRegistrationTab(Properties.Resources.Registration), Properties.Resources.Registration)
                     };
                     return new MenuGroup("LormeDor SmartKiosk", menuItems.ToArray(), "LormeDor_SmartKiosk_PluginGroup");
                 }

@@ -127,7 +127,7 @@ namespace SmartKiosk.Back.Tests
             _host.Printed.Clear();
             var group = new ConfigurationPlugin().MenuGroup;
 
-            Assert.Equal(new[] { "Общие настройки", "Регистрация", "Настройки смарт-касс" }, group.Items.Select(i => i.Caption));
+            Assert.Equal(new[] { "Общие настройки", "Регистрация" }, group.Items.Select(i => i.Caption));
             Assert.Equal("1.0.0.0", JsonConvert.DeserializeObject<dynamic>(Stored(VersionKey, "SSTAssembly")).Version.ToString());
             // The key the front half (008) reads its settings under: the shared [assembly: Guid].
             Assert.Equal(new Guid("3c1f8a52-7d4e-4b0a-9e61-5f2d8c7b4a90"), ConfigurationPlugin.AssemblyId);
