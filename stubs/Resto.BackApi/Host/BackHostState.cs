@@ -18,7 +18,7 @@ namespace Resto.BackApi.Host
         [JsonIgnore] public TextReader Input { get; set; } = TextReader.Null;
         [JsonIgnore] public TextWriter Output { get; set; } = TextWriter.Null;
         /// <summary>Everything shown: host lines, message boxes and their answers, as printed.</summary>
-        [JsonIgnore] public List<string> Printed { get; } = new List<string>();
+        [JsonIgnore] public HostStandIn.PrintedLines Printed { get; } = new HostStandIn.PrintedLines();
 
         public List<ProductGroup> ProductGroups { get; set; } = new List<ProductGroup>();
         public List<Product> Products { get; set; } = new List<Product>();
@@ -67,7 +67,7 @@ namespace Resto.BackApi.Host
         /// <summary>Writes a line to the output and keeps it in Printed.</summary>
         public void Print(string line)
         {
-            lock (Printed) Printed.Add(line);
+            Printed.Add(line);
             Output.WriteLine(line);
             Output.Flush();
         }

@@ -25,7 +25,7 @@ namespace Resto.Front.Api.Host
         [JsonIgnore] public TextWriter Output { get; set; } = TextWriter.Null;
         [JsonIgnore] public bool ShutdownRequested { get; private set; }
         /// <summary>Everything the plugin showed: notifications, errors, popups and log lines, as printed.</summary>
-        [JsonIgnore] public List<string> Printed { get; } = new List<string>();
+        [JsonIgnore] public HostStandIn.PrintedLines Printed { get; } = new HostStandIn.PrintedLines();
 
         public Guid TerminalsGroupId { get; set; } = Guid.NewGuid();
         public string TerminalsGroupName { get; set; } = "Main group";
@@ -52,7 +52,7 @@ namespace Resto.Front.Api.Host
         /// <summary>Writes a line to the output and keeps it in Printed.</summary>
         public void Print(string line)
         {
-            lock (Printed) Printed.Add(line);
+            Printed.Add(line);
             Output.WriteLine(line);
             Output.Flush();
         }

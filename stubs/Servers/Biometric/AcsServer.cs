@@ -25,7 +25,7 @@ namespace Servers.Biometric
         public TimeSpan AccessLifetime { get; set; } = TimeSpan.FromMinutes(5);
         public TimeSpan RefreshLifetime { get; set; } = TimeSpan.FromDays(1);
         /// <summary>Every request as "METHOD path", in order.</summary>
-        public List<string> Requests { get; } = new List<string>();
+        public System.Collections.Concurrent.ConcurrentQueue<string> Requests { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
         /// <summary>Collections and the status their POST and DELETE answer with (the client compares them).</summary>
         private static readonly Dictionary<string, (int Post, int Delete)> Collections = new Dictionary<string, (int, int)>
@@ -78,7 +78,7 @@ namespace Servers.Biometric
         {
             var path = request.Path;
             var body = request.Body;
-            lock (Requests) Requests.Add(request.HttpMethod + " " + path);
+            Requests.Enqueue(request.HttpMethod + " " + path);
             var input = string.IsNullOrWhiteSpace(body) ? new JObject() : JToken.Parse(body) as JObject ?? new JObject();
             switch (path)
             {

@@ -43,7 +43,7 @@ namespace Servers.Biometric
         public Dictionary<string, string> Buttons { get; } = new Dictionary<string, string>();
         public List<JObject> Events { get; } = new List<JObject>();
         /// <summary>Every authenticated request as "METHOD path".</summary>
-        public List<string> Requests { get; } = new List<string>();
+        public System.Collections.Concurrent.ConcurrentQueue<string> Requests { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
         /// <summary>The device's clock (its own, set by the time call).</summary>
         public DateTimeOffset Clock
@@ -118,7 +118,7 @@ namespace Servers.Biometric
                 headers = new[] { $"WWW-Authenticate: Digest realm=\"{Realm}\", qop=\"auth\", nonce=\"{nonce}\", algorithm=MD5" };
                 return Status(401, 4, "Invalid Operation", "notAuthenticated");
             }
-            lock (Requests) Requests.Add(request.HttpMethod + " " + request.Path);
+            Requests.Enqueue(request.HttpMethod + " " + request.Path);
             var body = request.Body.TrimStart().StartsWith("{") ? JObject.Parse(request.Body) : new JObject();
             lock (_lock)
                 switch (request.HttpMethod + " " + request.Path)

@@ -27,7 +27,7 @@ namespace Servers.Biometric
         public List<(string Id, string Code, string Name)> Departments { get; } = new List<(string, string, string)>();
         public List<Attendance> Attendances { get; } = new List<Attendance>();
         /// <summary>Every request as "METHOD path", in order.</summary>
-        public List<string> Requests { get; } = new List<string>();
+        public System.Collections.Concurrent.ConcurrentQueue<string> Requests { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
         public class Attendance
         {
@@ -56,7 +56,7 @@ namespace Servers.Biometric
             var path = request.Path;
             var body = request.Body;
             var query = request.QueryString;
-            lock (Requests) Requests.Add(request.HttpMethod + " " + path);
+            Requests.Enqueue(request.HttpMethod + " " + path);
             lock (_keys)
             {
                 if (path == "resto/api/auth")
