@@ -239,7 +239,7 @@ namespace DradeNo.Tests
             Assert.True(pending.Wait(10000));
             Assert.Equal(reserve.Id.ToString(), (string)pending.Result["result"]["reserveGUID"]);
             Assert.Equal(ReserveStatus.Started, reserve.Status);
-            Assert.DoesNotContain("come", DataFile("failedUpdateReserveCache.json"));
+            DradeNoFixture.WaitFor(() => !DataFile("failedUpdateReserveCache.json").Contains("come"), 5, "the replayed call stayed in the file");
         }
 
         [Fact]
