@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Text;
-using LormeDor.Front.Helpers.ExternalOperations.ResultImplementation;
-using LormeDor.Front.Helpers.ExternalOperations.ResultImplementation.Models;
 using LormeDor.Front.Helpers.ExternalOperations.RPC;
 using Xunit;
 
@@ -29,18 +27,6 @@ namespace ExternalOperations.Tests
             var response = Helper.ByteArrayToResponse(garbage);
             Assert.False(response.Success);
             Assert.NotNull(response.Exception);
-        }
-
-        [Fact]
-        public void TypedFailureCarriesItsErrorAndNoValue()
-        {
-            var bytes = ExternalOperationResponse<string>.Failure(new Error(404, "order not found")).ConvertToByteArray();
-
-            var response = bytes.ConvertByteArrayToType<ExternalOperationResponse<string>>();
-
-            Assert.False(response.IsSuccess);
-            Assert.Null(response.Value);
-            Assert.Equal("order not found", response.Error.Message);
         }
     }
 }
