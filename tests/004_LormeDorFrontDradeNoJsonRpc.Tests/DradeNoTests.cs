@@ -37,7 +37,21 @@ namespace DradeNo.Tests
             return _f.Call("UpdateReserve", parameters);
         }
 
-        private string DataFile(string name) => File.ReadAllText(Path.Combine(Host.DataDirectory, name));
+        private string DataFile(string name) => ReadShared(Path.Combine(Host.DataDirectory, name)) ?? "";
+
+        /// <summary>Reads a file the plugin may be writing, without blocking its writes; null while it cannot be read.</summary>
+        private static string ReadShared(string path)
+        {
+            try
+            {
+                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                    return reader.ReadToEnd();
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
 
         [Fact]
         public void ConnectsAndReconnectsAfterTheServiceRestarts()

@@ -73,6 +73,20 @@ namespace Welrelio.Tests
             Assert.True(condition());
         }
 
+        /// <summary>Reads a file the plugin may be writing, without blocking its writes; null while it cannot be read.</summary>
+        private static string ReadShared(string path)
+        {
+            try
+            {
+                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                    return reader.ReadToEnd();
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
+
         [Fact]
         public void PaymentByScannedCardSpendsTheOrderTotal()
         {
@@ -119,7 +133,7 @@ namespace Welrelio.Tests
             _server.Dispose();
             _host.CloseOrder(_order);
             var pool = Path.Combine(_host.DataDirectory, "failedpayments.json");
-            WaitFor(() => File.Exists(pool) && File.ReadAllText(pool).Contains("555666777"));
+            WaitFor(() => ReadShared(pool)?.Contains("555666777") == true);
 
             StartServer();
             var next = _host.OpenOrder();
@@ -127,7 +141,7 @@ namespace Welrelio.Tests
             Run("0\n9001234567\n", () => _host.AddPluginPayment(next, "Welrelio", null));
             _host.CloseOrder(next);
 
-            WaitFor(() => File.ReadAllText(pool) == "[]");
+            WaitFor(() => ReadShared(pool) == "[]");
             Assert.Equal(1050m, Client("123456789").Balance);
             Assert.Equal(75m, Client("555666777").Balance);
         }

@@ -70,9 +70,24 @@ namespace AzsLoyalty.Tests
         /// <summary>The cache file once the plugin's queued write has landed.</summary>
         private string CacheAfterWrite(Func<string, bool> done)
         {
-            for (var i = 0; i < 40 && !done(File.Exists(CacheFile) ? File.ReadAllText(CacheFile) : ""); i++)
+            for (var i = 0; i < 40 && !done(ReadCache()); i++)
                 Thread.Sleep(50);
-            return File.Exists(CacheFile) ? File.ReadAllText(CacheFile) : "";
+            return ReadCache();
+        }
+
+        /// <summary>Reads the cache file without blocking the plugin's writes; a file being written reads as empty.</summary>
+        private string ReadCache()
+        {
+            try
+            {
+                using (var stream = new FileStream(CacheFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (var reader = new StreamReader(stream))
+                    return reader.ReadToEnd();
+            }
+            catch (IOException)
+            {
+                return "";
+            }
         }
 
         /// <summary>The cashier adds an "Azs Loyalty" payment, as FrontHost's `pay`: popups read the input, `scan` lines reach the scanner.</summary>

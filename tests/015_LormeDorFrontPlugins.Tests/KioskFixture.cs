@@ -71,9 +71,23 @@ namespace JsonRpcPlugin.Tests
         /// <summary>The settings file once it holds the text (the plugin saves registrations in the background).</summary>
         protected string SavedSettings(string text)
         {
-            for (var i = 0; i < 50 && !File.ReadAllText(Host.SettingsFile).Contains(text); i++)
+            for (var i = 0; i < 50 && ReadShared(Host.SettingsFile)?.Contains(text) != true; i++)
                 System.Threading.Thread.Sleep(100);
-            return File.ReadAllText(Host.SettingsFile);
+            return ReadShared(Host.SettingsFile);
+        }
+
+        /// <summary>Reads a file the plugin may be writing, without blocking its writes; null while it cannot be read.</summary>
+        private static string ReadShared(string path)
+        {
+            try
+            {
+                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                    return reader.ReadToEnd();
+            }
+            catch (IOException)
+            {
+                return null;
+            }
         }
 
         protected static JToken Result(JObject reply) => reply["result"] ?? throw new Xunit.Sdk.XunitException("error: " + reply["error"]);

@@ -156,9 +156,23 @@ namespace Brilenor.Tests
         private static string WaitForFile(string name, Func<string, bool> done)
         {
             var path = Path.Combine(DataDirectory, name);
-            for (var i = 0; i < 100 && !done(File.Exists(path) ? File.ReadAllText(path) : null); i++)
+            for (var i = 0; i < 100 && !done(ReadShared(path)); i++)
                 Thread.Sleep(50);
-            return File.Exists(path) ? File.ReadAllText(path) : null;
+            return ReadShared(path);
+        }
+
+        /// <summary>Reads a file the plugin may be writing, without blocking its writes; null while it cannot be read.</summary>
+        private static string ReadShared(string path)
+        {
+            try
+            {
+                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                    return reader.ReadToEnd();
+            }
+            catch (IOException)
+            {
+                return null;
+            }
         }
 
         [Fact]
