@@ -198,8 +198,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
 
                             // Reports the outcome to the biometric service, tagged with the scan
                             // type chosen in the constructor.
-                            Biometric.ApiClient.BiometricApiClient.Instance
-                                .SendEvent(_emplo.Id, BiometricEventType.OpenAttendanceEvent, _biometricType);
+                            BiometricApiClient.Instance
+                                .SendEvent(_emplo.Id, BiometricEventType.TimeControlOpen, _biometricType);
                         }
                         else
                         {
@@ -229,8 +229,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                             // above keep running.
                             this.Hide();
 
-                            Biometric.ApiClient.BiometricApiClient.Instance
-                                .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                            BiometricApiClient.Instance
+                                .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
                         }
 
                         // The result is cached even when the open failed, as (newAttendance,
@@ -245,8 +245,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     }
                     else
                     {
-                        Biometric.ApiClient.BiometricApiClient.Instance
-                            .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                        BiometricApiClient.Instance
+                            .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
 
                         PluginContext.Log.Info($"[TimeControl] OpenClose: Attendance alredy closed");
                     }
@@ -297,8 +297,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
 
                                 _timer.Start();
 
-                                Biometric.ApiClient.BiometricApiClient.Instance
-                                    .SendEvent(_emplo.Id, BiometricEventType.CloseAttendanceEvent, _biometricType);
+                                BiometricApiClient.Instance
+                                    .SendEvent(_emplo.Id, BiometricEventType.TimeControlClose, _biometricType);
                             }
                             else
                             {
@@ -331,16 +331,16 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                                 OpenClose.Margin = new Thickness(10, 84, 10, 45);
                                 this.Hide();
 
-                                Biometric.ApiClient.BiometricApiClient.Instance
-                                    .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                                BiometricApiClient.Instance
+                                    .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
                             }
                             this._userControllClose = true;
                         }
                         else
                         {
                             PluginContext.Log.Info($"[TimeControl] OpenClose: Attendance alredy closed");
-                            Biometric.ApiClient.BiometricApiClient.Instance
-                                .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                            BiometricApiClient.Instance
+                                .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
                         }
                     }
                     else
@@ -354,8 +354,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                             PluginContext.Log.Info($"[TimeControl] OpenClose: Attendance was finaly created (closed) for user {user.Name}");
                             AttendanceCache.Instance.Cache.Delete(user.Id);
 
-                            Biometric.ApiClient.BiometricApiClient.Instance
-                                .SendEvent(_emplo.Id, BiometricEventType.CloseAttendanceEvent, _biometricType);
+                            BiometricApiClient.Instance
+                                .SendEvent(_emplo.Id, BiometricEventType.TimeControlClose, _biometricType);
                         }
                         else
                         {
@@ -365,8 +365,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                             // new DateTo.
                             AttendanceToSendCache.Instance.Cache.Add(attendanceTuple);
 
-                            Biometric.ApiClient.BiometricApiClient.Instance
-                                .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                            BiometricApiClient.Instance
+                                .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
                         }
 
                         dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
@@ -399,8 +399,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                 // service and the window is hidden.
                 PluginContext.Log.Error($"[TimeControl] OpenClose error: {ex}");
 
-                Biometric.ApiClient.BiometricApiClient.Instance
-                    .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                BiometricApiClient.Instance
+                    .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
 
                 dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
                 dispatcherTimer.Interval = new TimeSpan(0, 0, _timeOut);
@@ -494,7 +494,7 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     PluginContext.Log.Info($"[TimeControl] OpenCloseWithFace: Department for attendance = {attendance.DepartmentId} ");
 
                     // The caller asked to close, but no cached attendance exists. The user is
-                    // warned with AttendanceAlreadyClose and an Error event is sent, and nothing
+                    // warned with AttendanceAlreadyClose and a TimeControlInvalid event is sent, and nothing
                     // is sent to the back office.
                     if (_userControllOpen && openAttendance)
                     {
@@ -508,16 +508,16 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                             PluginContext.Operations.AddNotificationMessage($"{Properties.Resources.AttendanceOpen} {user.Name}", "Biometric", default(TimeSpan?));
                             PluginContext.Log.Info($"[TimeControl] OpenCloseWithFace: Attendance opened for user {user.Name}");
 
-                            Biometric.ApiClient.BiometricApiClient.Instance
-                                .SendEvent(_emplo.Id, BiometricEventType.OpenAttendanceEvent, _biometricType);
+                            BiometricApiClient.Instance
+                                .SendEvent(_emplo.Id, BiometricEventType.TimeControlOpen, _biometricType);
                         }
                         else
                         {
                             PluginContext.Operations.AddErrorMessage($"{Properties.Resources.CouldnotSendAttendence} {user.Name}", "Biometric", default(TimeSpan?));
                             PluginContext.Log.Error($"[TimeControl] OpenCloseWithFace: Attendance was not opened for user {user.Name}");
 
-                            Biometric.ApiClient.BiometricApiClient.Instance
-                                .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                            BiometricApiClient.Instance
+                                .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
                         }
 
                         AttendanceCache.Instance.Cache.AddOrUpdate(user.Id, new Tuple<LormeDor.Biometric.External.ExternalModels.IikoAttendance, bool>(newAttendance, open));
@@ -531,8 +531,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                         PluginContext.Operations.AddWarningMessage($"{Properties.Resources.AttendanceAlreadyClose} {user.Name}", "Biometric", default(TimeSpan?));
                         PluginContext.Log.Info($"[TimeControl] OpenCloseWithFace: Attendance alredy closed");
 
-                        Biometric.ApiClient.BiometricApiClient.Instance
-                            .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                        BiometricApiClient.Instance
+                            .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
                     }
                 }
                 else
@@ -546,7 +546,7 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     if (attendanceTuple.Item2)
                     {
                         // An open attendance exists but the caller asked to open again. The user
-                        // gets AttendanceAlreadyOpen and an Error event.
+                        // gets AttendanceAlreadyOpen and a TimeControlInvalid event.
                         if (_userControllClose && !openAttendance)
                         {
                             this._userControllClose = false;
@@ -557,16 +557,16 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                                 PluginContext.Operations.AddNotificationMessage($"{Properties.Resources.AttendanceClose} {user.Name}", "Biometric", default(TimeSpan?));
                                 PluginContext.Log.Info($"[TimeControl] OpenCloseWithFace: Attendance was closed for user {user.Name}");
 
-                                Biometric.ApiClient.BiometricApiClient.Instance
-                                    .SendEvent(_emplo.Id, BiometricEventType.CloseAttendanceEvent, _biometricType);
+                                BiometricApiClient.Instance
+                                    .SendEvent(_emplo.Id, BiometricEventType.TimeControlClose, _biometricType);
                             }
                             else
                             {
                                 PluginContext.Operations.AddErrorMessage($"{Properties.Resources.CouldnotSendAttendence} {user.Name}", "Biometric", default(TimeSpan?));
                                 PluginContext.Log.Error($"[TimeControl] OpenCloseWithFace: Attendance was not closed for user {user.Name}");
 
-                                Biometric.ApiClient.BiometricApiClient.Instance
-                                    .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                                BiometricApiClient.Instance
+                                    .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
                             }
 
                             // In the face path the entry is removed whether or not the close
@@ -580,8 +580,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                             PluginContext.Operations.AddWarningMessage($"{Properties.Resources.AttendanceAlreadyOpen} {user.Name}", "Biometric", default(TimeSpan?));
                             PluginContext.Log.Info($"[TimeControl] OpenCloseWithFace: Attendance alredy closed for user {user.Name}");
 
-                            Biometric.ApiClient.BiometricApiClient.Instance
-                                .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                            BiometricApiClient.Instance
+                                .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
                         }
                     }
                     else
@@ -595,8 +595,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                             PluginContext.Log.Info($"[TimeControl] OpenCloseWithFace: Attendance was finaly created (closed) for user {user.Name}");
                             AttendanceCache.Instance.Cache.Delete(user.Id);
 
-                            Biometric.ApiClient.BiometricApiClient.Instance
-                                .SendEvent(_emplo.Id, BiometricEventType.CloseAttendanceEvent, _biometricType);
+                            BiometricApiClient.Instance
+                                .SendEvent(_emplo.Id, BiometricEventType.TimeControlClose, _biometricType);
                         }
                         else
                         {
@@ -607,8 +607,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
 
                             PluginContext.Operations.AddErrorMessage($"{Properties.Resources.CouldnotSendAttendence} {user.Name}", "Biometric", default(TimeSpan?));
 
-                            Biometric.ApiClient.BiometricApiClient.Instance
-                                .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                            BiometricApiClient.Instance
+                                .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
                         }
                     }
                 }
@@ -620,8 +620,8 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                 // returns null.
                 PluginContext.Operations.AddErrorMessage($"{Properties.Resources.CouldnotSendAttendence ?? ""}", "Biometric", default(TimeSpan?));
 
-                Biometric.ApiClient.BiometricApiClient.Instance
-                  .SendEvent(_emplo.Id, BiometricEventType.Error, _biometricType);
+                BiometricApiClient.Instance
+                  .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
             }
         }
 
