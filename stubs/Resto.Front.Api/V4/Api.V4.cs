@@ -137,15 +137,14 @@ namespace Resto.Front.Api.V4.Data.Screens
 {
     public partial interface IScreen { }
 
-    public partial interface IOrderEditScreen : IScreen
+    public partial interface IScreenWithOrder : IScreen
     {
         IOrder Order { get; }
     }
 
-    public partial interface IOrderPayScreen : IScreen
-    {
-        IOrder Order { get; }
-    }
+    public partial interface IOrderEditScreen : IScreenWithOrder { }
+
+    public partial interface IOrderPayScreen : IScreenWithOrder { }
 }
 
 namespace Resto.Front.Api.V4.Data.View

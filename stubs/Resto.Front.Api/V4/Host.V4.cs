@@ -113,7 +113,7 @@ namespace Resto.Front.Api.Host
         public OrderScreenV4(Order order) { Order = order; }
         public Order Order { get; }
         Data.Orders.IOrder Data.Screens.IOrderEditScreen.Order => Order;
-        V4Orders.IOrder V4Screens.IOrderEditScreen.Order => Order;
+        V4Orders.IOrder V4Screens.IScreenWithOrder.Order => Order;
     }
 
     public class OrderPayScreenV4 : Data.Screens.IScreen, V4Screens.IOrderPayScreen

@@ -63,7 +63,7 @@ namespace LormeDor.iiko.Front.Biometric
             {
                 // A missing or busy port only logs an error; the plugin then runs without serial
                 // card input.
-                _serialListener = new SerialPort(Settings.Default.ComPort);
+                _serialListener = new SerialPort(Properties.Settings.Default.ComPort);
                 _serialListener.DataReceived += DataReceivedHandler;
                 _serialListener.Open();
 
@@ -86,7 +86,7 @@ namespace LormeDor.iiko.Front.Biometric
             _keyboardListener = new KeyboardListener(';', '?');
             // Stays null when the configured payment type is missing or disabled, and then
             // OnOrderChanged never finds a write-off payment.
-            _paymentType = pt.FirstOrDefault(p => p.Id == Settings.Default.PaymentId);
+            _paymentType = pt.FirstOrDefault(p => p.Id == Properties.Settings.Default.PaymentId);
             var screenSubscription = PluginContext.Notifications.ScreenChanged.Subscribe(OnScreenChanged);
             var orderSubscription = PluginContext.Notifications.OrderChanged.Subscribe(OnOrderChanged);
 

@@ -1,3 +1,4 @@
+using LormeDor.Front.Plugins.Brilenor.Cache;
 using LormeDor.iiko.Front.Biometric.FirebaseApiClient;
 using Newtonsoft.Json;
 using Resto.Front.Api.V4;

@@ -1,3 +1,4 @@
+using LormeDor.Front.Plugins.Brilenor.Cache;
 using System;
 using System.IO;
 using System.Linq;

@@ -17,7 +17,7 @@ namespace LormeDor.iiko.Front.Biometric.FirebaseApiClient
         {
             try
             {
-                var uri = new Uri(Settings.Default.FireBaseAddress);
+                var uri = new Uri(Properties.Settings.Default.FireBaseAddress);
                 // PUT to a key derived from the order id overwrites any earlier write, so
                 // resending the same order does not create a duplicate.
                 var sendUri = new Uri(uri, $"orders/{order.Id}.json");
