@@ -186,7 +186,7 @@ namespace SmartKioskPluginTests
             Host.PluginsMenuButtons.Single(b => b.Caption == "Повторить возврат").Callback(Host.Operations.ViewManager);
             Assert.Equal(Host.Orders.Single().Id.ToString(), (string)kiosk.WaitNotification("ReturnPayment", 10)["params"]["orderId"]);
 
-            Host.PluginsMenuButtons.Single(b => b.Caption == "Перезагрузить сервер").Callback(Host.Operations.ViewManager);
+            Host.PluginsMenuButtons.Single(b => b.Caption == "Переоткрыть смену").Callback(Host.Operations.ViewManager);
             kiosk.WaitNotification("ReopenShift", 10);
         }
 

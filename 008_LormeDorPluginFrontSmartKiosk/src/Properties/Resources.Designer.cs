@@ -48,7 +48,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Укажите aggregatorId в настройках.
+        ///   Ищет локализованную строку, похожую на Выберите киоск.
         /// </summary>
         internal static string ChooseTerminals {
             get {
@@ -57,7 +57,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Кофемашина закрыта. Откройте сессию.
+        ///   Ищет локализованную строку, похожую на Кассовая смена закрыта. Откройте смену.
         /// </summary>
         internal static string ClosedCafeSession {
             get {
@@ -66,7 +66,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Платежный метод по умолчанию уже существует. Обратитесь к технической поддержке.
+        ///   Ищет локализованную строку, похожую на Не загружен тип оплаты киоска по умолчанию. Обратитесь к технической поддержке.
         /// </summary>
         internal static string DefaultPaymentLoadErrorMessage {
             get {
@@ -111,7 +111,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на По заказу {0} возврат невозможен, так как смена закрыта. Сообщите об ошибке оператору.
+        ///   Ищет локализованную строку, похожую на Нет заказов для повторного возврата.
         /// </summary>
         internal static string NoOrdersToRefund {
             get {
@@ -120,7 +120,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Заказ {0}.
+        ///   Ищет локализованную строку, похожую на Заказ.
         /// </summary>
         internal static string Order {
             get {
@@ -129,7 +129,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Номер заказа {0}.
+        ///   Ищет локализованную строку, похожую на Номер заказа.
         /// </summary>
         internal static string OrderLocatorNum {
             get {
@@ -228,7 +228,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Перезагрузить сервер.
+        ///   Ищет локализованную строку, похожую на Переоткрыть смену.
         /// </summary>
         internal static string RepoenSSTShiftButton {
             get {
