@@ -6,11 +6,10 @@ using LormeDor.Front.Plugins.JsonRPC.Transport.Services.Interfaces;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Payments;
-using Resto.Front.Api.V6;
 using LormeDor.Front.Plugins.RPC.JSON.Socket;
 using LormeDor.Front.Plugins.JsonRPC.Services;
 
-namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services
+namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services.Test
 {
     /// <summary>
     /// Read-only catalog calls for an authorized kiosk. Each one checks authorization in its own
