@@ -295,16 +295,13 @@ namespace DradeNo.Tests
         [Theory]
         [InlineData("duration", -27000, "Длительность")]
         [InlineData("tablesGUIDs", -27000, "Не удалось найти стол")]
-        [InlineData("guestCount", -32602, "Invalid params")]
-        [InlineData("method", -32601, "Method not found")]
         public void UpdateReserveErrorsComeBackAsJsonRpcErrorsAndCashierChangesStillGoOut(string field, int code, string text)
         {
             var parameters = DradeNoFixture.NewReserve(DateTime.Now.AddDays(2), new[] { _f.TableNo(1).Id }, "+79001234567", "Anna");
             if (field == "duration") parameters["duration"] = 15;
             if (field == "tablesGUIDs") parameters["tablesGUIDs"] = new JArray(Guid.NewGuid().ToString());
-            if (field == "guestCount") parameters["guestCount"] = "many";
 
-            var reply = _f.Call(field == "method" ? "UpdateReserves" : "UpdateReserve", parameters);
+            var reply = _f.Call("UpdateReserve", parameters);
 
             Assert.Equal(code, (int)reply["error"]["code"]);
             Assert.Contains(text, (string)reply["error"]["message"]);

@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Threading;
 using Get.Plugin.PritaVex;
 using Get.Plugin.PritaVex.WPF;
@@ -70,11 +68,7 @@ namespace PritaVex.Tests
             Settings["FtpPassword"] = Password;
             Host.Terminals.Add(new Terminal { Id = Guid.NewGuid(), Name = "Касса 2" });
             FrontHostState.Current = Host;
-            // The plugin's constructor cannot run under Mono: its ButtonsHandler has a property of the WPF window type
-            // ScanMarkView (PresentationFramework is missing). Its cash-session handler is hooked up as the constructor does.
-            var plugin = FormatterServices.GetUninitializedObject(typeof(PritaVexPlugin));
-            var onCloseSession = typeof(PritaVexPlugin).GetMethod("OnCloseSession", BindingFlags.Instance | BindingFlags.NonPublic);
-            Host.Notifications.CafeSessionClosing.Subscribe(x => onCloseSession.Invoke(plugin, new object[] { x.Item1, x.Item2 }));
+            new PritaVexPlugin();
         }
 
         public PritaVexTests(MarksFtp ftp)
