@@ -22,9 +22,6 @@ namespace Servers.AzsLoyalty
 
         public string Name => "azsloyalty";
 
-        /// <summary>The seed file; by default AzsLoyalty/guests.json beside Servers.dll or the program, else under stubs/Servers from the current directory.</summary>
-        public string SeedFile { get; set; }
-
         public IReadOnlyList<JObject> Orders { get { lock (_lock) return _orders.Values.Select(o => o.Order).ToList(); } }
 
         public decimal WalletValue(string walletId)
@@ -34,7 +31,8 @@ namespace Servers.AzsLoyalty
 
         public void Start(int port)
         {
-            var file = SeedFile ?? new[]
+            // The guests: AzsLoyalty/guests.json beside Servers.dll or the program, else under stubs/Servers from the current directory.
+            var file = new[]
             {
                 Path.Combine(Path.GetDirectoryName(typeof(AzsLoyaltyServer).Assembly.Location), "AzsLoyalty", "guests.json"),
                 Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AzsLoyalty", "guests.json"),
