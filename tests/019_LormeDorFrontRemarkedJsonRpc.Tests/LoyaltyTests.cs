@@ -114,8 +114,8 @@ namespace Remarked.Tests
         }
 
         [Theory]
-        [InlineData("barcode:RM1002", "[POPUP OK] Remarked loyalty:", "")]
-        [InlineData("phone:+79990000000", "[POPUP ERROR]", "Неверный ответ сервера.")]
+        [InlineData("barcode:RM1002", "[POPUP OK] Remarked loyalty:", "Гость Ivan, баланс: ")]
+        [InlineData("phone:+79990000000", "[POPUP ERROR]", "Гость не найден в карте лояльности")]
         public void Balance_check_shows_the_guests_bonuses_or_that_there_is_no_such_guest(string input, string popup, string text)
         {
             var printed = Host.Printed.Count;
@@ -143,6 +143,8 @@ namespace Remarked.Tests
             using (var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{_f.WaiterPort}/Remarked/") })
             {
                 Assert.Equal(HttpStatusCode.NoContent, http.GetAsync("ping").Result.StatusCode);
+                var missing = http.PostAsync($"orders/{order.Id}/checkin", new StringContent("{\"value\":\"XX 0\"}", Encoding.UTF8, "application/json")).Result;
+                Assert.Contains("Гость не найден в карте лояльности", missing.Content.ReadAsStringAsync().Result);
                 var checkin = http.PostAsync($"orders/{order.Id}/checkin", new StringContent("{\"value\":\"RM 1001\"}", Encoding.UTF8, "application/json")).Result;
                 Assert.Equal(HttpStatusCode.NoContent, checkin.StatusCode);
                 Assert.Equal(45m, LoyaltyDiscount(order).DiscountSum);
@@ -187,6 +189,14 @@ namespace Remarked.Tests
             Host.CurrentOrderId = next.Id;
             Host.Notifications.ScreenChangedSubject.OnNext(new OrderEditScreen(next));
             RemarkedFixture.WaitFor(() => !next.ExternalDataMap.ContainsKey("GuestInfo"), 10, "not checked out");
+        }
+
+        [Fact]
+        public void Certificate_sale_adds_the_certificate_dish_at_its_nominal()
+        {
+            var order = NewOrder("Soup");
+            PressReMarked(order, "5\nSELL1000\n");
+            Assert.Equal(1000m, order.ItemList.Single(i => i.ProductEntity.Id == RemarkedFixture.CertificateDishId).ResultSum);
         }
 
         [Fact]

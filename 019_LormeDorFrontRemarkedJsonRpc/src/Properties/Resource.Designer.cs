@@ -48,7 +48,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Неверный ответ сервера..
+        ///   Ищет локализованную строку, похожую на Неверный ответ сервера. Код {0}: {1}.
         /// </summary>
         public static string ApiClientUnsuccessfullResponseError {
             get {
@@ -300,7 +300,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Сертификаты.
+        ///   Ищет локализованную строку, похожую на Продажа сертификатов.
         /// </summary>
         public static string LoyaltyButtonCertificatesForSell {
             get {
@@ -426,7 +426,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на ####&lt;br&gt;.
+        ///   Ищет локализованную строку, похожую на Гость {0}, баланс: {1} {2}&lt;br&gt;.
         /// </summary>
         public static string LoyaltyProviderGuestBalanceMessage {
             get {
@@ -489,7 +489,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Ошибка получения файла настроек с сервера, обратитесь в тех.поддержку: #$#.
+        ///   Ищет локализованную строку, похожую на Ошибка получения файла настроек с сервера, обратитесь в тех.поддержку: {0}.
         /// </summary>
         public static string PluginSettingsHelperGetSettingsError {
             get {
@@ -624,7 +624,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Гость #$# был привязан в карте лояльности.
+        ///   Ищет локализованную строку, похожую на Гость {0} {1} был привязан в карте лояльности к заказу {2}.
         /// </summary>
         public static string RemarkedControllerSuccessCheckinMessage {
             get {
@@ -723,7 +723,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Транзакция #$# успешно удалена&lt;br&gt;.
+        ///   Ищет локализованную строку, похожую на Транзакция {0} успешно удалена&lt;br&gt;.
         /// </summary>
         public static string SubscriptionsHandlerSuccessRemoveTransactionMessage {
             get {
@@ -732,7 +732,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Транзакция #$# успешно возвращена&lt;br&gt;.
+        ///   Ищет локализованную строку, похожую на Транзакция {0} успешно возвращена&lt;br&gt;.
         /// </summary>
         public static string SubscriptionsHandlerSuccessReturnTransactionMessage {
             get {
