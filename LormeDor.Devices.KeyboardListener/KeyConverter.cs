@@ -25,8 +25,8 @@ namespace LormeDor.Devices.KeyboardListener
         private static readonly int[] OemKeys = { 0xBA, 0xBB, 0xBC, 0xBD, 0xBE, 0xBF, 0xC0, 0xDB, 0xDC, 0xDD, 0xDE };
         private const string OemEn = ";=,-./`[\\]'";
         private const string ShiftedOemEn = ":+<_>?~{|}\"";
-        private const string OemRu = "ж=б-.юё\\хъэ";
-        private const string ShiftedOemRu = "Ж+Б_,.Ё/ХЪЭ";
+        private const string OemRu = "ж=б-ю.ёх\\ъэ";
+        private const string ShiftedOemRu = "Ж+Б_Ю,ЁХ/ЪЭ";
         private const string LettersEn = "abcdefghijklmnopqrstuvwxyz";
         private const string LettersRu = "фисвуапршолдьтщзйкыегмцчня";
 

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Linq;
 using FrontHost;
+using LormeDor.Devices.KeyboardListener;
 using LormeDor.Front.Plugins.QrOrderPrinter;
 using Resto.Front.Api.Data.Kitchen;
 using Resto.Front.Api.Host;
@@ -47,7 +48,12 @@ namespace QrOrderPrinter.Tests
         {
             _plugin = new QrOrderPrinterPlugin();
 
-            Scanner.Type(_order.Number + "___Кухня");
+            // "<number>___Кухня" pressed as Russian-layout key codes: Shift+- three times, Shift+R, E, [, Y, Z, Enter
+            foreach (var key in _order.Number + "\x10\xBD\xBD\xBD\x52")
+                KeyboardListener.KeyDown(key);
+            KeyboardListener.KeyUp(0x10);
+            foreach (var key in "\x45\xDB\x59\x5A\x0D")
+                KeyboardListener.KeyDown(key);
 
             Assert.Equal(KitchenOrderItemProcessingStatus.Served, StatusAt("Кухня"));
             Assert.Equal(KitchenOrderItemProcessingStatus.Served, StatusAt("Бар"));
