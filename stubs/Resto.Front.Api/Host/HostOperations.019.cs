@@ -265,7 +265,9 @@ namespace Resto.Front.Api.Host
             _host.OrderChanged(entity);
         }
 
-        public IProduct TryGetProductById(Guid id) => _host.Products.FirstOrDefault(p => p.Id == id);
+        /// <summary>The product, or null; a product group's id throws InvalidCastException, as the host does.</summary>
+        public IProduct TryGetProductById(Guid id) =>
+            _host.GroupById(id) != null ? throw new InvalidCastException($"{id} is a product group") : _host.Products.FirstOrDefault(p => p.Id == id);
         public IProduct GetProductById(Guid id) => TryGetProductById(id) ?? throw new EntityNotFoundException($"Product {id} not found");
         public IReadOnlyList<IProductSize> GetProductScaleSizes(IProductScale scale) =>
             _host.Products.Select(p => p.ScaleEntity).FirstOrDefault(s => s != null && s.Id == scale?.Id)?.Sizes.ToList<IProductSize>() ?? new List<IProductSize>();
