@@ -107,6 +107,8 @@ namespace JsonRpcPlugin.Tests
             Assert.True(products.ContainsKey("Ketchup") && products.ContainsKey("Cheese"));
             Assert.Equal(Host.Products.First(p => p.Id == Burger).MenuImage,
                 (string)Result(kiosk.Call("GetImageById", new { imageType = "product", imageId = Burger }))["imageData"]);
+            var burgers = Host.ProductGroups.First(g => g.Name == "Burgers");
+            Assert.Equal(burgers.MenuImage, (string)Result(kiosk.Call("GetImageById", new { imageType = "group", imageId = burgers.Id }))["imageData"]);
             Assert.Equal(-27000, (int)kiosk.Call("GetImageById", new { imageType = "product", imageId = Cola })["error"]["code"]);
             Assert.Equal(2, Result(kiosk.Call("GetPaymentTypes")).Count());
             Assert.NotNull(Result(kiosk.Call("GetTheme"))["colorPalette"]);
@@ -119,13 +121,15 @@ namespace JsonRpcPlugin.Tests
             var originId = Guid.NewGuid();
             var request = new
             {
-                originId, inside = false, paidOnKiosk = true, payments = new { card = 60000 }, transactionData = new { rrn = "000123" },
+                originId, inside = false, paidOnKiosk = true, payments = new { card = 95000 }, transactionData = new { rrn = "000123" },
                 dishes = new object[]
                 {
                     new { id = Burger, amount = 1, simpleModifiers = new[] { new { productId = Cheese, amount = 1 } },
                           groupModifiers = new[] { new { groupId = Sauces, productId = Ketchup, amount = 1 } } },
                     Dish(Cola, 2)
-                }
+                },
+                packages = new[] { new { id = Product("Burger combo").Id, amount = 1, meta = new { price = "350" },
+                    groups = new[] { new { id = Guid.NewGuid(), dish = Dish(Burger, 1) }, new { id = Guid.NewGuid(), dish = Dish(Cola, 2) } } } }
             };
 
             var created = Result(kiosk.Call("CreateOrder", new { orderRequest = request, userSession = "s1" }));
@@ -138,9 +142,9 @@ namespace JsonRpcPlugin.Tests
             Assert.Equal("SST", order.OriginName);
             Assert.Equal(new[] { "Cheese", "Ketchup" }, order.ItemList[0].ModifierList.Select(m => m.ProductEntity.Name).OrderBy(n => n));
             var payment = order.PaymentList.Single();
-            Assert.Equal(600m, payment.Sum);
+            Assert.Equal(950m, payment.Sum);
             Assert.Equal(PaymentStatus.Processed, payment.Status);
-            Assert.Equal(2, Host.KitchenOrders.Single().ItemList.Count);
+            Assert.Equal(4, Host.KitchenOrders.Single().ItemList.Count);
             Assert.Contains("000123", File.ReadAllText(Path.Combine(Host.DataDirectory, "returnCache.json")));
         }
 

@@ -77,12 +77,15 @@ namespace Resto.Front.Api.Host
         [JsonIgnore] public IReadOnlyList<IDiscountItem> Discounts => DiscountList;
         [JsonIgnore] public IReadOnlyDictionary<string, string> ExternalData => ExternalDataMap;
 
-        /// <summary>Sum of the items (with their modifiers) less the percent discounts and the flexible-sum discounts.</summary>
+        /// <summary>Sum of the items (with their modifiers; a combo's items at the combo's price) less the percent discounts
+        /// and the flexible-sum discounts.</summary>
         [JsonIgnore] public decimal ResultSum
         {
             get
             {
-                var sum = ItemList.Where(i => !i.Deleted).Sum(i => i.Price * i.Amount + i.AssignedModifiers.Sum(m => m.ResultSum));
+                var inCombo = ComboList.SelectMany(c => c.ItemIds.Values).ToList();
+                var sum = ItemList.Where(i => !i.Deleted).Sum(i => (inCombo.Contains(i.Id) ? 0 : i.Price * i.Amount) + i.AssignedModifiers.Sum(m => m.ResultSum))
+                    + ComboList.Sum(c => c.Price * c.Amount);
                 var percent = Math.Min(100m, DiscountList.Sum(d => d.Type.Percent));
                 return sum - Math.Round(sum * percent / 100m, 2) - DiscountList.Where(d => d.Type.DiscountByFlexibleSum).Sum(d => d.DiscountSum);
             }
