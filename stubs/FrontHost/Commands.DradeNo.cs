@@ -27,7 +27,7 @@ namespace FrontHost
                 throw new ArgumentException("usage: banquet <tables> <yyyy-MM-ddTHH:mm> <guests> <client name>");
             var tables = parts[0].Split(',').Select(n => _host.AllTables.FirstOrDefault(t => t.Number.ToString() == n) ?? throw new InvalidOperationException("no table " + n)).ToList();
             var start = DateTime.ParseExact(parts[1], "yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture);
-            var client = _host.Clients.FirstOrDefault(c => c.Name == parts[3]) ?? _host.Operations.CreateClient(Guid.NewGuid(), parts[3], null, null, DateTime.Now, _host.Operations.GetDefaultCredentials());
+            var client = _host.Clients.FirstOrDefault(c => c.Name == parts[3]) ?? _host.Operations.CreateClient(Guid.NewGuid(), parts[3], null, null, null, _host.Operations.GetDefaultCredentials());
             var credentials = _host.Operations.GetDefaultCredentials();
             var reserve = _host.Operations.CreateBanquet(start, "", client, tables, credentials);
             var session = _host.Operations.CreateEditSession();
