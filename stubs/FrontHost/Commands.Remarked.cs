@@ -33,6 +33,7 @@ namespace FrontHost
         {
             var session = _host.Operations.CreateEditSession();
             var stub = session.ActivateReserve(FindReserve(id));
+            session.AddOrderGuest("Guest 1", stub);
             var order = _host.Operations.SubmitChanges(session, _host.Operations.GetDefaultCredentials()).Get(stub);
             _current = _host.OrderById(order.Id);
             _host.Print($"[HOST] reserve activated, order #{order.Number} is current");

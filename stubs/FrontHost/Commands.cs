@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using LormeDor.Devices.KeyboardListener;
 using Resto.Front.Api;
+using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Host;
 
@@ -102,6 +103,7 @@ namespace FrontHost
         {
             _current = _host.OpenOrder();
             _host.Print($"[HOST] order #{_current.Number} {_current.Id} opened");
+            _host.OrderChanged(_current, EntityEventType.Created);
         }
 
         [Command("select", "<number>: makes the order current")]
@@ -125,6 +127,7 @@ namespace FrontHost
             var product = _host.Products.FirstOrDefault(p => p.Number == key || string.Equals(p.Name, key, StringComparison.OrdinalIgnoreCase))
                 ?? throw new InvalidOperationException("no product " + key);
             _host.AddProduct(Current, product, amount);
+            _host.OrderChanged(Current);
             Show("");
         }
 

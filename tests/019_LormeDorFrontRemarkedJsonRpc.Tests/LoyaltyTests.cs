@@ -209,8 +209,9 @@ namespace Remarked.Tests
             if (onPayScreen)
                 Host.NavigateToPaymentScreen(order);
             Assert.Throws<PaymentActionFailedException>(() => Host.AddPluginPayment(order, key, null));
-            Host.NavigateToPaymentScreen(order);
-            Assert.Throws<PaymentActionFailedException>(() => Host.AddPluginPayment(order, "Remarked", null));
+            Host.Notifications.ScreenChangedSubject.OnNext(new OrderPayScreenV4(order));
+            var e = Assert.Throws<PaymentActionFailedException>(() => Host.AddPluginPayment(order, "Remarked", null));
+            Assert.Equal(string.Format(LormeDor.Front.Remarked.JsonRpc.Properties.Resource.RemarkedBonusesPaymentProcessorUseWithotCheckinError, "Remarked bonuses"), e.Message);
             Assert.Empty(order.PaymentList);
             Host.DeleteOrder(order);
         }

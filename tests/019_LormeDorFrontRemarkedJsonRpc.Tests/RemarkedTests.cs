@@ -103,6 +103,15 @@ namespace Remarked.Tests
         }
 
         [Fact]
+        public void Cashier_opens_a_reserves_order_and_adds_a_dish_and_the_service_gets_it_by_SetOrder()
+        {
+            var reserve = _f.Host.Operations.CreateReserve(new DateTime(2030, 7, 2, 19, 0, 0), "", _f.Host.Clients.First(), new[] { _f.TableNo(2) }, _f.Host.Operations.GetDefaultCredentials());
+            _f.Host.Input = new StringReader($"reserveactivate {reserve.Id}\nadd Soup\n");
+            new FrontHost.Commands(_f.Host, null).Run();
+            RemarkedFixture.WaitFor(() => _f.Booking.Orders.TryGetValue(reserve.Order.Id.ToString(), out var sent) && sent["items"].Any(), 20, "no SetOrder with the dish");
+        }
+
+        [Fact]
         public void A_prepaid_reserve_is_refused_while_the_cash_session_is_closed()
         {
             var deposits = new JArray(new JObject { ["action"] = 0, ["sum"] = 500, ["paymentTypeId"] = _f.Host.PaymentTypes[0].Id.ToString() });

@@ -116,10 +116,12 @@ namespace Resto.Front.Api.Host
         V4Orders.IOrder V4Screens.IOrderEditScreen.Order => Order;
     }
 
-    public class OrderPayScreenV4 : Data.Screens.IScreen, V4Screens.IOrderPayScreen
+    public class OrderPayScreenV4 : Data.Screens.IOrderPayScreen, V4Screens.IOrderPayScreen
     {
         public OrderPayScreenV4(Order order) { Order = order; }
-        public V4Orders.IOrder Order { get; }
+        public Order Order { get; }
+        Data.Orders.IOrder Data.Screens.IOrderPayScreen.Order => Order;
+        V4Orders.IOrder V4Screens.IOrderPayScreen.Order => Order;
     }
 
     public class OtherScreenV4 : Data.Screens.IScreen, V4Screens.IScreen { }
