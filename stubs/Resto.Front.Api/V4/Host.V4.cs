@@ -121,7 +121,7 @@ namespace Resto.Front.Api.Host
         public OrderPayScreenV4(Order order) { Order = order; }
         public Order Order { get; }
         Data.Orders.IOrder Data.Screens.IOrderPayScreen.Order => Order;
-        V4Orders.IOrder V4Screens.IOrderPayScreen.Order => Order;
+        V4Orders.IOrder V4Screens.IScreenWithOrder.Order => Order;
     }
 
     public class OtherScreenV4 : Data.Screens.IScreen, V4Screens.IScreen { }
