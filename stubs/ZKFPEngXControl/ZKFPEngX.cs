@@ -14,6 +14,7 @@ namespace ZKFPEngXControl
     {
         private static readonly List<ZKFPEngX> Started = new List<ZKFPEngX>();
         private readonly Dictionary<int, Dictionary<int, string>> _caches = new Dictionary<int, Dictionary<int, string>>();
+        private int _lastHandle;
         private string _template;
         private byte[] _image;
 
@@ -59,7 +60,7 @@ namespace ZKFPEngXControl
         {
             lock (_caches)
             {
-                var handle = _caches.Count + 1;
+                var handle = ++_lastHandle;
                 _caches[handle] = new Dictionary<int, string>();
                 return handle;
             }

@@ -148,7 +148,7 @@ namespace Biometric.Tests
         }
 
         [Fact]
-        public void SyncDevicesReloadsTheSettingsAndTheAcsData()
+        public void SyncDevicesReloadsTheSettingsAndTheAcsDataAndTheReaderKeepsMatching()
         {
             Start("FingerMain");
             WaitFor(() => Printed("fingerprints of 2 employees loaded"));
@@ -157,6 +157,8 @@ namespace Biometric.Tests
             Host.PluginsMenuButtons.Single(b => b.Caption == Resources.SyncDevices).Callback(Host.Operations.ViewManager);
 
             WaitFor(() => Printed("[FingerprintListener] 3 fingerprints of 2 employees loaded"));
+            Finger("TPL-CASHIER-LEFT");
+            WaitFor(() => Printed("Attempt number - 1"));
         }
 
         [Fact]
