@@ -106,6 +106,7 @@ namespace LormeDor.iiko.Front.Biometric
 
             // Settings load on a pool thread; UpdateOrg, which reads SettingsLoader values, runs
             // once they are loaded.
+            SettingsLoader.GotSettings += data => UpdateOrg();
             SettingsLoader.Instance.Resync();
             if (_multiСontrol)
             {
@@ -173,8 +174,6 @@ namespace LormeDor.iiko.Front.Biometric
                 // reloading settings.
                 _subscriptions.Add(PluginContext.Operations.AddButtonToPluginsMenu(Properties.Resources.SyncDevices, ResyncDevices));
             }
-
-            SettingsLoader.GotSettings += data => UpdateOrg();
         }
         /// <summary>
         /// Only users holding a role named exactly "ACS" may open the attendance window; the
