@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 namespace LormeDor.Biometric.ApiClient
 {
 	/// <summary>
-	/// Хранит JWT каждого логина (на каждый адрес сервера): отдаёт действующий токен доступа, обновляет
+	/// Хранит JWT каждого логина с его паролем (на каждый адрес сервера): отдаёт действующий токен доступа, обновляет
 	/// истёкший через TokenRefresh, а когда истёк и токен обновления или обновление не удалось, получает новую пару через Token.
 	/// </summary>
 	public static class TokenStorage
@@ -18,7 +18,7 @@ namespace LormeDor.Biometric.ApiClient
 
 		public static string GetToken(ApiClient client, string login, string pas)
 		{
-			var key = client.ServerAddress + "|" + login;
+			var key = client.ServerAddress + "|" + login + "|" + pas;
 			lock (_locker)
 			{
 				_tokens.TryGetValue(key, out var token);

@@ -242,5 +242,13 @@ namespace Biometric.Tests
             Assert.Equal(expectedCount, Acs.Requests.Count(r => r == "POST " + path));
             Assert.Equal(2, Acs.Requests.Count(r => r.StartsWith("GET ")));
         }
+
+        [Fact]
+        public void AWrongPasswordIsRefusedForALoginThatHasAToken()
+        {
+            new ApiClient(new Uri(Acs.Address), 10000, "front", "front-pass").GetOrganization();
+
+            Assert.Throws<System.Net.WebException>(() => new ApiClient(new Uri(Acs.Address), 10000, "front", "wrong").GetOrganization());
+        }
     }
 }
