@@ -94,7 +94,7 @@ namespace Biometric.Tests
             Assert.Equal(CashierId.ToString(), opened.EmployeeId);
             Assert.Equal("0b0e6d0a-1a6c-4a55-9f0e-3c1f7c0c0601", opened.DepartmentId);
             Assert.True(AttendanceCache.Instance.Cache.Contains(CashierId));
-            Assert.Contains(Lines(), l => l.StartsWith("[NOTIFICATION Biometric] " + Resources.AttendanceOpen) && l.EndsWith("Cashier"));
+            Assert.Contains("[NOTIFICATION Biometric] Смена открыта! Cashier", Lines());
 
             Finger(CashierFinger);
             WaitFor(() => Events("TimeControlClose").Count == 1);

@@ -78,33 +78,28 @@ namespace LormeDor.iiko.Front.Biometric.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Смена закрыта для {0}, в {1}!.
+        ///   Ищет локализованную строку, похожую на Смена закрыта!.
         /// </summary>
         public static string AttendanceClose {
             get {
-                // Has two placeholders, the employee name and then the time, so callers must pass
-                // both to string.Format.
                 return ResourceManager.GetString("AttendanceClose", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Смена открыта для {0}, {1}!.
+        ///   Ищет локализованную строку, похожую на Смена открыта!.
         /// </summary>
         public static string AttendanceOpen {
             get {
-                // Has two placeholders, the employee name and then the time.
                 return ResourceManager.GetString("AttendanceOpen", resourceCulture);
             }
         }
 
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Смена открыта для {0}, {1}!.
+        ///   Ищет локализованную строку, похожую на Открыть.
         /// </summary>
         public static string AttendanceOpenWithScanner {
             get {
-                // Shares the text of AttendanceOpen but is looked up under its own key, so the two
-                // can be localised separately.
                 return ResourceManager.GetString("AttendanceOpenWithScanner", resourceCulture);
             }
         }
@@ -185,7 +180,7 @@ namespace LormeDor.iiko.Front.Biometric.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Дата рождения.
+        ///   Ищет локализованную строку, похожую на Начало смены.
         /// </summary>
         public static string DateTitle {
             get {
@@ -239,11 +234,10 @@ namespace LormeDor.iiko.Front.Biometric.Properties {
         }
 
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Роль {0} не определена в настройках!.
+        ///   Ищет локализованную строку, похожую на У пользователя нет роли ACS!.
         /// </summary>
         public static string ErrorRole {
             get {
-                // Has one placeholder for the role name.
                 return ResourceManager.GetString("ErrorRole", resourceCulture);
             }
         }
