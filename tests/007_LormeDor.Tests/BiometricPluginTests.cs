@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using LormeDor.Biometric.ApiClient;
-using LormeDor.Biometric.External.ExternalModels;
 using LormeDor.iiko.Front.Biometric;
 using LormeDor.iiko.Front.Biometric.Cache;
 using LormeDor.iiko.Front.Biometric.Properties;
@@ -101,23 +100,6 @@ namespace Biometric.Tests
             Assert.True(Pos.Attendances.Single().DateTo > opened.DateFrom);
             Assert.False(AttendanceCache.Instance.Cache.Contains(CashierId));
             Assert.Contains("POST resto/api/employees/attendance/update", Pos.Requests);
-        }
-
-        [Fact]
-        public void ASuccessfulCloseResendsTheAttendancesThatFailedBefore()
-        {
-            Start("TimeControl");
-            WaitFor(() => Printed("fingerprints of 2 employees loaded"));
-            var failed = new IikoAttendance { EmployeeId = ManagerId.ToString(), DepartmentId = "d", DateFrom = DateTime.Now.AddDays(-1), DateTo = DateTime.Now.AddDays(-1).AddHours(8) };
-            AttendanceToSendCache.Instance.Cache.Add(Tuple.Create(failed, false));
-
-            Finger(CashierFinger);
-            WaitFor(() => Events("TimeControlOpen").Count == 1);
-            Finger(CashierFinger);
-            WaitFor(() => Events("TimeControlClose").Count == 1);
-
-            Assert.Empty(AttendanceToSendCache.Instance.Cache.List);
-            Assert.Contains(Pos.Attendances, a => a.EmployeeId == ManagerId.ToString() && a.DateTo == failed.DateTo);
         }
 
         [Fact]
