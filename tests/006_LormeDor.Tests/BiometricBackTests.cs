@@ -50,9 +50,10 @@ namespace Biometric.Back.Tests
             BackHostState.Current = _host;
             _acs.Start(Servers.Program.FreePort());
             _pos.Start(Servers.Program.FreePort());
-            _acs.Add("org_auth/user", new { UserName = "front", Password = "front-pass" });
-            _acs.Add("org_auth/user", new { UserName = "service.user", Password = "PASSWORD_PLACEHOLDER" });
+            // the accounts the plugin logs in with, as `Servers.exe acs` holds them (front first: user 1)
+            _acs.Seed(new JObject { ["org_auth/user"] = JObject.Parse(File.ReadAllText(AcsServer.SeedFile("acs-seed.json")))["org_auth/user"] });
             _org = _acs.Add("org_auth/organization", new { Title = "Main restaurant", ExtId = "", PluginType = 1 });
+            _acs.Add("org_auth/org_access", new { AccessLevel = 2, Org = (int)_org["Id"], User = 1 });
             _acs.Add("org_auth/server", new { Addr = "http://127.0.0.1", Port = Port(_pos), Title = "Main restaurant", Login = "admin", Org = (int)_org["Id"] });
             SetPluginSetting("AcsServerAddress", _acs.Address);
             SetPluginSetting("ChainServerAddress", _acs.Address);
@@ -90,7 +91,8 @@ namespace Biometric.Back.Tests
             var data = new SettingsData
             {
                 ServerAddress = new Uri(_acs.Address), Login = "front", Pas = "front-pass", Timeout = 10000, Threshold = 75,
-                IikoServerAddress = $"http://127.0.0.1:{Port(_pos)}/", Chain = $"http://127.0.0.1:{Port(_pos)}/", UserName = "admin", Password = password
+                IikoServerAddress = $"http://127.0.0.1:{Port(_pos)}/", Chain = $"http://127.0.0.1:{Port(_pos)}/", UserName = "admin", Password = password,
+                GuidOrg = Corporation.ToString()
             };
             SettingsLoader.SaveSettings(data);
             return data;
@@ -223,8 +225,6 @@ namespace Biometric.Back.Tests
         public void RegisteringTheServerStopsAtTheRefusedLicenceAndRemovesTheNewOrganisation()
         {
             SaveSettings();
-            _acs.Add("org_auth/user", new { UserName = "demo_user", Password = "<password>" });
-            _acs.Add("org_auth/user", new { UserName = "<admin-login>", Password = "<admin-password>" });
             Answer("OK");
             var dialog = new RegInputBox();
             dialog.Show();
@@ -236,6 +236,24 @@ namespace Biometric.Back.Tests
             Assert.True(_host.Printed.Any(l => l.Contains("Server registration failed")), string.Join("\n", _host.Printed));
             Assert.Contains("POST token_by_license", _acs.Requests);
             Assert.DoesNotContain(_acs.Items("org_auth/organization"), o => (string)o["Title"] == "Second");
+        }
+
+        [Fact]
+        public void JoiningAChainDropsTheServersAccountAndOnlyItsEmployeesWhoseCardsTheChainHas()
+        {
+            SaveSettings();
+            var chain = _acs.Add("org_auth/organization", new { Title = "Chain", ExtId = "chain", PluginType = 1 });
+            _acs.Add("org_auth/org_access", new { AccessLevel = 2, Org = (int)chain["Id"], User = 5 });
+            _acs.Add("acl/employee", new { Card = "1001", Org = (int)_org["Id"] });
+            var kept = new[] { _acs.Add("acl/employee", new { Card = "1002", Org = (int)_org["Id"] }), _acs.Add("acl/employee", new { Card = "1001", Org = (int)chain["Id"] }) };
+            var dialog = new ChainInputBox();
+            dialog.Show();
+            Find<System.Windows.Forms.TextBox>(dialog, "LoginChain").Text = "chain";
+            Find<System.Windows.Forms.TextBox>(dialog, "PasChain").Text = "chain-pass";
+            Find<Button>(dialog, "Connect").PerformClick();
+
+            Assert.Equal(kept.Select(e => (int)e["Id"]), _acs.Items("acl/employee").Select(e => (int)e["Id"]));
+            Assert.DoesNotContain(_acs.Items("org_auth/user"), u => (string)u["UserName"] == "front");
         }
 
         [Fact]
@@ -277,11 +295,12 @@ namespace Biometric.Back.Tests
             typeof(BiometricPlugin).GetField("_cardSync", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(BiometricPlugin).Assembly.GetType("LormeDor.iiko.Back.Plugins.Biometric.Employees.EmployeeDataLoader")
                 .GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            var cloud = _acs.Add("acl/employee", new { ExtId = CashierId, Card = "1001", Org = (int)_org["Id"], AllowedUnits = new int[0], AllowedZones = new int[0] });
+            var cloud = _acs.Add("acl/employee", new { ExtId = CashierId, Card = "1001", Org = (int)_org["Id"], AllowedUnits = new int[0], AllowedZones = new[] { 5 } });
             Start();
             for (var i = 0; i < 100 && (string)_acs.Items("acl/employee").Single()["Card"] != "5001"; i++)
                 Thread.Sleep(100);
             Assert.Equal("5001", (string)_acs.Items("acl/employee").Single(e => (int)e["Id"] == (int)cloud["Id"])["Card"]);
+            Assert.Equal(new[] { 5 }, _acs.Items("acl/employee").Single()["AllowedZones"].ToObject<int[]>());
         }
 
         [Theory]

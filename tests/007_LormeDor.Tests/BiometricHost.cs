@@ -40,7 +40,8 @@ namespace Biometric.Tests
               'org_auth/organization': [ { Title: 'Main restaurant', ExtId: '" + OrgGuid + @"', PluginType: 1 } ],
               'org_structure/zone': [ { Title: 'Main restaurant', Org: 2 } ],
               'acl/employee': [ { ExtId: '" + CashierId + @"', Card: '1001', Org: 2 }, { ExtId: '" + ManagerId + @"', Card: '1002', Org: 2 } ],
-              'acl/fingerprint': [ { Number: 1, Fingerprint: '" + CashierFinger + "', Owner: 4 }, { Number: 1, Fingerprint: '" + ManagerFinger + "', Owner: 5 } ] }"));
+              'acl/fingerprint': [ { Number: 1, Fingerprint: '" + CashierFinger + "', Owner: 4 }, { Number: 1, Fingerprint: '" + ManagerFinger + @"', Owner: 5 } ],
+              'org_auth/org_access': [ { AccessLevel: 2, Org: 2, User: 1 } ] }"));
             Acs.Add("org_auth/server", new { Addr = "http://127.0.0.1", Port = new Uri(Pos.Address).Port, Org = 2 });
             Pos.Employees.Add((CashierId.ToString(), "Cashier", "1"));
             Pos.Employees.Add((ManagerId.ToString(), "Manager", null));

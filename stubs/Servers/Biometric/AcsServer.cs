@@ -1,7 +1,9 @@
 // Stand-in for the biometric access-control (ACS) server's REST API (not the real service), for plugins 006 and 007:
 // JWT login and refresh, employees, fingerprints, faces, events, roles, organisations, servers, org units, zones,
 // controllers and time sheets, kept in memory. Its licence answers are a licence server's: it always refuses (no device
-// licence is ever held, licence update/token/free licence are refused). Started from Servers.exe it loads acs-seed.json.
+// licence is ever held, licence update/token/free licence are refused). An account reaches the employees of the organisations
+// it has access to (org_access) only. Started from Servers.exe it loads acs-seed.json: the accounts the plugins log in
+// with (front settings, service, registration admin, old-server token, a chain account) and two organisations.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -97,7 +99,8 @@ namespace Servers.Biometric
                     return Json(401, new { detail = "licence token required" });
             }
             var bearer = request.Headers["Authorization"] ?? "";
-            if (!bearer.StartsWith("Bearer ") || Verify(bearer.Substring(7), "access") == null)
+            var caller = bearer.StartsWith("Bearer ") ? Verify(bearer.Substring(7), "access") : null;
+            if (caller == null)
                 return Json(401, new { detail = "Given token not valid for any token type" });
 
             var segments = path.Split('/');
@@ -113,12 +116,18 @@ namespace Servers.Biometric
                 return Json(404, new { detail = "Not found." });
             var id = path.Length > collection.Length ? path.Substring(collection.Length + 1) : null;
             var query = request.QueryString;
+            // employees belong to their organisation: an account reaches those of the organisations it has access to
+            var orgs = Items("org_auth/org_access").Where(a => (int?)a["User"] == (int)caller["user_id"]).Select(a => (int?)a["Org"]).ToList();
+            if (collection == "acl/employee" && id != null && Find(collection, id) is JObject employee && !orgs.Contains((int?)employee["Org"]))
+                return Json(404, new { detail = "Not found." });
             switch (request.HttpMethod)
             {
                 case "GET" when id == null:
                     var list = Items(collection);
                     if (collection == "acl/face" && !string.IsNullOrEmpty(query["controllerId"]))
                         list = list.Where(f => (string)f["ControllerId"] == query["controllerId"]).ToList();
+                    if (collection == "acl/employee")
+                        list = list.Where(e => orgs.Contains((int?)e["Org"])).ToList();
                     return Json(200, list);
                 case "GET":
                     var found = Find(collection, id);
@@ -143,11 +152,11 @@ namespace Servers.Biometric
             return Json(405, new { detail = "Method not allowed" });
         }
 
-        /// <summary>The rules the server keeps: one employee per card, and fingerprints and faces belong to an employee.</summary>
+        /// <summary>The rules the server keeps: one employee per card in an organisation, and fingerprints and faces belong to an employee.</summary>
         private string Check(string collection, JObject input)
         {
             var employees = Items("acl/employee");
-            if (collection == "acl/employee" && employees.Any(e => (string)e["Card"] == (string)input["Card"]))
+            if (collection == "acl/employee" && employees.Any(e => (string)e["Card"] == (string)input["Card"] && (int?)e["Org"] == (int?)input["Org"]))
                 return "employee with this card already exists";
             if ((collection == "acl/fingerprint" || collection == "acl/face") && employees.All(e => (int)e["Id"] != (int?)input["Owner"]))
                 return "owner does not exist";
@@ -166,7 +175,7 @@ namespace Servers.Biometric
                 if (item == null)
                     return Json(404, new { detail = "Not found." });
                 input.Remove("Id");
-                item.Merge(input);
+                item.Merge(input, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
                 return Json(200, item);
             }
         }
@@ -204,7 +213,7 @@ namespace Servers.Biometric
         private static string Base64Url(byte[] bytes) => Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 
         /// <summary>A seed file of this folder: beside the program, or in stubs/Servers/Biometric above it.</summary>
-        internal static string SeedFile(string file)
+        public static string SeedFile(string file)
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
                 foreach (var path in new[] { Path.Combine(dir.FullName, "Biometric", file), Path.Combine(dir.FullName, "stubs", "Servers", "Biometric", file) })
