@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using LormeDor.iiko.Front.Biometric;
@@ -35,6 +36,8 @@ namespace Biometric.Tests
         {
             Acs.Start(Program.FreePort());
             Pos.Start(Program.FreePort());
+            // Mono's two connections a server, as the cash desk has them for the POS server (its client calls it first)
+            ServicePointManager.FindServicePoint(new Uri(Pos.Address)).ConnectionLimit = 2;
             Acs.Seed(JObject.Parse(@"{
               'org_auth/user': [ { UserName: 'front', Password: 'front-pass' } ],
               'org_auth/organization': [ { Title: 'Main restaurant', ExtId: '" + OrgGuid + @"', PluginType: 1 } ],

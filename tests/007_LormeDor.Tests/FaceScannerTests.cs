@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -23,8 +22,6 @@ namespace Biometric.Tests
 
         public FaceScannerTests()
         {
-            // the cash desk's own connection limit (the host's config); Mono's default of 2 would stall the POS calls
-            ServicePointManager.DefaultConnectionLimit = 100;
             Scanner.Start(Program.FreePort());
             var scannerIp = new Uri(Scanner.Address).Authority;
             var unit = Acs.Add("org_structure/org_unit", new { Org = 2, Title = "Main restaurant", ExtKey = OrgGuid });

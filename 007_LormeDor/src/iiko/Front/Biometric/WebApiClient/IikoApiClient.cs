@@ -120,7 +120,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                     PluginContext.Log.Info("ContentType: " + request.ContentType);
                     PluginContext.Log.Info("========================================");
 
-                    var response = (HttpWebResponse)request.GetResponse();
+                    using var response = (HttpWebResponse)request.GetResponse();
                     var result = new StreamReader(response.GetResponseStream()).ReadToEnd();
                     // The whole response body is kept as the token, with no trimming or checks.
                     _token = result;
@@ -139,7 +139,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                     PluginContext.Log.Info($"Timeout: {req.Timeout}");
                     PluginContext.Log.Info("ContentType: " + req.ContentType);
                     PluginContext.Log.Info("========================================");
-                    var resp = (HttpWebResponse)req.GetResponse();
+                    using var resp = (HttpWebResponse)req.GetResponse();
                     var res = new StreamReader(resp.GetResponseStream()).ReadToEnd();
                     _token = res;
                 }
@@ -194,7 +194,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                     PluginContext.Log.Info("ContentType: " + request.ContentType);
                     PluginContext.Log.Info("========================================");
 
-                    var response = (HttpWebResponse)request.GetResponse();
+                    using var response = (HttpWebResponse)request.GetResponse();
                     var result = new StreamReader(response.GetResponseStream()).ReadToEnd();
 
                     PluginContext.Log.Info(result ?? "");
@@ -218,7 +218,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                     PluginContext.Log.Info("ContentType: " + req.ContentType);
                     PluginContext.Log.Info("========================================");
 
-                    var resp = (HttpWebResponse)req.GetResponse();
+                    using var resp = (HttpWebResponse)req.GetResponse();
                     var res = new StreamReader(resp.GetResponseStream()).ReadToEnd();
 
                     PluginContext.Log.Info(res ?? "");
@@ -260,7 +260,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                 PluginContext.Log.Info("ContentType: " + request.ContentType);
                 PluginContext.Log.Info("========================================");
 
-                var response = request.GetResponse();
+                using var response = request.GetResponse();
                 var stream = response.GetResponseStream();
                 var sr = new StreamReader(stream, System.Text.Encoding.UTF8);
                 string responseText = sr.ReadToEnd();
@@ -324,7 +324,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                 PluginContext.Log.Info("ContentType: " + request.ContentType);
                 PluginContext.Log.Info("========================================");
 
-                var response = request.GetResponse();
+                using var response = request.GetResponse();
                 var stream = response.GetResponseStream();
                 var sr = new StreamReader(stream, System.Text.Encoding.UTF8);
                 string responseText = sr.ReadToEnd();
@@ -435,7 +435,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                 PluginContext.Log.Info("Request body: " + reqBodyText);
                 PluginContext.Log.Info("========================================");
 
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
                 var dataStream = response.GetResponseStream();
 
                 result = (IikoAttendance)ser.Deserialize(dataStream);
@@ -581,7 +581,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                 PluginContext.Log.Info("ContentType: " + request.ContentType);
                 PluginContext.Log.Info("========================================");
 
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
                 var dataStream = response.GetResponseStream();
 
                 return true;
@@ -649,7 +649,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                 PluginContext.Log.Info("RequestBody: " + reqBodyText);
                 PluginContext.Log.Info("========================================");
 
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
                 // Only the request succeeding matters. The response body is read but not parsed.
                 var result = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 return true;
@@ -717,7 +717,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                 PluginContext.Log.Info("RequestBody: " + reqBodyText);
                 PluginContext.Log.Info("========================================");
 
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
                 var result = new StreamReader(response.GetResponseStream()).ReadToEnd();
 
                 // CheckCache runs inside the try and before the finally logout. Each queued send
