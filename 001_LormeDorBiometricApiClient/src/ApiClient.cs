@@ -965,7 +965,7 @@ namespace LormeDor.Biometric.ApiClient
 
 			// HTTP error statuses are not caught here and surface as WebException; nothing is sent
 			// to MessageNotify for token calls.
-			var httpResponse = (HttpWebResponse)(request.GetResponse());
+			using var httpResponse = (HttpWebResponse)(request.GetResponse());
 			var result = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
 			var token = JsonConvert.DeserializeObject<Token>(result);
 			return token;
@@ -990,7 +990,7 @@ namespace LormeDor.Biometric.ApiClient
 				stream.Write(bytes, 0, bytes.Length);
 			}
 
-			var httpResponse = (HttpWebResponse)(request.GetResponse());
+			using var httpResponse = (HttpWebResponse)(request.GetResponse());
 			var result = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
 			var tokenRefresh = JsonConvert.DeserializeObject<TokenRefresh>(result);
 			return tokenRefresh;
@@ -1017,7 +1017,7 @@ namespace LormeDor.Biometric.ApiClient
 				stream.Write(bytes, 0, bytes.Length);
 			}
 
-			var httpResponse = (HttpWebResponse)(request.GetResponse());
+			using var httpResponse = (HttpWebResponse)(request.GetResponse());
 			var result = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
 			var tokenLicenseResponse = JsonConvert.DeserializeObject<TokenLicenseResponse>(result);
 			return tokenLicenseResponse;
@@ -1190,7 +1190,7 @@ namespace LormeDor.Biometric.ApiClient
 			try
 			{
 				logMessage.AppendLine("          ****RESPONSE****");
-				var response = (HttpWebResponse)request.GetResponse();
+				using var response = (HttpWebResponse)request.GetResponse();
 				var responseData = new StreamReader(response.GetResponseStream()).ReadToEnd();
 				var objResponse = JsonConvert.DeserializeObject<T>(responseData);
 				return objResponse;

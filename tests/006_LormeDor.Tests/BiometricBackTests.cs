@@ -49,6 +49,8 @@ namespace Biometric.Back.Tests
             _host.Users.Add(new User { Id = CashierId, Name = new LocalizableName("Cashier"), LoginName = "cashier", Code = "11", Employee = true, AuthCard = new Card("5001") });
             BackHostState.Current = _host;
             _acs.Start(Servers.Program.FreePort());
+            // Mono's two connections a server, as the back office has them for the cloud (the settings dialog calls it first)
+            System.Net.ServicePointManager.FindServicePoint(new Uri(_acs.Address)).ConnectionLimit = 2;
             _pos.Start(Servers.Program.FreePort());
             // the accounts the plugin logs in with, as `Servers.exe acs` holds them (front first: user 1)
             _acs.Seed(new JObject { ["org_auth/user"] = JObject.Parse(File.ReadAllText(AcsServer.SeedFile("acs-seed.json")))["org_auth/user"] });

@@ -120,7 +120,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
                 stream.Write(bytes1, 0, bytes1.Length);
             }
 
-            var response = (HttpWebResponse)webRequest.GetResponse();
+            using var response = (HttpWebResponse)webRequest.GetResponse();
 
 
 

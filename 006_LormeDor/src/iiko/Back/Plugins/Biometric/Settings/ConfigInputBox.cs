@@ -563,7 +563,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Settings
             {
                 requestStream.Write(bytes, 0, bytes.Length);
             }
-            var response = (HttpWebResponse)httpWebRequest.GetResponse();
+            using var response = (HttpWebResponse)httpWebRequest.GetResponse();
             string token = new StreamReader(response.GetResponseStream()).ReadToEnd();
             var pair = JsonConvert.DeserializeObject<LormeDor.Biometric.ApiClient.NewDTOs.TokenObtainPair>(token);
             return pair.Access;
