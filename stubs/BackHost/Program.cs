@@ -133,8 +133,31 @@ namespace BackHost
             new Thread(() =>
             {
                 commands.Run();
-                BeginInvoke((Action)Close);
+                BeginInvoke((Action)Quit);
             }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Closes the open dialogs, the top one first, and then the window, one on each timer tick. An invoked call runs
+        /// inside Mono's wait for the next message, where a dialog's modal loop does not see its dialog closed; a tick is a
+        /// message, after which it does and ends. The window closed inside a modal loop would leave Application.Run waiting
+        /// for a quit message that never comes.
+        /// </summary>
+        private void Quit()
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != this);
+                if (dialog != null)
+                    dialog.Close();
+                else
+                {
+                    timer.Dispose();
+                    Close();
+                }
+            };
+            timer.Start();
         }
     }
 }
