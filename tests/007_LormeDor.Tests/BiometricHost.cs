@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using LormeDor.iiko.Front.Biometric;
@@ -35,12 +36,15 @@ namespace Biometric.Tests
         {
             Acs.Start(Program.FreePort());
             Pos.Start(Program.FreePort());
+            // Mono's two connections a server, as the cash desk has them for the POS server (its client calls it first)
+            ServicePointManager.FindServicePoint(new Uri(Pos.Address)).ConnectionLimit = 2;
             Acs.Seed(JObject.Parse(@"{
               'org_auth/user': [ { UserName: 'front', Password: 'front-pass' } ],
               'org_auth/organization': [ { Title: 'Main restaurant', ExtId: '" + OrgGuid + @"', PluginType: 1 } ],
               'org_structure/zone': [ { Title: 'Main restaurant', Org: 2 } ],
               'acl/employee': [ { ExtId: '" + CashierId + @"', Card: '1001', Org: 2 }, { ExtId: '" + ManagerId + @"', Card: '1002', Org: 2 } ],
-              'acl/fingerprint': [ { Number: 1, Fingerprint: '" + CashierFinger + "', Owner: 4 }, { Number: 1, Fingerprint: '" + ManagerFinger + "', Owner: 5 } ] }"));
+              'acl/fingerprint': [ { Number: 1, Fingerprint: '" + CashierFinger + "', Owner: 4 }, { Number: 1, Fingerprint: '" + ManagerFinger + @"', Owner: 5 } ],
+              'org_auth/org_access': [ { AccessLevel: 2, Org: 2, User: 1 } ] }"));
             Acs.Add("org_auth/server", new { Addr = "http://127.0.0.1", Port = new Uri(Pos.Address).Port, Org = 2 });
             Pos.Employees.Add((CashierId.ToString(), "Cashier", "1"));
             Pos.Employees.Add((ManagerId.ToString(), "Manager", null));

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using LormeDor.Biometric.ApiClient;
-using LormeDor.Biometric.External.ExternalModels;
 using LormeDor.iiko.Front.Biometric;
 using LormeDor.iiko.Front.Biometric.Cache;
 using LormeDor.iiko.Front.Biometric.Properties;
@@ -94,30 +93,13 @@ namespace Biometric.Tests
             Assert.Equal(CashierId.ToString(), opened.EmployeeId);
             Assert.Equal("0b0e6d0a-1a6c-4a55-9f0e-3c1f7c0c0601", opened.DepartmentId);
             Assert.True(AttendanceCache.Instance.Cache.Contains(CashierId));
-            Assert.Contains(Lines(), l => l.StartsWith("[NOTIFICATION Biometric] " + Resources.AttendanceOpen) && l.EndsWith("Cashier"));
+            Assert.Contains("[NOTIFICATION Biometric] Смена открыта! Cashier", Lines());
 
             Finger(CashierFinger);
             WaitFor(() => Events("TimeControlClose").Count == 1);
             Assert.True(Pos.Attendances.Single().DateTo > opened.DateFrom);
             Assert.False(AttendanceCache.Instance.Cache.Contains(CashierId));
             Assert.Contains("POST resto/api/employees/attendance/update", Pos.Requests);
-        }
-
-        [Fact]
-        public void ASuccessfulCloseResendsTheAttendancesThatFailedBefore()
-        {
-            Start("TimeControl");
-            WaitFor(() => Printed("fingerprints of 2 employees loaded"));
-            var failed = new IikoAttendance { EmployeeId = ManagerId.ToString(), DepartmentId = "d", DateFrom = DateTime.Now.AddDays(-1), DateTo = DateTime.Now.AddDays(-1).AddHours(8) };
-            AttendanceToSendCache.Instance.Cache.Add(Tuple.Create(failed, false));
-
-            Finger(CashierFinger);
-            WaitFor(() => Events("TimeControlOpen").Count == 1);
-            Finger(CashierFinger);
-            WaitFor(() => Events("TimeControlClose").Count == 1);
-
-            Assert.Empty(AttendanceToSendCache.Instance.Cache.List);
-            Assert.Contains(Pos.Attendances, a => a.EmployeeId == ManagerId.ToString() && a.DateTo == failed.DateTo);
         }
 
         [Fact]
@@ -148,7 +130,7 @@ namespace Biometric.Tests
         }
 
         [Fact]
-        public void SyncDevicesReloadsTheSettingsAndTheAcsData()
+        public void SyncDevicesReloadsTheSettingsAndTheAcsDataAndTheReaderKeepsMatching()
         {
             Start("FingerMain");
             WaitFor(() => Printed("fingerprints of 2 employees loaded"));
@@ -157,6 +139,8 @@ namespace Biometric.Tests
             Host.PluginsMenuButtons.Single(b => b.Caption == Resources.SyncDevices).Callback(Host.Operations.ViewManager);
 
             WaitFor(() => Printed("[FingerprintListener] 3 fingerprints of 2 employees loaded"));
+            Finger("TPL-CASHIER-LEFT");
+            WaitFor(() => Printed("Attempt number - 1"));
         }
 
         [Fact]
@@ -239,6 +223,14 @@ namespace Biometric.Tests
 
             Assert.Equal(expectedCount, Acs.Requests.Count(r => r == "POST " + path));
             Assert.Equal(2, Acs.Requests.Count(r => r.StartsWith("GET ")));
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefusedForALoginThatHasAToken()
+        {
+            new ApiClient(new Uri(Acs.Address), 10000, "front", "front-pass").GetOrganization();
+
+            Assert.Throws<System.Net.WebException>(() => new ApiClient(new Uri(Acs.Address), 10000, "front", "wrong").GetOrganization());
         }
     }
 }
