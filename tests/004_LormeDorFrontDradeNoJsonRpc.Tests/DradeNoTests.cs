@@ -11,6 +11,7 @@ using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Host;
 using Servers.DradeNo;
 using Xunit;
+using static Tests.Shared.SharedFile;
 
 namespace DradeNo.Tests
 {
@@ -38,20 +39,6 @@ namespace DradeNo.Tests
         }
 
         private string DataFile(string name) => ReadShared(Path.Combine(Host.DataDirectory, name)) ?? "";
-
-        /// <summary>Reads a file the plugin may be writing, without blocking its writes; null while it cannot be read.</summary>
-        private static string ReadShared(string path)
-        {
-            try
-            {
-                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
-                    return reader.ReadToEnd();
-            }
-            catch (IOException)
-            {
-                return null;
-            }
-        }
 
         [Fact]
         public void ConnectsAndReconnectsAfterTheServiceRestarts()

@@ -9,6 +9,7 @@ using Resto.Front.Api.Host;
 using Servers;
 using Servers.Welrelio;
 using Xunit;
+using static Tests.Shared.SharedFile;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -71,20 +72,6 @@ namespace Welrelio.Tests
             for (var i = 0; i < 100 && !condition(); i++)
                 Thread.Sleep(50);
             Assert.True(condition());
-        }
-
-        /// <summary>Reads a file the plugin may be writing, without blocking its writes; null while it cannot be read.</summary>
-        private static string ReadShared(string path)
-        {
-            try
-            {
-                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
-                    return reader.ReadToEnd();
-            }
-            catch (IOException)
-            {
-                return null;
-            }
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using LormeDor.Front.Plugins.RPC.JSON;
 using Newtonsoft.Json.Linq;
 using Resto.Front.Api.Host;
 using Xunit;
+using static Tests.Shared.SharedFile;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -74,20 +75,6 @@ namespace JsonRpcPlugin.Tests
             for (var i = 0; i < 50 && ReadShared(Host.SettingsFile)?.Contains(text) != true; i++)
                 System.Threading.Thread.Sleep(100);
             return ReadShared(Host.SettingsFile);
-        }
-
-        /// <summary>Reads a file the plugin may be writing, without blocking its writes; null while it cannot be read.</summary>
-        private static string ReadShared(string path)
-        {
-            try
-            {
-                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
-                    return reader.ReadToEnd();
-            }
-            catch (IOException)
-            {
-                return null;
-            }
         }
 
         protected static JToken Result(JObject reply) => reply["result"] ?? throw new Xunit.Sdk.XunitException("error: " + reply["error"]);

@@ -19,6 +19,7 @@ using Resto.Front.Api.Host;
 using Servers.Brilenor;
 using Servers.Sentry;
 using Xunit;
+using static Tests.Shared.SharedFile;
 using V5 = Resto.Front.Api.V5;
 using V5Exceptions = Resto.Front.Api.V5.Exceptions;
 
@@ -159,20 +160,6 @@ namespace Brilenor.Tests
             for (var i = 0; i < 100 && !done(ReadShared(path)); i++)
                 Thread.Sleep(50);
             return ReadShared(path);
-        }
-
-        /// <summary>Reads a file the plugin may be writing, without blocking its writes; null while it cannot be read.</summary>
-        private static string ReadShared(string path)
-        {
-            try
-            {
-                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
-                    return reader.ReadToEnd();
-            }
-            catch (IOException)
-            {
-                return null;
-            }
         }
 
         [Fact]
