@@ -129,7 +129,7 @@ namespace JsonRpcPlugin.Tests
                     Dish(Cola, 2)
                 },
                 packages = new[] { new { id = Product("Burger combo").Id, amount = 1, meta = new { price = "350" },
-                    groups = new[] { new { id = Guid.NewGuid(), dish = Dish(Burger, 1) }, new { id = Guid.NewGuid(), dish = Dish(Cola, 2) } } } }
+                    groups = new[] { new { id = Guid.NewGuid(), dish = Dish(Burger, 1) }, new { id = Guid.NewGuid(), dish = Dish(Cola, 1) } } } }
             };
 
             var created = Result(kiosk.Call("CreateOrder", new { orderRequest = request, userSession = "s1" }));
@@ -146,6 +146,20 @@ namespace JsonRpcPlugin.Tests
             Assert.Equal(PaymentStatus.Processed, payment.Status);
             Assert.Equal(4, Host.KitchenOrders.Single().ItemList.Count);
             Assert.Contains("000123", File.ReadAllText(Path.Combine(Host.DataDirectory, "returnCache.json")));
+        }
+
+        [Fact]
+        public void ComboWhoseGroupsHaveDifferentAmountsIsRefused()
+        {
+            var (kiosk, _) = Authorized();
+            var package = new { id = Product("Burger combo").Id, amount = 1, meta = new { price = "350" },
+                groups = new[] { new { id = Guid.NewGuid(), dish = Dish(Burger, 1) }, new { id = Guid.NewGuid(), dish = Dish(Cola, 2) } } };
+
+            var error = kiosk.Call("CreateOrder", new { orderRequest = new { dishes = new object[0], packages = new[] { package } }, userSession = "s" })["error"];
+
+            Assert.Equal(-32602, (int)error["code"]);
+            Assert.Equal("Different packaged items amount", (string)error["message"]);
+            Assert.Empty(Host.Orders);
         }
 
         [Fact]

@@ -30,9 +30,6 @@ namespace Servers.Brilenor
 
         public string Name => "brilenor";
 
-        /// <summary>The seed file; by default Brilenor/brilenor-seed.json beside Servers.dll or the program, else under stubs/Servers from the current directory.</summary>
-        public string SeedFile { get; set; }
-
         /// <summary>While not 0, each request waits this long and is not handled (504).</summary>
         public int DelayMilliseconds { get; set; }
 
@@ -43,7 +40,7 @@ namespace Servers.Brilenor
 
         public void Start(int port)
         {
-            var file = SeedFile ?? new[]
+            var file = new[]
             {
                 Path.Combine(Path.GetDirectoryName(typeof(BrilenorLoyaltyServer).Assembly.Location), "Brilenor", "brilenor-seed.json"),
                 Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Brilenor", "brilenor-seed.json"),

@@ -32,9 +32,6 @@ namespace Servers.EvreVik
 
         public string Name => "evrevik";
 
-        /// <summary>The seed file; by default EvreVik/evrevik-seed.json beside Servers.dll or the program, else under stubs/Servers from the current directory.</summary>
-        public string SeedFile { get; set; }
-
         /// <summary>Every efood basket received, and every gift-card reconciliation (newest last).</summary>
         public List<JObject> Baskets { get; } = new List<JObject>();
         public List<JObject> Reconciliations { get; } = new List<JObject>();
@@ -48,7 +45,7 @@ namespace Servers.EvreVik
         /// <summary>Starts listening; a server started again (after Dispose) keeps its members, cards and wallets.</summary>
         public void Start(int port)
         {
-            var file = _seed != null ? null : SeedFile ?? new[]
+            var file = _seed != null ? null : new[]
             {
                 Path.Combine(Path.GetDirectoryName(typeof(EvreVikServer).Assembly.Location), "EvreVik", "evrevik-seed.json"),
                 Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EvreVik", "evrevik-seed.json"),

@@ -307,7 +307,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services
             }
 
             var firstItemAmount = (decimal)package.Groups.First().Dish.Amount;
-            if (package.Groups.ToList().TrueForAll(i => i.Dish.Amount.Equals(firstItemAmount)))
+            if (!package.Groups.ToList().TrueForAll(i => i.Dish.Amount == firstItemAmount))
             {
                 throw new JsonRpcException(-32602, "Different packaged items amount", $"Different amount were procided for package {package.Id} groups.");
             }
