@@ -1138,7 +1138,7 @@ namespace LormeDor.Biometric.ApiClient
 			catch (WebException e)
 			{
 				logMessage.AppendLine($"RESPONSE ERROR: \n{e?.Response}");
-				logMessage.AppendLine($"response body: \n" + new StreamReader(e?.Response?.GetResponseStream())?.ReadToEnd());
+				logMessage.AppendLine($"response body: \n" + (e?.Response != null ? new StreamReader(e.Response.GetResponseStream()).ReadToEnd() : ""));
 				logMessage.AppendLine($"response status code: \n{((HttpWebResponse)e?.Response)?.StatusCode}");
 				logMessageType = LogMessageType.Error;
 				// Any WebException, whether an HTTP error status or a transport failure, becomes a
@@ -1198,7 +1198,7 @@ namespace LormeDor.Biometric.ApiClient
 			catch (WebException ex)
 			{
 				logMessage.AppendLine($"RESPONSE ERROR: \n{ex?.Response}");
-				logMessage.AppendLine("Response body: " + new StreamReader(ex?.Response?.GetResponseStream())?.ReadToEnd());
+				logMessage.AppendLine("Response body: " + (ex?.Response != null ? new StreamReader(ex.Response.GetResponseStream()).ReadToEnd() : ""));
 
 				logMessageType = LogMessageType.Error;
 				// Unlike the other helpers, GET rethrows every WebException, including 4xx and 5xx
@@ -1246,7 +1246,7 @@ namespace LormeDor.Biometric.ApiClient
 			catch (WebException ex)
 			{
 				logMessage.AppendLine($"RESPONSE ERROR: \n{ex?.Response}");
-				logMessage.AppendLine("Response body: " + new StreamReader(ex?.Response?.GetResponseStream())?.ReadToEnd());
+				logMessage.AppendLine("Response body: " + (ex?.Response != null ? new StreamReader(ex.Response.GetResponseStream()).ReadToEnd() : ""));
 				logMessageType = LogMessageType.Error;
 				// An HTTP error status such as 404 or 400 comes back as a status code, not an
 				// exception, so callers' "Try" methods just see false. Timeouts, DNS and
@@ -1317,7 +1317,7 @@ namespace LormeDor.Biometric.ApiClient
 			catch (WebException ex)
 			{
 				logMessage.AppendLine($"RESPONSE ERROR: \n{ex?.Response}");
-				logMessage.AppendLine("Response body: " + new StreamReader(ex?.Response?.GetResponseStream())?.ReadToEnd());
+				logMessage.AppendLine("Response body: " + (ex?.Response != null ? new StreamReader(ex.Response.GetResponseStream()).ReadToEnd() : ""));
 
 				logMessageType = LogMessageType.Error;
 				throw ex;
