@@ -218,15 +218,19 @@ namespace LormeDor.Front.Plugins.QrCoffee
                 result.Add(qrInfo);
             }
 
-            // Compound items are grouped by primary product only, so different sizes of one
-            // product share a code. Only the first item's size is used.
+            // Compound items are grouped by primary product and size name, so each size gets its
+            // own code with the summed amount.
             var groupedCompoundProducts = order.Items.OfType<IOrderCompoundItem>()
                 .Where(p => !p.Deleted &&
                             (QrCoffeePlugin.PluginConfigService.Get<bool>(s => s.UseUrlForPluMapping) ||
                              QrCoffeePlugin.PluginConfigService.Get<bool>(s => s.UseWebMenu) ||
                              !string.IsNullOrEmpty(p.PrimaryComponent.Product.DescriptionForeign) &&
                              _productRegex.IsMatch(p.PrimaryComponent.Product.DescriptionForeign.Trim())))
-                .GroupBy(p => p.PrimaryComponent.Product.Id);
+                .GroupBy(p => new
+                {
+                    ProductId = p.PrimaryComponent.Product.Id,
+                    SizeName = p.Size?.Name
+                });
 
             foreach (var grp in groupedCompoundProducts)
             {
