@@ -103,9 +103,9 @@ namespace LormeDor.Front.Plugins.QrCoffee
                 response.ItemGroups.ForEach(group =>
                     group.Items?.ForEach(item =>
                     {
-                        // Tags is not null-checked; an item with null Tags throws and aborts the
+                        // An item with null or empty Tags is skipped without aborting the
                         // whole refresh.
-                        if (item.Tags.Count == 0)
+                        if (item.Tags == null || item.Tags.Count == 0)
                         {
                             return;
                         }
