@@ -225,9 +225,11 @@ namespace LormeDor.Front.Plugins.QrCoffee
         {
             var order = PluginContext.Operations.TryGetOrderById(orderId);
 
-            // TryGetOrderById may return null; the order.Id access that follows is outside
-            // PrintQr's try block.
-            PrintQr(order);
+            // TryGetOrderById may return null; such a cheque gets no QR slips.
+            if (order != null)
+            {
+                PrintQr(order);
+            }
 
             return new CashCheque();
         }
