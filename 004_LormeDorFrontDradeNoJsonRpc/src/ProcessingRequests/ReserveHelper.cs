@@ -72,6 +72,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
                 var clientPhonesDto = new List<PhoneDto>();
                 // Only the first phone in the list is marked as the main one.
                 var isMainFlag = true;
+                if (guest.Phones != null)
                 foreach (var phone in guest.Phones)
                 {
                     clientPhonesDto.Add(new PhoneDto()
@@ -122,8 +123,14 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
                 }
                 PluginContext.Log.Info("IsAllCafeSessionsOpen - false, Opening CafeSession for 1 min for add Delet ePrePay");
                 PluginContext.Operations.OpenCafeSession(_credentials);
-                PluginContext.Operations.DeleteExternalPaymentItem(prepay, reserve.Order, _credentials);
-                PluginContext.Operations.CloseCafeSession(_credentials);
+                try
+                {
+                    PluginContext.Operations.DeleteExternalPaymentItem(prepay, reserve.Order, _credentials);
+                }
+                finally
+                {
+                    PluginContext.Operations.CloseCafeSession(_credentials);
+                }
             }
             catch (ConstraintViolationException ex)
             {
@@ -203,8 +210,14 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
                     {
                         PluginContext.Log.Info("IsAllCafeSessionsOpen - false, Opening CafeSession for 1 min for Add PrePay");
                         PluginContext.Operations.OpenCafeSession(_credentials);
-                        PluginContext.Operations.ProcessPrepay(currentOrder, prepayItem, _credentials, null, null);
-                        PluginContext.Operations.CloseCafeSession(_credentials);
+                        try
+                        {
+                            PluginContext.Operations.ProcessPrepay(currentOrder, prepayItem, _credentials, null, null);
+                        }
+                        finally
+                        {
+                            PluginContext.Operations.CloseCafeSession(_credentials);
+                        }
                     }
                 }
                 else
@@ -338,7 +351,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
             {
                 var payments = currentReserve.Order.Payments;
                 prePayStatus = reserveFromRP.DepositSum.HasValue && (payments.Count == 0 ||
-                    payments.Where(p => p.Id == dradeNoPaymentTypeId.Id) == null)
+                    !payments.Any(p => p.Type.Id == dradeNoPaymentTypeId.Id))
                         ? AddPrePay(reserve.Id, reserveFromRP.DepositSum.Value)
                         : PrePayStatusType.WithoutPrePay;
             }
@@ -424,7 +437,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
 
                     var payments = PluginContext.Operations.TryGetReserveById(reserveFromRP.Guid.Value).Order.Payments;
                     prePayStatus = reserveFromRP.DepositSum.HasValue && (payments.Count == 0 ||
-                        payments.Where(p => p.Id == dradeNoPaymentTypeId.Id) == null)
+                        !payments.Any(p => p.Type.Id == dradeNoPaymentTypeId.Id))
                             ? AddPrePay(reserve.Id, reserveFromRP.DepositSum.Value)
                             : PrePayStatusType.WithoutPrePay;
                 }
