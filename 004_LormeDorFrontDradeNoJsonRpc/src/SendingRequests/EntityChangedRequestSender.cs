@@ -88,7 +88,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
 
                 INewOrderStub orderStub = session.CreateOrder(handledReserveation.Tables);
 
-                IOrderType orderType = PluginContext.Operations.GetOrderTypes().Where(t => t.OrderServiceType == OrderServiceTypes.DeliveryByCourier).FirstOrDefault();
+                IOrderType orderType = PluginContext.Operations.GetOrderTypes().Where(t => t.OrderServiceType == OrderServiceTypes.ServeAtTables).FirstOrDefault();
                 session.SetOrderType(orderType, orderStub);
 
                 session.AddOrderGuest(handledReserveation.Client.Name, orderStub);
