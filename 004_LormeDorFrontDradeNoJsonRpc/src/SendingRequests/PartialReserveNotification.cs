@@ -49,12 +49,12 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
                 // Any single difference triggers an update. The last term compares ShouldRemind
                 // against (cached ShouldRemind AND same order), so a reserve with ShouldRemind
                 // true and no matching order is always seen as changed. Client.Name and Comment
-                // are compared with Equals on the new value, so a null there throws.
+                // are compared with static string.Equals, so a null there does not throw.
                 if (!(reserveFromIiko.Client.Id.Equals(reserveInCollection.Client.Id) &&
-                    reserveFromIiko.Client.Name.Equals(reserveInCollection.Client.Name) &&
+                    string.Equals(reserveFromIiko.Client.Name, reserveInCollection.Client.Name) &&
                     ComparePhones(reserveInCollection.Client.Phones.Select(p => p.Value).ToList(), reserveFromIiko.Client.Phones.Select(p => p.Value).ToList()) &&
                     reserveFromIiko.EstimatedStartTime.Equals(reserveInCollection.EstimatedStartTime) &&
-                    reserveFromIiko.Comment.Equals(reserveInCollection.Comment) &&
+                    string.Equals(reserveFromIiko.Comment, reserveInCollection.Comment) &&
                     reserveFromIiko.Status == reserveInCollection.Status &&
                     CompareTables(reserveInCollection.Tables.Select(t => t.Id).ToList(), reserveFromIiko.Tables.Select(t => t.Id).ToList()) &&
                     reserveFromIiko.GuestsCount.Equals(reserveInCollection.GuestsCount) &&
@@ -63,12 +63,12 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
                 {
                     Resto.Front.Api.PluginContext.Log.Info("--------------------------------------------------------------------------------------------");
                     Resto.Front.Api.PluginContext.Log.Info($"Client Id:          {reserveFromIiko.Client.Id.Equals(reserveInCollection.Client.Id)}");
-                    Resto.Front.Api.PluginContext.Log.Info($"Client Name:        {reserveFromIiko.Client.Name.Equals(reserveInCollection.Client.Name)}");
+                    Resto.Front.Api.PluginContext.Log.Info($"Client Name:        {string.Equals(reserveFromIiko.Client.Name, reserveInCollection.Client.Name)}");
                     // This logs reference equality of two fresh lists, so it always prints False.
                     // It does not reflect the phone comparison above.
                     Resto.Front.Api.PluginContext.Log.Info($"Client Phones:      {reserveFromIiko.Client.Phones.Select(p => p.Value).ToList().Equals(reserveInCollection.Client.Phones.Select(p => p.Value).ToList())}");
                     Resto.Front.Api.PluginContext.Log.Info($"EstimatedStartTime: {reserveFromIiko.EstimatedStartTime.Equals(reserveInCollection.EstimatedStartTime)}");
-                    Resto.Front.Api.PluginContext.Log.Info($"Comment:            {reserveFromIiko.Comment.Equals(reserveInCollection.Comment)}");
+                    Resto.Front.Api.PluginContext.Log.Info($"Comment:            {string.Equals(reserveFromIiko.Comment, reserveInCollection.Comment)}");
                     Resto.Front.Api.PluginContext.Log.Info($"Status:             {reserveFromIiko.Status.Equals(reserveInCollection.Status)}");
                     Resto.Front.Api.PluginContext.Log.Info($"Tables:             {CompareTables(reserveInCollection.Tables.Select(t => t.Id).ToList(), reserveFromIiko.Tables.Select(t => t.Id).ToList())}");
                     Resto.Front.Api.PluginContext.Log.Info($"GuestsCount:        {reserveFromIiko.GuestsCount.Equals(reserveInCollection.GuestsCount)}");
