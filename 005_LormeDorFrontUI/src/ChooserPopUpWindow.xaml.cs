@@ -36,9 +36,9 @@ namespace LormeDor.Front.UI
         }
 
         /// <summary>
-        /// Set only by the two click handlers and 0 until one of them runs.
+        /// Set only by the two click handlers and -1 until one of them runs.
         /// </summary>
-        public int InputResult { get; private set; }
+        public int InputResult { get; private set; } = -1;
 
         private void BtnCancel_Click(object sender, RoutedEventArgs e)
         {
