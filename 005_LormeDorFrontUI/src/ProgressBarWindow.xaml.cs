@@ -29,6 +29,7 @@ namespace LormeDor.Front.UI
             this.AllowsTransparency = true;
             this.txtMessage.Text = message;
             this.SizeChanged += ProgressBarWindow_SizeChanged;
+            this.Closed += (s, e) => { if (TimeoutTimer != null) TimeoutTimer.Dispose(); };
         }
 
         private void OnTimerTick(object sender)
