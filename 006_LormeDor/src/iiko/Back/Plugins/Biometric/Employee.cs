@@ -78,7 +78,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric
 		{
 			_user = user;
 			// Check if there's another user with same card
-			if (_globalEmployees.Any(e => e.card == user.AuthCard?.Slip && e.employeeId != user.Id))
+			if (!string.IsNullOrEmpty(user.AuthCard?.Slip) && _globalEmployees.Any(e => e.card == user.AuthCard?.Slip && e.employeeId != user.Id))
 			{
 				foreach (EmployeeModel emp in _globalEmployees.Where(
 					e => e.card == user.AuthCard?.Slip && e.employeeId != user.Id
@@ -188,8 +188,9 @@ namespace LormeDor.iiko.Back.Plugins.Biometric
 
 			string[] fingersList = new string[10];
 			// Takes the ten lines just before the last one, because the final split element is the
-			// text after the trailing line break. Output shorter than 11 lines gives a negative
-			// index here.
+			// text after the trailing line break. Output shorter than 11 lines holds no scan
+			// result and ends registration here.
+			if (output.Length < 11) return;
 			for (int i = output.Length - 11; i < output.Length - 1; i++)
 			{
 				fingersList[i - (output.Length - 11)] = output[i];
