@@ -82,10 +82,10 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Employees
                 // string.
                 var users = EntityManager.INSTANCE.GetAll<User>().Where(u => !u.Deleted && u.Employee && !u.PluginUser && u.Code != string.Empty).ToList();
 
-                foreach (var employee in employees)
+                foreach (var employee in employees ?? new List<LormeDor.Biometric.ApiClient.Models.Employee>())
                 {
                     var user = users.FirstOrDefault(x => x.Id == employee.ExtId);
-                    if (user != null && employee.Card != user.AuthCard.Slip)
+                    if (user != null && user.AuthCard != null && employee.Card != user.AuthCard.Slip)
                     {
                         var employeeToEdit = new LormeDor.Biometric.ApiClient.Models.Employee
                         {
