@@ -48,7 +48,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.FireBaseApiClient
                     JsonConvert.DeserializeObject<Dictionary<Guid, FireBaseOrder>>(result);
                 List<FireBaseOrder> orders =
                     experemental.Select(p => p.Value)
-                        .Where(o => DateTime.Parse(o.Date) <= to.Date && DateTime.Parse(o.Date) >= from.Date)
+                        .Where(o => DateTime.Parse(o.Date).Date <= to.Date && DateTime.Parse(o.Date) >= from.Date)
                         .ToList();
                 return orders;
             }
