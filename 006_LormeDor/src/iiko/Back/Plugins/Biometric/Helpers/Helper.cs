@@ -227,9 +227,17 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Helpers
         public static int GetOrgAccess()
         {
             var org = GetOrgInfo();
+            if (org == null)
+            {
+                return 0;
+            }
             var orgAccess = _apiClient.GetOrgAccess();
             int queue = 0;
             var first = orgAccess.FirstOrDefault(x => x.Org == org.Id);
+            if (first == null)
+            {
+                return 0;
+            }
             foreach (var orgacc in orgAccess)
             {
                 if (first.User == orgacc.User)
@@ -446,7 +454,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Helpers
         }
         public static bool CheckServerIiko(string url)
         {
-            var regex = @"^http(s)?://([\w-]+.)+[\w-]+(/[\w- ./?%&=])?:+[0-9]+?/$";
+            var regex = @"^http(s)?://[\w-](?:[^\w\n-][\w-]|[\w-][^\w\n-]?[\w-])(?:[^\w\n-]?[\w-])*(/[\w- ./?%&=])?:+[0-9]+?/$";
             try
             {
                 var regexResult = Regex.IsMatch(url, regex);
