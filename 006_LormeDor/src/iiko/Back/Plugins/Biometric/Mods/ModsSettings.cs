@@ -147,7 +147,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Mods
                     targetObject = JsonConvert.DeserializeObject<TResult>(tjs);
                     return targetObject;
                 }
-                catch (InvalidOperationException)
+                catch (JsonException)
                 {
                     // Unwraps a value stored as a JSON string and saves it back in plain form.
                     tjs = tjs.Substring(1, tjs.Length - 2).Replace("\\", "");
