@@ -156,15 +156,16 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
             // Not used below.
             var serverCards = serverEmployees.Select(info => info.Card).ToList();
 
-            var owner = new List<int>();
+            var owner = new List<int?>();
 
             try
             {
                 // For each fingerprint, takes the new id of the first server employee whose ExtId
                 // matches and whose default unit is a known department. A fingerprint with no
-                // match adds nothing to owner.
+                // match gets null in owner and is not posted.
                 foreach (var fingerId in fingerprints)
                 {
+                    owner.Add(null);
                     var depzi = serverEmployees.Select(gui => gui.ExtId).ToList();
 
                     for (int i = 0; i < depzi.Count; i++)
@@ -177,7 +178,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
                         {
                             if (fingerId.EmployeeId == depzi[i])
                             {
-                                owner.Add(idInt[i]);
+                                owner[owner.Count - 1] = idInt[i];
 
                                 break;
                             }
@@ -194,11 +195,13 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
             //Достать ID сотрудников и FingerID
             for (int i = 0; i < fingerprints.Count; i++)
             {
+                if (i >= owner.Count || owner[i] == null)
+                    continue;
                 var fingerprint = new FingerprintModel
                 {
                     Number = fingerNumbers[i],
                     Fingerprint = fingerCodes[i],
-                    Owner = owner[i]
+                    Owner = owner[i].Value
                 };
                 api.TryPostFingerprint(fingerprint);
             }
@@ -228,7 +231,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
                     targetObject = JsonConvert.DeserializeObject<OldSettingsData>(tjs);
                     return targetObject;
                 }
-                catch (InvalidOperationException)
+                catch (JsonException)
                 {
                     // Fallback for a value stored as a JSON string inside a string: strip the
                     // outer quotes and backslashes, parse it, then save it back in plain form.
