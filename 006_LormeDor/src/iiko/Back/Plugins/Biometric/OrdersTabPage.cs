@@ -268,19 +268,25 @@ namespace LormeDor.iiko.Back.Plugins.Biometric
         }
 
         /// <summary>
-        /// Controls are disabled here and re-enabled only at the end of the fill methods, so an
-        /// exception during a fill leaves them disabled.
+        /// Controls are disabled here and re-enabled when the fill ends, even if it throws.
         /// </summary>
         private void Refresh(object sender, EventArgs e)
         {
             FreezeControl();
-            // The empty entry in the dropdown means no filter, showing all employees.
-            if (_employeeCombobox.SelectedItem == null || _employeeCombobox.SelectedItem.ToString() == "")
+            try
             {
-                FillGrid();
+                // The empty entry in the dropdown means no filter, showing all employees.
+                if (_employeeCombobox.SelectedItem == null || _employeeCombobox.SelectedItem.ToString() == "")
+                {
+                    FillGrid();
+                }
+                else    
+                    FillGridWithSearch();
             }
-            else    
-                FillGridWithSearch();
+            finally
+            {
+                UnfreezeControl();
+            }
         }
 
         private void FillGridWithSearch()
