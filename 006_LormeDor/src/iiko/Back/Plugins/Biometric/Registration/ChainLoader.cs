@@ -123,6 +123,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Registration
                 if (user == null)
                 {
                     System.Windows.Forms.MessageBox.Show(LormeDor.iiko.Back.Plugins.Biometric.Properties.Resources.ErrorAddChainServer);
+                    return;
                 }
                 var apiUser = new ApiClient(SettingsLoader.ServerAddress, SettingsLoader.Timeout, login, pass);
                 var userEmployee = apiUser.GetEmployee();
