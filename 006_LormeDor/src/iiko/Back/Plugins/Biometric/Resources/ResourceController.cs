@@ -72,9 +72,9 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Resources
 
         public static string HasInvalidFormat() => rm.GetString(nameof(HasInvalidFormat), rc);
 
-        public static string UnableToDeleteOrUpdate() => rm.GetString(nameof(HasInvalidFormat), rc);
+        public static string UnableToDeleteOrUpdate() => rm.GetString(nameof(UnableToDeleteOrUpdate), rc);
 
-        public static string UnableToDelete() => rm.GetString(nameof(HasInvalidFormat), rc);
+        public static string UnableToDelete() => rm.GetString(nameof(UnableToDelete), rc);
 
         public static string Employee() => rm.GetString(nameof(Employee), rc);
     }
