@@ -144,6 +144,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Settings
                 // unless the user types a new password. Setting Checked raises CheckedChanged,
                 // which disables Password.
                 passIgnore.Checked = true;
+                SentryKey.Text = (currentConfig.SentryKey != null) ? currentConfig.SentryKey : SentryKey.Text;
                 _hasPrevSettings = true;
                 _prevSettings = currentConfig;
             }
