@@ -155,8 +155,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.iikoApi
 			{
 				NLogger.Log.Info($"Sending Attendance:EmployeeId {attendance.EmployeeId}, Department {attendance.DepartmentId}, From {attendance.DateFrom}");
 
-				// Pass false when a session is already open, as ConflictRequest does, so the
-				// current token is reused.
+				// Pass false when a session is already open, so the current token is reused.
 				if (auth)
 				{
 					Auth();
@@ -251,6 +250,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.iikoApi
 
 				string result = null;
 				DateTime currentDayTime = DateTime.Now;
+				bool anyDeleted = false;
 
 				using (var handler = new System.Net.Http.HttpClientHandler { UseCookies = false })
 				using (var client = new System.Net.Http.HttpClient(handler))
@@ -297,12 +297,18 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.iikoApi
 							// DeleteAttendance logs out in its finally block, clearing _token; the
 							// next delete then signs in again because _token is null.
 							var sgsg = DeleteAttendance(attendanceElem);
+							anyDeleted |= sgsg;
 						}
 					}
 
-					// The retry passes auth=false and relies on the existing token. If the last
-					// delete logged out, _token may be null here.
-					var res = OpenAttendance(attendance, out IikoAttendance resOpening, false);
+					if (!anyDeleted)
+					{
+						resultOpening = null;
+						return false;
+					}
+
+					// The retry signs in again, because each delete logged out and cleared _token.
+					var res = OpenAttendance(attendance, out IikoAttendance resOpening, true);
 
 					resultOpening = resOpening;
 					return res;
@@ -640,16 +646,22 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.iikoApi
                 NLogger.Log.Info($"ContentType: {_httpRequest.ContentType}");
                 NLogger.Log.Info("========================================");
 
-                // This logout is not inside a try, so a failed logout throws out of the method
-                // even after a successful auth.
-                HttpWebResponse httpResponse = (HttpWebResponse)_httpRequest.GetResponse();
-                var myResponseString = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
+                // A failed logout is only logged, so the auth status is still returned.
+                try
+                {
+                    HttpWebResponse httpResponse = (HttpWebResponse)_httpRequest.GetResponse();
+                    var myResponseString = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
 
-                NLogger.Log.Info("==============RESPONSE INFO:=============");
-                NLogger.Log.Info($"StatusCode: {httpResponse.StatusCode}");
-                NLogger.Log.Info($"ContentType: {httpResponse.ContentType}");
-                NLogger.Log.Info($"Body: {myResponseString}");
-                NLogger.Log.Info("========================================");
+                    NLogger.Log.Info("==============RESPONSE INFO:=============");
+                    NLogger.Log.Info($"StatusCode: {httpResponse.StatusCode}");
+                    NLogger.Log.Info($"ContentType: {httpResponse.ContentType}");
+                    NLogger.Log.Info($"Body: {myResponseString}");
+                    NLogger.Log.Info("========================================");
+                }
+                catch (WebException ex)
+                {
+                    NLogger.Log.Error(ex.Message);
+                }
 
             }
 
