@@ -67,8 +67,10 @@ namespace LormeDor.Biometric.ApiClient
         {
             var result = GetEmployees();
             // The lookup goes through GetEmployees, so an employee with an unparsable card is not
-            // found and First throws InvalidOperationException instead of returning false.
-            var sameEmployee = result.First(x => x.employeeId.ToString().Equals(employee.employeeId.ToString()));
+            // found and false is returned.
+            var sameEmployee = result.FirstOrDefault(x => x.employeeId.ToString().Equals(employee.employeeId.ToString()));
+            if (sameEmployee == null)
+                return false;
             // The server addresses records by its own id, not by employeeId, so the id is taken
             // from the fetched record.
             var queryParams = new Dictionary<string, string> {{"id", sameEmployee.id.ToString()}};
@@ -238,7 +240,11 @@ namespace LormeDor.Biometric.ApiClient
                 // HTTP error statuses are returned as codes so callers can branch on them;
                 // timeouts and connection errors still throw.
                 if (e.Status == WebExceptionStatus.ProtocolError)
-                    return (e.Response as HttpWebResponse).StatusCode;
+                {
+                    var status = (e.Response as HttpWebResponse).StatusCode;
+                    e.Response.Close();
+                    return status;
+                }
 
                 throw e;
             }
@@ -254,8 +260,8 @@ namespace LormeDor.Biometric.ApiClient
             request.Headers.Add("token",_token);
 
             var json = JsonConvert.SerializeObject(body);
-            // The JSON is encoded as ASCII, so any non-ASCII character in the body is sent as '?'.
-            var data = Encoding.ASCII.GetBytes(json);
+            // The JSON is encoded as UTF-8.
+            var data = Encoding.UTF8.GetBytes(json);
             using (var stream = request.GetRequestStream())
             {
                 stream.Write(data, 0, data.Length);
@@ -272,7 +278,11 @@ namespace LormeDor.Biometric.ApiClient
             catch (WebException e)
             {
                 if (e.Status == WebExceptionStatus.ProtocolError)
-                    return (e.Response as HttpWebResponse).StatusCode;
+                {
+                    var status = (e.Response as HttpWebResponse).StatusCode;
+                    e.Response.Close();
+                    return status;
+                }
 
                 throw e;
             }
@@ -291,7 +301,7 @@ namespace LormeDor.Biometric.ApiClient
             request.Headers.Add("token",_token);
 
             var json = JsonConvert.SerializeObject(body);
-            var data = Encoding.ASCII.GetBytes(json);
+            var data = Encoding.UTF8.GetBytes(json);
             using (var stream = request.GetRequestStream())
             {
                 stream.Write(data, 0, data.Length);
@@ -308,7 +318,11 @@ namespace LormeDor.Biometric.ApiClient
             catch (WebException e)
             {
                 if (e.Status == WebExceptionStatus.ProtocolError)
-                    return (e.Response as HttpWebResponse).StatusCode;
+                {
+                    var status = (e.Response as HttpWebResponse).StatusCode;
+                    e.Response.Close();
+                    return status;
+                }
 
                 throw e;
             }
@@ -332,7 +346,7 @@ namespace LormeDor.Biometric.ApiClient
 
             // Third accepted card format is exactly three digits, a comma and five digits; each
             // part is range-checked below before packing.
-            var match = Regex.Matches(card, @"^(\d{3}),(\d{5})$");
+            var match = Regex.Matches(card ?? "", @"^(\d{3}),(\d{5})$");
             if (match.Count == 1 && match[0].Groups.Count == 3)
             {
                 var proxCode = int.Parse(match[0].Groups[1].Value);
