@@ -49,13 +49,13 @@ namespace LormeDor.Biometric.ApiClient
 
         /// <summary>
         /// Only employees whose Card passes TryParseCard are returned, so the list can be shorter
-        /// than what the server holds. An employee with a null Card makes the whole call throw.
+        /// than what the server holds. An employee with a null Card is left out as well.
         /// </summary>
         public List<Employee> GetEmployee()
         {
             var Employee = GetRequest<List<Employee>>("acl/employee/");
             var res = Employee.Where(e => { 
-                return TryParseCard(e.Card, out _); 
+                return e.Card != null && TryParseCard(e.Card, out _); 
             }).ToList();
             return res;
         }
