@@ -880,7 +880,7 @@ namespace LormeDor.Biometric.NewApiClient
                 // exception.
                 if (r.Status == WebExceptionStatus.ProtocolError)
 
-                    return (r.Response as HttpWebResponse).StatusCode;
+                    using (var errorResponse = r.Response as HttpWebResponse) return errorResponse.StatusCode;
                 else { throw r; }
 
             }
@@ -980,7 +980,7 @@ namespace LormeDor.Biometric.NewApiClient
                 // Only ProtocolError carries a response to read the status from. Other failures
                 // rethrow.
                 if (r.Status == WebExceptionStatus.ProtocolError)
-                    return (r.Response as HttpWebResponse).StatusCode;
+                    using (var errorResponse = r.Response as HttpWebResponse) return errorResponse.StatusCode;
                 else { throw r; }
                  
             }
@@ -1030,7 +1030,7 @@ namespace LormeDor.Biometric.NewApiClient
 
                 logType = LogMessageType.Error;
                 if (r.Status == WebExceptionStatus.ProtocolError)
-                    return (r.Response as HttpWebResponse).StatusCode;
+                    using (var errorResponse = r.Response as HttpWebResponse) return errorResponse.StatusCode;
                 else { throw r; }
 
             }
@@ -1079,7 +1079,7 @@ namespace LormeDor.Biometric.NewApiClient
                 logType = LogMessageType.Error;
                 // An error status is returned as a value rather than thrown.
                 if (r.Status == WebExceptionStatus.ProtocolError)
-                    return (r.Response as HttpWebResponse).StatusCode;
+                    using (var errorResponse = r.Response as HttpWebResponse) return errorResponse.StatusCode;
                 else { throw r; }
             }
             finally
