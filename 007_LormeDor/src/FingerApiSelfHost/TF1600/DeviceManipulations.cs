@@ -82,9 +82,8 @@ namespace FingerApiSelfHost.TF1600
         //Подключиться к устроству
         public IntPtr ConnectDevice(string ip, string port, string timeout, string password)
         {
-            // The password argument is overwritten here, so the connection string always carries
-            // an empty passwd whatever the caller passes.
-            password = "";
+            // A null password argument is sent as an empty passwd in the connection string.
+            password = password ?? "";
             ipDevice = ip;
             portDevice = port;
             timeoutDevice = timeout;
@@ -112,9 +111,8 @@ namespace FingerApiSelfHost.TF1600
         public void DisconnectDevice()
         {
             PluginContext.Log.Info(h.ToString());
-            // tickOnLog is only created by StartEventLog; calling this before polling has started
-            // throws a NullReferenceException before Disconnect runs.
-            tickOnLog.Dispose();
+            // tickOnLog is only created by StartEventLog, so it may still be null here.
+            tickOnLog?.Dispose();
             Disconnect(h);
         }
         //Получить всех пользователей
