@@ -28,6 +28,8 @@ namespace LormeDor.iiko.Front.Biometric.AgentContext
 
         private NamedPipeClientStream _pipeClient;
 
+        private string _pipeName;
+
         public static ContextClient Instance => _instance;
 
         static ContextClient()
@@ -46,6 +48,7 @@ namespace LormeDor.iiko.Front.Biometric.AgentContext
             try
             {
                 // Out-only client on the local machine ("."), so this end can only write.
+                _pipeName = data.PipeName;
                 _pipeClient = new NamedPipeClientStream(".", data.PipeName, PipeDirection.Out);
                 // Timeout is in milliseconds: 10000 means 10 seconds.
                 _pipeClient.Connect(10000);
@@ -90,8 +93,16 @@ namespace LormeDor.iiko.Front.Biometric.AgentContext
             {
                 // Each request is written as one UTF-8 JSON object with no delimiter or length
                 // prefix, so the agent must split messages itself.
-                var dataBytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(request));
-                _pipeClient.Write(dataBytes, 0, dataBytes.Length);
+                try
+                {
+                    var dataBytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(request));
+                    _pipeClient.Write(dataBytes, 0, dataBytes.Length);
+                }
+                catch (Exception e)
+                {
+                    PluginContext.Log.Error("Couldn`t write to pipe", e);
+                    PluginContext.Operations.AddErrorMessage(Resources.CouldNotConnectPipe, "Biometric");
+                }
             }
             else
             {
@@ -99,6 +110,8 @@ namespace LormeDor.iiko.Front.Biometric.AgentContext
                 {
                     // Blocks the caller for up to 10 seconds. If it fails, this request is dropped
                     // after logging and showing the till error; it is not queued.
+                    _pipeClient.Dispose();
+                    _pipeClient = new NamedPipeClientStream(".", _pipeName, PipeDirection.Out);
                     _pipeClient.Connect(10000);
                     var dataBytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(request));
                     _pipeClient.Write(dataBytes, 0, dataBytes.Length);
