@@ -45,6 +45,8 @@ namespace LormeDor.iiko.Front.Biometric
             {
                 if (TryToLoadCache())
                     IsCacheLoaded = true;
+                else
+                    cache = new CacheBase { Devices = new List<DeviceModel>(), Employees = new List<EmployeeModel>() };
             }
 
             PluginContext.Log.Info("Api Client Mock Created");
@@ -69,7 +71,7 @@ namespace LormeDor.iiko.Front.Biometric
             {
                 WasLostConnection = true;
                 // If neither the server nor the cache file loaded at start-up, cache holds empty
-                // lists or null ones, and enumerating those throws.
+                // lists.
                 return cache.Devices;
             }
         }
