@@ -82,7 +82,7 @@ namespace LormeDor.iiko.Front.Biometric
                 {
                     // This must run before GetDevice, because GetDevice reads the controller list
                     // that RenewDevices puts into the cache. With an empty cache, GetDevice
-                    // returns null and the login below fails.
+                    // returns null and the login below is skipped.
                     UpdateDevicesSettings();
                     // The timer is created with no due time, so it does not fire until the Change
                     // call below starts it; it then calls Sync every 60000 ms (one minute), with
@@ -96,6 +96,11 @@ namespace LormeDor.iiko.Front.Biometric
                     _syncTimer.Change(60000, 60000);
                     
                     var settingDev = GetDevice();
+                    if (settingDev == null)
+                    {
+                        PluginContext.Log.Error("[BiometricApiClient:InitBioApiClient] No controller matches the configured scanner IP");
+                        return;
+                    }
                     PluginContext.Log.Info("GetDevice status "+settingDev.Ip + " " +settingDev.Login);
                     var statusLog = ScannerWorker.Instance.Login(settingDev.Ip, settingDev.Login, settingDev.Pass, cacheData);
                     PluginContext.Log.Info(String.Format("Scanner login status: {0}", statusLog));
