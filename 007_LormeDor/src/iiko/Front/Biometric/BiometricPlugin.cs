@@ -107,6 +107,7 @@ namespace LormeDor.iiko.Front.Biometric
             // Settings load on a pool thread; UpdateOrg, which reads SettingsLoader values, runs
             // once they are loaded.
             SettingsLoader.GotSettings += data => UpdateOrg();
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SentryProvider).TypeHandle);
             SettingsLoader.Instance.Resync();
             if (_multiСontrol)
             {
