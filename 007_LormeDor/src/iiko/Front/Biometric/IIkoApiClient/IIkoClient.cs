@@ -23,6 +23,15 @@ namespace LormeDor.iiko.Front.Biometric.IIkoApiClient
         /// is null.
         /// </summary>
         private static string _token = null;
+
+        /// <summary>
+        /// Set while a call is being retried after a 401, so that each call retries at most once.
+        /// </summary>
+        [ThreadStatic]
+        private static bool _retryingImage;
+        [ThreadStatic]
+        private static bool _retryingAttendance;
+
         private static void Auth()
         {
             try
@@ -151,12 +160,19 @@ namespace LormeDor.iiko.Front.Biometric.IIkoApiClient
             catch (WebException e)
             {
                 var response = (e.Response as HttpWebResponse)?.StatusCode;
-                // An expired token gives 401: sign in again and retry. The retry has no limit, so
-                // a server that keeps answering 401 recurses without end.
-                if (response == HttpStatusCode.Unauthorized)
+                // An expired token gives 401: sign in again and retry once.
+                if (response == HttpStatusCode.Unauthorized && !_retryingImage)
                 {
                     Auth();
-                    return GetImage(photoId);
+                    _retryingImage = true;
+                    try
+                    {
+                        return GetImage(photoId);
+                    }
+                    finally
+                    {
+                        _retryingImage = false;
+                    }
                 }
                 PluginContext.Log.Error(e.Message);
                 PluginContext.Log.Error(e.StackTrace);
@@ -304,11 +320,19 @@ namespace LormeDor.iiko.Front.Biometric.IIkoApiClient
             catch (WebException e)
             {
                 var response = (e.Response as HttpWebResponse)?.StatusCode;
-                // Same unlimited sign-in-and-retry on 401 as GetImage.
-                if (response == HttpStatusCode.Unauthorized)
+                // On 401 sign in again and retry once; the sign-in happens inside the retried call.
+                if (response == HttpStatusCode.Unauthorized && !_retryingAttendance)
                 {
-                    Auth();
-                    return SendAttendance(attendance);
+                    _token = null;
+                    _retryingAttendance = true;
+                    try
+                    {
+                        return SendAttendance(attendance);
+                    }
+                    finally
+                    {
+                        _retryingAttendance = false;
+                    }
                 }
                 else
                 {
