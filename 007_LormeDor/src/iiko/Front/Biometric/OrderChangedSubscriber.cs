@@ -40,6 +40,7 @@ namespace LormeDor.iiko.Front.Biometric
         /// no entry means neither, which is sent as PIN.
         /// </summary>
         private Dictionary<Guid, bool> CardRolls = new Dictionary<Guid, bool>();
+        private readonly HashSet<Guid> _rollSentOrders = new HashSet<Guid>();
         private SerialPort _serialListener;
         private NamedPipeClientStream _pipeClient;
         private FirebaseCache _firebaseCache = new FirebaseCache();
@@ -192,21 +193,28 @@ namespace LormeDor.iiko.Front.Biometric
         {
             // Runs on a serial port thread, not the UI thread; ReadLine blocks until a newline
             // arrives.
-            SerialPort sp = (SerialPort)sender;
-            string indata = sp.ReadLine().Trim(new char[] { '\r', '\n' });
-            byte[] sendData = System.Text.Encoding.UTF8.GetBytes(indata);
-            PluginContext.Log.Info($"Считана строка {indata} с помощью карты");
-            // Every serial line is forwarded to the pipe even when no order is open; only the
-            // recording below needs a current order.
-            _pipeClient.Write(sendData, 0, sendData.Length);
-            if (_currentOrder != null)
+            try
             {
-                if (CardRolls.Any(p => p.Key == _currentOrder.Id))
+                SerialPort sp = (SerialPort)sender;
+                string indata = sp.ReadLine().Trim(new char[] { '\r', '\n' });
+                byte[] sendData = System.Text.Encoding.UTF8.GetBytes(indata);
+                PluginContext.Log.Info($"Считана строка {indata} с помощью карты");
+                // Every serial line is forwarded to the pipe even when no order is open; only the
+                // recording below needs a current order.
+                _pipeClient.Write(sendData, 0, sendData.Length);
+                if (_currentOrder != null)
                 {
-                    CardRolls[_currentOrder.Id] = false;
+                    if (CardRolls.Any(p => p.Key == _currentOrder.Id))
+                    {
+                        CardRolls[_currentOrder.Id] = false;
+                    }
+                    else
+                        CardRolls.Add(_currentOrder.Id, false);
                 }
-                else
-                    CardRolls.Add(_currentOrder.Id, false);
+            }
+            catch (Exception ex)
+            {
+                PluginContext.Log.Error("Couldn`t process ComPort data", ex);
             }
         }
 
@@ -280,6 +288,7 @@ namespace LormeDor.iiko.Front.Biometric
                     if (CardRolls.Any(p => p.Key == order.Id && !p.Value))
                     {
                         var orderToSend = new FireBaseOrder(order.Id, date.Value, data?.Reason, terminalGroup, AuthorizeType.Card, order.Number);
+                        _rollSentOrders.Add(order.Id);
                         if (!FireBaseClient.SendOrder(orderToSend))
                         {
                             _firebaseCache.AddOrUpdate(order.Id, orderToSend);
@@ -289,6 +298,7 @@ namespace LormeDor.iiko.Front.Biometric
                     else if (CardRolls.Any(p => p.Key == order.Id && p.Value))
                     {
                         var orderToSend = new FireBaseOrder(order.Id, date.Value, data?.Reason, terminalGroup, AuthorizeType.Finger, order.Number);
+                        _rollSentOrders.Add(order.Id);
 
                         if (!FireBaseClient.SendOrder(orderToSend))
                         {
@@ -296,10 +306,10 @@ namespace LormeDor.iiko.Front.Biometric
                         }
                         CardRolls.Remove(order.Id);
                     }
-                    else
+                    else if (!_rollSentOrders.Contains(order.Id))
                     {
-                        // PIN is recorded whenever no card or fingerprint read was kept for this
-                        // order.
+                        // PIN is recorded whenever no card or fingerprint read was kept or sent for
+                        // this order.
                         var orderToSend = new FireBaseOrder(order.Id, date.Value, data?.Reason, terminalGroup, AuthorizeType.Pin, order.Number);
 
                         if (!FireBaseClient.SendOrder(orderToSend))
