@@ -386,9 +386,18 @@ namespace LormeDor.iiko.Front.Biometric.WPF
 
                         _timer.Start();
 
-                        OpenClose.Text = Properties.Resources.CouldnotSendAttendence;
-                        MainBorder.Background = new SolidColorBrush(Colors.White);
-                        OpenClose.Margin = new Thickness(10, 84, 10, 45);
+                        if (finalCreat)
+                        {
+                            OpenClose.Text = Properties.Resources.AttendanceClose;
+                            Time.Content = attendance.DateTo.ToString("yyyy-MM-dd HH:mm");
+                            MainBorder.Background = new SolidColorBrush(Colors.Red);
+                        }
+                        else
+                        {
+                            OpenClose.Text = Properties.Resources.CouldnotSendAttendence;
+                            MainBorder.Background = new SolidColorBrush(Colors.White);
+                            OpenClose.Margin = new Thickness(10, 84, 10, 45);
+                        }
                     }
                 }
             }
@@ -564,6 +573,7 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                             {
                                 PluginContext.Operations.AddErrorMessage($"{Properties.Resources.CouldnotSendAttendence} {user.Name}", "Biometric", default(TimeSpan?));
                                 PluginContext.Log.Error($"[TimeControl] OpenCloseWithFace: Attendance was not closed for user {user.Name}");
+                                AttendanceToSendCache.Instance.Cache.Add(attendanceTuple);
 
                                 BiometricApiClient.Instance
                                     .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
