@@ -15,7 +15,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.ApiClient.iikoPOSClient
     /// </summary>
     public class OrderService : IOrderService
     {
-        public void BindCertificateToOrder(string certificateNumber, string orderId, string token)
+        public void BindCertificateToOrder(string orderId, string certificateNumber, string token)
         {
             var method = "api/v2/bindCertificate";
             var httpMetod = "POST";
