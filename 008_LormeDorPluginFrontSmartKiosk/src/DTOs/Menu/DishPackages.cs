@@ -114,7 +114,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.DTOs.Menu
                             case 1:
                                 Dishes.Remove(existed.FirstOrDefault());
                                 DishPackageProduct first = existed.FirstOrDefault();
-                                first.Sizes.Add(new Sizes { SizeId = childModifier.SizeId, PriceModificationAmount = childModifier.PriceModificationAmount });
+                                first.Sizes?.Add(new Sizes { SizeId = childModifier.SizeId, PriceModificationAmount = childModifier.PriceModificationAmount });
                                 Dishes.Add(first);
                                 break;
 
