@@ -75,22 +75,23 @@ namespace LormeDor.Plugin.Front.SmartKiosk.DTOs.Menu
             Order = order;
             Name = marketingCampaign.Name;
             Description = marketingCampaign.Description ?? string.Empty;
-            // Each binding replaces Actions and Conditions, so only the last binding's rules
-            // remain.
+            // Rules from every binding are collected into Actions and Conditions.
+            Actions = new List<Action>();
+            Conditions = new List<Condition>();
             foreach (OrderActionConditionBinding binding in marketingCampaign.OrderActionConditionBindings)
             {
-                var orderActionID = 1;
+                var orderActionID = Actions.Count + 1;
                 // Only percent, fixed-sum and special-price actions are kept. The type is matched
                 // by substring of TypeName.
-                Actions = binding.Actions.Where(w =>
+                Actions.AddRange(binding.Actions.Where(w =>
                         w.TypeName.Contains(nameof(OrderPercentDiscountAction)) ||
                         w.TypeName.Contains(nameof(OrderFixedSumDiscountAction)) ||
                         w.TypeName.Contains(nameof(SpecialPriceAction)))
-                    .Select(i => new Action(i, orderActionID++)).ToList();
-                // The counter is reused and reset so that conditions are numbered from 1
+                    .Select(i => new Action(i, orderActionID++)));
+                // The counter is reused and reset so that conditions are numbered
                 // independently of actions.
-                orderActionID = 1;
-                Conditions = binding.Conditions.Where(w => w.TypeName.Contains(nameof(ProductInOrderCondition))).Select(i => new Condition(i, orderActionID++)).ToList();
+                orderActionID = Conditions.Count + 1;
+                Conditions.AddRange(binding.Conditions.Where(w => w.TypeName.Contains(nameof(ProductInOrderCondition))).Select(i => new Condition(i, orderActionID++)));
             }
         }
     }
