@@ -46,6 +46,7 @@ namespace LormeDor.Front.Plugin.SmartKiosk
             try
             {
                 var ordersList = new List<string>();
+                var listedOrders = new List<Resto.Front.Api.Data.Orders.IOrder>();
                 var orders = Resto.Front.Api.PluginContext.Operations.GetOrders().Where(x =>
                         x.Status == Resto.Front.Api.Data.Orders.OrderStatus.Deleted)
                     .ToList();
@@ -62,7 +63,10 @@ namespace LormeDor.Front.Plugin.SmartKiosk
                         // Orders whose NotifyForRefund flag is already set are left out of the
                         // list.
                         if (!kioskorder.NotifyForRefund)
-                        ordersList.Add($"{Properties.Resources.Order} #{order.Number}");
+                        {
+                            ordersList.Add($"{Properties.Resources.Order} #{order.Number}");
+                            listedOrders.Add(order);
+                        }
                     }
                 }
 
@@ -72,11 +76,8 @@ namespace LormeDor.Front.Plugin.SmartKiosk
                         Resto.Front.Api.UI.ButtonWidth.Double);
                     if (choose == -1) return;
                     Resto.Front.Api.PluginContext.Log.Info($"Choosed index {choose}");
-                    // The order is found again from the number after the last '#' in the chosen
-                    // label. If two listed orders share a number, the first one in the combined
-                    // list wins.
-                    Front.Plugin.SmartKiosk.iiko.OrdersObserver.OrderDeleted(orders.First(x =>
-                        x.Number.ToString() == ordersList[choose].Split('#').Last()));
+                    // The chooser index is also the index into the list of listed orders.
+                    Front.Plugin.SmartKiosk.iiko.OrdersObserver.OrderDeleted(listedOrders[choose]);
                 }
                 else
                 {
