@@ -24,6 +24,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
         private static System.Timers.Timer _syncTimer = new System.Timers.Timer();
         private static System.Timers.Timer _timer = new System.Timers.Timer();
         private static List<SSTConfig> sstConfigs;
+        private static readonly object configsLock = new object();
 
         public static void FillStorage()
         {
@@ -282,12 +283,17 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
                 Name = hostName,
                 SalePointId = terminalsGroup.Id
             };
-            // The new config is visible to lookups at once, before the queued save has run.
-            sstConfigs.Add(config);
+            List<SSTConfig> configsToSave;
+            lock (configsLock)
+            {
+                // The new config is visible to lookups at once, before the queued save has run.
+                // A new list replaces the old one, so readers enumerating the old list are unaffected.
+                sstConfigs = new List<SSTConfig>(sstConfigs) { config };
 
-            // A copy is taken so the queued save writes the list as it stands now, even if a
-            // reload later replaces sstConfigs.
-            var configsToSave = sstConfigs.ToList();
+                // A copy is taken so the queued save writes the list as it stands now, even if a
+                // reload later replaces sstConfigs.
+                configsToSave = sstConfigs.ToList();
+            }
             queue.Enqueue(
                 () =>
                 {
@@ -318,9 +324,8 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
                     newSettings = new List<ISetting>();
                 }
 
-                // The Id list is read from the current sstConfigs, while the per-config bodies
-                // come from the configs argument.
-                var ids = JsonConvert.SerializeObject(sstConfigs.Select(c => c.Id).ToList());
+                // The Id list and the per-config bodies both come from the configs argument.
+                var ids = JsonConvert.SerializeObject(configs.Select(c => c.Id).ToList());
                 const string pluginSettingsId = "SSTConfigs";
                 var setting = new TextBox(pluginSettingsId, ids, pluginSettingsId, false, ids.Length);
                 newSettings.Add(setting);
