@@ -31,6 +31,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
         private static DateTime lastModification = DateTime.Now;
         public static SSTMenu CachedMenu;
         private static Timer reloadTimer;
+        private static bool lastFillFailed;
         public static TRNNomenclatureInfo TRNNomenclature = new TRNNomenclatureInfo();
 
         public static void FillMenu()
@@ -127,6 +128,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
         /// </summary>
         public static SSTHierarchy FillItems(SettingsMenu guidList)
         {
+            lastFillFailed = false;
             try
             {
                 var hierarchy = new SSTHierarchy();
@@ -237,6 +239,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
             catch (Exception e)
             {
                 PluginContext.Log.Error("An error has occurred while trying to load menu", e);
+                lastFillFailed = true;
                 return new SSTHierarchy();
             }
 
@@ -318,14 +321,19 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
             if ((DateTime.Now - lastModification).TotalSeconds > 60)
             {
                 var oldMenu = CachedMenu;
-                CachedMenu = Load();
+                var planned = lastModification;
+                var newMenu = Load();
+                if (lastFillFailed)
+                    return;
+                CachedMenu = newMenu;
                 if (oldMenu != null && !oldMenu.Equals(CachedMenu))
                 {
                     RPCServer.Notify("MenuChanged", null);
                     // The timer is disabled only after a reload that changed the menu; an
                     // unchanged result keeps it polling and reloading every tick.
-                    if (lastModification < DateTime.Now)
-                        reloadTimer.Enabled = false;
+                    reloadTimer.Enabled = false;
+                    if (lastModification != planned)
+                        reloadTimer.Enabled = true;
                 }
             }
         }
