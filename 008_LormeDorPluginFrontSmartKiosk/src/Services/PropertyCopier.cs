@@ -21,7 +21,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
             {
                 foreach (PropertyInfo childProperty in childProperties)
                 {
-                    if (parentProperty.Name == childProperty.Name && parentProperty.PropertyType == childProperty.PropertyType)
+                    if (parentProperty.Name == childProperty.Name && parentProperty.PropertyType == childProperty.PropertyType && childProperty.CanWrite)
                     {
                         childProperty.SetValue(child, parentProperty.GetValue(parent));
                         break;
