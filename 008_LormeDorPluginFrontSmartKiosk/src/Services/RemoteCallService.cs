@@ -578,7 +578,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
                     Params = new Dictionary<string, object>()
                     {
                         ["orderId"] = orderId,
-                        ["isDeliveryOrder"] = holdTransactionId,
+                        ["holdTransactionId"] = holdTransactionId,
                         ["maxSum"] = maxSum
                     }
                 };
