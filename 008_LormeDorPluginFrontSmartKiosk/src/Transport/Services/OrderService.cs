@@ -438,11 +438,11 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
 
                 // Будем удалять простые модификаторы, котоыре есть в заказе в бэке, но нет в заказе в киоске
                 var deleteSModifiers = kioskDish.SimpleModifiers.Count == 0 ?
-                    kioskDishFromIikoItem.SimpleModifiers : kioskDish.SimpleModifiers.Where(x => x.RemoteItemId.HasValue && !kioskDishFromIikoItem.SimpleModifiers.Any(y => y.RemoteItemId == x.RemoteItemId));
+                    kioskDishFromIikoItem.SimpleModifiers : kioskDishFromIikoItem.SimpleModifiers.Where(x => !kioskDish.SimpleModifiers.Any(y => y.RemoteItemId == x.RemoteItemId));
 
                 // Будем удалять групповые модификаторы, котоыре есть в заказе в бэке, но нет в заказе в киоске
                 var deleteGModifiers = kioskDish.GroupModifiers.Count == 0 ?
-                    kioskDishFromIikoItem.GroupModifiers : kioskDish.GroupModifiers.Where(x => x.RemoteItemId.HasValue && !kioskDishFromIikoItem.GroupModifiers.Any(y => y.RemoteItemId == x.RemoteItemId));
+                    kioskDishFromIikoItem.GroupModifiers : kioskDishFromIikoItem.GroupModifiers.Where(x => !kioskDish.GroupModifiers.Any(y => y.RemoteItemId == x.RemoteItemId));
 
                 // Если блюдо не комбо
                 var isDish = false;
@@ -607,11 +607,10 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
             temp.Add(mainCourseId);
 
             var result = combo.OrderRootItemsByGroups.Where(g => g.Key != mainCourseId).Select(g =>
-                new NewOrderRequestPackageGroup(g.Key, GenerateDishProduct(orderRootItems.Where(prod =>
-                        !_usedId.Contains(prod.Id) &&
-                        combo.OrderRootItemsByGroups.Any(a => a.Value == prod.Id)).FirstOrDefault() as IOrderProductItem,
-                    orderRootItems.Where(prod => !_usedId.Contains(prod.Id) && combo.OrderRootItemsByGroups.Any(a => a.Value == prod.Id)).FirstOrDefault(),
-                    ProductsType.Combo, combo.Amount, kioskCombo))).ToList();
+                new NewOrderRequestPackageGroup(g.Key,
+                    orderRootItems.FirstOrDefault(prod => prod.Id == g.Value) is IOrderRootItem groupItem && groupItem is IOrderProductItem groupProduct
+                        ? GenerateDishProduct(groupProduct, groupItem, ProductsType.Combo, combo.Amount, kioskCombo)
+                        : ProductToTypeConversion(orderRootItems.FirstOrDefault(prod => prod.Id == g.Value)))).ToList();
             _usedGroupId.Clear();
 
 
