@@ -23,26 +23,31 @@ namespace LormeDor.Plugin.Back.SmartKiosk.AssemblySettings
         public string Password;
         #endregion public fields
         /// <summary>
-        /// Dumps every field on its own line between two marker lines. A null string prints as its
-        /// label alone.
+        /// Dumps every field on its own line between two marker lines, with secret values masked.
+        /// A null string prints as its label alone.
         /// </summary>
         public string ToString()
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("###############CONFIG###############");
             sb.AppendLine("Server address: " + ServerAddress);
-            sb.AppendLine("Server token: " + ServerToken);
+            sb.AppendLine("Server token: " + Mask(ServerToken));
             sb.AppendLine($"Timeout: {Timeout}");
             sb.AppendLine("Version: " + Version);
             sb.AppendLine($"Threshold: {Threshold}");
             sb.AppendLine("Iiko server address: " + IikoServerAddress);
             sb.AppendLine($"Retry count: {RetryCount}");
             sb.AppendLine($"Sync minutes count: {SyncMinutesCount}");
-            sb.AppendLine("Sentry key: " + SentryKey);
+            sb.AppendLine("Sentry key: " + Mask(SentryKey));
             sb.AppendLine("User name: " + UserName);
-            sb.AppendLine("Password: " + Password);
+            sb.AppendLine("Password: " + Mask(Password));
             sb.AppendLine("####################################");
             return sb.ToString();
+        }
+
+        private static string Mask(string value)
+        {
+            return value == null ? null : "********";
         }
     }
 }
