@@ -8,6 +8,7 @@ using Resto.Framework.Data;
 using LormeDor.Plugin.Back.SmartKiosk.Properties;
 using Resto.Framework.UI.Common;
 using Newtonsoft.Json;
+using System.Globalization;
 
 namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
 {
@@ -119,8 +120,9 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
             if (_autoAddingDish != null)
             {
                 // Must run while isNotChangeSize is still set: if the index changes, the handler
-                // clears the flag and skips rebuilding sizes. If the index stays 0, no event fires
-                // and the flag stays set for the next change.
+                // clears the flag and skips rebuilding sizes. The flag is set only when the index
+                // will change, so it is not left set for the next change.
+                isNotChangeSize = indexFordishToAdd != 0;
                 dishToAddComboBox.SelectedIndex = indexFordishToAdd;
                 amountTextBox.Text = _autoAddingDish.Amount.ToString();
                 // Relies on the combo order "", whole order, for dish matching the enum values 0,
@@ -128,7 +130,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
                 typeComboBox.SelectedIndex = (int)_autoAddingDish.Type;
                 if ((dishToAddProduct != null) && (dishToAddProduct.ProductSizes != null) && (dishToAddProduct.ProductSizes.Count() > 1))
                 {
-                    isNotChangeSize = true;
+                    isNotChangeSize = false;
                     var sizes = new Dictionary<string, Guid>();
                     int ika = 0;
                     ikey = 0;
@@ -173,15 +175,16 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
 
         private void SaveButton_Click(object sender, EventArgs e)
         {
-            // Index 0 is the empty entry in every combo, so zero means nothing was chosen.
-            if (dishToAddComboBox.SelectedIndex == 0)
+            // Index 0 is the empty entry in every combo, so zero or below means nothing was chosen.
+            if (dishToAddComboBox.SelectedIndex <= 0)
             {
                 MessageBox.Show(Resources.DishNotSpecified);
                 return;
             }
-            // decimal.Parse uses the current culture; the key filter only allows a comma
-            // separator, so text like "1,5" parses only where comma is the decimal separator.
-            if (string.IsNullOrEmpty(amountTextBox.Text) || decimal.Parse(amountTextBox.Text) == decimal.Zero)
+            // The key filter only allows a comma separator, so a comma is read as the decimal
+            // separator in any culture; text that does not parse counts as not specified.
+            decimal amount;
+            if (string.IsNullOrEmpty(amountTextBox.Text) || !TryParseAmount(amountTextBox.Text, out amount) || amount == decimal.Zero)
             {
                 MessageBox.Show(Resources.AmountNotSpecified);
                 return;
@@ -247,7 +250,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
                 autoAddingDish.ForEveryDish = null;
             }
             autoAddingDish.Type = (AutoAddingDishType)typeComboBox.SelectedIndex;
-            autoAddingDish.Amount = decimal.Parse(amountTextBox.Text);
+            autoAddingDish.Amount = amount;
 
             GeneralSettingsControl.SaveSettings();
             Close();
@@ -270,6 +273,16 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
             {
                 e.Handled = true;
             }
+        }
+
+        /// <summary>
+        /// Parses the amount, reading a comma as the decimal separator in any culture.
+        /// </summary>
+        private static bool TryParseAmount(string text, out decimal amount)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            return decimal.TryParse(text.Replace(",", culture.NumberFormat.NumberDecimalSeparator),
+                NumberStyles.Number & ~NumberStyles.AllowThousands, culture, out amount);
         }
 
         private void typeComboBox_SelectedIndexChanged(object sender, EventArgs e)
@@ -322,9 +335,11 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
                     var sizes = new Dictionary<string, Guid>();
                     foreach (var size in product.ProductSizes)
                     {
-                        // Dictionary.Add throws on a repeated size name; the catch then hides the
-                        // size controls.
-                        sizes.Add(size.NameLocal, size.Id);
+                        // A repeated size name keeps only its first size, as in Load.
+                        if (!sizes.ContainsKey(size.NameLocal))
+                        {
+                            sizes.Add(size.NameLocal, size.Id);
+                        }
                     }
                     sizeComboBox.DataSource = new BindingSource(sizes, null);
 
