@@ -50,6 +50,7 @@ namespace LormeDor.Front.UI
 
                 // WPF requires a single-threaded apartment on its UI thread.
                 thread.SetApartmentState(ApartmentState.STA);
+                thread.IsBackground = true;
                 thread.Start();
 
                 uiThreadStartedSignal.WaitOne();
