@@ -33,10 +33,17 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Registration
 
         private void SaveButton_Click(object sender, EventArgs e)
         {
-            // Guid.Parse throws FormatException unless GuidTextBox holds a well-formed GUID.
+            // A value in GuidTextBox that is not a well-formed GUID is reported and nothing is saved.
+            Guid companyId;
+            if (!Guid.TryParse(GuidTextBox.Text, out companyId))
+            {
+                MessageBox.Show(Resources.ErrorSavingSettings);
+                return;
+            }
+
             SKRegistration registration = new SKRegistration
             {
-                CompanyId = Guid.Parse(GuidTextBox.Text),
+                CompanyId = companyId,
                 CompanyName = NameTextBox.Text
             };
 
