@@ -57,7 +57,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Registration
                 var s5 = s4.Value;
                 var registration = JsonConvert.DeserializeObject<SKRegistration>(s5);
 
-                return registration;
+                return registration ?? new SKRegistration();
             }
             catch (Exception ex)
             {
