@@ -61,7 +61,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     }
     public string LastRevision
     {
-      get { return this._config?.LastRevision.Value.ToString("dd-MM-yyyy HH:mm.ss") ?? "-"; }
+      get { return this._config?.LastRevision?.ToString("dd-MM-yyyy HH:mm.ss") ?? "-"; }
      
     }
 
