@@ -104,6 +104,7 @@ namespace LormeDor.Front.Plugins.Welrelio
                 }
                 catch (ApiException)
                 {
+                    _pool.Add(loyaltyCard, order);
                     PluginContext.Log.Warn(
                         $"Ошибка сервера при отправке заказа {order.Number}, добавлено в пул запросов.");
                 }
