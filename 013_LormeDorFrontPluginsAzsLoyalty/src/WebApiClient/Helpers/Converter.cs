@@ -157,7 +157,7 @@ namespace LormeDor.Front.Plugins.AzsLoyalty.WebApiClient.Helpers
 
         /// <summary>
         /// A half-and-half compound is split evenly: Amount 2 gives quantity 1 per half, and each
-        /// half gets half of its component's cost and discount.
+        /// half gets half of its component's result sum and discount.
         /// </summary>
         private static List<ApiOrderItem> IikoCompoundProductToApiProducts(IOrderCompoundItem item)
         {
@@ -173,7 +173,7 @@ namespace LormeDor.Front.Plugins.AzsLoyalty.WebApiClient.Helpers
                 Discount = item.SecondaryComponent != null
                     ? (item.PrimaryComponent.Cost - item.PrimaryComponent.ResultSum) / 2
                     : item.PrimaryComponent.Cost - item.PrimaryComponent.ResultSum,
-                Amount = item.SecondaryComponent != null ? item.PrimaryComponent.Cost / 2 : item.PrimaryComponent.Cost
+                Amount = item.SecondaryComponent != null ? item.PrimaryComponent.ResultSum / 2 : item.PrimaryComponent.ResultSum
             };
             apiProducts.Add(primPos);
             // Only the primary component drops zero-sum modifiers; the secondary and common
@@ -194,7 +194,7 @@ namespace LormeDor.Front.Plugins.AzsLoyalty.WebApiClient.Helpers
                     Price = item.SecondaryComponent.Price,
                     Quantity = item.Amount / 2,
                     Discount = (item.SecondaryComponent.Cost - item.SecondaryComponent.ResultSum) / 2,
-                    Amount = item.SecondaryComponent.Cost / 2
+                    Amount = item.SecondaryComponent.ResultSum / 2
                 };
                 apiProducts.Add(secPos);
                 foreach (IOrderModifierItem modifier in item.SecondaryComponent.Modifiers)
