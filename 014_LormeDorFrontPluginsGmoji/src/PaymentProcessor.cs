@@ -158,6 +158,7 @@ namespace LormeDor.Front.Plugins.Gmoji
                         // The listener is reset before the handler is attached so only characters
                         // scanned after this point form the code.
                         _listener.Reset();
+                        _scanReceived.Reset();
                         _listener.NewText += ScanReceived;
                     }
                     // Manual entry already has a code, so the wait happens only in scanner mode;
