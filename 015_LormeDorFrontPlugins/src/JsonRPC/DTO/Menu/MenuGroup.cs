@@ -76,15 +76,15 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
 
                 MenuGroup group = obj as MenuGroup;
 
-                // The three child arrays are compared by reference, so two separately built copies
-                // with identical children still compare unequal. NameForeign takes no part in the
+                // The three child arrays are compared element by element, so two separately built
+                // copies with identical children compare equal. NameForeign takes no part in the
                 // comparison.
                 return Id == group.Id && 
                        Name == group.Name && 
                        MenuIndex == group.MenuIndex &&
-                       ChildGroups == group.ChildGroups &&
-                       ChildPackages == group.ChildPackages &&
-                       ChildProducts == group.ChildProducts &&
+                       ChildGroups.SequenceEqual(group.ChildGroups) &&
+                       ChildPackages.SequenceEqual(group.ChildPackages) &&
+                       ChildProducts.SequenceEqual(group.ChildProducts) &&
                        ParentId == group.ParentId &&
                        HasMenuImage == group.HasMenuImage;
             }
