@@ -56,10 +56,10 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
 
                 MenuGroupModifier modifier = obj as MenuGroupModifier;
 
-                // Items is compared by reference, so differences or matches between separately
-                // built child lists are not detected.
+                // Items is compared element by element, in order.
                 return GroupId == modifier.GroupId && MinimumAmount == modifier.MinimumAmount && MaximumAmount == modifier.MaximumAmount &&
-                       Name == modifier.Name && FreeOfChargeAmount == modifier.FreeOfChargeAmount && Items == modifier.Items;
+                       Name == modifier.Name && FreeOfChargeAmount == modifier.FreeOfChargeAmount &&
+                       (Items == modifier.Items || (Items != null && modifier.Items != null && Items.SequenceEqual(modifier.Items)));
             }
             catch (Exception)
             {
