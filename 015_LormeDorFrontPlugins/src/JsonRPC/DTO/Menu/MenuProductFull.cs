@@ -128,9 +128,10 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
                     return false;
                 }
 
-                // Category and Scale are compared by reference, and Barcodes is not compared at
-                // all, so a barcode-only change never shows as a difference.
-                if ( !(Category == product.Category && MenuIndex == product.MenuIndex && Number == product.Number && Scale == product.Scale
+                // Category is compared by reference, Scale by its JSON form, and Barcodes is not
+                // compared at all, so a barcode-only change never shows as a difference.
+                if ( !(Category == product.Category && MenuIndex == product.MenuIndex && Number == product.Number
+                                                && JsonConvert.SerializeObject(Scale) == JsonConvert.SerializeObject(product.Scale)
                                                 && TaxPercent == product.TaxPercent && MeasuringUnitName == product.MeasuringUnitName) )
                 {
                     return false;
