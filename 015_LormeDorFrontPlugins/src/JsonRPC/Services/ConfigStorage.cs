@@ -30,6 +30,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
         private static List<SSTConfig> sstConfigs;
         static readonly SerialQueue queue = new SerialQueue();
         private static Timer syncTimer = new Timer();
+        private static readonly object configsLock = new object();
 
         public static void FillStorage()
         {
@@ -181,11 +182,16 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
                 Name = hostName,
                 SalePointId = center.Id
             };
-            // Added right away so lookups find the new kiosk before the save job runs.
-            sstConfigs.Add(config);
+            List<SSTConfig> configsToSave;
+            lock (configsLock)
+            {
+                // Added right away so lookups find the new kiosk before the save job runs.
+                // A new list replaces the old one, so readers enumerating the old list are unaffected.
+                sstConfigs = new List<SSTConfig>(sstConfigs) { config };
 
-            // A copy is taken, so kiosks registered later do not change what this job writes.
-            var configsToSave = sstConfigs.ToList();
+                // A copy is taken, so kiosks registered later do not change what this job writes.
+                configsToSave = sstConfigs.ToList();
+            }
 
             queue.Enqueue(() =>
            {
@@ -215,7 +221,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
                 }
                 catch (Exception) { plugins = new List<ISetting>(); }
 
-                string value = JsonConvert.SerializeObject(sstConfigs.Select(c => c.Id).ToList());
+                string value = JsonConvert.SerializeObject(configs.Select(c => c.Id).ToList());
                 // The key contains "SSTConfig", so LoadPluginSettingsInternal finds it again.
                 const string key = "SSTConfigs";
                 ISetting settingTextBox = new TextBox(key, value, key, false, value.Length);
