@@ -146,6 +146,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
             // change.
             if ((DateTime.Now - lastModification).TotalSeconds > 60)
             {
+                DateTime plannedModification = lastModification;
                 SSTMenu oldMenu = CachedMenu;
                 CachedMenu = Load();
                 // Equals compares references, so any rebuild counts as a change and clients are
@@ -157,7 +158,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
 
                     // The timer stops only after a notification, so an unchanged menu keeps being
                     // rebuilt every tick.
-                    if (MenuLoader.lastModification < DateTime.Now)
+                    if (MenuLoader.lastModification == plannedModification)
                     {
                         reloadTimer.Enabled = false;
                     }
