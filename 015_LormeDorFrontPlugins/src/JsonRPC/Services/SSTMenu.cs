@@ -22,8 +22,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
         public static List<Guid> AllProductsIds { get; set; }
         public static Dictionary<Guid, List<string>> productsFromFile = new Dictionary<Guid, List<string>>();
         /// <summary>
-        /// Items are only ever added here, so ids stay listed across rebuilds even after their
-        /// stock recovers.
+        /// Refilled on each rebuild, so ids stay listed only while their stock is low.
         /// </summary>
         public static List<Guid> DisabledIds = new List<Guid>();
         public override bool Equals(object obj)
@@ -71,6 +70,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
             AllProductsIds = PluginContext.Operations.GetVisibleProducts();
             // Any product whose remaining amount is below the StopListAmount setting is
             // stop-listed, e.g. with a threshold of 1 an amount of 0.5 is disabled.
+            DisabledIds.Clear();
             foreach (var r in PluginContext.Operations.GetProductsRemainingAmounts()
                          .Where(s => s.Value < Properties.Settings.Default.StopListAmount))
             {
