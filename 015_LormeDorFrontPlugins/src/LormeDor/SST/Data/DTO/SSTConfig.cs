@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using LormeDor.SST.Plugins.Back.Data.DTO;
 using LormeDor.SST.Plugins.Back.Enums;
 using Newtonsoft.Json;
@@ -58,9 +59,11 @@ namespace LormeDor.SST.Data.DTO
                 bool salePointIdEqual = SalePointId == box.SalePointId;
                 bool nameEqual = Name == box.Name;
                 bool printReportsEqual = PrintReports == box.PrintReports;
-                // Arrays are compared by reference, so two separately built arrays with the same
-                // modes count as unequal.
-                bool workingModesEqual = WorkingModes == box.WorkingModes;
+                // Arrays are compared element by element, so two separately built arrays with the
+                // same modes count as equal.
+                bool workingModesEqual = WorkingModes == box.WorkingModes ||
+                                         (WorkingModes != null && box.WorkingModes != null &&
+                                          WorkingModes.SequenceEqual(box.WorkingModes));
                 // Throws when this VisualConfig is null, and the catch then returns false. A null
                 // on the other side only yields false from VisualConfig.Equals.
                 bool visualConfigEqual = VisualConfig.Equals(box.VisualConfig);
