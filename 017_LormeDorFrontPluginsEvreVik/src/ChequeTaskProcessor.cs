@@ -55,9 +55,8 @@ namespace LormeDor.Front.Plugins.EvreVik
                         PluginContext.Log.Info($"Call Gift ApiVoidRequest.");
                         var cancelResult = GiftCardApiClient.ApiVoidRequest(item);
 
-                        // A failure with a null ErrorMessage is treated as success, and the item
-                        // is still added for reconciliation.
-                        if (!cancelResult.IsSuccessful && cancelResult.ErrorMessage != null)
+                        // Any failure stops here, so the item is not added for reconciliation.
+                        if (!cancelResult.IsSuccessful)
                         {
                             PluginContext.Log.Error($"ApiVoidRequest returne Status: {cancelResult.IsSuccessful} Message: {cancelResult.ErrorMessage}");
                             // Any CafeSessionException stops the remaining voids and skips
@@ -78,6 +77,7 @@ namespace LormeDor.Front.Plugins.EvreVik
 
                 // Repeats until reconciliation succeeds or the user declines the retry.
                 var tryAgain = true;
+                var reconciled = false;
                 while (tryAgain)
                 {
                     try
@@ -126,6 +126,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                             throw new CafeSessionException("The user canceled the repetition of the script.");
                         }
 
+                        reconciled = true;
                     }
                     catch (Exception ex)
                     {
@@ -134,8 +135,9 @@ namespace LormeDor.Front.Plugins.EvreVik
                     }
                 }
 
-                // Also reached when the user gives up, so unreconciled records are dropped.
-                _giftcard_reconciliation_cache.Clear();
+                // Cleared only after a successful reconciliation; otherwise records are kept.
+                if (reconciled)
+                    _giftcard_reconciliation_cache.Clear();
             }
             catch (Resto.Front.Api.Exceptions.CafeSessionException ex)
             {

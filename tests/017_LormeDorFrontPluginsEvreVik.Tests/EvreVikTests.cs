@@ -284,7 +284,7 @@ namespace EvreVik.Tests
             Assert.Equal(2, _host.Printed.Count(l => l.StartsWith("[POPUP ERROR] Unknown reference number R-UNKNOWN")));
             Assert.Equal(3, _host.Printed.Count(l => l.Contains("Want to try again?")));
             Assert.Equal(sent, Server.Reconciliations.Count);
-            Assert.Empty(Cache<Dictionary<Guid, JObject>>("giftCardReconciliationCache.json"));
+            Assert.Single(Cache<Dictionary<Guid, JObject>>("giftCardReconciliationCache.json"));
         }
 
         [Fact]
