@@ -247,21 +247,23 @@ namespace LormeDor.Front.Plugins.EvreVik
             try
             {
                 bool flag2 = true;
+                ApiRedemptionResponse apiRedemptionResponse = null;
                 while (flag2)
                 {
                     flag2 = false;
 
                     PluginContext.Log.Info("The process of order payment has started.");
 
-                    // Amount becomes the sum of the last payment of this type on the order; if
-                    // none matches, it keeps its earlier value.
+                    // Amount becomes the sum of the payment item being paid; if none matches,
+                    // it keeps its earlier value.
                     foreach (IPaymentItem item in order.Payments)
                     {
-                        if (item.Type.Id == paymentItem.Type.Id) checkin.Amount = item.Sum;
+                        if (item.Id == paymentItem.Id) checkin.Amount = item.Sum;
                     }
 
                     PluginContext.Log.Info("Call Gift ApiRedemptionRequest.");
-                    ApiRedemptionResponse apiRedemptionResponse = GiftCardApiClient.ApiRedemptionRequest(checkin);
+                    if (apiRedemptionResponse == null || !apiRedemptionResponse.IsSuccessful)
+                        apiRedemptionResponse = GiftCardApiClient.ApiRedemptionRequest(checkin);
                     PluginContext.Log.Info($"End call.");
 
                     // A null balance in the response keeps the previous balance.
@@ -300,8 +302,8 @@ namespace LormeDor.Front.Plugins.EvreVik
                                     $"\nError Code: { confirmTransaction.ErrorCode }");
                             }
 
-                            // A retry here repeats the redemption as well, not only the
-                            // confirmation.
+                            // A retry here repeats only the confirmation; the earlier
+                            // successful redemption is kept.
                             flag2 = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
 
                             if (!flag2)
