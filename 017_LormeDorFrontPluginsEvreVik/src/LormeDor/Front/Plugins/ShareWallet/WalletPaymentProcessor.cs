@@ -95,11 +95,11 @@ namespace LormeDor.Front.Plugins.ShareWallet
             // 12.50 becomes 1250.
             const int decimalOffset = 100;
             decimal? sumAnnulled = null;
-            // If the order holds several payments of this type, the last one wins; if none match,
+            // Takes the sum of the payment item being paid; if none match,
             // the sum stays null and so does the scaled amount.
             foreach (var payment in order.Payments)
             {
-                if (payment.Type.Id == paymentItem.Type.Id)
+                if (payment.Id == paymentItem.Id)
                 {
                     sumAnnulled = payment.Sum;
                 }
@@ -110,6 +110,7 @@ namespace LormeDor.Front.Plugins.ShareWallet
                 OpenTime = order.OpenTime,
                 Number = order.Number,
             };
+            var payAccepted = false;
 
 
             try
@@ -126,6 +127,7 @@ namespace LormeDor.Front.Plugins.ShareWallet
                 if (!response.responseMessage.ToLower().Contains("success"))
                     throw new PaymentActionFailedException("Payment transaction error.");
 
+                payAccepted = true;
                 PluginContext.Log.Info($"Timeout between requests for transaction status = {Properties.Settings.Default.CheckStatusTimeoutSeconds} sec.");
 
                 var counter = 0; // Number of unsuccessful checks
@@ -231,6 +233,22 @@ namespace LormeDor.Front.Plugins.ShareWallet
             catch (Exception ex)
             {
                 PluginContext.Log.Error("Wallet payment exception", ex);
+                if (payAccepted)
+                {
+                    DTO.AuthPayCancelResponse response = null;
+                    try
+                    {
+                        response = WebApiClient.SolvimexApiClient.ApiAuthPayCancelRequest("requestCancel", orderInfo,
+                            sumAnnulled * decimalOffset, false, null) as DTO.AuthPayCancelResponse;
+                    }
+                    catch (Exception cancelEx)
+                    {
+                        PluginContext.Log.Error("Wallet cancel exception", cancelEx);
+                    }
+                    if (response == null || response.responseMessage == null || !response.responseMessage.ToLower().Contains("success"))
+                        throw new PaymentActionFailedException("SNAFU: failed transaction could not be cancelled.");
+                    PluginContext.Log.Info(response.responseMessage);
+                }
                 throw new PaymentActionFailedException("Transaction error");
             }
         }
