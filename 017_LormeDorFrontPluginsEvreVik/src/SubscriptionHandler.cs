@@ -69,7 +69,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                     var orderCheckin = _orderCheckinCache.GetById(arg.Item1.Id);
                     // The prompt is skipped when the order type name already contains "GoGreen",
                     // so returning to the payment screen does not ask again.
-                    if (orderCheckin != null && !arg.Item1.OrderType.Name.Contains("GoGreen"))
+                    if (orderCheckin != null && arg.Item1.OrderType != null && !arg.Item1.OrderType.Name.Contains("GoGreen"))
                     {
                         if (arg.Item4.ShowYesNoPopup("Go Green", "Do you want to print a receipt?") == false)
                         {
