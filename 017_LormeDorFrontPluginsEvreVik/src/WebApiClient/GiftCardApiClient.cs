@@ -106,6 +106,10 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
                     }
                 }
 #endif
+                if (e.Response != null)
+                {
+                    e.Response.Dispose();
+                }
 
                 // return fail response
                 return new ApiRedemptionResponse
@@ -167,6 +171,10 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
                     }
                 }
 #endif
+                if (e.Response != null)
+                {
+                    e.Response.Dispose();
+                }
 
                 // return fail response
                 return new ApiReversalResponse
@@ -226,6 +234,10 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
                     }
                 }
 #endif
+                if (e.Response != null)
+                {
+                    e.Response.Dispose();
+                }
                 // return fail response
                 return new ApiVoidResponse
                 {
@@ -283,6 +295,10 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
                     }
                 }
 #endif
+                if (e.Response != null)
+                {
+                    e.Response.Dispose();
+                }
 
                 // return fail response
                 return new ApiBalanceResponse
@@ -339,6 +355,10 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
                     }
                 }
 #endif
+                if (e.Response != null)
+                {
+                    e.Response.Dispose();
+                }
 
                 // return fail response
                 return new ApiConfirmTransactionResponse
@@ -385,6 +405,10 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
                     }
                 }
 #endif
+                if (e.Response != null)
+                {
+                    e.Response.Dispose();
+                }
                 throw new Resto.Front.Api.Exceptions.CafeSessionException(e.Message);
             }
         }
