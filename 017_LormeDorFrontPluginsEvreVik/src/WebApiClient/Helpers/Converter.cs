@@ -147,14 +147,22 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient.Helpers
                 // so a null Type throws.
                 if (payment.Type.Kind == PaymentTypeKind.Cash)
                 {
-                    // A cash payment's amount is the order total minus all non-cash payments
-                    // rather than its own sum, so tendered change is not reported. E.g. total
-                    // 50.00, card 20.00, cash tendered 40.00 sends 3000.
+                    // A cash payment's amount is the order total minus all non-cash payments and
+                    // earlier cash payments, capped at its own sum, so tendered change is not
+                    // reported. E.g. total 50.00, card 20.00, cash tendered 40.00 sends 3000.
                     var cash = order.ResultSum;
                     foreach (var notCashPayment in order.Payments.Where(p => p.Type.Kind != PaymentTypeKind.Cash))
                     {
                         cash -= notCashPayment.Sum;
                     }
+
+                    foreach (var earlierCashPayment in order.Payments.TakeWhile(p => p.Id != payment.Id)
+                        .Where(p => p.Type.Kind == PaymentTypeKind.Cash))
+                    {
+                        cash -= earlierCashPayment.Sum;
+                    }
+
+                    cash = Math.Max(0m, Math.Min(cash, payment.Sum));
 
                     amount = (int)Math.Round(cash * 100);
                 }
@@ -305,10 +313,10 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient.Helpers
                 .ToList())
             {
                 barcode = barcodesDict.TryGetValue(item.Id, out var barcodeFromDic) ? barcodeFromDic : null;
-                // Compound items without a secondary component are skipped entirely.
+                // Compound items without a secondary component are sent with the primary only.
                 if (!IsZeroItemsBarcode(item.PrimaryComponent.Product.Number) &&
-                    item.SecondaryComponent != null &&
-                    !IsZeroItemsBarcode(item.SecondaryComponent.Product.Number))
+                    (item.SecondaryComponent == null ||
+                    !IsZeroItemsBarcode(item.SecondaryComponent.Product.Number)))
                 {
                     result.AddRange(IikoCompoundProductToApiProducts(item, barcode));
                 }
