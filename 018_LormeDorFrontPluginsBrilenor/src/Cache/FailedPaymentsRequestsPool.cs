@@ -81,12 +81,18 @@ namespace LormeDor.Front.Plugins.Brilenor.Cache
             {
                 watch.Start();
             }
-            // Blocks the caller until every send finishes; an exception in any send is rethrown
-            // here, and the flag below then stays set.
-            Task.WaitAll(watches);
-            // Only requests that were not confirmed remain in the list when it is saved.
-            File.WriteAllText(_cacheFilePath, JsonConvert.SerializeObject(_failedRequests));
-            _sendIsRunning = false;
+            try
+            {
+                // Blocks the caller until every send finishes; an exception in any send is rethrown
+                // here, and the flag below is still cleared.
+                Task.WaitAll(watches);
+                // Only requests that were not confirmed remain in the list when it is saved.
+                File.WriteAllText(_cacheFilePath, JsonConvert.SerializeObject(_failedRequests));
+            }
+            finally
+            {
+                _sendIsRunning = false;
+            }
         }
 
         //Пробуем отправить один неотправленный запрос.
