@@ -108,8 +108,8 @@ namespace LormeDor.Front.Plugins.Brilenor
                         }
                         break;
                     case 1: // удалить привязанную карту
-                        // Returns without throwing and without touching the cache. Nothing is
-                        // removed here.
+                        // Returns without throwing. The linked checkin is removed from the cache.
+                        _checkinCache.Delete(orderId);
                         orderCheckin = null;
                         return;
                     default: // НАЖАТИЕ КРЕСТИКА, ЛИБО ВООБЩЕ ДРУГОЕ ЗНАЧЕНИЕ
@@ -122,6 +122,7 @@ namespace LormeDor.Front.Plugins.Brilenor
                 // Clear drops earlier keystrokes before subscribing, so stale input cannot count
                 // as a scan.
                 _keyboardListener.Clear();
+                _qrReceived.Reset();
                 _keyboardListener.NewText += ChangeCurrentQr;
                 progressBar.ChangeMessage("Просканируйте QR код...");
 
