@@ -29,9 +29,9 @@ namespace LormeDor.Front.Remarked.JsonRpc.Helpers
                 order = submitedStubs.Get(orderStub);
                 if (order == null)
                     return false;
-                // This reuses the already submitted edit session for creating the client.
+                // A new edit session is used for creating the client.
                 var client = 
-                    GuestHelper.GetOrCreateClient(guest, editSession, credentials);
+                    GuestHelper.GetOrCreateClient(guest, PluginContext.Operations.CreateEditSession(), credentials);
                 //привязываем  клиента к заказу
                 if (!PluginContext.Operations.AddClientToOrder(order, client, credentials))
                     PluginContext.Log.Error(
