@@ -36,9 +36,9 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods
                 listTablesId.Add(it.Id.ToString());
             }
             var client = GetGuestInfo(handledReserveation);
-            // This placeholder phone number is sent as null. Phones[0] assumes the client has at
-            // least one phone. An empty list throws here.
-            if (client.Phones[0] == "+70000000000")
+            // This placeholder phone number is sent as null. Phones[0] is only read when the client
+            // has at least one phone.
+            if (client.Phones.Count > 0 && client.Phones[0] == "+70000000000")
                 client.Phones[0] = null;
             var dishesIns = DishesHandler(handledReserveation);
             var deposits = DepositsHandler(handledReserveation);
@@ -152,7 +152,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods
         private static List<RpcMethods.Dish> DishesHandler(IReserve handledReserveation)
         {
             List<RpcMethods.Dish> dishes = new List<RpcMethods.Dish>();
-            if (Properties.Settings1.Default.EnableDishesExchange && handledReserveation.Order != null && handledReserveation.Order.Items.Count > 0)
+            if (Properties.Settings1.Default.EnableDishesExchange && handledReserveation.Order != null && (handledReserveation.Order.Items.Count > 0 || RemarkedPlugin.ReservesCache.Contains(handledReserveation.Id)))
             {
                 if (!RemarkedPlugin.ReservesCache.Contains(handledReserveation.Id))
                 {
