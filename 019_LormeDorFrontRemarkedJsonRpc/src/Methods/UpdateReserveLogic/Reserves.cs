@@ -230,8 +230,8 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
                             dish.ItemId = item.Id;
                             dish.DishId = ((IOrderCompoundItem)item).PrimaryComponent.Product.Id;
                             dish.Count = (int)((IOrderCompoundItem)item).Amount;
-                            // Unlike the product branch, no null check is made on Comment here.
-                            dish.Comment = string.IsNullOrEmpty(((IOrderCompoundItem)item).Comment.Comment) ? string.Empty : ((IOrderCompoundItem)item).Comment.Comment;
+                            // As in the product branch, a missing Comment is sent as an empty string.
+                            dish.Comment = string.IsNullOrEmpty(((IOrderCompoundItem)item).Comment?.Comment) ? string.Empty : ((IOrderCompoundItem)item).Comment.Comment;
                             if (dishesList.Any(d => d.ItemId == dish.ItemId))
                             {
                                 dishesList.RemoveAll(d => d.ItemId == dish.ItemId);
