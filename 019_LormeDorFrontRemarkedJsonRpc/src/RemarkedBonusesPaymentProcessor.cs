@@ -134,7 +134,7 @@ namespace LormeDor.Front.Remarked.JsonRpc
                 // total of 450.70 and 500 chosen, the sum becomes 450.
                 if (sum > order.ResultSum)
                 {
-                    sum = Convert.ToInt32(order.ResultSum);
+                    sum = Math.Truncate(order.ResultSum);
                 }
 
                 // The order is re-read before each edit because each change makes the earlier
