@@ -73,9 +73,12 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                 using (var request = new HttpRequestMessage(HttpMethod.Post, actualUri))
                 {
                     request.Content = content;
-                    // The token comes only from plugin settings here, not from the default token,
-                    // and may be null.
-                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", RemarkedPlugin.CurrentPluginSettings?.Loyalty?.Token);
+                    // The token comes from plugin settings; without a loyalty section the default
+                    // token goes with the default server address.
+                    var token = RemarkedPlugin.CurrentPluginSettings?.Loyalty == null && !isCustomWindowRequest
+                        ? _defaultToken
+                        : RemarkedPlugin.CurrentPluginSettings?.Loyalty?.Token;
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                     // A fresh id per request lets a logged call be matched with the server side.
                     var xRequestId = Guid.NewGuid().ToString();
