@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.DiscountsAndGifts
@@ -72,14 +73,14 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.Dto.DiscountsAndGifts
         /// </summary>
         public int? DiscountSum
         {
-            // The JSON value is a string and may carry a fractional part. int.TryParse accepts
-            // only whole numbers: "150" gives 150, while "150.50", null or "" give 0. The result
+            // The JSON value is a string and may carry a fractional part, which is dropped:
+            // "150" and "150.50" give 150, while null or "" give 0. The result
             // is therefore never null despite the nullable type.
             get
             {
                 // The parse outcome is ignored, so a failed parse shows up only as 0.
-                int.TryParse(DiscountSumStr, out var discountSumInt);
-                return discountSumInt;
+                decimal.TryParse(DiscountSumStr, NumberStyles.Number, CultureInfo.InvariantCulture, out var discountSumDec);
+                return (int)decimal.Truncate(discountSumDec);
             }
         }
 
