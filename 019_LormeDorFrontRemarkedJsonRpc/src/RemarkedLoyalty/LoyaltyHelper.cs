@@ -552,7 +552,8 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
         {
             PluginContext.Log.Info($"Trying to create transactions from Iiko Waiter...");
             var guestInfoString = order.TryGetOrderExternalDataByKey("GuestInfo");
-            var appliedTransaction = JsonConvert.DeserializeObject<Transaction>(order.TryGetOrderExternalDataByKey("AddedTransactionId"));
+            var appliedTransactionData = order.TryGetOrderExternalDataByKey("AddedTransactionId");
+            var appliedTransaction = string.IsNullOrEmpty(appliedTransactionData) ? null : JsonConvert.DeserializeObject<Transaction>(appliedTransactionData);
             // The bonus sum is cast to int? when sent, so fractions are dropped. For example a
             // payment of 150.75 is sent as 150 bonuses.
             var defaultBonusSum = GetPaymentItem(order, PaymentProcessorTypes.Bonuses, out var bonusPaymentItem) ? bonusPaymentItem.Sum : 0m;
