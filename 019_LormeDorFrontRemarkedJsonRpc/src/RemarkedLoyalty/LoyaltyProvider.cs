@@ -199,7 +199,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                 {
                     // Response items without discounts, or whose id is not an item of this order,
                     // are skipped.
-                    if (!item.Discounts.Any()) continue;
+                    if (!item.Discounts.Any() || string.IsNullOrEmpty(item.ItemId)) continue;
                     var orderItem = order.Items.FirstOrDefault(i => i.Id.Equals(Guid.Parse(item.ItemId)));
                     if (orderItem == null) continue;
                     
@@ -370,12 +370,14 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
             try
             {
                 operationService.SubmitChanges(editSession, Credentials);
+                order = operationService.GetOrderById(order.Id);
                 // Clients are removed only after the session has been submitted; if the submit
                 // throws, they stay bound to the order.
                 if (order.CustomerIds.Any())
                 {
-                    foreach (var customerId in order.CustomerIds)
+                    foreach (var customerId in order.CustomerIds.ToList())
                     {
+                        order = operationService.GetOrderById(order.Id);
                         operationService.RemoveOrderClient(order, operationService.GetClientById(customerId),
                             Credentials);
                     }
