@@ -40,6 +40,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
     {
         private const string IikoWaiterOrderOriginName = "Waiter";
         private readonly CompositeDisposable _subscribers;
+        private static readonly HashSet<Guid> OrdersBeingConfirmed = new HashSet<Guid>();
 
         /// <summary>
         /// This handler is not subscribed in the constructor; only BeforeOrderBillHandler is. It
@@ -509,10 +510,16 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
         /// </summary>
         public async void OrderClosed(EntityChangedEventArgs<IOrder> obj)
         {
+            var confirming = false;
             try
             {
                 var order = obj.Entity;
                 if (ClosedOrdersCache.TryGet(order)) return;
+                lock (OrdersBeingConfirmed)
+                {
+                    if (ClosedOrdersCache.TryGet(order) || !OrdersBeingConfirmed.Add(order.Id)) return;
+                    confirming = true;
+                }
 
                 await LoyaltyHelper.SendUpdateTransactionIfBonusSumChangedAsync(order.TryGetOrderExternalDataByKey("AddedBonuses"),
                     order);
@@ -551,6 +558,11 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
             catch (Exception exception)
             {
                 HandleExceptionHelper.Handle(exception, nameof(OrderClosed));
+            }
+            finally
+            {
+                if (confirming)
+                    lock (OrdersBeingConfirmed) OrdersBeingConfirmed.Remove(obj.Entity.Id);
             }
         }
         
