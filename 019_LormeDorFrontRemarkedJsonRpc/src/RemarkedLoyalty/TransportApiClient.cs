@@ -71,11 +71,15 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                 var tokenResponse = await _httpClient.PostAsync("access_token", RequestToJsonStringContent(accessTokenRequestDto));
                 var token = JsonConvert.DeserializeObject<AuthorizationDto>(await tokenResponse.Content.ReadAsStringAsync());
 
-                // A 401 without an error description retries with no limit, so one that never
-                // clears keeps recursing.
+                // A 401 without an error description is retried once; a second such 401 throws.
                 if (tokenResponse.StatusCode == HttpStatusCode.Unauthorized && string.IsNullOrEmpty(token.ErrorDescription))
                 {
-                    await GetToken();
+                    tokenResponse = await _httpClient.PostAsync("access_token", RequestToJsonStringContent(accessTokenRequestDto));
+                    token = JsonConvert.DeserializeObject<AuthorizationDto>(await tokenResponse.Content.ReadAsStringAsync());
+                    if (tokenResponse.StatusCode == HttpStatusCode.Unauthorized && string.IsNullOrEmpty(token.ErrorDescription))
+                    {
+                        throw new ApplicationException(Resource.TransportApiClintIncorrectTokenError);
+                    }
                 }
                 // A described error throws, so a 401 that carries a description is never retried.
                 if (!string.IsNullOrEmpty(token.ErrorDescription))
@@ -118,7 +122,13 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                 {
                     await GetToken();
                     _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _token);
-                    return await GetGuestInfo(guestSearchData, requestSearchType);
+                    getGuestInfoResponseData = await _httpClient.PostAsync("loyalty/iiko/customer/info", RequestToJsonStringContent(guestInfoRequestDto));
+                    guestInfoResponse = JsonConvert.DeserializeObject<TransportCustomerInfoResponse>(await getGuestInfoResponseData.Content.ReadAsStringAsync());
+                    if (getGuestInfoResponseData.IsSuccessStatusCode)
+                    {
+                        PluginContext.Log.Info($"{Sourse}Get info about guest {guestSearchData}:\n{JsonConvert.SerializeObject(guestInfoResponse)}");
+                        return guestInfoResponse;
+                    }
                 }
             }
             catch (Exception ex)
