@@ -127,6 +127,11 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.WaiterApi
                         {
                             checkinResponse.WaiterMessage = string.Format(Resource.RemarkedControllerGuestNotFrondError, request.Value);
                         }
+                        else
+                        {
+                            PluginContext.Log.Error(string.Format("{0}Checkin Validation Failed:\n{1}", Sourse, apiResponseException));
+                            checkinResponse.WaiterMessage = "Checkin Validation Failed. \n" + apiResponseException.Message + ".";
+                        }
 
                         return true;
                     });
