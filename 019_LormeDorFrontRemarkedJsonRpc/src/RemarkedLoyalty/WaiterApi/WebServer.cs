@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Text;
 using System.Web.Http;
 using LormeDor.Front.Remarked.JsonRpc.Properties;
@@ -43,7 +44,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.WaiterApi
 
                 query = $"/c %SystemRoot%\\System32\\netsh.exe http add urlacl url=http://*:{RemarkedPlugin.CurrentPluginSettings.Loyalty.IikoWaiterSettings.Port}/ user={Resource.EveryOne}";
 
-                queryResult = SendCommand(query);
+                queryResult = SendElevatedCommand(query);
 
                 PluginContext.Log.Info(queryResult);
 
@@ -62,6 +63,22 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.WaiterApi
             var output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             return GetResponse(output.Trim());
+        }
+
+        static string SendElevatedCommand(string command)
+        {
+            var outputFile = Path.GetTempFileName();
+            try
+            {
+                Process p = new Process { StartInfo = { FileName = "cmd", Arguments = $"{command} > \"{outputFile}\" 2>&1", Verb = "runas", UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden } };
+                p.Start();
+                p.WaitForExit();
+                return GetResponse(File.ReadAllText(outputFile, Encoding.GetEncoding("Windows-1251")).Trim());
+            }
+            finally
+            {
+                File.Delete(outputFile);
+            }
         }
 
         static string GetResponse(string str)
