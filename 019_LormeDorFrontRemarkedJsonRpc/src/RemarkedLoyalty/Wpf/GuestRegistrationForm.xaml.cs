@@ -96,9 +96,13 @@ public partial class GuestRegistrationForm
         LoyaltyProvider.GuestRegistrationWindow.WindowStateHandler(() =>
         {
             var values = new List<string> { "Мужской", "Женский" };
-            // No preselection is passed (-1), and the chosen index is used directly to read the
-            // list.
+            // No preselection is passed (-1), and a chosen index is used to read the list; a
+            // cancelled chooser leaves the field as it was.
             var index = this._viewManager.ShowChooserPopup("Выберите пол", values, -1, ButtonWidth.Buttons2_1);
+            if (index < 0)
+            {
+                return;
+            }
 
             // The visible label is mapped to the value sent in the request, male or female.
             if (values[index].Equals("Мужской"))
@@ -119,7 +123,7 @@ public partial class GuestRegistrationForm
             var text = this._viewManager.ShowKeyboard("Введите email", "");
             // Only text matching the pattern is copied into the field; otherwise the old value is
             // kept and an error is shown.
-            if (System.Text.RegularExpressions.Regex.IsMatch(text, @"^[\w-\.]+@([\w-]+\.)+[\w-]{2,4}$"))
+            if (text is not null && System.Text.RegularExpressions.Regex.IsMatch(text, @"^[\w-\.]+@([\w-]+\.)+[\w-]{2,4}$"))
             {
                 this.TxtbxEMail.Text = text;
             }
