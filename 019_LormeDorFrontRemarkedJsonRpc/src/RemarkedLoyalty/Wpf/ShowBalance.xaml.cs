@@ -56,7 +56,7 @@ public partial class ShowBalance
                 if (numberResult.Number > this._withdrawBonusLimit)
                 {
                     // вывести макс сумму которую можно списать
-                    this.TextBox_Balance.Text = this._withdrawBonusLimit.ToString();
+                    this.TextBox_Balance.Text = Convert.ToInt32(Math.Min(this._withdrawBonusLimit, this._order.ResultSum)).ToString();
                 }
                 else if (numberResult.Number > this._order.ResultSum)
                 {
