@@ -263,7 +263,7 @@ namespace LormeDor.Front.Remarked.JsonRpc
                         {
                             TransactionId = existingTransaction.TransactionId,
 
-                            WinthdrawBonuses = LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff
+                            WinthdrawBonuses = convertedBonuses < Convert.ToDecimal(LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff) ? Convert.ToInt32(convertedBonuses) : LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff
                         }
                     };
 
