@@ -39,7 +39,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods.GuestComeReserveLogic
 					?? throw new Exception($"Reserve with id '{guid}' not found.");
 
 				// Check order type
-				if (type.Equals("reserve"))
+				if (!type.Equals("reserve"))
 				{
 					throw new Exception($"For the GuestComeReserve method, the order type {type} is not valid.");
 				}
@@ -55,6 +55,9 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods.GuestComeReserveLogic
 				{
 					PluginContext.Log.Info($"Reserve '{reserve.Id}' started. Order #{order.Number}({order.Id}) created.");
 				}
+
+				// Reload the reserve to get its state after activation.
+				reserve = PluginContext.Operations.TryGetReserveById(guid) ?? reserve;
 
 				// Create the object expected by our service.
 				var obj = new GuestComeReserveDTO.GuestComeReserveObjToReturn()
