@@ -81,7 +81,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
 
                 if (!reserveObj.ReserveId.HasValue) //бронь создается в первый раз
                 {
-                    if (deposits.Any() && RemarkedPlugin.CafeSessionClosed)
+                    if (deposits != null && deposits.Any() && RemarkedPlugin.CafeSessionClosed)
                         throw new Exception("CafeSession is closed. Order will not be created. Open cafe session and try again.");
 
                     #region пытается найти клиента в базе, а иначе создает нового
@@ -94,10 +94,10 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
                     #endregion
 
                     var editSession = PluginContext.Operations.CreateEditSession();
-                    if (reserveObj.IsBanquet == true || ((dishes != null && dishes.Count > 0) || deposits.Count > 0))
+                    if (reserveObj.IsBanquet == true || ((dishes != null && dishes.Count > 0) || (deposits != null && deposits.Count > 0)))
                     {
                         reserve = PluginContext.Operations.CreateBanquet(reserveDateTime, string.Empty, guestPortable, tables, credentials);
-                        if ((dishes != null && dishes.Count > 0) || deposits.Count > 0)
+                        if ((dishes != null && dishes.Count > 0) || (deposits != null && deposits.Count > 0))
                         {
                             var newOrder = session.CreateOrder(tables, null, false);
                             session.AddOrderGuest(guestPortable.Name, newOrder);
@@ -185,7 +185,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
                         session.ChangeReserveComment(reserveObj.Comment, reserve);
                         session.ChangeReserveEstimatedStartTime(reserveDateTime, reserve);
                         session.ChangeReserveGuestsCount(reserveObj.GuestCount, reserve);
-                        session.ChangeReserveReminder(Boolean.Parse((reserveObj.IsRemind.Value).ToString()), reserve);
+                        session.ChangeReserveReminder(reserveObj.IsRemind == true, reserve);
 
                         if (reserve.Status == ReserveStatus.New)
                             session.ChangeReserveTables(tables, reserve);
@@ -246,7 +246,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
             try
             {
                 //предоплаты на предзаказ
-                if (reserveFromRemarked.Deposits.Count < 1)
+                if (reserveFromRemarked.Deposits == null || reserveFromRemarked.Deposits.Count < 1)
                     return;
 
                 var cacheDepositsOld = reserveFromCache.Deposits;
@@ -347,6 +347,16 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
                                 var sizes = PluginContext.Operations.GetProductScaleSizes(product.Scale);
                                 size = (sizes != null && sizes.Count > 1) ? sizes[0] : size;
                             }
+                            if (reserve.Order == null)
+                            {
+                                var orderSession = PluginContext.Operations.CreateEditSession();
+                                var newOrder = orderSession.CreateOrder(reserve.Tables, null, false);
+                                orderSession.AddOrderGuest(reserve.Client.Name, newOrder);
+                                orderSession.BindReserveToOrder(reserve, newOrder);
+                                orderSession.ChangeEstimatedOrderGuestsCount(reserve.GuestsCount, newOrder);
+                                PluginContext.Operations.SubmitChanges(orderSession, credentials);
+                                reserve = PluginContext.Operations.GetReserveById(reserve.Id);
+                            }
                             INewOrderProductItemStub newDishStub = session.AddOrderProductItem(dishFromRemarked.Count, product, reserve.Order, reserve.Order.Guests.First(), size);
                             if (!string.IsNullOrEmpty(dishFromRemarked.Comment))
                             {
@@ -363,7 +373,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
 
                             IOrderCookingItemStub iikoDish = reserve.Order.Items.FirstOrDefault(i => i.Id == dishFromRemarked.ItemId) as IOrderCookingItemStub;
 
-                            if (iikoDish != null)
+                            if (iikoDish != null && cacheDish != null)
                             {
                                 bool OrderWasEdited = false;
                                 if (cacheDishesOld != null && dishFromRemarked.Comment != cacheDish.Comment)
@@ -424,7 +434,10 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
                                     {
                                         var iikoModifier = dishToChangeModifier.AssignedModifiers.FirstOrDefault(m => m.Product.Id == modifierToDelete.ModifierId);
                                         if (iikoModifier != null)
+                                        {
                                             session.DeleteOrderModifierItem(reserve.Order, dishToChangeModifier, iikoModifier);
+                                            OrderWasEdited = true;
+                                        }
                                     }
                                 }
 
@@ -514,6 +527,9 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
                         throw new JsonRpcException(500, "Create Banquet Order Exception. " + errorMessage, null);
                     }
                     var group = groupModifiers.FirstOrDefault(x => x.Items.Any(y => y.Product.Id == productModifier.Id));
+
+                    if (group == null && simpleModifiers != null && simpleModifiers.Count > 0)
+                        continue;
 
                     if (group == null)
                     {
