@@ -25,6 +25,8 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
                 //сопоставление столов с резервами, в которых они находятся
                 foreach(var reserve in reserves)
                 {
+                    if (reserve.Status != ReserveStatus.New)
+                        continue;
                     foreach(var reservedTable in reserve.Tables)
                     {
                         if (!reservedTables.ContainsKey(reservedTable))
