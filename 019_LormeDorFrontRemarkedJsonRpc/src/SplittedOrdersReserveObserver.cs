@@ -42,7 +42,7 @@ namespace LormeDor.Front.Remarked.JsonRpc
 				.KeyValuePair?.FirstOrDefault(i =>
 					i.Value.Orders.Any(o => o.OrderId.Equals(order.Id)));
 			
-			if(!splittedOrdersInfoBySplittedOrderGuid.HasValue)
+			if(!splittedOrdersInfoBySplittedOrderGuid.HasValue || splittedOrdersInfoBySplittedOrderGuid.Value.Value == null)
 				return;
 			
 			var orderId = splittedOrdersInfoBySplittedOrderGuid.Value.Key;
