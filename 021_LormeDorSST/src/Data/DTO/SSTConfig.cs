@@ -2,6 +2,7 @@ using LormeDor.SST.Plugins.Back.Data.DTO;
 using LormeDor.SST.Plugins.Back.Enums;
 using Newtonsoft.Json;
 using System;
+using System.Linq;
 
 namespace LormeDor.SST.Data.DTO
 {
@@ -47,8 +48,9 @@ namespace LormeDor.SST.Data.DTO
                 var checksalepoint = SalePointId == config2.SalePointId;
                 var namecheck = Name == config2.Name;
                 var printcheck = PrintReports == config2.PrintReports;
-                // This compares the array references, not the elements.
-                var listcheck = WorkingModes == config2.WorkingModes;
+                // This compares the array elements in order.
+                var listcheck = WorkingModes == config2.WorkingModes ||
+                    (WorkingModes != null && config2.WorkingModes != null && WorkingModes.SequenceEqual(config2.WorkingModes));
                 var visualcheck = VisualConfig.Equals(config2.VisualConfig);
                 var defaultcheck = DefaultTableId == config2.DefaultTableId;
                 var takeawaytablecheck = TakeawayTableId == config2.TakeawayTableId;
