@@ -199,7 +199,7 @@ namespace LormeDor.SST.Plugins.Back.AssemblySettings
                 // again in plain form.
                 config = JsonConvert.DeserializeObject<SettingsData>(serializedSetting);
             }
-            catch (InvalidOperationException)
+            catch (JsonException)
             {
                 //пришлось обрабатывать обратный слэш. Теоретически можно обойтись без двойного конвертирования
                 serializedSetting = serializedSetting.Substring(1, serializedSetting.Length - 2).Replace("\\", "");
