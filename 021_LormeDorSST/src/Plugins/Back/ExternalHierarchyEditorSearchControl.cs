@@ -47,7 +47,7 @@ namespace LormeDor.SST.Plugins.Back
             {
                 if (CheckNode(node, SearchString))
                 {
-                    if (acceptCurrent)
+                    if (acceptCurrent || node != visited)
                     {
                         TreeList.FocusedNode = node;
                         SetTextColor(true);
