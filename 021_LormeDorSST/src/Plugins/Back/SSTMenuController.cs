@@ -232,10 +232,10 @@ namespace LormeDor.SST.Plugins.Back
                 .UpdatePluginSettings(new List<ByValue<PluginSettings>>() {new ByValue<PluginSettings>(newSettings)});
             new AsyncCallHelper<object>().Call(serviceCall);
 
-            // The record is read back by AssemblyId after the push; this may return null if it is
+            // The record is read back by AssemblyId after the push; the new record is kept if it is
             // not yet present.
             newSettings = EntityManager.INSTANCE.GetAll<PluginSettings>()
-                .FirstOrDefault(s => s.PluginKey == ConfigurationPlugin.AssemblyId);
+                .FirstOrDefault(s => s.PluginKey == ConfigurationPlugin.AssemblyId) ?? newSettings;
             
             return newSettings;
         }
