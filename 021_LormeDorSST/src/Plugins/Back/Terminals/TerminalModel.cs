@@ -91,7 +91,7 @@ namespace LormeDor.SST.Plugins.Back.Terminals {
                 // Changing the layout replaces the whole palette with the light preset for the new
                 // layout, so custom colors are lost. Notifications are raised for both Layout and
                 // ColorPalette.
-                if (value != this._config?.VisualConfig.Layout) {
+                if (this._config != null && value != this._config.VisualConfig.Layout) {
                     this._config.VisualConfig.Layout = value;
                     HasChanges = true;
                     this.SetLightPalette();
