@@ -95,7 +95,7 @@ namespace LormeDor.SST.Plugins.Back.Terminals
             {
                 var allSettings = EntityManager.INSTANCE.GetAll<PluginSettings>();
 
-                var thisPluginSetting = allSettings.Where(s => s.PluginKey == ConfigurationPlugin.AssemblyId).ToList();
+                var thisPluginSetting = allSettings.Where(s => s.PluginKey == ConfigurationPlugin.AssemblyId).OrderBy(s => s.Deleted).ToList();
 
                 // This tests the count of all plugin records of every plugin, not just this
                 // plugin's. With two or more records anywhere, every copy of this plugin's record
@@ -110,7 +110,7 @@ namespace LormeDor.SST.Plugins.Back.Terminals
                         new AsyncCallHelper<object>().Call(serviceMethodCall1);
                     }
 
-                    var setting = allSettings.Where(s => s.PluginKey == ConfigurationPlugin.AssemblyId).FirstOrDefault();
+                    var setting = thisPluginSetting.FirstOrDefault();
                     setting.Deleted = false;
                     var serviceMethodCall = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(setting) });
                     new AsyncCallHelper<object>().Call(serviceMethodCall);
@@ -298,6 +298,7 @@ namespace LormeDor.SST.Plugins.Back.Terminals
                     // Must run while _currConfig is still set, because DeleteConfig looks up and
                     // removes by its id.
                     DeleteConfig();
+                    _currConfig = null;
 
                     MessageBox.Show(Properties.Resources.ConfigDeleted ?? "");
                 }
@@ -347,13 +348,20 @@ namespace LormeDor.SST.Plugins.Back.Terminals
                 new AsyncCallHelper<object>().Call(serviceMethodCall);
                 
 
-                // The edited config is moved to the end of configs. That changes the order, which
-                // is why the caller refreshes the terminal list after saving.
+                // The edited config replaces its entry in place, so configs keeps the order the
+                // terminal list shows.
                 if (_currConfig != null)
                 {
                     _currConfig.LastRevision = DateTime.Now;
-                    configs.RemoveAll(c => c.Id == _currConfig.Id);
-                    configs.Add(_currConfig);
+                    var index = configs.ToList().FindIndex(c => c.Id == _currConfig.Id);
+                    if (index >= 0)
+                    {
+                        configs[index] = _currConfig;
+                    }
+                    else
+                    {
+                        configs.Add(_currConfig);
+                    }
                 }
 
                 // Each config is passed to SaveConfig. SaveConfig skips the server write when the
