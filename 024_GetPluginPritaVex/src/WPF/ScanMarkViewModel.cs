@@ -98,6 +98,7 @@ namespace Get.Plugin.PritaVex.WPF
             {
                 _scanMark = string.Empty;
                 _isScanMarkEmpty = true;
+                _isScanMarkValid = false;
             }
             
             _scanMark += mark;
