@@ -198,7 +198,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
                 return true;
             // For "NNN,NNNNN" the first part goes in the high bits and the second in the low 16
             // bits, e.g. "001,00002" gives (1 << 16) + 2 = 65538.
-            MatchCollection matches = Regex.Matches(card, @"^(\d{3}),(\d{5})$");
+            MatchCollection matches = Regex.Matches(card ?? "", @"^(\d{3}),(\d{5})$");
             if (matches.Count == 1 && matches[0].Groups.Count == 3)
             {
                 int firstPart = Int32.Parse(matches[0].Groups[1].Value);
