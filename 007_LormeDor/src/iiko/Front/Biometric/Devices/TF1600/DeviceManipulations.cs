@@ -106,11 +106,11 @@ namespace LormeDor.iiko.Front.Biometric.Devices.TF1600
         }
 
         /// <summary>
-        /// Throws if StartEventLog was never called, because tickOnLog is only created there.
+        /// tickOnLog is only created by StartEventLog, so it may still be null here.
         /// </summary>
         public void Disconnect()
         {
-            this.tickOnLog.Dispose();
+            this.tickOnLog?.Dispose();
             Disconnect(handle);
         }
 
