@@ -9,8 +9,8 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
         where TChild : class
     {
         /// <summary>
-        /// Uses runtime types, so properties of derived classes take part; read-only or indexer
-        /// properties on the child would make SetValue throw.
+        /// Uses runtime types, so properties of derived classes take part; read-only properties on
+        /// the child are skipped, indexer properties on the child would make SetValue throw.
         /// </summary>
         public static void Copy(TParent parent, TChild child)
         {
@@ -26,7 +26,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
             {
                 foreach (System.Reflection.PropertyInfo childObjectProperty in childProperties)
                 {
-                    if (parentObjectProperty.Name == childObjectProperty.Name && parentObjectProperty.PropertyType == childObjectProperty.PropertyType)
+                    if (parentObjectProperty.Name == childObjectProperty.Name && parentObjectProperty.PropertyType == childObjectProperty.PropertyType && childObjectProperty.CanWrite)
                     {
                         childObjectProperty.SetValue(child, parentObjectProperty.GetValue(parent));
                         // Names are unique per type here, so the first match ends the inner
