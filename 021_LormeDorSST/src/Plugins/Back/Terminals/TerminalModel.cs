@@ -78,9 +78,9 @@ namespace LormeDor.SST.Plugins.Back.Terminals {
                 if (this._config == null) {
                     return "-";
                 }
-                // Needs LastRevision to have a value whenever a config is loaded. The pattern is
-                // day-month-year, then hours:minutes.seconds.
-                return this._config.LastRevision.Value.ToString("dd-MM-yyyy HH:mm.ss");
+                // A config without a last revision shows "-". The pattern is day-month-year, then
+                // hours:minutes.seconds.
+                return this._config.LastRevision?.ToString("dd-MM-yyyy HH:mm.ss") ?? "-";
             }
         }
         public LayoutType Layout {
