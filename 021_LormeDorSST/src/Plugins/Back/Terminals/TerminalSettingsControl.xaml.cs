@@ -246,8 +246,7 @@ namespace LormeDor.SST.Plugins.Back.Terminals
 
         /// <summary>
         /// Writes an empty settings record for the given key. It then returns the one read back
-        /// from the entity cache, not the local instance, so the caller sees whatever the cache
-        /// holds after the call.
+        /// from the entity cache, or the local instance while the cache does not hold it yet.
         /// </summary>
         private PluginSettings CreateSettingsRecord(Guid settingId)
         {
@@ -259,7 +258,7 @@ namespace LormeDor.SST.Plugins.Back.Terminals
             var serviceMethodCall = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(newSetting) });
             new AsyncCallHelper<object>().Call(serviceMethodCall);
 
-            newSetting = EntityManager.INSTANCE.GetAllNotDeleted<PluginSettings>().FirstOrDefault(s => s.PluginKey == settingId);
+            newSetting = EntityManager.INSTANCE.GetAllNotDeleted<PluginSettings>().FirstOrDefault(s => s.PluginKey == settingId) ?? newSetting;
 
             return newSetting;
         }
