@@ -124,8 +124,8 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Registration
             new AsyncCallHelper<object>().Call(res);
 
             // The record is read back by plugin key so the caller updates the stored record rather
-            // than the local instance.
-            rmsSettingNew = EntityManager.INSTANCE.GetAllNotDeleted<PluginSettings>().FirstOrDefault(s => s.PluginKey == settingId);
+            // than the local instance; the new record is kept if it is not yet present.
+            rmsSettingNew = EntityManager.INSTANCE.GetAllNotDeleted<PluginSettings>().FirstOrDefault(s => s.PluginKey == settingId) ?? rmsSettingNew;
 
             return rmsSettingNew;
         }
