@@ -165,7 +165,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.AssemblySettings
                 // again in plain form.
                 config = JsonConvert.DeserializeObject<SettingsData>(serializedSetting);
             }
-            catch (InvalidOperationException)
+            catch (JsonException)
             {
                 //пришлось обрабатывать обратный слэш. Теоретически можно обойтись без двойного конвертирования
                 serializedSetting = serializedSetting.Substring(1, serializedSetting.Length - 2).Replace("\\", "");
