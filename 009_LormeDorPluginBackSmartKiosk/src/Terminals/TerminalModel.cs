@@ -70,7 +70,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
       get { return _config?.VisualConfig?.Layout ?? default(LayoutType); }
       set
       {
-        if (value != _config?.VisualConfig.Layout)
+        if (_config != null && value != _config.VisualConfig.Layout)
         {
           _config.VisualConfig.Layout = value;
           HasChanges = true;
