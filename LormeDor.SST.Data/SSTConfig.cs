@@ -2,6 +2,7 @@ using LormeDor.Plugin.Back.SmartKiosk.Data.DTO;
 using LormeDor.Plugin.Back.SmartKiosk.Enums;
 using Newtonsoft.Json;
 using System;
+using System.Linq;
 
 // Joined from 021 Data/DTO/SSTConfig.cs with the newer VisualConfig/WorkingState (008/009).
 namespace LormeDor.SST.Data.DTO
@@ -47,8 +48,9 @@ namespace LormeDor.SST.Data.DTO
                 var checksalepoint = SalePointId == config2.SalePointId;
                 var namecheck = Name == config2.Name;
                 var printcheck = PrintReports == config2.PrintReports;
-                // This compares the array references, not the elements.
-                var listcheck = WorkingModes == config2.WorkingModes;
+                // This compares the array elements in order.
+                var listcheck = WorkingModes == config2.WorkingModes ||
+                    (WorkingModes != null && config2.WorkingModes != null && WorkingModes.SequenceEqual(config2.WorkingModes));
                 var visualcheck = VisualConfig.Equals(config2.VisualConfig);
                 var defaultcheck = DefaultTableId == config2.DefaultTableId;
                 var takeawaytablecheck = TakeawayTableId == config2.TakeawayTableId;
