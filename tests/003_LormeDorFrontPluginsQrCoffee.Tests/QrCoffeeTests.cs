@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -174,6 +175,49 @@ namespace QrCoffee.Tests
             Assert.Contains("\"OriginArticle\":\"201\"", _host.Operations.TryGetCustomData("PluList"));
             Assert.Equal(new[] { Packet("0032", "01") }, PrintedCodes());
             Assert.Contains(_host.Printed, l => l.Contains("No matching PLU found for article '101'"));
+        }
+
+        [Fact]
+        public void EachSizeOfACompoundProductGetsItsOwnCode()
+        {
+            Start(s => s.PrintQrOnOrderClosing = true);
+            var order = _host.OpenOrder();
+            var coffee = _host.Products.First(p => p.Name == "Coffee");
+            foreach (var size in new[] { "S", "M" })
+                order.ItemList.Add(new OrderCompoundItem { Id = Guid.NewGuid(), ProductEntity = coffee, PrimaryComponentEntity = coffee, Amount = 1, Price = coffee.Price, SizeEntity = _cup.Sizes.First(s => s.Name == size) });
+
+            _host.CloseOrder(order);
+
+            Assert.Equal(new[] { Packet("0012", "01"), Packet("0022", "01") }, PrintedCodes());
+        }
+
+        /// <summary>The transport API's menu with one more item that has no tag list.</summary>
+        private class MenuWithUntaggedItem : TransportMenuServer
+        {
+            protected override (int, object) Answer(HttpListenerRequest request, string body)
+            {
+                var (status, reply) = base.Answer(request, body);
+                if (!(reply is JObject menu))
+                    return (status, reply);
+                menu = (JObject)menu.DeepClone();
+                ((JArray)menu["itemGroups"][0]["items"]).Add(new JObject { ["name"] = "Water", ["sku"] = "301", ["tags"] = null });
+                return (status, menu);
+            }
+        }
+
+        [Fact]
+        public void AnUntaggedMenuItemDoesNotStopThePluListFromTheOtherTags()
+        {
+            using (var server = new MenuWithUntaggedItem())
+            {
+                var port = Servers.Program.FreePort();
+                server.Start(port);
+                Start(s => { s.UseWebMenu = true; s.TransportApiUrl = $"http://127.0.0.1:{port}/api/1/"; s.TransportApiKey = "qr-coffee-key"; s.ExternalMenuId = "1001"; });
+
+                WaitFor(() => _host.Printed.Any(l => l.StartsWith("[NOTIFICATION") || l.StartsWith("[ERROR")));
+
+                Assert.Equal("[{\"OriginArticle\":\"201\",\"PluCode\":12},{\"OriginArticle\":\"202\",\"PluCode\":40}]", _host.Operations.TryGetCustomData("PluList"));
+            }
         }
 
         [Theory]

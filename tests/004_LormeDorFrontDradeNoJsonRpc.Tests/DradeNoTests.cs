@@ -145,6 +145,19 @@ namespace DradeNo.Tests
         }
 
         [Fact]
+        public void ADepositSentLaterIsPaidThoughTheOrderHasAPaymentOfAnotherType()
+        {
+            var reserve = Book(3);
+            var order = Host.OrderById(reserve.OrderId);
+            Host.AddPayment(order, Host.PaymentTypes.First(t => t.Name == "Cash"), 100, null);
+
+            var reply = Change(reserve, "other", p => p["DepositSum"] = 600);
+
+            Assert.Equal(1, (int)reply["result"]["comingPrePayStatus"]);
+            Assert.Contains(order.PaymentList, p => p.PaymentType.Name == "DradeNo" && p.Sum == 600m);
+        }
+
+        [Fact]
         public void PrepaymentIsQueuedWhileTheCashSessionIsClosedAndMadeWhenItOpens()
         {
             Host.CloseCafeSession();
@@ -186,6 +199,14 @@ namespace DradeNo.Tests
 
             Assert.Equal(("other", "Anna"), ((string)pushed["status"], (string)pushed["guest"]["name"]));
             Assert.Equal(_f.TableNo(1).Id.ToString(), (string)pushed["tablesGUIDs"][0]);
+        }
+
+        [Fact]
+        public void TheOrderGivenToTheCashiersReserveIsServedAtTheTables()
+        {
+            var reserve = (Reserve)Host.Operations.CreateBanquet(DateTime.Now.AddDays(6), "", Host.Clients[0], new[] { _f.TableNo(3) }, Host.Operations.GetDefaultCredentials());
+
+            Assert.Equal(OrderServiceTypes.ServeAtTables, Host.OrderById(reserve.OrderId).OrderType?.OrderServiceType);
         }
 
         [Fact]

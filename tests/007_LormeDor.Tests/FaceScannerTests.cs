@@ -101,6 +101,17 @@ namespace Biometric.Tests
             Assert.Equal(5, (int)Events("Success").Single()["OwnerId"]);
         }
 
+        [Fact]
+        public void AScannerIpOfNoControllerLeavesTheStartWithoutASettingsError()
+        {
+            Acs.Items("controllers").Single()["ConnectionProperties"]["Ip"] = "127.0.0.1:1";
+
+            StartIn("FaceScannerTimeControl");
+
+            Assert.DoesNotContain(Lines(), l => l == "[ERROR Biometric] Settings might be incorrect!");
+            Assert.Empty(Scanner.Buttons);
+        }
+
         [Theory]
         [InlineData(true, false)]
         [InlineData(false, true)]

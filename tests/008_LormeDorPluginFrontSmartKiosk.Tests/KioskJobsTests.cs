@@ -84,6 +84,28 @@ namespace SmartKioskPluginTests
         }
 
         [Fact]
+        public void ModifierDroppedOnTheKioskLeavesTheOrder()
+        {
+            var kiosk = Authorized();
+            var session = Guid.NewGuid().ToString();
+            var sauces = Guid.Parse("15000000-0000-0000-0000-000000000603");
+            var ketchup = Guid.Parse("15000000-0000-0000-0000-000000000703");
+            var mustard = Guid.Parse("15000000-0000-0000-0000-000000000704");
+            var first = Submit(kiosk, session, Basket(new { id = Guid.NewGuid(), baseItemId = Burger, amount = 1, simpleModifiers = new object[0],
+                groupModifiers = new[] { new { groupId = sauces, productId = ketchup, amount = 1 }, new { groupId = sauces, productId = mustard, amount = 1 } } }));
+            var order = Host.Orders.Single();
+            Assert.Equal(300 + 20 + 20, order.ResultSum);
+
+            // The kiosk keeps the ketchup and drops the mustard.
+            var burger = first["basket"]["dishes"].Single();
+            burger["groupModifiers"] = new JArray(burger["groupModifiers"].Where(m => (Guid)m["productId"] == ketchup));
+            var second = Submit(kiosk, session, new { dishes = new[] { burger }, dishPackages = new object[0] });
+
+            Assert.Equal(ketchup, (Guid)second["basket"]["dishes"].Single()["groupModifiers"].Single()["productId"]);
+            Assert.Equal(300 + 20, order.ResultSum);
+        }
+
+        [Fact]
         public void CompoundItemIsReadBackAsCompound()
         {
             Host.CompoundItemTemplates.Add(new CompoundItemTemplate { Id = Guid.NewGuid(), Name = "Half and half" });
@@ -99,6 +121,27 @@ namespace SmartKioskPluginTests
             var dish = basket["basket"]["dishes"].Single();
             Assert.Equal(item.Id, (Guid)dish["remoteItemId"]);
             Assert.Equal(1, (int)dish["simpleModifiers"].Single()["amount"]);
+        }
+
+        [Fact]
+        public void ComboWithACompoundItemIsReadBack()
+        {
+            Host.CompoundItemTemplates.Add(new CompoundItemTemplate { Id = Guid.NewGuid(), Name = "Half and half" });
+            Product("Burger").TemplateId = Host.CompoundItemTemplates[0].Id;
+            var kiosk = Authorized();
+            var session = Guid.NewGuid().ToString();
+            var burgers = Guid.NewGuid();
+            var drinks = Guid.NewGuid();
+            var package = new { id = Guid.NewGuid(), baseItemId = Product("Burger combo").Id, amount = 1,
+                meta = new { mainCourseId = Guid.NewGuid().ToString(), price = "350" },
+                groups = new[] { new { id = burgers, dish = Dish(Burger, 1) }, new { id = drinks, dish = Dish(Cola, 1) } } };
+
+            var basket = Submit(kiosk, session, new { dishes = new object[0], dishPackages = new[] { package } });
+
+            var order = Host.Orders.Single();
+            var groups = basket["basket"]["dishPackages"].Single()["groups"];
+            Assert.Equal(order.Items.OfType<IOrderCompoundItem>().Single().Id, (Guid)groups.Single(g => (Guid)g["id"] == burgers)["dish"]["remoteItemId"]);
+            Assert.Equal(Cola, (Guid)groups.Single(g => (Guid)g["id"] == drinks)["dish"]["baseItemId"]);
         }
 
         [Fact]

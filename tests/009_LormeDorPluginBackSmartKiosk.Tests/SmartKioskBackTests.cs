@@ -188,6 +188,55 @@ namespace SmartKiosk.Back.Tests
             Assert.Equal(("Ketchup", "Cola", "Для блюда"), (row.AddingDishName, row.DishName, row.Type));
         }
 
+        [Fact]
+        public void ChangingTheDishOfASizedRuleSavesTheNewDishsSize()
+        {
+            var sizes = new List<ProductSize> { Size("30 cm"), Size("40 cm") };
+            var pepperoni = new Product { Id = Guid.NewGuid(), Name = new LocalizableName("Pepperoni"), Num = "102", ProductSizes = sizes, DefaultSize = sizes[0] };
+            _host.Products.Add(pepperoni);
+            var registration = Register("Cafe");
+            Answer("OK");
+            OpenGeneralSettings();
+            var form = DishForm();
+            Pick(form, "dishToAddComboBox", "Margherita (DISH). N 101");
+            Pick(form, "sizeComboBox", "40 cm");
+            Find<System.Windows.Forms.TextBox>(form, "amountTextBox").Text = "1";
+            Pick(form, "typeComboBox", "Для всего заказа");
+            Find<Button>(form, "saveButton").PerformClick();
+
+            form = DishForm(OpenGeneralSettings().AutoAddingDishes.Single());
+            Pick(form, "dishToAddComboBox", "Pepperoni (DISH). N 102");
+            Pick(form, "sizeComboBox", "40 cm");
+            Find<Button>(form, "saveButton").PerformClick();
+
+            var rule = StoredSettings(registration).AutoAddingDishes.Single();
+            Assert.Equal((pepperoni.Id, (Guid?)pepperoni.ProductSizes[1].Id), (rule.AddingDishId, rule.AddingDishSizeId));
+        }
+
+        [Fact]
+        public void AmountWithADecimalCommaIsSavedAsTyped()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            try
+            {
+                var registration = Register("Cafe");
+                Answer("OK");
+                OpenGeneralSettings();
+                var form = DishForm();
+                Pick(form, "dishToAddComboBox", "Cola (GOODS). N 201");
+                Find<System.Windows.Forms.TextBox>(form, "amountTextBox").Text = "1,5";
+                Pick(form, "typeComboBox", "Для всего заказа");
+                Find<Button>(form, "saveButton").PerformClick();
+
+                Assert.Equal(1.5m, StoredSettings(registration).AutoAddingDishes.Single().Amount);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         [Theory]
         [InlineData("", "2", "Для всего заказа", "", "Блюдо не указано")]
         [InlineData("Cola (GOODS). N 201", "0", "Для всего заказа", "", "Количество не указано")]

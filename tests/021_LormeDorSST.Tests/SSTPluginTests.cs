@@ -106,6 +106,21 @@ namespace SST.Tests
         }
 
         [Fact]
+        public void StartReadsAVersionRecordStoredAsAQuotedString()
+        {
+            _host.StorePluginSettings(new PluginSettings(AssemblyKey, AssemblyKey, "SSTAssemblyConfig", PluginSettingsService.Serialize(new List<Setting>
+            {
+                new TextBox { Key = "SSTAssembly", Value = JsonConvert.SerializeObject(JsonConvert.SerializeObject(new { Version = InstalledVersion })) }
+            })));
+            _host.Input = new StringReader("OK\n");
+
+            var group = new ConfigurationPlugin().MenuGroup;
+
+            Assert.NotNull(group);
+            Assert.Equal(InstalledVersion, JsonConvert.DeserializeObject<dynamic>(Stored(AssemblyKey, "SSTAssembly")).Version.ToString());
+        }
+
+        [Fact]
         public void MenuEditorAddsSavesAndLoadsTheMenu()
         {
             var editor = OpenMenuEditor();
