@@ -293,7 +293,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Registration
                 {
                     retval = JsonConvert.DeserializeObject<ChainData>(settingString);
                 }
-                catch (InvalidOperationException)
+                catch (JsonException)
                 {
                     // This retry handles a value stored as a quoted, escaped JSON string. The
                     // first and last characters and every backslash are dropped, then it is parsed
