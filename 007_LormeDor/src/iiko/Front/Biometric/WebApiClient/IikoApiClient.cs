@@ -489,6 +489,7 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
             {
                 string response = null;
                 var now = DateTime.Now;
+                bool anyDeleted = false;
                 var handler = new HttpClientHandler() { UseCookies = false };
                 var httpClient = new HttpClient(handler);
 
@@ -530,16 +531,21 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
                                 DateTo = iikoattendance.DateTo,
                             };
 
-                            // The delete result is ignored. The retry below runs even if some
-                            // deletes failed.
+                            // The retry below runs if at least one delete succeeded.
                             bool result = DeleteAttendance(att);
+                            anyDeleted |= result;
 
                         }
                     }
 
+                    if (!anyDeleted)
+                    {
+                        resultOpening = null;
+                        return false;
+                    }
+
                     // This retry goes back through OpenAttendance. Another 409 can lead here
-                    // again, and that repeats for as long as the server keeps returning a conflict
-                    // with shifts listed for today.
+                    // again only while each pass deletes a shift.
                     bool op = OpenAttendance(attendance, out IikoAttendance attOpening);
                     resultOpening = attOpening;
                     return op;
