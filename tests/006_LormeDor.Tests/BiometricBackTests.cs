@@ -267,6 +267,7 @@ namespace Biometric.Back.Tests
             var employeeId = Guid.NewGuid();
             old.Users.Add(JObject.FromObject(new { id = 1, employeeId, card = "2001", pin = 1 }));
             old.Users.Add(JObject.FromObject(new { id = 2, employeeId = Guid.NewGuid(), card = "not a card", pin = 2 }));
+            old.Users.Add(JObject.FromObject(new { id = 3, employeeId = Guid.NewGuid(), card = (string)null, pin = 3 }));
             old.Fingers.Add(JObject.FromObject(new { id = 5, number = 3, fingerprint = "OLD-TPL", employeeId }));
             try
             {
@@ -288,6 +289,36 @@ namespace Biometric.Back.Tests
         }
 
         [Fact]
+        public void TransferSkipsAFingerprintWhoseEmployeeWasNotPostedAndKeepsTheOthersOwners()
+        {
+            SaveSettings();
+            // The transfer's cloud address is copied once a process: point it at this test's server.
+            LormeDor.iiko.Back.Plugins.Biometric.OldSettings.OldSettingsLoader.ServerAddress = new Uri(_acs.Address);
+            var old = new OldFingerprintServer();
+            old.Start(Servers.Program.FreePort());
+            Guid employeeId = Guid.NewGuid(), noCard = Guid.NewGuid();
+            old.Users.Add(JObject.FromObject(new { id = 1, employeeId, card = "2001", pin = 1 }));
+            old.Users.Add(JObject.FromObject(new { id = 2, employeeId = noCard, card = "not a card", pin = 2 }));
+            old.Fingers.Add(JObject.FromObject(new { id = 4, number = 1, fingerprint = "LOST-TPL", employeeId = noCard }));
+            old.Fingers.Add(JObject.FromObject(new { id = 5, number = 3, fingerprint = "OLD-TPL", employeeId }));
+            try
+            {
+                var dialog = new LormeDor.iiko.Back.Plugins.Biometric.OldSettings.OldConfigInputBox();
+                dialog.Show();
+                Find<System.Windows.Forms.TextBox>(dialog, "NameServerBD").Text = old.Address;
+                Find<System.Windows.Forms.TextBox>(dialog, "NameBD").Text = _org["Id"].ToString();
+                Find<Button>(dialog, "Submit").PerformClick();
+            }
+            finally
+            {
+                old.Dispose();
+            }
+            var finger = _acs.Items("acl/fingerprint").Single();
+            Assert.Equal("OLD-TPL", (string)finger["Fingerprint"]);
+            Assert.Equal((int)_acs.Items("acl/employee").Single()["Id"], (int)finger["Owner"]);
+        }
+
+        [Fact]
         public void CardSyncPutsTheBackOfficeCardOnTheCloudEmployee()
         {
             SaveSettings();
@@ -305,6 +336,26 @@ namespace Biometric.Back.Tests
             Assert.Equal(new[] { 5 }, _acs.Items("acl/employee").Single()["AllowedZones"].ToObject<int[]>());
         }
 
+        [Fact]
+        public void CardSyncGoesOnPastAnEmployeeWithoutACard()
+        {
+            SaveSettings();
+            BiometricPlugin.CancelTokenSource.Cancel();
+            BiometricPlugin.CancelTokenSource = new CancellationTokenSource();
+            typeof(BiometricPlugin).GetField("_cardSync", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(BiometricPlugin).Assembly.GetType("LormeDor.iiko.Back.Plugins.Biometric.Employees.EmployeeDataLoader")
+                .GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            var cook = Guid.NewGuid();
+            _host.Users.Add(new User { Id = cook, Name = new LocalizableName("Cook"), LoginName = "cook", Code = "12", Employee = true });
+            _acs.Add("acl/employee", new { ExtId = cook, Card = "1003", Org = (int)_org["Id"], AllowedUnits = new int[0], AllowedZones = new[] { 5 } });
+            var cloud = _acs.Add("acl/employee", new { ExtId = CashierId, Card = "1001", Org = (int)_org["Id"], AllowedUnits = new int[0], AllowedZones = new[] { 5 } });
+            Start();
+            string Card() => (string)_acs.Items("acl/employee").Single(e => (int)e["Id"] == (int)cloud["Id"])["Card"];
+            for (var i = 0; i < 100 && Card() != "5001"; i++)
+                Thread.Sleep(100);
+            Assert.Equal("5001", Card());
+        }
+
         [Theory]
         [InlineData(2, true)]
         [InlineData(1, false)]
@@ -318,6 +369,7 @@ namespace Biometric.Back.Tests
 
         [Theory]
         [InlineData("{\"OrgNameReg\":\"A\",\"PortReg\":80}", "A")]
+        [InlineData("\"{\\\"OrgNameReg\\\":\\\"A\\\"}\"", "A")]
         [InlineData("not json", null)]
         public void ChainDataIsReadFromTheCoreSettingsRecord(string stored, string expected)
         {
