@@ -101,11 +101,10 @@ namespace LormeDor.Front.Plugins.EvreVik
                 }
 
                 int payMetCount = order.Payments.Count();
-                // Takes the sum of the payment whose type matches this item as the points to
-                // spend. If several payments share the type, the last one wins.
+                // Takes the sum of the payment item being paid as the points to spend.
                 foreach (var payment in order.Payments)
                 {
-                    if (payment.Type.Id == paymentItem.Type.Id)
+                    if (payment.Id == paymentItem.Id)
                     {
                         orderCheckinCache.PointsToSpend = payment.Sum;
                     }
