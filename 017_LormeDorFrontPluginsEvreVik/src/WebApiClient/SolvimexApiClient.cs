@@ -66,7 +66,7 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
             goGreen =
                 (sstInfo != null && !string.IsNullOrWhiteSpace(sstInfo.ReceiptDeliveryMethod) &&
                 sstInfo.ReceiptDeliveryMethod.Equals("Go_Green", StringComparison.OrdinalIgnoreCase)) ||
-                order.OrderType.Name.Contains("GoGreen")
+                order.OrderType != null && order.OrderType.Name.Contains("GoGreen")
                 ? "Y"
                 : goGreen;
 
