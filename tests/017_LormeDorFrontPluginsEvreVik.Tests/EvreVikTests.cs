@@ -226,6 +226,21 @@ namespace EvreVik.Tests
         }
 
         [Fact]
+        public void TwoCashPaymentsAreEachSentWithTheirOwnSumAndEarnOnce()
+        {
+            Start("yes\n");
+            _host.CardSwiped(_order, Amira);
+            ToPaymentScreen();
+            _host.AddPayment(_order, _host.PaymentTypes[0], 40, null);
+            _host.AddPayment(_order, _host.PaymentTypes[0], 50, null);
+
+            _host.Interactive(() => _host.PayOrder(_order));
+
+            Assert.Equal(new[] { "4000", "5000" }, Server.Baskets.Last()["payment"].Select(p => (string)p["payment_amount"]));
+            Assert.Contains("| POINTS EARNED: 90", _host.Printed);
+        }
+
+        [Fact]
         public void EarningThatFailsIsQueuedAndResentWhenTheCashSessionCloses()
         {
             Start("yes\n");

@@ -221,6 +221,17 @@ namespace Brilenor.Tests
         }
 
         [Fact]
+        public void DeletingTheLinkedCardUnlinksItAndAddsNoPayment()
+        {
+            Start((_order, Anna, null, 10));
+
+            Record.Exception(() => Run("1\n", () => _host.AddPluginPayment(_order, "Цех85", null)));
+
+            Assert.Empty(_order.PaymentList);
+            Assert.DoesNotContain(_order.Id.ToString(), WaitForFile("cardcache.json", c => c?.Contains(_order.Id.ToString()) == false));
+        }
+
+        [Fact]
         public void WithoutALinkedCardTheLoyaltyPaymentIsRefusedAndPromoItemsAreRemoved()
         {
             Start();
