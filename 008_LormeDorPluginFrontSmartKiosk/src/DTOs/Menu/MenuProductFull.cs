@@ -168,13 +168,13 @@ namespace LormeDor.Plugin.Front.SmartKiosk.DTOs.Menu
                     return false;
                 }
 
-                // Scale and Category compare by reference; Barcodes and ProhibitedToMinors are
-                // ignored.
+                // Category compares by reference and Scale by its JSON form; Barcodes and
+                // ProhibitedToMinors are ignored.
                 return Id == other.Id && Name == other.Name && FullName == other.FullName && Description == other.Description
                     && ForeignName == other.ForeignName && DescriptionForeign == other.DescriptionForeign
                     && FoodValueFat == other.FoodValueFat && FoodValueProtein == other.FoodValueProtein && FoodValueCarbohydrate == other.FoodValueCarbohydrate
                     && FoodValueCaloricity == other.FoodValueCaloricity && Price == other.Price && Type == other.Type && Category == other.Category
-                    && MenuIndex == other.MenuIndex && Number == other.Number && Scale == other.Scale && TaxPercent == other.TaxPercent && MeasuringUnitName == other.MeasuringUnitName
+                    && MenuIndex == other.MenuIndex && Number == other.Number && JsonConvert.SerializeObject(Scale) == JsonConvert.SerializeObject(other.Scale) && TaxPercent == other.TaxPercent && MeasuringUnitName == other.MeasuringUnitName
                     && AllowedForSale == other.AllowedForSale && HasMenuImage == other.HasMenuImage;
             }
             catch (Exception ex)
