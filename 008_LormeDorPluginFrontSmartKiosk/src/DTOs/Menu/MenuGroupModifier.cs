@@ -116,10 +116,10 @@ namespace LormeDor.Plugin.Front.SmartKiosk.DTOs.Menu
                 }
 
 
-                // Items compares list references, so two groups built separately are unequal
-                // unless they share the same list.
+                // Items is compared element by element, in order.
                 return GroupId == other.GroupId && MinimumAmount == other.MinimumAmount && MaximumAmount == other.MaximumAmount &&
-                    Name == other.Name && FreeOfChargeAmount == other.FreeOfChargeAmount && Items == other.Items;
+                    Name == other.Name && FreeOfChargeAmount == other.FreeOfChargeAmount &&
+                    (Items == other.Items || (Items != null && other.Items != null && Items.SequenceEqual(other.Items)));
             }
             catch (Exception ex)
             {
