@@ -159,6 +159,7 @@ namespace LormeDor.Front.Plugins.Welrelio
             {
                 // Drops any buffered keystrokes so that earlier input cannot satisfy the wait.
                 _keyboardListener.Clear();
+                _qrReceived.Reset();
                 _keyboardListener.NewText += ChangeCurrentQr;
 
                 //  user scan qr
