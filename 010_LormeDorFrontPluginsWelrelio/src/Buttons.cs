@@ -67,6 +67,7 @@ namespace LormeDor.Front.Plugins.Welrelio
 		{
 			PluginContext.Log.Info("Начата процедура замены карта клиента.");
 			_keyboardListener.Clear();
+			_qrReceived.Reset();
 			_keyboardListener.NewText += ChangeCurrentQr;
 
 			progressBar.ChangeMessage("Просканируйте новый QR код...");
@@ -147,6 +148,7 @@ namespace LormeDor.Front.Plugins.Welrelio
 		private void FindUserByQr(IViewManager viewManager, IReceiptPrinter printer, IProgressBar progressBar)
 		{
 			_keyboardListener.Clear();
+			_qrReceived.Reset();
 			_keyboardListener.NewText += ChangeCurrentQr;
 			progressBar.ChangeMessage("Просканируйте QR код...");
 
@@ -242,6 +244,7 @@ namespace LormeDor.Front.Plugins.Welrelio
 			PluginContext.Log.Info("Начата процедура регистрации карты клиента.");
 
 			_keyboardListener.Clear();
+			_qrReceived.Reset();
 			_keyboardListener.NewText += ChangeCurrentQr;
 
 			progressBar.ChangeMessage("Просканируйте QR код...");
