@@ -129,6 +129,7 @@ namespace LormeDor.Front.Plugins.AzsLoyalty
                             // Buffered input is cleared first so that earlier keystrokes are not
                             // taken as the QR code.
                             _keyboardListener.Clear();
+                            _qrReceived.Reset();
                             _keyboardListener.NewText += ChangeCurrentQr;
                             progressBar.ChangeMessage("Просканируйте QR код...");
                             // Waits up to 10 seconds for a scan; the handler is always detached,
