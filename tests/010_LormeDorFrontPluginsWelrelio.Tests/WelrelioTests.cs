@@ -134,6 +134,25 @@ namespace Welrelio.Tests
         }
 
         [Fact]
+        public void PointsRefusedByTheServerAreSentAfterTheNextSuccess()
+        {
+            Assert.NotNull(Pay("0\n9005556677\n"));
+            Client("555666777").Status = "Blocked";
+            _host.CloseOrder(_order);
+            var pool = Path.Combine(_host.DataDirectory, "failedpayments.json");
+            WaitFor(() => ReadShared(pool)?.Contains("555666777") == true);
+
+            Client("555666777").Status = "Active";
+            var next = _host.OpenOrder();
+            _host.AddProduct(next, _host.Products[0], 4);
+            Run("0\n9001234567\n", () => _host.AddPluginPayment(next, "Welrelio", null));
+            _host.CloseOrder(next);
+
+            WaitFor(() => ReadShared(pool) == "[]");
+            Assert.Equal(75m, Client("555666777").Balance);
+        }
+
+        [Fact]
         public void PayScreenTellsOfTheBoundCard()
         {
             Assert.Null(Pay("1\nscan 123456789\n"));

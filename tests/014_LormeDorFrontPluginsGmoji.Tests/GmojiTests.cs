@@ -71,6 +71,16 @@ namespace Gmoji.Tests
         }
 
         [Fact]
+        public void ASecondScanDuringThePopupsDoesNotSkipTheNextCouponsScan()
+        {
+            Assert.Null(Pay("0\nscan 4650001112223331\nscan 4650001112223331\n0\n1234\nyes\nscan 4650001112224441\n0\n2345\nno\n"));
+
+            Assert.Equal("spent", State(1));
+            Assert.Equal("spent", State(2));
+            Assert.Equal(400m, _order.PaymentList.Single().Sum);
+        }
+
+        [Fact]
         public void ScanOnTheOrderEditScreenShowsTheCouponsProduct()
         {
             _host.Notifications.ScreenChangedSubject.OnNext(new OrderScreenV4(_order));

@@ -246,5 +246,21 @@ namespace JsonRpcPlugin.Tests
             else
                 Assert.Throws<TimeoutException>(() => kiosk.WaitNotification("MenuChanged", 1));
         }
+
+        [Fact]
+        public void RestockedProductIsForSaleAfterTheNextMenuReload()
+        {
+            var (kiosk, _) = Authorized();
+            Assert.False((bool)Result(kiosk.Call("GetDirectory"))["products"].Single(p => (string)p["name"] == "Cola")["allowedForSale"]);
+            Host.SetRemainingAmount(Product("Cola"), 7);
+            Host.ProductEdited(Product("Cola"));
+            var loader = MenuType("MenuLoader");
+            loader.GetField("lastModification", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, DateTime.Now.AddSeconds(-61));
+
+            loader.GetMethod("ReloadIf", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { null, null });
+
+            kiosk.WaitNotification("MenuChanged", 5);
+            Assert.True((bool)Result(kiosk.Call("GetDirectory"))["products"].Single(p => (string)p["name"] == "Cola")["allowedForSale"]);
+        }
     }
 }
