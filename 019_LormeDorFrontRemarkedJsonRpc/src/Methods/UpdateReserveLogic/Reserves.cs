@@ -29,9 +29,10 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
             var formatDateComing = handledReserveation.GuestsComingTime.HasValue ? handledReserveation.GuestsComingTime.Value.ToString("yyyy-MM-ddTHH:mm:sszzzz") : null;
 
             var guest = GuestHelper.GetGuestInfo(handledReserveation);
-            // A phone equal to this placeholder number is sent as null. This assumes the guest has
-            // at least one phone, since Phones[0] throws on an empty list.
-            guest.Phones[0] = guest.Phones[0] == "+70000000000" ? null : guest.Phones[0];
+            // A phone equal to this placeholder number is sent as null. Phones[0] is only read when
+            // the guest has at least one phone.
+            if (guest.Phones.Count > 0)
+                guest.Phones[0] = guest.Phones[0] == "+70000000000" ? null : guest.Phones[0];
             var status = reserveStatus ?? "other";
 
             // Dishes and deposits are read from the previous cached object before line 62
@@ -158,7 +159,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
             // left untouched.
             if (!RemarkedPlugin.CurrentPluginSettings.Reserve.EnableDishesExchange) return new List<Dish>();
 
-            if (handledReserveation.Order == null || handledReserveation.Order.Items.Count <= 0) return new List<Dish>();
+            if (handledReserveation.Order == null || (handledReserveation.Order.Items.Count <= 0 && !RemarkedPlugin.ReservesObjectCache.Contains(handledReserveation.Id))) return new List<Dish>();
 
             // An empty cache object is created here so TryGetById below finds one. Update later
             // replaces it with the full object.
