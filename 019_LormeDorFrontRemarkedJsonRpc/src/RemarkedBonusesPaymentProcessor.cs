@@ -166,8 +166,8 @@ namespace LormeDor.Front.Remarked.JsonRpc
 
                 LoyaltyHelper.FillDiscountsForItems(order, itemConverter.ResultList);
 
-                // The request carries the amount from the window, not the capped sum.
-                var request = LoyaltyHelper.CreateTransactionRequest(order, guest.Id, transactionId, LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff);
+                // The request carries the capped sum that the payment item holds.
+                var request = LoyaltyHelper.CreateTransactionRequest(order, guest.Id, transactionId, Convert.ToInt32(sum));
 
                 // Blocks on the async call with .Result; a fault arrives wrapped in an
                 // AggregateException and is handled by the generic catch below.
