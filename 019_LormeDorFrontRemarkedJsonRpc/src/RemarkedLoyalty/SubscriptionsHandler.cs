@@ -84,13 +84,12 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                     ? "Get remarked payment type equals null" 
                     : "Get remarked payment type " + JsonConvert.SerializeObject(remarkedLoyaltyPaymentType));
                 
-                // Bonuses chosen above the order total are capped at the total. For example, 1500
-                // bonuses on a 1200.40 order become 1200, because Convert.ToInt32 rounds to the
-                // nearest integer (banker's rounding on .5).
+                // Bonuses chosen above the order total are capped at the total, truncated to a
+                // whole number. For example, 1500 bonuses on a 1200.60 order become 1200.
                 if (LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff > 0)
                 {
                     if (LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff > obj.Order.ResultSum)
-                        LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff = Convert.ToInt32(obj.Order.ResultSum);
+                        LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff = Convert.ToInt32(Math.Truncate(obj.Order.ResultSum));
 					
                     obj.OperationService.AddOrderExternalDataWithRetries("AddedBonuses", LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff.ToString(), false, order, LoyaltyProvider.Credentials);
                     
