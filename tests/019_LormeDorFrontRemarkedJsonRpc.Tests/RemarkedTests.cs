@@ -83,6 +83,34 @@ namespace Remarked.Tests
         }
 
         [Fact]
+        public void Service_books_and_changes_a_reserve_sent_without_deposits_or_the_remind_flag()
+        {
+            var booking = _f.NewReserve(null, 3);
+            booking.Remove("deposits");
+            booking.Remove("isRemind");
+            var created = _f.Call("UpdateReserve", booking);
+            Assert.True(created["error"] == null, created.ToString());
+            var id = Guid.Parse((string)created["result"]["guid"]);
+
+            var change = _f.NewReserve(id, 3);
+            change["guestCount"] = 4;
+            change.Remove("deposits");
+            change.Remove("isRemind");
+            var changed = _f.Call("UpdateReserve", change);
+            Assert.True(changed["error"] == null, changed.ToString());
+            Assert.Equal(4, _f.Host.Reserves.Single(r => r.Id == id).GuestsCount);
+        }
+
+        [Fact]
+        public void Cashier_books_a_reserve_for_a_guest_without_a_phone_and_the_service_is_told()
+        {
+            var client = new Resto.Front.Api.Host.Client { Id = Guid.NewGuid(), Name = "Pavel" };
+            _f.Host.Clients.Add(client);
+            var reserve = _f.Host.Operations.CreateReserve(new DateTime(2030, 7, 3, 19, 0, 0), "", client, new[] { _f.TableNo(3) }, _f.Host.Operations.GetDefaultCredentials());
+            RemarkedFixture.WaitFor(() => Status(reserve.Id) == "other", 20, "no UpdateReserve pushed");
+        }
+
+        [Fact]
         public void Cashier_books_a_reserve_and_the_service_is_told_then_guests_come()
         {
             var client = _f.Host.Clients.First();
