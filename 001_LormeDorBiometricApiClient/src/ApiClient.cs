@@ -1111,10 +1111,10 @@ namespace LormeDor.Biometric.ApiClient
 			// full header value; null sends an empty header.
 			request.Headers.Add("Authorization", token ?? "");
 			var data = JsonConvert.SerializeObject(user);
-			var oauthTokenBytes = Encoding.UTF8.GetBytes(data);
-			using (var oauthTokenStream = request.GetRequestStream())
+			var bodyBytes = Encoding.UTF8.GetBytes(data);
+			using (var requestStream = request.GetRequestStream())
 			{
-				oauthTokenStream.Write(oauthTokenBytes, 0, oauthTokenBytes.Length);
+				requestStream.Write(bodyBytes, 0, bodyBytes.Length);
 			}
 			logMessage.AppendLine("---------------------------------------");
 
@@ -1293,10 +1293,10 @@ namespace LormeDor.Biometric.ApiClient
 			if (body != null)
 			{
 				var data = JsonConvert.SerializeObject(body);
-				var oauthTokenBytes = Encoding.UTF8.GetBytes(data);
-				using (var oauthTokenStream = request.GetRequestStream())
+				var bodyBytes = Encoding.UTF8.GetBytes(data);
+				using (var requestStream = request.GetRequestStream())
 				{
-					oauthTokenStream.Write(oauthTokenBytes, 0, oauthTokenBytes.Length);
+					requestStream.Write(bodyBytes, 0, bodyBytes.Length);
 				}
 				logMessage.AppendLine("Request body: " + data);
 			}
@@ -1341,10 +1341,10 @@ namespace LormeDor.Biometric.ApiClient
 			request.Headers.Add("Authorization", "Bearer " + TokenStorage.GetToken(this, _login, _pas));
 
 			var data = JsonConvert.SerializeObject(body);
-			var oauthTokenBytes = Encoding.UTF8.GetBytes(data);
-			using (var oauthTokenStream = request.GetRequestStream())
+			var bodyBytes = Encoding.UTF8.GetBytes(data);
+			using (var requestStream = request.GetRequestStream())
 			{
-				oauthTokenStream.Write(oauthTokenBytes, 0, oauthTokenBytes.Length);
+				requestStream.Write(bodyBytes, 0, bodyBytes.Length);
 			}
 
 			logMessage.AppendLine("---------------------------------------");
@@ -1397,10 +1397,10 @@ namespace LormeDor.Biometric.ApiClient
 
 			request.Headers.Add("Authorization", "Bearer " + TokenStorage.GetToken(this, _login, _pas));
 			var data = JsonConvert.SerializeObject(body);
-			var oauthTokenBytes = Encoding.UTF8.GetBytes(data);
-			using (var oauthTokenStream = request.GetRequestStream())
+			var bodyBytes = Encoding.UTF8.GetBytes(data);
+			using (var requestStream = request.GetRequestStream())
 			{
-				oauthTokenStream.Write(oauthTokenBytes, 0, oauthTokenBytes.Length);
+				requestStream.Write(bodyBytes, 0, bodyBytes.Length);
 			}
 
 			logMessage.AppendLine("---------------------------------------");
@@ -1451,10 +1451,10 @@ namespace LormeDor.Biometric.ApiClient
 
 			request.Headers.Add("Authorization", "Bearer " + TokenStorage.GetToken(this, _login, _pas));
 			var data = JsonConvert.SerializeObject(body);
-			var oauthTokenBytes = Encoding.UTF8.GetBytes(data);
-			using (var oauthTokenStream = request.GetRequestStream())
+			var bodyBytes = Encoding.UTF8.GetBytes(data);
+			using (var requestStream = request.GetRequestStream())
 			{
-				oauthTokenStream.Write(oauthTokenBytes, 0, oauthTokenBytes.Length);
+				requestStream.Write(bodyBytes, 0, bodyBytes.Length);
 			}
 
 			logMessage.AppendLine("---------------------------------------");
