@@ -169,8 +169,8 @@ namespace LormeDor.Biometric.ApiClient
 			// PUT is only sent for an employee that already exists. The match is on the body's Id,
 			// not the id argument.
 			var firstemployee = allemployee.First(x => x.Id.ToString().Equals(employee.Id.ToString()));
-			var responseRole = PutRequest($"acl/employee/{id}/", employee);
-			return (responseRole == HttpStatusCode.OK);
+			var responseEmployee = PutRequest($"acl/employee/{id}/", employee);
+			return (responseEmployee == HttpStatusCode.OK);
 
 		}
 		/// <summary>
@@ -184,9 +184,9 @@ namespace LormeDor.Biometric.ApiClient
 			var allemployee = this.GetEmployee(false);
 			// Throws before the PATCH when the employee's Id is not among active employees.
 			var firstemployee = allemployee.First(x => x.Id.ToString().Equals(employee.Id.ToString()));
-			var responseRole = PatchRequest($"acl/employee/{id}/", employee);
+			var responseEmployee = PatchRequest($"acl/employee/{id}/", employee);
 
-			return (responseRole == HttpStatusCode.OK);
+			return (responseEmployee == HttpStatusCode.OK);
 
 		}
 		/// <summary>
@@ -196,8 +196,8 @@ namespace LormeDor.Biometric.ApiClient
 		/// <returns>true, если сотрудник удален</returns>
 		public bool TryDeleteEmployee(int id)
 		{
-			var employee = DeleteRequest<Employee>($"acl/employee/{id}/");
-			return (employee == HttpStatusCode.NoContent);
+			var response = DeleteRequest<Employee>($"acl/employee/{id}/");
+			return (response == HttpStatusCode.NoContent);
 
 		}
 		/// <summary>
@@ -256,11 +256,11 @@ namespace LormeDor.Biometric.ApiClient
 		/// <returns></returns>
 		public bool TryDeleteFace(int id, Guid? controllerId = null)
 		{
-			var faceId = controllerId == null || controllerId == Guid.Empty 
+			var response = controllerId == null || controllerId == Guid.Empty 
 				? DeleteRequest<FaceModel>($"acl/face/{id}/") 
 				: DeleteRequest<FaceModel>($"acl/face/{id}/?controllerId={controllerId}");
 
-			return (faceId == HttpStatusCode.NoContent);
+			return (response == HttpStatusCode.NoContent);
 
 		}		
 		/// <summary>
@@ -336,9 +336,9 @@ namespace LormeDor.Biometric.ApiClient
 		/// <returns></returns>
 		public bool TryDeleteFingerprint(int id)
 		{
-			var fingerprintId = DeleteRequest<Employee>($"acl/fingerprint/{id}/");
+			var response = DeleteRequest<Employee>($"acl/fingerprint/{id}/");
 
-			return (fingerprintId == HttpStatusCode.NoContent);
+			return (response == HttpStatusCode.NoContent);
 		}
 		/// <summary>
 		/// Метод возвращает роль
@@ -364,13 +364,13 @@ namespace LormeDor.Biometric.ApiClient
 		/// <summary>
 		/// Метод создает новую роль.
 		/// </summary>
-		/// <param name="employee">новая роль для создания</param>
+		/// <param name="role">новая роль для создания</param>
 		/// <returns></returns>
-		public bool TryPostRole(RoleModel employee)
+		public bool TryPostRole(RoleModel role)
 		{
-			var responseEmployee = PostRequest("acl/role/", employee);
+			var responseRole = PostRequest("acl/role/", role);
 
-			return responseEmployee == HttpStatusCode.Created;
+			return responseRole == HttpStatusCode.Created;
 		}
 		/// <summary>
 		/// Метод изменяет роль. Необходимо предоставить полную информацию о роли. 
@@ -403,8 +403,8 @@ namespace LormeDor.Biometric.ApiClient
 		/// <returns></returns>
 		public bool TryDeleteRole(int id)
 		{
-			var employee = DeleteRequest<RoleModel>($"acl/role/{id}/");
-			return employee == HttpStatusCode.NoContent;
+			var response = DeleteRequest<RoleModel>($"acl/role/{id}/");
+			return response == HttpStatusCode.NoContent;
 		}
 		/// <summary>
 		/// Метод возвращает список всех контроллеров
@@ -467,8 +467,8 @@ namespace LormeDor.Biometric.ApiClient
 		/// <returns></returns>
 		public bool TryDeleteControllers(int id)
 		{
-			var controllers = DeleteRequest<Employee>($"controllers/{id}/");
-			return (controllers == HttpStatusCode.NoContent);
+			var response = DeleteRequest<Employee>($"controllers/{id}/");
+			return (response == HttpStatusCode.NoContent);
 		}
 		/// <summary>
 		/// Метод возвращает перечень моделей устройств
@@ -614,10 +614,10 @@ namespace LormeDor.Biometric.ApiClient
 		/// <returns></returns>
 		public bool TryDeleteOrgAccess(int id)
 		{
-			var employee = DeleteRequest<Employee>($"org_auth/org_access/{id}/");
+			var response = DeleteRequest<Employee>($"org_auth/org_access/{id}/");
 			// Success here is 200, whereas the employee, face, role and controller deletions
 			// expect 204 NoContent.
-			return employee == HttpStatusCode.OK;
+			return response == HttpStatusCode.OK;
 		}
 		/// <summary>
 		/// Метод возвращает все записи всех организаций на сервере
@@ -1085,13 +1085,13 @@ namespace LormeDor.Biometric.ApiClient
 		{
 			// The user string goes into the path unescaped, so characters such as '/' or '?'
 			// change the requested URI.
-			var assets = GetRequest<UserResponse>("org_auth/user/" + user + "/");
-			return assets;
+			var userResponse = GetRequest<UserResponse>("org_auth/user/" + user + "/");
+			return userResponse;
 		}
 		public bool TryDeleteUser(int id)
 		{
-			var assetsType = DeleteRequest<UserResponse>($"org_auth/user/{id}/");
-			return assetsType == HttpStatusCode.OK;
+			var response = DeleteRequest<UserResponse>($"org_auth/user/{id}/");
+			return response == HttpStatusCode.OK;
 		}
 		
 		public CreateUser PostСreateUser(CreateUser user, string token)
