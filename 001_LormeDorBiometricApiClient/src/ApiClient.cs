@@ -67,9 +67,9 @@ namespace LormeDor.Biometric.ApiClient
 		/// <returns></returns>
 		public DeviceLicense GetDeviceLicense(int licenseId)
 		{
-			var dLlicense = GetRequest<DeviceLicense>($"device_license/license/{licenseId}/");
+			var deviceLicense = GetRequest<DeviceLicense>($"device_license/license/{licenseId}/");
 
-			return dLlicense;
+			return deviceLicense;
 		}
 		/// <summary>
 		/// Метод возвращает список действующих лицензий подключенных устройств
@@ -77,9 +77,9 @@ namespace LormeDor.Biometric.ApiClient
 		/// <returns></returns>
 		public List<DeviceLicense> GetDeviceLicense()
 		{
-			var dLlicense = GetRequest<List<DeviceLicense>>($"device_license/license/");
+			var deviceLicenses = GetRequest<List<DeviceLicense>>($"device_license/license/");
 
-			return dLlicense;
+			return deviceLicenses;
 		}
 		/// <summary>
 		/// Метод возвращает событие/проход
