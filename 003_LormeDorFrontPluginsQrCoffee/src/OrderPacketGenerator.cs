@@ -56,7 +56,7 @@ namespace LormeDor.Front.Plugins.QrCoffee
 
             // The expiry is today plus ValidDays. With ValidDays 3, that 5 March 2024 issue
             // becomes "080324".
-            var printingTime = DateTime.Now.AddDays((double) validDays).ToString("ddMMyy");
+            var printingTime = DateTime.Now.AddDays(validDays).ToString("ddMMyy");
 
             PluginContext.Log.Info($"Print Time {printingTime}");
             packet.Append(printingTime);
