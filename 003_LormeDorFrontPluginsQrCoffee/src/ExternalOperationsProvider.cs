@@ -123,9 +123,9 @@ namespace LormeDor.Front.Plugins.QrCoffee
                 _cache.Add(orderId);
                 return additionalDataToPrint;
             }
-            catch (ExternalOperationException epuee)
+            catch (ExternalOperationException externalOperationException)
             {
-                PluginContext.Log.Error($"Error sendind additional print info for order with id \"{orderId}\".", epuee);
+                PluginContext.Log.Error($"Error sendind additional print info for order with id \"{orderId}\".", externalOperationException);
                 // Known errors are rethrown unchanged so that their own error code is kept.
                 throw;
             }
