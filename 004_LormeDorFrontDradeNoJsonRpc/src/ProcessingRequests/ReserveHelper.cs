@@ -99,10 +99,10 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
 
         private static void DeletePrePay(IReserve reserve)
         {
-            var dradeNoPaymentTypeId = GetPaymentType();
+            var dradeNoPaymentType = GetPaymentType();
 
             // Only the first payment of the configured type is removed.
-            var prepay = reserve.Order.Payments.Where(p => p.Type.Id == dradeNoPaymentTypeId.Id).FirstOrDefault();
+            var prepay = reserve.Order.Payments.Where(p => p.Type.Id == dradeNoPaymentType.Id).FirstOrDefault();
             try
             {
                 if (prepay == null)
@@ -180,7 +180,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
                 var reseve = PluginContext.Operations.GetReserveById(reserveId);
                 currentOrder = reseve.Order;
 
-                var dradeNoPaymentTypeId = GetPaymentType();
+                var dradeNoPaymentType = GetPaymentType();
                 // In deferred mode the payment item must already be on the order, so no second one
                 // is added. First throws if it is missing, which ends up as PrePayFailed.
                 IPaymentItem prepayItem = isDeferred
@@ -190,7 +190,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
                         useSumWithoutDiscount: true,
                         additionalData: null,
                         organizationDetailsInfo: null,
-                        paymentType: dradeNoPaymentTypeId,
+                        paymentType: dradeNoPaymentType,
                         order: currentOrder,
                         validationToken: _credentials);
 
@@ -256,7 +256,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
             }
         }
 
-        public static Guid CreateReserve(Reserve reserveFromRP, IEditSession editSession, List<ITable> tables, IPaymentType dradeNoPaymentTypeId, out PrePayStatusType prePayStatus)
+        public static Guid CreateReserve(Reserve reserveFromRP, IEditSession editSession, List<ITable> tables, IPaymentType dradeNoPaymentType, out PrePayStatusType prePayStatus)
         {
             var reserveDate = reserveFromRP.Date;
             var duration = reserveFromRP.Duration;
@@ -351,7 +351,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
             {
                 var payments = currentReserve.Order.Payments;
                 prePayStatus = reserveFromRP.DepositSum.HasValue && (payments.Count == 0 ||
-                    !payments.Any(p => p.Type.Id == dradeNoPaymentTypeId.Id))
+                    !payments.Any(p => p.Type.Id == dradeNoPaymentType.Id))
                         ? AddPrePay(reserve.Id, reserveFromRP.DepositSum.Value)
                         : PrePayStatusType.WithoutPrePay;
             }
@@ -363,7 +363,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
             return reserveId;
         }
 
-        public static Guid UpdateReserve(Reserve reserveFromRP, IEditSession editSession, List<ITable> tables, IPaymentType dradeNoPaymentTypeId, out PrePayStatusType prePayStatus)
+        public static Guid UpdateReserve(Reserve reserveFromRP, IEditSession editSession, List<ITable> tables, IPaymentType dradeNoPaymentType, out PrePayStatusType prePayStatus)
         {
             var reserve = PluginContext.Operations.TryGetReserveById(reserveFromRP.Guid.Value) ?? throw new NullReferenceException($"Reserve with id \"{reserveFromRP.Guid.Value}\" not found.");
 
@@ -437,7 +437,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
 
                     var payments = PluginContext.Operations.TryGetReserveById(reserveFromRP.Guid.Value).Order.Payments;
                     prePayStatus = reserveFromRP.DepositSum.HasValue && (payments.Count == 0 ||
-                        !payments.Any(p => p.Type.Id == dradeNoPaymentTypeId.Id))
+                        !payments.Any(p => p.Type.Id == dradeNoPaymentType.Id))
                             ? AddPrePay(reserve.Id, reserveFromRP.DepositSum.Value)
                             : PrePayStatusType.WithoutPrePay;
                 }
