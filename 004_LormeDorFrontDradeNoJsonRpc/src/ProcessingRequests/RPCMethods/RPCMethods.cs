@@ -27,11 +27,11 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests.RPCMethods
         [JsonRpcMethod("")]
         public List<TableStatusInfo> GetActiveTables()
         {
-            // Keeps orders whose status has a numeric value below 2 and drops banquet orders.
+            // Keeps orders whose status comes before Closed and drops banquet orders.
             // Closed and deleted orders are already left out by the query.
             var activeOrders = PluginContext.Operations
                 .GetOrders(includeDeletedOrders: false, includeClosedOrders: false)
-                .Where(o => (int)o.Status < 2 && !o.IsBanquetOrder)
+                .Where(o => o.Status < OrderStatus.Closed && !o.IsBanquetOrder)
                 .ToList();
 
             var tableLinks = new List<TableStatusInfo>();
