@@ -89,8 +89,8 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
                                 orderNumber = orderFromIiko.Number.ToString()
                             });
                         }
-                        var conformation = new RpcRequestConstructor<List<TableStatusInfo>>("TableStatusChange", infos);
-                        WebSocketClient.GetInstance().SendAndLog("TableStatusChange", conformation.ResultRequest);
+                        var requestTableStatus = new RpcRequestConstructor<List<TableStatusInfo>>("TableStatusChange", infos);
+                        WebSocketClient.GetInstance().SendAndLog("TableStatusChange", requestTableStatus.ResultRequest);
 
                         var orderPart = new OrderPart
                         {
