@@ -41,11 +41,11 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
                 // Remove re-inserts it.
                 if (reserveInCollection.Status == Resto.Front.Api.Data.Brd.ReserveStatus.Closed)
                     ReserveCollection.Remove(reserveInCollection.Id);
-                // hasOrderFromIiko is true only when both the new and the cached reserve have
+                // isSameOrder is true only when both the new and the cached reserve have
                 // orders with the same id. If either side has no order it stays false.
-                var hasOrderFromIiko = false;
+                var isSameOrder = false;
                 if (reserveFromIiko.Order != null && reserveInCollection.Order != null)
-                    hasOrderFromIiko = reserveFromIiko.Order.Id.Equals(reserveInCollection.Order.Id);
+                    isSameOrder = reserveFromIiko.Order.Id.Equals(reserveInCollection.Order.Id);
                 // Any single difference triggers an update. The last term compares ShouldRemind
                 // against (cached ShouldRemind AND same order), so a reserve with ShouldRemind
                 // true and no matching order is always seen as changed. Client.Name and Comment
@@ -59,7 +59,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
                     CompareTables(reserveInCollection.Tables.Select(t => t.Id).ToList(), reserveFromIiko.Tables.Select(t => t.Id).ToList()) &&
                     reserveFromIiko.GuestsCount.Equals(reserveInCollection.GuestsCount) &&
                     reserveFromIiko.Duration.Equals(reserveInCollection.Duration) &&
-                    reserveFromIiko.ShouldRemind.Equals(reserveInCollection.ShouldRemind && hasOrderFromIiko)))
+                    reserveFromIiko.ShouldRemind.Equals(reserveInCollection.ShouldRemind && isSameOrder)))
                 {
                     Resto.Front.Api.PluginContext.Log.Info("--------------------------------------------------------------------------------------------");
                     Resto.Front.Api.PluginContext.Log.Info($"Client Id:          {reserveFromIiko.Client.Id.Equals(reserveInCollection.Client.Id)}");
@@ -74,7 +74,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
                     Resto.Front.Api.PluginContext.Log.Info($"GuestsCount:        {reserveFromIiko.GuestsCount.Equals(reserveInCollection.GuestsCount)}");
                     Resto.Front.Api.PluginContext.Log.Info($"Duration:           {reserveFromIiko.Duration.Equals(reserveInCollection.Duration)}");
                     Resto.Front.Api.PluginContext.Log.Info($"ShouldRemind:       {reserveFromIiko.ShouldRemind.Equals(reserveInCollection.ShouldRemind)}");
-                    Resto.Front.Api.PluginContext.Log.Info($"Order Id:           {hasOrderFromIiko}");
+                    Resto.Front.Api.PluginContext.Log.Info($"Order Id:           {isSameOrder}");
 
                     Resto.Front.Api.PluginContext.Log.Info($"Curr reserve start time: {reserveInCollection.EstimatedStartTime} | " +
                         $"New reserve start time: {reserveFromIiko.EstimatedStartTime}");
