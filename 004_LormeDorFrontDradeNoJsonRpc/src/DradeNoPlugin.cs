@@ -296,7 +296,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc
                     PluginContext.Log.Info($"In reserve changed notifications reserveId: {reserve.Entity.Id}!");
                     if (reserve.Entity.Order != null)
                     {
-                        (_reservedOrders).Add(reserve.Entity.Order.Id);
+                        _reservedOrders.Add(reserve.Entity.Order.Id);
                     }
 
                     ReservesWithCreationTime.AddOrUpdate(reserve.Entity.Id, DateTime.Now);
