@@ -241,7 +241,7 @@ namespace LormeDor.Front.UI
             {
                 if (str.Length == 4)
                 {
-                    str = str = str.Remove(0, 1);
+                    str = str.Remove(0, 1);
                 }
             }
 
