@@ -92,7 +92,7 @@ namespace Get.Front.TravelLineQrDiscounts
             IEnumerable<IDiscountType> discountTypes = PluginContext.Operations.GetDiscountTypes()
                 .Where(x => x.IsActive && !x.IsAutomatic);
 
-            LogPaymentTypes(discountTypes);
+            LogDiscountTypes(discountTypes);
             
             var discountIds = Properties.Settings.Default.DiscountIds
                 ?.Cast<string>()
@@ -341,7 +341,7 @@ namespace Get.Front.TravelLineQrDiscounts
                 .FirstOrDefault(i => i.Item1.Equals(discountStr)).Item2;
         }
 
-        private static bool LogPaymentTypes(IEnumerable<IDiscountType> discountTypes)
+        private static bool LogDiscountTypes(IEnumerable<IDiscountType> discountTypes)
         {
             string logs = "=========== DISCOUNT TYPES ===========\n" +
                           string.Join("\n", discountTypes.Select(pt => $"{pt.Id} : {pt.Name}"));
