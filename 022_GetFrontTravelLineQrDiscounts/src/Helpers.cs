@@ -138,9 +138,9 @@ namespace Get.Front.TravelLineQrDiscounts
             if (bonusDiscountTypes.Any())
             {
                 PluginContext.Log.Info("Discount type ids in the config:");
-                foreach ((string i, var d) in bonusDiscountTypes)
+                foreach ((string code, var discountType) in bonusDiscountTypes)
                 {
-                    PluginContext.Log.Info($"{i}. {d.Id} : {d.Name}");
+                    PluginContext.Log.Info($"{code}. {discountType.Id} : {discountType.Name}");
                 }
             }
 
