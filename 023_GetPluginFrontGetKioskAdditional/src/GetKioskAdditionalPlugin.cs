@@ -25,12 +25,12 @@ namespace Get.Plugin.Front.GetKioskAdditional
         }
 
         //########## HANDLER CHANGE ORDER EXTERNAL NUMBER #############
-        private byte[] ChangeOrderExternalNumber((byte[] request, string itemgroup, int priceType, Guid storeId) request)
+        private byte[] ChangeOrderExternalNumber((byte[] data, string caller, int moduleId, Guid terminalId) call)
         {
             PluginContext.Log.Info("ChangeOrderExternalNumber External called");
 
             RpcResponse response = new RpcResponse();
-            RpcRequest data = Helper.ByteArrayToRequest(request.request);
+            RpcRequest data = Helper.ByteArrayToRequest(call.data);
 
             try 
             { 
