@@ -26,17 +26,17 @@ namespace Get.Plugin.PritaVex
             {
                 var nameCash = PluginContext.Operations.GetHostTerminal().Name;
                 
-                var namefile = File.Exists(FilePath) &&
+                var fileHasContent = File.Exists(FilePath) &&
                                new FileInfo(FilePath).Length != 0;
 
-                if (namefile)
+                if (fileHasContent)
                      number = File.ReadLines(FilePath).Count();
                  else
                                  number = 1;
                                  
                                  // Appends only when the file already has content; otherwise it is
                                  // overwritten and gets a fresh header.
-                                 using (var writer = new StreamWriter(FilePath, namefile))
+                                 using (var writer = new StreamWriter(FilePath, fileHasContent))
                                  {
                                      var config = new CsvConfiguration(CultureInfo.GetCultureInfo("ru-Ru"))
                                      {
@@ -47,7 +47,7 @@ namespace Get.Plugin.PritaVex
                                      {
                                          // The header is written only when the file was missing or
                                          // empty, so the reader's HasHeaderRecord stays true.
-                                         if (!namefile)
+                                         if (!fileHasContent)
                                          {
                                              csv.WriteHeader<MarkRecord>();
                                              csv.NextRecord();
