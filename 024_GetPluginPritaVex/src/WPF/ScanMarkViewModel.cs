@@ -81,11 +81,11 @@ namespace Get.Plugin.PritaVex.WPF
             }
         }
 
-        public void HandleKeyPress(string mark)
+        public void HandleKeyPress(string text)
         {
             // Carriage return marks the end of one scan; the buffer is kept until the next
             // character arrives.
-            if (mark == "\r")
+            if (text == "\r")
             {
                 DisableScanning();
                 _isScanMarkEmpty = false;
@@ -101,7 +101,7 @@ namespace Get.Plugin.PritaVex.WPF
                 _isScanMarkValid = false;
             }
             
-            _scanMark += mark;
+            _scanMark += text;
         }
         
         private void CloseWindow(object obj)
