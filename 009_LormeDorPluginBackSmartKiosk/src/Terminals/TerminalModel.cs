@@ -241,21 +241,9 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        bool? nullable;
-        if (_config == null)
-        {
-          nullable = new bool?();
-        }
-        else
-        {
-          Guid? salePointId = this._config.SalePointId;
-          nullable = salePointId.HasValue ? new bool?(true) : new bool?();
-        }
-        bool? flag = nullable;
-        bool flag1 = true;
         // Null when no config or no sale point is stored, or when the id matches no group in
         // Groups.
-        return !(flag.GetValueOrDefault() == flag1 & flag.HasValue) ? null : this.Groups.FirstOrDefault<Group>((Func<Group, bool>) (g => g.Id == this._config.SalePointId.Value));
+        return this._config?.SalePointId == null ? null : this.Groups.FirstOrDefault<Group>((Func<Group, bool>) (g => g.Id == this._config.SalePointId.Value));
       }
       set
       {
@@ -299,19 +287,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        bool? nullable;
-        if (this._config == null)
-        {
-          nullable = new bool?();
-        }
-        else
-        {
-          Guid? defaultTableId = this._config.DefaultTableId;
-          nullable = defaultTableId.HasValue ? new bool?(true) : new bool?();
-        }
-        bool? flag = nullable;
-        bool flag1 = true;
-        return !(flag.GetValueOrDefault() == flag1 & flag.HasValue) ? (Table) null : this.Tables.FirstOrDefault<Table>((Func<Table, bool>) (g => g.Id == this._config.DefaultTableId.Value));
+        return this._config?.DefaultTableId == null ? (Table) null : this.Tables.FirstOrDefault<Table>((Func<Table, bool>) (g => g.Id == this._config.DefaultTableId.Value));
       }
       set
       {
@@ -368,21 +344,9 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        bool? nullable;
-        if (this._config == null)
-        {
-          nullable = new bool?();
-        }
-        else
-        {
-          Guid? takeawayTableId = this._config.TakeawayTableId;
-          nullable = takeawayTableId.HasValue ? new bool?(true) : new bool?();
-        }
-        bool? flag = nullable;
-        bool flag1 = true;
         // A takeaway id equal to the default id yields null, so the same table is never shown in
         // both roles.
-        return !(flag.GetValueOrDefault() == flag1 & flag.HasValue) ? (Table) null : this.TakeawayTables.FirstOrDefault<Table>((Func<Table, bool>) (g => g.Id == this._config.TakeawayTableId.Value && g.Id != this._config.DefaultTableId.Value));
+        return this._config?.TakeawayTableId == null ? (Table) null : this.TakeawayTables.FirstOrDefault<Table>((Func<Table, bool>) (g => g.Id == this._config.TakeawayTableId.Value && g.Id != this._config.DefaultTableId.Value));
       }
       set
       {
@@ -435,19 +399,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        bool? nullable;
-        if (this._config == null)
-        {
-          nullable = new bool?();
-        }
-        else
-        {
-          Guid? takeawayOrderTypeId = this._config.TakeawayOrderTypeId;
-          nullable = takeawayOrderTypeId.HasValue ? new bool?(true) : new bool?();
-        }
-        bool? flag = nullable;
-        bool flag1 = true;
-        return !(flag.GetValueOrDefault() == flag1 & flag.HasValue) ? (OrderType) null : this.TakeawayOrderTypes.FirstOrDefault<OrderType>((Func<OrderType, bool>) (g => g.Id == this._config.TakeawayOrderTypeId.Value));
+        return this._config?.TakeawayOrderTypeId == null ? (OrderType) null : this.TakeawayOrderTypes.FirstOrDefault<OrderType>((Func<OrderType, bool>) (g => g.Id == this._config.TakeawayOrderTypeId.Value));
       }
       set
       {
@@ -475,19 +427,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        bool? nullable;
-        if (this._config == null)
-        {
-          nullable = new bool?();
-        }
-        else
-        {
-          Guid? orderTypeId = this._config.OrderTypeId;
-          nullable = orderTypeId.HasValue ? new bool?(true) : new bool?();
-        }
-        bool? flag = nullable;
-        bool flag1 = true;
-        return !(flag.GetValueOrDefault() == flag1 & flag.HasValue) ? (OrderType) null : this.OrderTypes.FirstOrDefault<OrderType>((Func<OrderType, bool>) (g => g.Id == this._config.OrderTypeId.Value));
+        return this._config?.OrderTypeId == null ? (OrderType) null : this.OrderTypes.FirstOrDefault<OrderType>((Func<OrderType, bool>) (g => g.Id == this._config.OrderTypeId.Value));
       }
       set
       {
