@@ -243,7 +243,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
       {
         // Null when no config or no sale point is stored, or when the id matches no group in
         // Groups.
-        return this._config?.SalePointId == null ? null : this.Groups.FirstOrDefault<Group>((Func<Group, bool>) (g => g.Id == this._config.SalePointId.Value));
+        return this._config?.SalePointId == null ? null : this.Groups.FirstOrDefault(g => g.Id == this._config.SalePointId.Value);
       }
       set
       {
@@ -272,7 +272,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           this.TablesList.Clear();
           // Clearing the sale point only drops the id and notifies; HasChanges and the table lists
           // are left as they are.
-          foreach (Table table in ((IEnumerable<RestaurantSection>) value.RestaurantSections).SelectMany<RestaurantSection, Table>((Func<RestaurantSection, IEnumerable<Table>>) (s => s.Tables)).Where<Table>((Func<Table, bool>) (t => !t.Deleted)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in value.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted).OrderBy(t => t.Num))
           {
             this.Tables.Add(table);
             this.TakeawayTables.Add(table);
@@ -287,7 +287,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        return this._config?.DefaultTableId == null ? (Table) null : this.Tables.FirstOrDefault<Table>((Func<Table, bool>) (g => g.Id == this._config.DefaultTableId.Value));
+        return this._config?.DefaultTableId == null ? null : this.Tables.FirstOrDefault(g => g.Id == this._config.DefaultTableId.Value);
       }
       set
       {
@@ -325,12 +325,12 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           // The default and takeaway tables are kept distinct: the takeaway choices are rebuilt
           // from TablesList without the new default table.
           this.TakeawayTables.Clear();
-          foreach (Table table in this.TablesList.Select<Table, Table>((Func<Table, Table>) (s => s)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != value.Id)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id).OrderBy(t => t.Num))
             this.TakeawayTables.Add(table);
           // This goes through the TakeawayTable setter. Null only notifies, and a match has the
           // same id as the stored one, so that setter returns early and does not call back into
           // this one.
-          this.TakeawayTable = this.TablesList.Select<Table, Table>((Func<Table, Table>) (s => s)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != value.Id && t.Id == tt)).FirstOrDefault<Table>();
+          this.TakeawayTable = this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id && t.Id == tt).FirstOrDefault();
           // The takeaway id read before the rebuild is written back. When none was stored it
           // becomes Guid.Empty, so after this setter TakeawayTableId always has a value.
           this._config.TakeawayTableId = new Guid?(tt);
@@ -346,7 +346,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
       {
         // A takeaway id equal to the default id yields null, so the same table is never shown in
         // both roles.
-        return this._config?.TakeawayTableId == null ? (Table) null : this.TakeawayTables.FirstOrDefault<Table>((Func<Table, bool>) (g => g.Id == this._config.TakeawayTableId.Value && g.Id != this._config.DefaultTableId.Value));
+        return this._config?.TakeawayTableId == null ? null : this.TakeawayTables.FirstOrDefault(g => g.Id == this._config.TakeawayTableId.Value && g.Id != this._config.DefaultTableId.Value);
       }
       set
       {
@@ -381,11 +381,11 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           // Mirror of the DefaultTable setter: the default-table choices are rebuilt without the
           // new takeaway table.
           this.Tables.Clear();
-          foreach (Table table in this.TablesList.Select<Table, Table>((Func<Table, Table>) (s => s)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != value.Id)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id).OrderBy(t => t.Num))
             this.Tables.Add(table);
           // The nested DefaultTable setter returns early because the id is unchanged, so the two
           // setters do not recurse into each other.
-          this.DefaultTable = this.TablesList.Select<Table, Table>((Func<Table, Table>) (s => s)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != value.Id && t.Id == defayltId)).FirstOrDefault<Table>();
+          this.DefaultTable = this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id && t.Id == defayltId).FirstOrDefault();
           // An unset default id is stored back as Guid.Empty, so DefaultTableId always has a value
           // afterwards.
           this._config.DefaultTableId = new Guid?(defayltId);
@@ -399,7 +399,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        return this._config?.TakeawayOrderTypeId == null ? (OrderType) null : this.TakeawayOrderTypes.FirstOrDefault<OrderType>((Func<OrderType, bool>) (g => g.Id == this._config.TakeawayOrderTypeId.Value));
+        return this._config?.TakeawayOrderTypeId == null ? null : this.TakeawayOrderTypes.FirstOrDefault(g => g.Id == this._config.TakeawayOrderTypeId.Value);
       }
       set
       {
@@ -427,7 +427,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        return this._config?.OrderTypeId == null ? (OrderType) null : this.OrderTypes.FirstOrDefault<OrderType>((Func<OrderType, bool>) (g => g.Id == this._config.OrderTypeId.Value));
+        return this._config?.OrderTypeId == null ? null : this.OrderTypes.FirstOrDefault(g => g.Id == this._config.OrderTypeId.Value);
       }
       set
       {
@@ -455,7 +455,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     /// </summary>
     public bool HasActiveTables
     {
-      get => this.Tables.Any<Table>();
+      get => this.Tables.Any();
     }
 
     public BindingList<Group> Groups { get; set; }
@@ -576,8 +576,8 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
       
         
       // Only COMMON and DELIVERY_PICKUP order types are offered, and both lists get the same ones.
-      foreach (OrderType orderType in EntityManager.INSTANCE.GetAllNotDeleted<OrderType>().Select<OrderType, OrderType>((Func<OrderType, OrderType>) (s => s)).Where<OrderType>((Func<OrderType, bool>) (w =>
-                 w.OrderServiceType == OrderServiceType.COMMON || w.OrderServiceType == OrderServiceType.DELIVERY_PICKUP)))
+      foreach (OrderType orderType in EntityManager.INSTANCE.GetAllNotDeleted<OrderType>().Select(s => s).Where(w =>
+                 w.OrderServiceType == OrderServiceType.COMMON || w.OrderServiceType == OrderServiceType.DELIVERY_PICKUP))
       {
         this.TakeawayOrderTypes.Add(orderType);
         this.OrderTypes.Add(orderType);
@@ -593,15 +593,15 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         {
           // TablesList holds every non-deleted table of the sale point and is the source for later
           // rebuilds of the two filtered lists.
-          foreach (Table table in ((IEnumerable<RestaurantSection>) restaurantGroup.RestaurantSections).SelectMany<RestaurantSection, Table>((Func<RestaurantSection, IEnumerable<Table>>) (s => s.Tables)).Where<Table>((Func<Table, bool>) (t => !t.Deleted)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in restaurantGroup.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted).OrderBy(t => t.Num))
             this.TablesList.Add(table);
           // The default-table choices leave out the stored takeaway table, and the takeaway
           // choices below leave out the stored default table.
           Guid takeawayId = this._config.TakeawayTableId ?? Guid.Empty;
-          foreach (Table table in ((IEnumerable<RestaurantSection>) restaurantGroup.RestaurantSections).SelectMany<RestaurantSection, Table>((Func<RestaurantSection, IEnumerable<Table>>) (s => s.Tables)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != takeawayId)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in restaurantGroup.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted && t.Id != takeawayId).OrderBy(t => t.Num))
             this.Tables.Add(table);
           Guid defayltId = this._config.DefaultTableId ?? Guid.Empty;
-          foreach (Table table in ((IEnumerable<RestaurantSection>) restaurantGroup.RestaurantSections).SelectMany<RestaurantSection, Table>((Func<RestaurantSection, IEnumerable<Table>>) (s => s.Tables)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != defayltId)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in restaurantGroup.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted && t.Id != defayltId).OrderBy(t => t.Num))
             this.TakeawayTables.Add(table);
         }
       }
