@@ -308,20 +308,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
             return;
           this.HasChanges = true;
           this._config.DefaultTableId = new Guid?(value.Id);
-          nullable = this._config.TakeawayTableId;
-          Guid guid1;
-          Guid guid2;
-          if (!nullable.HasValue)
-          {
-            guid2 = Guid.Empty;
-            guid1 = guid2;
-          }
-          else
-          {
-            nullable = this._config.TakeawayTableId;
-            guid1 = nullable.Value;
-          }
-          Guid tt = guid1;
+          Guid tt = this._config.TakeawayTableId ?? Guid.Empty;
           // The default and takeaway tables are kept distinct: the takeaway choices are rebuilt
           // from TablesList without the new default table.
           this.TakeawayTables.Clear();
@@ -364,20 +351,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
             return;
           this.HasChanges = true;
           this._config.TakeawayTableId = new Guid?(value.Id);
-          nullable = this._config.DefaultTableId;
-          Guid guid1;
-          Guid guid2;
-          if (!nullable.HasValue)
-          {
-            guid2 = Guid.Empty;
-            guid1 = guid2;
-          }
-          else
-          {
-            nullable = this._config.DefaultTableId;
-            guid1 = nullable.Value;
-          }
-          Guid defayltId = guid1;
+          Guid defayltId = this._config.DefaultTableId ?? Guid.Empty;
           // Mirror of the DefaultTable setter: the default-table choices are rebuilt without the
           // new takeaway table.
           this.Tables.Clear();
