@@ -258,9 +258,8 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         {
           Guid? salePointId = this._config.SalePointId;
           Guid id = value.Id;
-          // This expression is 1 when no sale point is stored or it differs from the chosen group,
-          // so an unchanged choice returns here with nothing touched.
-          if ((salePointId.HasValue ? (salePointId.HasValue ? (salePointId.GetValueOrDefault() != id ? 1 : 0) : 0) : 1) == 0)
+          // An unchanged choice returns here with nothing touched.
+          if (salePointId == id)
             return;
           this.HasChanges = true;
           this._config.SalePointId = new Guid?(value.Id);
@@ -304,7 +303,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           Guid id = value.Id;
           // Same test as the sale point: return when the stored default id already equals the
           // chosen table.
-          if ((nullable.HasValue ? (nullable.HasValue ? (nullable.GetValueOrDefault() != id ? 1 : 0) : 0) : 1) == 0)
+          if (nullable == id)
             return;
           this.HasChanges = true;
           this._config.DefaultTableId = new Guid?(value.Id);
@@ -347,7 +346,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         {
           Guid? nullable = this._config.TakeawayTableId;
           Guid id = value.Id;
-          if ((nullable.HasValue ? (nullable.HasValue ? (nullable.GetValueOrDefault() != id ? 1 : 0) : 0) : 1) == 0)
+          if (nullable == id)
             return;
           this.HasChanges = true;
           this._config.TakeawayTableId = new Guid?(value.Id);
@@ -387,7 +386,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         {
           Guid? orderTypeId = this._config.TakeawayOrderTypeId;
           var id = value.Id;
-          if ((orderTypeId.HasValue ? (orderTypeId.HasValue ? (orderTypeId.GetValueOrDefault() != id ? 1 : 0) : 0) : 1 ) != 0)
+          if (orderTypeId != id)
           {
             this.HasChanges = true;
             this._config.TakeawayOrderTypeId = new Guid?(value.Id);
@@ -415,7 +414,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         {
           Guid? orderTypeId = this._config.OrderTypeId;
           var id = value.Id;
-          if ((orderTypeId.HasValue ? (orderTypeId.HasValue ? (orderTypeId.GetValueOrDefault() != id ? 1 : 0) : 0) : 1 ) == 0)
+          if (orderTypeId == id)
             return;
           this.HasChanges = true;
           this._config.OrderTypeId = new Guid?(value.Id);
