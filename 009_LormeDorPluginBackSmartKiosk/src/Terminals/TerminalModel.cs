@@ -299,15 +299,15 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         }
         else
         {
-          Guid? nullable = this._config.DefaultTableId;
+          Guid? defaultTableId = this._config.DefaultTableId;
           Guid id = value.Id;
           // Same test as the sale point: return when the stored default id already equals the
           // chosen table.
-          if (nullable == id)
+          if (defaultTableId == id)
             return;
           this.HasChanges = true;
           this._config.DefaultTableId = new Guid?(value.Id);
-          Guid tt = this._config.TakeawayTableId ?? Guid.Empty;
+          Guid takeawayId = this._config.TakeawayTableId ?? Guid.Empty;
           // The default and takeaway tables are kept distinct: the takeaway choices are rebuilt
           // from TablesList without the new default table.
           this.TakeawayTables.Clear();
@@ -316,10 +316,10 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           // This goes through the TakeawayTable setter. Null only notifies, and a match has the
           // same id as the stored one, so that setter returns early and does not call back into
           // this one.
-          this.TakeawayTable = this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id && t.Id == tt).FirstOrDefault();
+          this.TakeawayTable = this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id && t.Id == takeawayId).FirstOrDefault();
           // The takeaway id read before the rebuild is written back. When none was stored it
           // becomes Guid.Empty, so after this setter TakeawayTableId always has a value.
-          this._config.TakeawayTableId = new Guid?(tt);
+          this._config.TakeawayTableId = new Guid?(takeawayId);
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (DefaultTable)));
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (TakeawayTable)));
         }
@@ -344,13 +344,13 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         }
         else
         {
-          Guid? nullable = this._config.TakeawayTableId;
+          Guid? takeawayTableId = this._config.TakeawayTableId;
           Guid id = value.Id;
-          if (nullable == id)
+          if (takeawayTableId == id)
             return;
           this.HasChanges = true;
           this._config.TakeawayTableId = new Guid?(value.Id);
-          Guid defayltId = this._config.DefaultTableId ?? Guid.Empty;
+          Guid defaultId = this._config.DefaultTableId ?? Guid.Empty;
           // Mirror of the DefaultTable setter: the default-table choices are rebuilt without the
           // new takeaway table.
           this.Tables.Clear();
@@ -358,10 +358,10 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
             this.Tables.Add(table);
           // The nested DefaultTable setter returns early because the id is unchanged, so the two
           // setters do not recurse into each other.
-          this.DefaultTable = this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id && t.Id == defayltId).FirstOrDefault();
+          this.DefaultTable = this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id && t.Id == defaultId).FirstOrDefault();
           // An unset default id is stored back as Guid.Empty, so DefaultTableId always has a value
           // afterwards.
-          this._config.DefaultTableId = new Guid?(defayltId);
+          this._config.DefaultTableId = new Guid?(defaultId);
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (TakeawayTable)));
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (DefaultTable)));
         }
@@ -573,8 +573,8 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           Guid takeawayId = this._config.TakeawayTableId ?? Guid.Empty;
           foreach (Table table in restaurantGroup.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted && t.Id != takeawayId).OrderBy(t => t.Num))
             this.Tables.Add(table);
-          Guid defayltId = this._config.DefaultTableId ?? Guid.Empty;
-          foreach (Table table in restaurantGroup.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted && t.Id != defayltId).OrderBy(t => t.Num))
+          Guid defaultId = this._config.DefaultTableId ?? Guid.Empty;
+          foreach (Table table in restaurantGroup.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted && t.Id != defaultId).OrderBy(t => t.Num))
             this.TakeawayTables.Add(table);
         }
       }
