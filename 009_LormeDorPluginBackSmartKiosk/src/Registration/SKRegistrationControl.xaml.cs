@@ -44,18 +44,18 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Registration
 
                 // A missing live record or registration entry, or an entry that is not a TextBox,
                 // throws here or below and ends in the catch.
-                var s1 = PluginSettingsService.Deserialize(allSettings
+                var settings = PluginSettingsService.Deserialize(allSettings
                     .FirstOrDefault(s => s.PluginKey == ConfigurationPlugin.AssemblyId && !s.Deleted).RawValue);
 
                 // The entry is matched by substring, like the removal in
                 // RegistrationForm.SaveSettings.
-                var s2 = s1.Where(c => c.Key.Contains("SKRegistration"));
+                var registrationSettings = settings.Where(c => c.Key.Contains("SKRegistration"));
 
-                var s3 = s2.FirstOrDefault();
+                var registrationSetting = registrationSettings.FirstOrDefault();
 
-                var s4 = (Resto.Common.Plugins.TextBox)s3;
-                var s5 = s4.Value;
-                var registration = JsonConvert.DeserializeObject<SKRegistration>(s5);
+                var registrationTextBox = (Resto.Common.Plugins.TextBox)registrationSetting;
+                var registrationJson = registrationTextBox.Value;
+                var registration = JsonConvert.DeserializeObject<SKRegistration>(registrationJson);
 
                 return registration ?? new SKRegistration();
             }
