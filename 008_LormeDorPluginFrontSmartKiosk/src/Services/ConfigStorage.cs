@@ -171,9 +171,9 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Services
                                             // comma-separated piece that contains "layout", then
                                             // strips '}' and quotes to get the raw value to
                                             // replace.
-                                            var vvv = val.Split(':')[1].Replace("}", "");
-                                            vvv = vvv.Replace("\"", "");
-                                            el = JsonConvert.DeserializeObject<SSTConfig>(textBox.Value.Replace("\"layout\":\"" + vvv + "\"", "\"layout\":\"Basic\""));
+                                            var layoutValue = val.Split(':')[1].Replace("}", "");
+                                            layoutValue = layoutValue.Replace("\"", "");
+                                            el = JsonConvert.DeserializeObject<SSTConfig>(textBox.Value.Replace("\"layout\":\"" + layoutValue + "\"", "\"layout\":\"Basic\""));
                                             break;
                                         }
                                     }
