@@ -132,15 +132,15 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
                 {
                     isNotChangeSize = false;
                     var sizes = new Dictionary<string, Guid>();
-                    int ika = 0;
+                    int selectedSizeIndex = 0;
                     ikey = 0;
 
                     // ikey counts every size, but duplicate names are dropped from the list, so
-                    // after a duplicate name ika can point past the intended entry.
+                    // after a duplicate name selectedSizeIndex can point past the intended entry.
                     foreach (var size in dishToAddProduct.ProductSizes)
                     {
                         if (size.Id == _autoAddingDish.AddingDishSizeId)
-                            ika = ikey;
+                            selectedSizeIndex = ikey;
                         ikey++;
                         if (!sizes.ContainsKey(size.NameLocal))
                         {
@@ -155,7 +155,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
                     sizeComboBox.DropDownStyle = ComboBoxStyle.DropDown;
                     sizeComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
                     sizeComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
-                    sizeComboBox.SelectedIndex = ika;
+                    sizeComboBox.SelectedIndex = selectedSizeIndex;
                     sizeComboBox.Show();
                     sizeLabel.Show();
                 }
@@ -325,8 +325,8 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
 
             sizeComboBox.Show();
             sizeLabel.Show();
-            Guid idp = products[dishToAddComboBox.SelectedIndex];
-            Product product = allProducts.FirstOrDefault(x => x.Id == idp);
+            Guid productId = products[dishToAddComboBox.SelectedIndex];
+            Product product = allProducts.FirstOrDefault(x => x.Id == productId);
 
             if ((product != null) && (product.ProductSizes != null) && (product.ProductSizes.Count() > 1))
             {
