@@ -123,7 +123,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
             foreach (string key in VisualConfig.LayoutPaletteOptions[_config.VisualConfig.Layout])
             {
               // A missing or blank colour is shown as black.
-              if (colorPalette.TryGetValue(key, out string palette) && !string.IsNullOrWhiteSpace(palette))
+              if (colorPalette.TryGetValue(key, out string storedColor) && !string.IsNullOrWhiteSpace(storedColor))
                 solidColorBrushDictionary[key] = colorPalette[key].ConvertColor();
               else
                 solidColorBrushDictionary[key] = Brushes.Black;
@@ -142,8 +142,8 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         foreach (KeyValuePair<string, SolidColorBrush> keyValuePair in value)
         {
           string convertColor = keyValuePair.Value.ConvertColor();
-          string str;
-          if (!this._config.VisualConfig.ColorPalette.TryGetValue(keyValuePair.Key, out str) || str != convertColor)
+          string storedColor;
+          if (!this._config.VisualConfig.ColorPalette.TryGetValue(keyValuePair.Key, out storedColor) || storedColor != convertColor)
           {
             this._config.VisualConfig.ColorPalette[keyValuePair.Key] = convertColor;
             this.HasChanges = true;
