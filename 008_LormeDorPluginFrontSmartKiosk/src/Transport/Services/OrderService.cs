@@ -648,14 +648,14 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                     modifier.ResultSum / (int) orderProduct.Amount)).ToList();
 
             decimal summ = 0;
-            foreach (var num in orderProduct.PrimaryComponent.Modifiers.Select(s => s.ResultSum))
+            foreach (var modifierSum in orderProduct.PrimaryComponent.Modifiers.Select(s => s.ResultSum))
             {
-                summ += num;
+                summ += modifierSum;
             }
 
-            foreach (var num in orderProduct.CommonModifiers.Select(s => s.ResultSum))
+            foreach (var modifierSum in orderProduct.CommonModifiers.Select(s => s.ResultSum))
             {
-                summ += num;
+                summ += modifierSum;
             }
 
             NewOrderRequestDish basketDish = null;
@@ -698,9 +698,9 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                     modifier.ResultSum / (int) orderProduct.Amount)).ToList();
 
             decimal summ = 0;
-            foreach (var num in orderProduct.AssignedModifiers.Select(s => s.ResultSum))
+            foreach (var modifierSum in orderProduct.AssignedModifiers.Select(s => s.ResultSum))
             {
-                summ += num;
+                summ += modifierSum;
             }
 
             NewOrderRequestDish basketDish = null;
