@@ -962,7 +962,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                 throw new JsonRpcException(-27000, "Finalize Exception.", "Field 'order' is null.");
             }
 
-            // Для предзаказов проверки пропускаются тк ордеров с такими статусами быть не может по сути K#102532
+            // Для предзаказов проверки пропускаются тк ордеров с такими статусами быть не может по сути
             if (!Settings.Default.PreorderMode)
             {
                 if (order.Payments == null || order.Payments.Count == 0 || order.ResultSum != order.Payments.Sum(x => x.Sum))
