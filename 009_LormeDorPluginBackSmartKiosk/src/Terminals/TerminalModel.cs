@@ -251,7 +251,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           return;
         if (value == null)
         {
-          this._config.SalePointId = new Guid?();
+          this._config.SalePointId = null;
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (RestaurantGroup)));
         }
         else
@@ -262,7 +262,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           if (salePointId == id)
             return;
           this.HasChanges = true;
-          this._config.SalePointId = new Guid?(value.Id);
+          this._config.SalePointId = value.Id;
           // A new sale point rebuilds all three lists from that group's non-deleted tables,
           // ordered by Num. The stored default and takeaway table ids are kept even if they no
           // longer match any table in the lists.
@@ -306,7 +306,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           if (defaultTableId == id)
             return;
           this.HasChanges = true;
-          this._config.DefaultTableId = new Guid?(value.Id);
+          this._config.DefaultTableId = value.Id;
           Guid takeawayId = this._config.TakeawayTableId ?? Guid.Empty;
           // The default and takeaway tables are kept distinct: the takeaway choices are rebuilt
           // from TablesList without the new default table.
@@ -319,7 +319,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           this.TakeawayTable = this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id && t.Id == takeawayId).FirstOrDefault();
           // The takeaway id read before the rebuild is written back. When none was stored it
           // becomes Guid.Empty, so after this setter TakeawayTableId always has a value.
-          this._config.TakeawayTableId = new Guid?(takeawayId);
+          this._config.TakeawayTableId = takeawayId;
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (DefaultTable)));
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (TakeawayTable)));
         }
@@ -349,7 +349,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           if (takeawayTableId == id)
             return;
           this.HasChanges = true;
-          this._config.TakeawayTableId = new Guid?(value.Id);
+          this._config.TakeawayTableId = value.Id;
           Guid defaultId = this._config.DefaultTableId ?? Guid.Empty;
           // Mirror of the DefaultTable setter: the default-table choices are rebuilt without the
           // new takeaway table.
@@ -361,7 +361,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           this.DefaultTable = this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id && t.Id == defaultId).FirstOrDefault();
           // An unset default id is stored back as Guid.Empty, so DefaultTableId always has a value
           // afterwards.
-          this._config.DefaultTableId = new Guid?(defaultId);
+          this._config.DefaultTableId = defaultId;
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (TakeawayTable)));
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (DefaultTable)));
         }
@@ -389,7 +389,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           if (orderTypeId != id)
           {
             this.HasChanges = true;
-            this._config.TakeawayOrderTypeId = new Guid?(value.Id);
+            this._config.TakeawayOrderTypeId = value.Id;
             PropertyChanged?.Invoke(this, new  PropertyChangedEventArgs(nameof (TakeawayOrderType)));
           }
         }
@@ -417,7 +417,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           if (orderTypeId == id)
             return;
           this.HasChanges = true;
-          this._config.OrderTypeId = new Guid?(value.Id);
+          this._config.OrderTypeId = value.Id;
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (OrderType)));
         }
       }
