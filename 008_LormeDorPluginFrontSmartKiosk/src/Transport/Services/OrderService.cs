@@ -1639,16 +1639,16 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                 childItems.Add(mainCourseId, mainCourse);
             }
 
-            foreach (var package1 in package.Groups)
+            foreach (var packageGroup in package.Groups)
             {
-                var product = PluginContext.Operations.TryGetProductById(package1.Dish.BaseItemId);
-                var size = package1.Dish.Size.HasValue ? PluginContext.Operations.TryGetProductSizeById(package1.Dish.Size.Value) : null;
+                var product = PluginContext.Operations.TryGetProductById(packageGroup.Dish.BaseItemId);
+                var size = packageGroup.Dish.Size.HasValue ? PluginContext.Operations.TryGetProductSizeById(packageGroup.Dish.Size.Value) : null;
 
                 if (product.Template == null)
                 {
                     var productStub = session.AddOrderProductItem(package.Amount, product, order, orderGuestItem, size);
-                    FillOrderItemModifiers(package1.Dish, session, order, productStub);
-                    childItems.Add(package1.Id, productStub);
+                    FillOrderItemModifiers(packageGroup.Dish, session, order, productStub);
+                    childItems.Add(packageGroup.Id, productStub);
                 }
                 else
                 {
@@ -1658,8 +1658,8 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                     session.ChangeOrderCookingItemAmount(package.Amount, productStub, order);
                     PluginContext.Log.Info("And it is compound: " + product.Template.Name);
 
-                    FillOrderItemModifiers(package1.Dish, product, session, primaryComponent, order, productStub);
-                    childItems.Add(package1.Id, productStub);
+                    FillOrderItemModifiers(packageGroup.Dish, product, session, primaryComponent, order, productStub);
+                    childItems.Add(packageGroup.Id, productStub);
                 }
             }
 
