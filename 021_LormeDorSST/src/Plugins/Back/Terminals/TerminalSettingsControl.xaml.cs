@@ -106,8 +106,8 @@ namespace LormeDor.SST.Plugins.Back.Terminals
                     foreach (var s in thisPluginSetting.Skip(1))
                     {
                         s.Deleted = true;
-                        var serviceMethodCall1 = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(s) });
-                        new AsyncCallHelper<object>().Call(serviceMethodCall1);
+                        var deletionCall = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(s) });
+                        new AsyncCallHelper<object>().Call(deletionCall);
                     }
 
                     var setting = thisPluginSetting.FirstOrDefault();
@@ -166,8 +166,8 @@ namespace LormeDor.SST.Plugins.Back.Terminals
                     foreach (var s in allSettingsRecords.Skip(1))
                     {
                         s.Deleted = true;
-                        var serviceMethodCall1 = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(s) });
-                        new AsyncCallHelper<object>().Call(serviceMethodCall1);
+                        var deletionCall = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(s) });
+                        new AsyncCallHelper<object>().Call(deletionCall);
                     }
 
                     var setting = settings.Where(s => s.PluginKey == configId).OrderByDescending(s => s.Created).FirstOrDefault();
