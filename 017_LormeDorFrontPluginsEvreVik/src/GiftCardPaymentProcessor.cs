@@ -96,12 +96,12 @@ namespace LormeDor.Front.Plugins.EvreVik
             #region Карта
             // The loop runs once, and again only when the balance request fails and the cashier
             // chooses to retry.
-            bool flag = true;
+            bool retry = true;
             try
             {
-                while (flag)
+                while (retry)
                 {
-                    flag = false;
+                    retry = false;
 
                     PluginContext.Log.Info($"Start collecting order data {order.Number} for Gift payment");
 
@@ -140,10 +140,10 @@ namespace LormeDor.Front.Plugins.EvreVik
                             viewManager.ShowErrorPopup($"{ balanceRequest.ErrorMessage.ToString() }" +
                                 $"\nError Code: { balanceRequest.ErrorCode }");
                         }
-                        // Declining the retry throws, which ends the loop; accepting sets flag and
+                        // Declining the retry throws, which ends the loop; accepting sets retry and
                         // repeats the scan.
-                        flag = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
-                        if (!flag)
+                        retry = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
+                        if (!retry)
                         {
                             throw new PaymentActionFailedException("The user canceled the repetition of the script.");
                         }
@@ -233,7 +233,7 @@ namespace LormeDor.Front.Plugins.EvreVik
         public void Pay(decimal sum, IOrder order, IPaymentItem paymentItem, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IOperationService operationService, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
         {
             #region Оплата
-            bool flag = false;
+            bool confirmationDeclined = false;
             string referenceNumber = "";
 
             // CollectData must have run for this order first; without a cached checkin no
@@ -246,11 +246,11 @@ namespace LormeDor.Front.Plugins.EvreVik
 
             try
             {
-                bool flag2 = true;
+                bool retry = true;
                 ApiRedemptionResponse apiRedemptionResponse = null;
-                while (flag2)
+                while (retry)
                 {
-                    flag2 = false;
+                    retry = false;
 
                     PluginContext.Log.Info("The process of order payment has started.");
 
@@ -277,9 +277,9 @@ namespace LormeDor.Front.Plugins.EvreVik
                                 $"\nError Code: { apiRedemptionResponse.ErrorCode }");
                         }
 
-                        flag2 = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
+                        retry = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
 
-                        if (!flag2)
+                        if (!retry)
                         {
                             throw new PaymentActionFailedException("The user canceled the repetition of the script.");
                         }
@@ -304,13 +304,13 @@ namespace LormeDor.Front.Plugins.EvreVik
 
                             // A retry here repeats only the confirmation; the earlier
                             // successful redemption is kept.
-                            flag2 = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
+                            retry = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
 
-                            if (!flag2)
+                            if (!retry)
                             {
                                 // Marks that redemption succeeded but confirmation was declined;
                                 // the catch block then writes a reconciliation record for it.
-                                flag = true;
+                                confirmationDeclined = true;
                                 throw new PaymentActionFailedException("The user canceled the repetition of the script.");
                             }
                         }
@@ -363,7 +363,7 @@ namespace LormeDor.Front.Plugins.EvreVik
 
                 // The record is written only when a redemption reached the confirmation step,
                 // using amounts from the checkin rather than from the service response.
-                if (flag == true)
+                if (confirmationDeclined == true)
                 {
                     int number = _giftcardreconciliationCache.Items.Count + 1;
 
