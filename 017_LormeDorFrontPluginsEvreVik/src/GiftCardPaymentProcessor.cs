@@ -363,7 +363,7 @@ namespace LormeDor.Front.Plugins.EvreVik
 
                 // The record is written only when a redemption reached the confirmation step,
                 // using amounts from the checkin rather than from the service response.
-                if (confirmationDeclined == true)
+                if (confirmationDeclined)
                 {
                     int number = _giftcardreconciliationCache.Items.Count + 1;
 
