@@ -131,14 +131,14 @@ namespace LormeDor.Front.Plugins.EvreVik
                     string transactionNumber = $"{ order.Number }{ DateTime.Now.ToString("yyMMddHHmm") }" ;
 
                     PluginContext.Log.Info("Call Gift ApiBalanceRequest.");
-                    ApiBalanceResponse balanceRequest = GiftCardApiClient.ApiBalanceRequest(cardNumber, transactionNumber, genCode);
+                    ApiBalanceResponse balanceResponse = GiftCardApiClient.ApiBalanceRequest(cardNumber, transactionNumber, genCode);
                     PluginContext.Log.Info($"End call.");
-                    if (!balanceRequest.IsSuccessful)
+                    if (!balanceResponse.IsSuccessful)
                     {
-                        if (balanceRequest.ErrorMessage != null)
+                        if (balanceResponse.ErrorMessage != null)
                         {
-                            viewManager.ShowErrorPopup($"{ balanceRequest.ErrorMessage.ToString() }" +
-                                $"\nError Code: { balanceRequest.ErrorCode }");
+                            viewManager.ShowErrorPopup($"{ balanceResponse.ErrorMessage.ToString() }" +
+                                $"\nError Code: { balanceResponse.ErrorCode }");
                         }
                         // Declining the retry throws, which ends the loop; accepting sets retry and
                         // repeats the scan.
@@ -154,9 +154,9 @@ namespace LormeDor.Front.Plugins.EvreVik
                         // Tries the current culture first; if that fails, the dot is replaced with
                         // a comma for cultures that use a comma decimal separator. If both fail,
                         // result stays zero.
-                        if (!decimal.TryParse(balanceRequest.Balance, out result))
+                        if (!decimal.TryParse(balanceResponse.Balance, out result))
                         {
-                            decimal.TryParse(balanceRequest.Balance.Replace('.', ','), out result);
+                            decimal.TryParse(balanceResponse.Balance.Replace('.', ','), out result);
                         }
 
                         giftCardCheckin.CardNumber = cardNumber;
@@ -165,7 +165,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                         giftCardCheckin.Balance = result;
                         // Keyed by order id; Pay reads this entry and fails when it is absent.
                         _giftCardCache.AddOrUpdate(orderId, giftCardCheckin);
-                        PluginContext.Operations.AddNotificationMessage("Gift Card №" + cardNumber + " balance: " + balanceRequest.Balance + " AED", "Solvimex.GiftCard", TimeSpan.FromSeconds(10));
+                        PluginContext.Operations.AddNotificationMessage("Gift Card №" + cardNumber + " balance: " + balanceResponse.Balance + " AED", "Solvimex.GiftCard", TimeSpan.FromSeconds(10));
                     }
                 }
 
