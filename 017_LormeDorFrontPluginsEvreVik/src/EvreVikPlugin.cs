@@ -609,14 +609,14 @@ namespace LormeDor.Front.Plugins.EvreVik
             guestCheckin.Number = rnd.Next(1, 9999);
             //блок запроса
             var rpcRequest = Helper.ByteArrayToRequest(arg.bytesRequest);
-            rpcRequest.Params.TryGetValue("paymentSum", out var paymentResponse1);
+            rpcRequest.Params.TryGetValue("paymentSum", out var paymentSumRaw);
             rpcRequest.Params.TryGetValue("terminalCode", out var terminalCode);
             rpcRequest.Params.TryGetValue("sstId", out var sstId);
 
             try
             {
                 var response = SolvimexApiClient.ApiAuthPayCancelRequest("requestPay", guestCheckin,
-                    decimal.Parse(paymentResponse1.ToString()), true, terminalCode.ToString()) as AuthPayCancelResponse;
+                    decimal.Parse(paymentSumRaw.ToString()), true, terminalCode.ToString()) as AuthPayCancelResponse;
                 PluginContext.Log.Info(response.responseMessage);
                 if (!response.responseMessage.ToLower().Contains("success"))
                 {
@@ -705,7 +705,7 @@ namespace LormeDor.Front.Plugins.EvreVik
             catch (PaymentActionFailedException e)
             {
                 var response = SolvimexApiClient.ApiAuthPayCancelRequest("requestCancel", guestCheckin,
-                    decimal.Parse(paymentResponse1.ToString()), false, terminalCode.ToString()) as AuthPayCancelResponse;
+                    decimal.Parse(paymentSumRaw.ToString()), false, terminalCode.ToString()) as AuthPayCancelResponse;
                 PluginContext.Log.Info(response.responseMessage);
                 if (!response.responseMessage.ToLower().Contains("success"))
                 {
