@@ -295,11 +295,11 @@ namespace LormeDor.Front.Plugins.EvreVik
                 {
                     _checkinCache.Delete(userSessionId);
                     
-                    var orderCheckin = PluginContext.Operations.GetOrderById(submittedOrderGuid);
+                    var submittedOrder = PluginContext.Operations.GetOrderById(submittedOrderGuid);
 
                     var products = new List<ProductsCache>();
 
-                    foreach (var item in orderCheckin.Items.ToList().Where(i => i is IOrderProductItem).Select(i => i as IOrderProductItem))
+                    foreach (var item in submittedOrder.Items.ToList().Where(i => i is IOrderProductItem).Select(i => i as IOrderProductItem))
                     {
                         products.Add(
                             new ProductsCache
@@ -311,8 +311,8 @@ namespace LormeDor.Front.Plugins.EvreVik
                     }
                     chekinCache.Order = new OrderCache
                     {
-                        Id = orderCheckin.Id,
-                        FullSum = orderCheckin.FullSum,
+                        Id = submittedOrder.Id,
+                        FullSum = submittedOrder.FullSum,
                         Products = products
                     };
                     chekinCache.PointsToSpend = Decimal.Zero;
