@@ -446,10 +446,9 @@ namespace LormeDor.Front.Plugins.EvreVik
                     TransactionType = "P"
                 };
 
-                Guid sessid = userSessParsed;
-                _giftcard_reconciliation_cache.AddOrUpdate(sessid, reconciliationRecord);
+                _giftcard_reconciliation_cache.AddOrUpdate(userSessParsed, reconciliationRecord);
 
-                _giftCardCache.AddOrUpdate(sessid, tmpCache);
+                _giftCardCache.AddOrUpdate(userSessParsed, tmpCache);
                 PluginContext.Log.Info($"Order added to Gift Card Cache: {Newtonsoft.Json.JsonConvert.SerializeObject(reconciliationRecord)}");
 
                 const string templateName = "giftcard";
@@ -480,7 +479,6 @@ namespace LormeDor.Front.Plugins.EvreVik
                 rpcRequest.Params.TryGetValue("terminalCode", out var terminalCode);
 
                 Guid.TryParse(userSession.ToString(), out Guid userSessionId);
-                Guid sessionId = userSessionId;
 
                 if (isApproved)
                 {
@@ -510,7 +508,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                         TransactionType = "P"
                     };
                     
-                    _giftcard_reconciliation_cache.AddOrUpdate(sessionId, reconciliationRecord);
+                    _giftcard_reconciliation_cache.AddOrUpdate(userSessionId, reconciliationRecord);
 
                     PluginContext.Log.Info($"Order added to Gift Card Cache: {Newtonsoft.Json.JsonConvert.SerializeObject(reconciliationRecord)}");
                 }
@@ -570,8 +568,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                 tmpCache.TransactionNumber = transactionNumber;
                 tmpCache.Balance = balance;
 
-                Guid sessionId = userSessionId;
-                _giftCardCache.AddOrUpdate(sessionId, tmpCache);
+                _giftCardCache.AddOrUpdate(userSessionId, tmpCache);
 
                 rpcResponse.Success = true;
                 rpcResponse.Params = new Dictionary<string, object>
