@@ -627,7 +627,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                 int attempt = 0;
 
                 int numberOfAttempts = 20;
-                bool ccsuccess = false;
+                bool isPaid = false;
                 WebhookApiResponse webhook = new WebhookApiResponse();
 
                 do
@@ -651,7 +651,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                         else if (ResponseCode.SUCCESS_STATES.Contains(
                             (ResponseCode.WalletResponseCode)webhook.response_code.Value))
                         {
-                            ccsuccess = true;
+                            isPaid = true;
                         }
                         else if (ResponseCode.TRANSITION_STATES.Contains(
                             (ResponseCode.WalletResponseCode)webhook.response_code.Value))
@@ -689,7 +689,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                         Thread.Sleep(Properties.Settings.Default.CheckStatusTimeoutSeconds);
                     }
 
-                } while (!ccsuccess);
+                } while (!isPaid);
 
 
                 rpcResponse.Success = true;
