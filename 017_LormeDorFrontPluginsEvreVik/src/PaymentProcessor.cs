@@ -234,8 +234,8 @@ namespace LormeDor.Front.Plugins.EvreVik
                 // 100*1234.567 = 123456.7, /10 = 12345.67, truncate = 12345, /100 = 123.45. If the
                 // current-culture parse fails, it retries with ',' as the decimal separator.
                 var depositBalanceTruncated = Math.Truncate((100 *
-                                                             (decimal.TryParse(depositBalance, out decimal en_us)
-                                                                 ? en_us
+                                                             (decimal.TryParse(depositBalance, out decimal parsedBalance)
+                                                                 ? parsedBalance
                                                                  : decimal.Parse(depositBalance.Replace('.', ','))))
                                                             / 10) / 100;
 
@@ -383,10 +383,10 @@ namespace LormeDor.Front.Plugins.EvreVik
             try
             {
                 PluginContext.Log.Info("Call ApiMemberRequest.");
-                var t = SolvimexApiClient.ApiMemberRequest(result.Track2);
+                var memberLookup = SolvimexApiClient.ApiMemberRequest(result.Track2);
                 PluginContext.Log.Info("End call.");
 
-                return t;
+                return memberLookup;
             }
             catch (PaymentActionFailedException e)
             {
