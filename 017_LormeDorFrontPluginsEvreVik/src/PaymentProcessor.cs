@@ -322,7 +322,7 @@ namespace LormeDor.Front.Plugins.EvreVik
 
                 // Same /10 conversion and two-decimal truncation as in OnPaymentAdded, so the
                 // notice shows the amount the payment will be capped at.
-                decimal depositBalanceTruncated = Math.Truncate(new decimal(100) * depositBalance / 10) / new decimal(100);
+                decimal depositBalanceTruncated = Math.Truncate(100 * depositBalance / 10) / 100;
 
                 PluginContext.Operations.AddNotificationMessage(
                     $"{Properties.Resource.AddCardOnOrder} Balance: {depositBalanceTruncated} AED", "EvreVik",
@@ -341,8 +341,7 @@ namespace LormeDor.Front.Plugins.EvreVik
 
                 // Points to spend starts at zero here. Pay later replaces it with the actual
                 // payment sum.
-                decimal pointToSpend = default(decimal);
-                checkinToAdd.PointsToSpend = pointToSpend;
+                checkinToAdd.PointsToSpend = decimal.Zero;
 
                 checkinToAdd.EarnOrBurn = PayOption.Burn;
                 checkinToAdd.ClientInfo = clientInfo;
