@@ -91,7 +91,6 @@ namespace LormeDor.Front.Plugins.EvreVik
             {
                 PluginContext.Log.Info("The process of order payment has started.");
 
-                var orderId = order.Id;
                 // The card must have been attached earlier. Without a cache entry there is nothing
                 // to burn against, so payment fails.
                 if (!_orderCheckinCache.TryGetById(order.Id, out var orderCheckinCache))
@@ -100,7 +99,6 @@ namespace LormeDor.Front.Plugins.EvreVik
                     throw new PaymentActionFailedException(Properties.Resource.PayNotPoss);
                 }
 
-                int payMetCount = order.Payments.Count();
                 // Takes the sum of the payment item being paid as the points to spend.
                 foreach (var payment in order.Payments)
                 {
