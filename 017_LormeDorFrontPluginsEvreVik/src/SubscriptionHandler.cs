@@ -76,7 +76,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                             // This looks for a type whose name contains both the current type name
                             // and "GoGreen". For example, "Delivery" matches "Delivery GoGreen".
                             // If no such type exists, the order keeps its type.
-                            var ordrType = arg.Item3.GetOrderTypes().Select(s => s).Where(w => w.Name.Contains(arg.Item1.OrderType.Name) && w.Name.Contains("GoGreen")).FirstOrDefault();
+                            var ordrType = arg.Item3.GetOrderTypes().Where(w => w.Name.Contains(arg.Item1.OrderType.Name) && w.Name.Contains("GoGreen")).FirstOrDefault();
                             if (ordrType != null)
                             {
                                 var orderEditor = arg.Item3.CreateEditSession();
