@@ -423,7 +423,7 @@ namespace LormeDor.Front.Plugins.EvreVik.WebApiClient
                 var result = JsonConvert.DeserializeObject<ApiCancelPointsShareResponse>(responseString);
                 // Success means the status contains "success", ignoring case. Any other status
                 // returns false, while transport errors throw PaymentActionFailedException.
-                var isSuccess = result.Status.ToLower().Contains("success") ? true : false;
+                var isSuccess = result.Status.ToLower().Contains("success");
 
                 PluginContext.Log.Info("-------RESPONSE------");
                 PluginContext.Log.Info(responseString);
