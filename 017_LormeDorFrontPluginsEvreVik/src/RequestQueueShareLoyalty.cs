@@ -31,16 +31,16 @@ namespace LormeDor.Front.Plugins.EvreVik
             _purchaseCheckinCache = purchaseSerializableCache;
             _orderCheckinCache = orderCheckinCache;
 
-            var subscription2 = PluginContext.Notifications.CafeSessionOpening.Subscribe(args => HandlerCafeSessionOpening(args));
-            var subscription3 = PluginContext.Notifications.CafeSessionClosing.Subscribe(args => HandlerCafeSessionClosing(args));
+            var sessionOpeningSubscription = PluginContext.Notifications.CafeSessionOpening.Subscribe(args => HandlerCafeSessionOpening(args));
+            var sessionClosingSubscription = PluginContext.Notifications.CafeSessionClosing.Subscribe(args => HandlerCafeSessionClosing(args));
 
             _cache = _apiCache;
             _timer = new Timer(OnTimer);
             // First run and interval are both 10 minutes; nothing is sent at start-up until the
             // first tick.
             _timer.Change(600000, 600000); // 600 000 мс = 10 мин
-            _subscriptions.Add(subscription2);
-            _subscriptions.Add(subscription3);
+            _subscriptions.Add(sessionOpeningSubscription);
+            _subscriptions.Add(sessionClosingSubscription);
         }
 
         /// <summary>
