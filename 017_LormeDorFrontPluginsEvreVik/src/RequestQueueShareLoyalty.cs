@@ -109,8 +109,8 @@ namespace LormeDor.Front.Plugins.EvreVik
                         PluginContext.Log.Info($"End call.");
                         // If the response is not an ApiEarnPointsShareResponse, the cast yields
                         // null and the Status access throws, which stops the loop.
-                        var emulateResponse = SolvimexApiClient.ApiEarnRequest(item.Order, item) as ApiEarnPointsShareResponse;
-                        if (emulateResponse.Status.ToLower().Contains("success"))
+                        var earnResponse = SolvimexApiClient.ApiEarnRequest(item.Order, item) as ApiEarnPointsShareResponse;
+                        if (earnResponse.Status.ToLower().Contains("success"))
                             PluginContext.Log.Info($"Offline Earn Share points DONE! orderId = {item.Order.Id}");
                     }
                 }
