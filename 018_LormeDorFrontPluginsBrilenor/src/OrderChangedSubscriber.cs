@@ -252,9 +252,9 @@ namespace LormeDor.Front.Plugins.Brilenor
       }
       else if (order.Status == OrderStatus.Closed)
       {
-        bool found2 = _purchaseCache.Contains(order.Id);
+        bool paidWithPoints = _purchaseCache.Contains(order.Id);
         // Orders in the purchase cache are not sent again; only their check-in is dropped.
-        if (found2)
+        if (paidWithPoints)
         {
           PluginContext.Log.Info(String.Format("Заказ {0} не будет отправлен, он был оплачен бонусами", order.Number));
 
