@@ -295,7 +295,7 @@ public class FloatingWindow : IDisposable
                         {
                             // All lines for this order go into one edit session and are committed
                             // together by SubmitChanges.
-                            var begin = PluginContext.Operations.CreateEditSession();
+                            var editSession = PluginContext.Operations.CreateEditSession();
                             var guestItem = order.Guests.FirstOrDefault();
                             var error = false;
                             // Products are added to the first guest only. Without any guest,
@@ -319,7 +319,7 @@ public class FloatingWindow : IDisposable
                                                 // to the modifiers.
                                                 if (apiProduct.Quantity.HasValue && apiProduct.Quantity > 0)
                                                 {
-                                                    productItem = begin.AddOrderProductItem(
+                                                    productItem = editSession.AddOrderProductItem(
                                                         apiProduct.Quantity.Value,
                                                         product,
                                                         order,
@@ -347,7 +347,7 @@ public class FloatingWindow : IDisposable
                                                         && modifier.Quantity > 0
                                                     )
                                                     {
-                                                        begin.AddOrderModifierItem(
+                                                        editSession.AddOrderModifierItem(
                                                             (int)Math.Round(modifier.Quantity.Value),
                                                             modifierObj,
                                                             modifierGroup,
@@ -371,7 +371,7 @@ public class FloatingWindow : IDisposable
 
                                 try
                                 {
-                                    PluginContext.Operations.SubmitChanges(PluginContext.Operations.GetCredentials(), begin);
+                                    PluginContext.Operations.SubmitChanges(PluginContext.Operations.GetCredentials(), editSession);
                                 }
                                 catch (Exception e)
                                 {
