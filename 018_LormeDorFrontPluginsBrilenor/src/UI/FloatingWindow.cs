@@ -466,19 +466,19 @@ public class FloatingWindow : IDisposable
                 _checkinCache.AddOrUpdate(_currentOrder.Id, orderCheckIn);
                 Update(clientInfo);
             }
-            catch (WebException e1)
+            catch (WebException webException)
             {
-                PluginContext.Log.Warn($"Ошибка при выполнении запроса информации о клиенте. {e1}");
+                PluginContext.Log.Warn($"Ошибка при выполнении запроса информации о клиенте. {webException}");
                 PluginContext.Operations.AddWarningMessage("Ошибка при выполнении запроса информации о клиенте.");
             }
-            catch (ApiException e2)
+            catch (ApiException apiException)
             {
-                PluginContext.Operations.AddErrorMessage(e2.Error);
+                PluginContext.Operations.AddErrorMessage(apiException.Error);
             }
-            catch (Exception e0)
+            catch (Exception ex)
             {
                 PluginContext.Log.Warn(
-                    $"Окно было закрыто во время выполнения запроса информации о клиенте. {e0}"
+                    $"Окно было закрыто во время выполнения запроса информации о клиенте. {ex}"
                 );
             }
         }
