@@ -76,16 +76,16 @@ namespace LormeDor.Front.Plugins.Brilenor.Cache
             _sendIsRunning = true;
             // One task per pooled request, all sent in parallel; an empty pool finishes at once
             // and just rewrites the file.
-            var watches = _failedRequests.Select(p => new Task(() => TrySendOrder(p))).ToArray();
-            foreach (var watch in watches)
+            var sendTasks = _failedRequests.Select(p => new Task(() => TrySendOrder(p))).ToArray();
+            foreach (var sendTask in sendTasks)
             {
-                watch.Start();
+                sendTask.Start();
             }
             try
             {
                 // Blocks the caller until every send finishes; an exception in any send is rethrown
                 // here, and the flag below is still cleared.
-                Task.WaitAll(watches);
+                Task.WaitAll(sendTasks);
                 // Only requests that were not confirmed remain in the list when it is saved.
                 File.WriteAllText(_cacheFilePath, JsonConvert.SerializeObject(_failedRequests));
             }
