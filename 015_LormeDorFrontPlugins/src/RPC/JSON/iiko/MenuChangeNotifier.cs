@@ -46,7 +46,7 @@ namespace LormeDor.Front.Plugins.RPC.JSON.iiko
             {
                 // Stops polling once every cafe session is open, so "opening" is sent once per
                 // start of the timer.
-                timer.Change(-1, -1);
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
                 Task.Run(async () => await RPCServer.Notify(
                         "CafeSessionChanged",
                         new Dictionary<string, object>
