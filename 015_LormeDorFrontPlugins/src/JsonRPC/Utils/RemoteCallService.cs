@@ -117,7 +117,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Utils
                     });
 
                     var resultSource = PluginContext.Operations.CallExternalOperation(service, identifyOperation, data);
-                    var response = Helper.ByteArrayToResponse((Byte[])resultSource);
+                    var response = Helper.ByteArrayToResponse(resultSource);
 
                     if (!response.Success)
                     {
@@ -129,9 +129,8 @@ namespace LormeDor.Front.Plugins.JsonRPC.Utils
                     }
 
                     // Params are round-tripped through JSON so that an untyped dictionary maps
-                    // onto the result type by property name. Params that are not a
-                    // Dictionary<string, object> throw here and are caught as a failure.
-                    var identificationResult = JsonConvert.DeserializeObject<GuestIdentificationResult>(JsonConvert.SerializeObject((Dictionary<string, object>)response.Params));
+                    // onto the result type by property name.
+                    var identificationResult = JsonConvert.DeserializeObject<GuestIdentificationResult>(JsonConvert.SerializeObject(response.Params));
                     return identificationResult;
 
                 }
@@ -183,7 +182,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Utils
                     });
 
                     var resultSource = PluginContext.Operations.CallExternalOperation(service, holdAuthOperation, data);
-                    var response = Helper.ByteArrayToResponse((Byte[])resultSource);
+                    var response = Helper.ByteArrayToResponse(resultSource);
 
                     if (!response.Success)
                     {
@@ -192,7 +191,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Utils
                         return null;
                     }
 
-                    return JsonConvert.DeserializeObject<AuthHoldResult>(JsonConvert.SerializeObject((Dictionary<string, object>)response.Params));
+                    return JsonConvert.DeserializeObject<AuthHoldResult>(JsonConvert.SerializeObject(response.Params));
 
                 }
                 catch (Exception e)
@@ -247,7 +246,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Utils
                     });
 
                     var resultSource = PluginContext.Operations.CallExternalOperation(service, holdPaymentOperation, data);
-                    var response = Helper.ByteArrayToResponse((Byte[])resultSource);
+                    var response = Helper.ByteArrayToResponse(resultSource);
 
                     if (!response.Success)
                     {
@@ -256,7 +255,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Utils
                         return null;
                     }
 
-                    return JsonConvert.DeserializeObject<PaymentHoldResult>(JsonConvert.SerializeObject((Dictionary<string, object>)response.Params));
+                    return JsonConvert.DeserializeObject<PaymentHoldResult>(JsonConvert.SerializeObject(response.Params));
 
                 }
                 catch (Exception e)
@@ -321,7 +320,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Utils
 
                 var resultSource = PluginContext.Operations.CallExternalOperation(service, cancelPaymentOperation,
                     data);
-                var response = Helper.ByteArrayToResponse((byte[]) resultSource);
+                var response = Helper.ByteArrayToResponse(resultSource);
 
                 if (!response.Success)
                 {
@@ -372,7 +371,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Utils
 
                     var resultSource =
                         PluginContext.Operations.CallExternalOperation(service, additionallPrintOperation, data);
-                    var response = Helper.ByteArrayToResponse((Byte[]) resultSource);
+                    var response = Helper.ByteArrayToResponse(resultSource);
 
                     if (!response.Success)
                     {
@@ -382,7 +381,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Utils
                         continue;
                     }
 
-                    var dictResponse = (Dictionary<string, object>) response.Params;
+                    var dictResponse = response.Params;
                     // Each dictionary entry becomes a boxed KeyValuePair<string, object>.
                     // Duplicate keys from different handlers are kept, not merged.
                     var resultResponse = dictResponse.Cast<object>().ToList();
