@@ -19,7 +19,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services
         public IReadOnlyList<IProduct> GetActiveProducts()
         {
             if (RPCServer.CheckAuthorization((Guid)JsonRpcContext.Current().Value) == null)
-                throw new JsonRpcException(-32604, "Unauthorized", (object)"Authorize first!");
+                throw new JsonRpcException(-32604, "Unauthorized", "Authorize first!");
             else return PluginContext.Operations.GetActiveProducts();
         }
 
@@ -27,7 +27,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services
         public IReadOnlyList<IProductGroup> GetProductGroups()
         {
             if (RPCServer.CheckAuthorization((Guid)JsonRpcContext.Current().Value) == null)
-                throw new JsonRpcException(-32604, "Unauthorized", (object)"Authorize first!");
+                throw new JsonRpcException(-32604, "Unauthorized", "Authorize first!");
             else return PluginContext.Operations.GetProductGroups();
         }
 
@@ -35,7 +35,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services
         public IEnumerable<IPaymentType> GetPaymentTypes()
         {
             if (RPCServer.CheckAuthorization((Guid)JsonRpcContext.Current().Value) == null)
-                throw new JsonRpcException(-32604, "Unauthorized", (object)"Authorize first!");
+                throw new JsonRpcException(-32604, "Unauthorized", "Authorize first!");
             else return PluginContext.Operations.GetPaymentTypes().Where(t => t.IsEnabled);
         }
 
@@ -43,7 +43,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services
         public SSTMenu GetDirectory()
         {
             if (RPCServer.CheckAuthorization((Guid)JsonRpcContext.Current().Value) == null)
-                throw new JsonRpcException(-32604, "Unauthorized", (object)"Authorize first!");
+                throw new JsonRpcException(-32604, "Unauthorized", "Authorize first!");
             else return MenuLoader.CachedMenu;
         }
 
@@ -51,7 +51,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services
         public object GetImageById(string imageType, Guid imageId)
         {
             if (RPCServer.CheckAuthorization((Guid)JsonRpcContext.Current().Value) == null)
-                throw new JsonRpcException(-32604, "Unauthorized", (object)"Authorize first!");
+                throw new JsonRpcException(-32604, "Unauthorized", "Authorize first!");
             string image = SavedImageService.TryGetById(imageId);
             if (string.IsNullOrWhiteSpace(image))
             {
