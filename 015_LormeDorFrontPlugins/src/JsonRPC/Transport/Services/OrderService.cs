@@ -229,8 +229,8 @@ namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services
                 if (order.Items.All(i => i is IOrderProductItem))
                 {
                     requiresProduction = !order.Items.Select(i => i as IOrderProductItem)
-                                             .All(i => (i as IOrderProductItem).Product.Type == ProductType.Dish ||
-                                                       (i as IOrderProductItem).Product.Type == ProductType.Good) &&
+                                             .All(i => i.Product.Type == ProductType.Dish ||
+                                                       i.Product.Type == ProductType.Good) &&
                                          Settings.Default.PrintOrderNumber;
                 }
 
