@@ -40,7 +40,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
             Name = groupModifier.ProductGroup.Name;
             // Items is materialized into a list here, so later changes to the source do not affect
             // this snapshot.
-            Items = groupModifier.Items.Select(i => { return new MenuChildModifier(i) as MenuChildModifier; }).ToList();
+            Items = groupModifier.Items.Select(i => { return new MenuChildModifier(i); }).ToList();
             List<Guid> segment = Items.Select(i => i.ProductId).ToList();
             Services.SSTMenu.TargetModifiersIds.AddRange(segment);
         }
