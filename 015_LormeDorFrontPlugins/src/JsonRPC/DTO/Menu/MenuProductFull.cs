@@ -71,18 +71,18 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
             // A missing tax is sent as -1, so the client always gets a number.
             TaxPercent = TaxPercent != null ? TaxPercent.Value : -1;
 
-            List<Guid> sizes = new List<Guid>();
-            sizes = PluginContext.Operations.TryGetDisabledSizesByProduct(product).Select(p => p.Id).ToList();
+            List<Guid> disabledSizeIds = new List<Guid>();
+            disabledSizeIds = PluginContext.Operations.TryGetDisabledSizesByProduct(product).Select(p => p.Id).ToList();
 
             // A scale on the product itself takes precedence. A template's scale is used only when
             // the product has none. With neither, Scale stays null.
             if (product.Scale != null)
             {
-                Scale = new MenuProductScaleFull(product, product.Scale, sizes);
+                Scale = new MenuProductScaleFull(product, product.Scale, disabledSizeIds);
             }
             else if (product.Template != null && product.Template.Scale != null)
             {
-                Scale = new MenuProductScaleFull(product, product.Template.Scale, sizes);
+                Scale = new MenuProductScaleFull(product, product.Template.Scale, disabledSizeIds);
             }
 
             // The product number is always the first barcode, even when it is null or empty.

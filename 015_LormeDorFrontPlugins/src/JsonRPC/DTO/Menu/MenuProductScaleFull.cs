@@ -23,14 +23,14 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
         public List<MenuProductSizeFull> Sizes { get; set; }
 
         /// <summary>
-        /// productSizes holds the ids to exclude. For example, a scale with sizes S, M and L and an
+        /// disabledSizeIds holds the ids to exclude. For example, a scale with sizes S, M and L and an
         /// excluded M yields only S and L.
         /// </summary>
-        public MenuProductScaleFull(IProduct product, IProductScale scale, List<Guid> productSizes)
+        public MenuProductScaleFull(IProduct product, IProductScale scale, List<Guid> disabledSizeIds)
         {
             Id = scale.Id;
             Name = scale.Name;
-            var sizes = PluginContext.Operations.GetProductScaleSizes(scale).Where(p => !productSizes.Contains(p.Id)).ToList();
+            var sizes = PluginContext.Operations.GetProductScaleSizes(scale).Where(p => !disabledSizeIds.Contains(p.Id)).ToList();
             // DefaultSize is set only when the scale's default survived the filtering. Otherwise
             // it stays null, so the client never gets a default that is not in Sizes.
             if (scale.DefaultSize != null && sizes.Any(s => s.Id == scale.DefaultSize.Id))
