@@ -60,9 +60,9 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
         public List<string> Barcodes { get; set; }
 
         /// <summary>
-        /// productsFromFile supplies extra barcodes that are appended after the product number.
+        /// barcodesFromFile supplies extra barcodes that are appended after the product number.
         /// </summary>
-        public MenuProductFull(Guid productId, List<string> productsFromFile = null)
+        public MenuProductFull(Guid productId, List<string> barcodesFromFile = null)
         {
             IProduct product = PluginContext.Operations.GetProductById(productId);
             // The copy must run first, because the code below reads Id and TaxPercent from it.
@@ -88,8 +88,8 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
             // The product number is always the first barcode, even when it is null or empty.
             Barcodes = new List<string> { product.Number };
 
-            if (productsFromFile != null && productsFromFile.Count > 0)
-                Barcodes.AddRange(productsFromFile);
+            if (barcodesFromFile != null && barcodesFromFile.Count > 0)
+                Barcodes.AddRange(barcodesFromFile);
 
             // Relies on Id having been filled by the copier and on SSTMenu.DisabledIds being
             // loaded beforehand.
