@@ -41,8 +41,8 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
             // Items is materialized into a list here, so later changes to the source do not affect
             // this snapshot.
             Items = groupModifier.Items.Select(i => { return new MenuChildModifier(i); }).ToList();
-            List<Guid> segment = Items.Select(i => i.ProductId).ToList();
-            Services.SSTMenu.TargetModifiersIds.AddRange(segment);
+            List<Guid> modifierIds = Items.Select(i => i.ProductId).ToList();
+            Services.SSTMenu.TargetModifiersIds.AddRange(modifierIds);
         }
 
         public override bool Equals(object obj)
