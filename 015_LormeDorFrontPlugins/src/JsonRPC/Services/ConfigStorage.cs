@@ -205,30 +205,30 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
         private static void SavePluginSettings(IEnumerable<SSTConfig> configs)
         {
             PluginSettings pluginSettings = null;
-            List<ISetting> plugins = null;
+            List<ISetting> settings = null;
 
             try
             {
                 try
                 {
-                    plugins = PluginContext.Integration
+                    settings = PluginContext.Integration
                         .GetPluginSettings(JSONRPCPlugin.AssemblyId)
                         .GetSettings().ToList();
 
                     // Old id-list keys are dropped so only one remains, and other plugin settings
                     // are kept. If reading fails, only the id list is written.
-                    plugins.RemoveAll(s => s.Key.Contains("SSTConfig"));
+                    settings.RemoveAll(s => s.Key.Contains("SSTConfig"));
                 }
-                catch (Exception) { plugins = new List<ISetting>(); }
+                catch (Exception) { settings = new List<ISetting>(); }
 
                 string value = JsonConvert.SerializeObject(configs.Select(c => c.Id).ToList());
                 // The key contains "SSTConfig", so LoadPluginSettingsInternal finds it again.
                 const string key = "SSTConfigs";
                 ISetting settingTextBox = new TextBox(key, value, key, false, value.Length);
 
-                plugins.Add(settingTextBox);
+                settings.Add(settingTextBox);
 
-                pluginSettings = new PluginSettings(JSONRPCPlugin.AssemblyId, null, 1, plugins);
+                pluginSettings = new PluginSettings(JSONRPCPlugin.AssemblyId, null, 1, settings);
                 PluginContext.Integration.UpdatePluginSettings(new List<IPluginSettings> { pluginSettings });
 
                 foreach (var config in configs)
@@ -240,7 +240,7 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
             {
                 PluginContext.Log.Error("Got error while trying to save configs: ", ex);
                 if (pluginSettings != null) PluginContext.Log.Info(JsonConvert.SerializeObject(pluginSettings));
-                if (plugins != null) PluginContext.Log.Info(JsonConvert.SerializeObject(plugins));
+                if (settings != null) PluginContext.Log.Info(JsonConvert.SerializeObject(settings));
             }
         }
 
@@ -248,26 +248,26 @@ namespace LormeDor.Front.Plugins.JsonRPC.Services
         {
             try
             {
-                List<ISetting> plugins = null;
+                List<ISetting> settings = null;
 
                 try
                 {
-                    plugins = PluginContext.Integration
+                    settings = PluginContext.Integration
                          .GetPluginSettings(config.Id, config.Id)
                          .GetSettings().ToList();
 
-                    plugins.RemoveAll(s => s.Key.Contains("SSTConfig"));
+                    settings.RemoveAll(s => s.Key.Contains("SSTConfig"));
                 }
-                catch (Exception) { plugins = new List<ISetting>(); }
+                catch (Exception) { settings = new List<ISetting>(); }
 
                 string value = JsonConvert.SerializeObject(config);
                 // The "SSTConfig" prefix is what LoadSSTConfigs filters on when reading.
                 string key = "SSTConfig " + config.MAC;
                 ISetting settingTextBox = new TextBox(key, value, key, false, value.Length);
 
-                plugins.Add(settingTextBox);
+                settings.Add(settingTextBox);
 
-                var pluginSettings = new PluginSettings(config.Id, config.Id, 1, plugins);
+                var pluginSettings = new PluginSettings(config.Id, config.Id, 1, settings);
                 PluginContext.Integration.UpdatePluginSettings(new List<IPluginSettings> { pluginSettings });
 
                 Directory.CreateDirectory(Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), config.MAC.Replace(":", "")));
