@@ -20,31 +20,31 @@ namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services.Test
         {
             // The context value is cast straight to Guid, so a call without a Guid session value
             // throws before the authorization check.
-            var roomId = RPCServer.CheckAuthorization((Guid)AustinHarris.JsonRpc.JsonRpcContext.Current().Value);
+            var sstId = RPCServer.CheckAuthorization((Guid)AustinHarris.JsonRpc.JsonRpcContext.Current().Value);
        
-            // A null room id from the authorization check means this session has not authorized
+            // A null kiosk id from the authorization check means this session has not authorized
             // yet.
-            if (!roomId.HasValue)
+            if (!sstId.HasValue)
             {
                 throw new AustinHarris.JsonRpc.JsonRpcException(-32604, "Unauthorized", "Authorize first!");
             }
 
-            // Returns only the visual part of the room's configuration, whereas GetConfig returns
+            // Returns only the visual part of the kiosk's configuration, whereas GetConfig returns
             // the whole thing.
-            return ConfigStorage.GetConfigById(roomId.Value).VisualConfig;
+            return ConfigStorage.GetConfigById(sstId.Value).VisualConfig;
         }
 
         [AustinHarris.JsonRpc.JsonRpcMethod]
         public SSTConfig GetConfig()
         {
-            var roomId = RPCServer.CheckAuthorization((Guid)AustinHarris.JsonRpc.JsonRpcContext.Current().Value);
+            var sstId = RPCServer.CheckAuthorization((Guid)AustinHarris.JsonRpc.JsonRpcContext.Current().Value);
 
-            if (!roomId.HasValue)
+            if (!sstId.HasValue)
             {
                 throw new AustinHarris.JsonRpc.JsonRpcException(-32604, "Unauthorized", "Authorize first!");
             }
 
-            return ConfigStorage.GetConfigById(roomId.Value);
+            return ConfigStorage.GetConfigById(sstId.Value);
         }
     }
 }
