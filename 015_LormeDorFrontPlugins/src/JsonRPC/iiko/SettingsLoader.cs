@@ -34,45 +34,45 @@ namespace LormeDor.Front.Plugins.JsonRPC.iiko
                 }
 
                 // Only the first setting is read, and it must be a TextBox.
-                TextBox settingsStr = sst_settings.GetSettings().First() as TextBox;
+                TextBox settingsTextBox = sst_settings.GetSettings().First() as TextBox;
 
                 SettingsData data = null;
 
                 try {
                     try {
-                        data = JsonConvert.DeserializeObject<SettingsData>(settingsStr.Value);
+                        data = JsonConvert.DeserializeObject<SettingsData>(settingsTextBox.Value);
                     }
                     catch (Exception) {
                         // Fallback for a value stored as a quoted, escaped JSON string: drops the
                         // first and last characters and every backslash, then parses again.
-                        data = JsonConvert.DeserializeObject<SettingsData>(settingsStr.Value.Substring(1, settingsStr.Value.Length - 2).Replace("\\",""));
+                        data = JsonConvert.DeserializeObject<SettingsData>(settingsTextBox.Value.Substring(1, settingsTextBox.Value.Length - 2).Replace("\\",""));
                     }
                 }
                 catch (Exception ex) {
                     PluginContext.Log.Error($"Error while deserializing settings: {ex}");
                 }
-                PluginContext.Log.Info("JsonRPC settings:" +'\n'+ settingsStr.Value);
-                instance = data;
+                PluginContext.Log.Info("JsonRPC settings:" +'\n'+ settingsTextBox.Value);
+                settingsData = data;
                 // If deserializing failed, data is null and this read throws; the outer catch then
                 // returns false.
-                if (!string.IsNullOrEmpty(instance.Version))
+                if (!string.IsNullOrEmpty(settingsData.Version))
                 {
-                    if (!AreVersionsEquals(instance.Version))
+                    if (!AreVersionsEquals(settingsData.Version))
                     {
-                        instance = null;
+                        settingsData = null;
                         PluginContext.Operations.AddErrorMessage("Plugin versions do not match. Contact support", "JsonRPC");
                         throw new Exception("Plugin versions do not match. Contact support");
                     }
                 }
                 else
                 {
-                    instance = null;
+                    settingsData = null;
                 }
                 return true;
             }
             catch (Exception ex) {
                 PluginContext.Log.Error($"{ex}");
-                instance = null;
+                settingsData = null;
                 return false;
             }
         }
@@ -84,28 +84,28 @@ namespace LormeDor.Front.Plugins.JsonRPC.iiko
             versioninfo = Version.Split('.');
 
             versionMajor = versioninfo[0];
-            vesrionMinor = versioninfo[1];
+            versionMinor = versioninfo[1];
 
             // Packs major and minor into one number, each padded to three digits: "6.12" gives
             // 006012, parsed as 6012. A part over 999 would not fit its three digits.
-            int v1 = int.Parse(int.Parse(versioninfo[0]).ToString("000") + int.Parse(versioninfo[1]).ToString("000"));
-            if (int.Parse(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Major.ToString("000") + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString("000")) != v1)
+            int settingsVersion = int.Parse(int.Parse(versioninfo[0]).ToString("000") + int.Parse(versioninfo[1]).ToString("000"));
+            if (int.Parse(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Major.ToString("000") + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString("000")) != settingsVersion)
             {
-                PluginContext.Log.Error("JsonRPC Plugin: Versions are not equal: front version: " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString() + ", version from settings:  " + versionMajor + "." + vesrionMinor);
+                PluginContext.Log.Error("JsonRPC Plugin: Versions are not equal: front version: " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString() + ", version from settings:  " + versionMajor + "." + versionMinor);
                 return false;
             }
             else
             {
-                PluginContext.Log.Info("JsonRPC Plugin: Versions are equal: front version: " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Major.ToString() + "." + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString() + ", version from settings:" + versionMajor + "." + vesrionMinor);
+                PluginContext.Log.Info("JsonRPC Plugin: Versions are equal: front version: " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Major.ToString() + "." + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString() + ", version from settings:" + versionMajor + "." + versionMinor);
                 return true;
             }
         }
         static string[] versioninfo;
 
         static string versionMajor;
-        static string vesrionMinor;
+        static string versionMinor;
         private static readonly SettingsLoader _instance = new SettingsLoader();
-        static SettingsData instance;
+        static SettingsData settingsData;
         public static Guid assemblyId;
         public static Guid settingId;
     }
