@@ -361,9 +361,6 @@ namespace LormeDor.Front.Plugins.Gmoji
                 throw new PaymentActionFailedException("Не найдены привязанные Gmoji к заказу");
             }
             var spendedJipons = new List<Jipon>();
-            // This variable refers to the same list as payments, so it holds every attached coupon
-            // and is used below to find the unredeemed ones.
-            var notSpendedPayments = payments;
             foreach (var payment in payments)
             {
                 try
@@ -407,7 +404,7 @@ namespace LormeDor.Front.Plugins.Gmoji
             SetPaymentSum(order, paymentItem, operationService, SpendedJipons[order.Id]);
 
             // Coupons are compared by code, because SpendJipon returns a coupon object of its own.
-            var jiponsNotSpended = notSpendedPayments.Where(p => !spendedJipons.Select(x => x.Code).Contains(p.Jipon.Code));
+            var jiponsNotSpended = payments.Where(p => !spendedJipons.Select(x => x.Code).Contains(p.Jipon.Code));
             if (jiponsNotSpended.Count() > 0)
             {                
                 // The message lists each unredeemed code with the PIN that was entered, so the
