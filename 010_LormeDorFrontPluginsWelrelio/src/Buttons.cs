@@ -230,9 +230,9 @@ namespace LormeDor.Front.Plugins.Welrelio
 
 		private void ChangeCurrentQr(object sender, NewStringEventArgs e)
 		{
-			var regex = "^[0-9]{9}$";
-			var match = new Regex(regex);
-			if (match.IsMatch(e.Text))
+			var pattern = "^[0-9]{9}$";
+			var regex = new Regex(pattern);
+			if (regex.IsMatch(e.Text))
 			{
 				_qrCode = e.Text;
 				_qrReceived.Set();
