@@ -172,8 +172,8 @@ namespace LormeDor.Front.Plugins.AzsLoyalty
                 {
                     ClientCode = client.Code
                 };
-                var bonus = viewManager.ShowYesNoPopup("", "Использовать бонусы ?");
-                if (bonus)
+                var useBonus = viewManager.ShowYesNoPopup("", "Использовать бонусы ?");
+                if (useBonus)
                 {
                     // Only money-type wallets holding at least one bonus can be spent from.
                     var menuOptions = client.BonusWallets.Where(w => w.Value >= 1 && w.Class.Type == BonusType.Money).Select(w => w.Class.Name).ToList();
