@@ -34,7 +34,7 @@ namespace LormeDor.Front.Plugins.RPC.JSON
         {
             // Takes a snapshot of the connected kiosks so the list indices stay aligned with the
             // chooser popup even if clients connect or drop meanwhile.
-            var connectionTerminals = RPCServer.Clients.Select(s => s).ToList();
+            var connectionTerminals = RPCServer.Clients.ToList();
             if (PluginContext.Operations.IsAllCafeSessionsOpen())
             {
                 // With several kiosks staff must pick one; with exactly one it is notified
