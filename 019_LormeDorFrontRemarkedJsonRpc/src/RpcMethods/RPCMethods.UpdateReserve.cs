@@ -299,10 +299,10 @@ namespace LormeDor.Front.Remarked.JsonRpc.RpcMethods
                             break;
                         case Actions.Update:
                             //изменение суммы предоплаты
-                            var deposiiiits = cacheDepositsOld.FirstOrDefault(p => p.ItemId == prePaymentFromRemarked.ItemId);
+                            var cachedDeposit = cacheDepositsOld.FirstOrDefault(p => p.ItemId == prePaymentFromRemarked.ItemId);
                             var orderRemarkItem = reserve.Order.Payments.FirstOrDefault(p => p.Id == prePaymentFromRemarked.ItemId);
 
-                            if (deposiiiits == null || prePaymentFromRemarked.Sum == deposiiiits.Sum)
+                            if (cachedDeposit == null || prePaymentFromRemarked.Sum == cachedDeposit.Sum)
                                 break;
 
                             PluginContext.Operations.ChangePreliminaryPaymentItemSum(prePaymentFromRemarked.Sum, orderRemarkItem, reserve.Order, credentials);
