@@ -360,7 +360,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                 if (GetPaymentItem(obj.order, PaymentProcessorTypes.Bonuses, out var bonusPaymentItem))
                 {
                     obj.operation.ChangePaymentItemSum(defaultBonusSum, defaultBonusSum, defaultBonusSum, bonusPaymentItem, obj.order, LoyaltyProvider.Credentials);
-                    var aftaer = PluginContext.Operations.GetOrderById(obj.order.Id);
+                    var orderAfterChange = PluginContext.Operations.GetOrderById(obj.order.Id);
                 }
                 else
                 {
