@@ -86,11 +86,11 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
         {
             try
             {
-                var guester = LoyaltyHelper.GetGuestInfoByInputResultAsync(balanceCheckDialogResult).Result;
+                var guestInfo = LoyaltyHelper.GetGuestInfoByInputResultAsync(balanceCheckDialogResult).Result;
                 viewManager.ShowOkPopup("Remarked loyalty",
                     string.Format(
-                        Resource.LoyaltyProviderGuestBalanceMessage, guester.Name,
-                        guester.TotalBalance, RemarkedPlugin.RestaurantCurrency));
+                        Resource.LoyaltyProviderGuestBalanceMessage, guestInfo.Name,
+                        guestInfo.TotalBalance, RemarkedPlugin.RestaurantCurrency));
             }
             catch (Exception exception)
             {
@@ -107,9 +107,9 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
         {
             try
             {
-                var guester = LoyaltyHelper.GetGuestInfoByInputResultAsync(checkinDialogResult).Result;
+                var guestInfo = LoyaltyHelper.GetGuestInfoByInputResultAsync(checkinDialogResult).Result;
 
-                var client = LoyaltyHelper.GetOrCreateOrChangeInfoClientByPhone(guester, operationService);
+                var client = LoyaltyHelper.GetOrCreateOrChangeInfoClientByPhone(guestInfo, operationService);
                 
                 var guestToOrderBonder = operationService.AddClientToOrder(order, client, Credentials);
 
@@ -125,14 +125,14 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                     order = PluginContext.Operations.GetOrderById(order.Id);
 
                     operationService.AddOrderExternalDataWithRetries(GuestInfoKey,
-                        JsonConvert.SerializeObject(guester),false, order, Credentials);
+                        JsonConvert.SerializeObject(guestInfo),false, order, Credentials);
 
                     // With the setting off, check-in only binds the guest and stores its info;
                     // discounts are then left to a later call.
                     if (!RemarkedPlugin.CurrentPluginSettings.Loyalty.MakeDiscountAfterCheckin)
                         return;
                     
-                    CheckLoyaltyResponse(LoyaltyHelper.GetDiscountsAndGiftsInfo(order, guester.Id, null), operationService, order);
+                    CheckLoyaltyResponse(LoyaltyHelper.GetDiscountsAndGiftsInfo(order, guestInfo.Id, null), operationService, order);
                 }
                 else
                 {
