@@ -111,9 +111,9 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
 
                 var client = LoyaltyHelper.GetOrCreateOrChangeInfoClientByPhone(guestInfo, operationService);
                 
-                var guestToOrderBonder = operationService.AddClientToOrder(order, client, Credentials);
+                var clientAdded = operationService.AddClientToOrder(order, client, Credentials);
 
-                if (guestToOrderBonder)
+                if (clientAdded)
                 {
                     PluginContext.Log.Info($"{Sourse}Client {client.Name} {client.Surname} was successfully binding to order {order.Number}");
                     PluginContext.Operations.AddNotificationMessage(string.Format(
