@@ -36,12 +36,12 @@ namespace LormeDor.Front.Remarked.JsonRpc.Cache
             if (reserve == null || order == null)
                 return;
             // Reservations without a guest arrival time are never cached.
-            if (reserve.GuestsComingTime is not { } guestCameintTime)
+            if (reserve.GuestsComingTime is not { } guestsComingTime)
                 return;
             // Caches only when the order opened no more than 2 seconds after arrival time (e.g.
             // arrival 12:00:00, open 12:00:01.5 gives -1500 ms, accepted) and the two share at
             // least one table.
-            if ((guestCameintTime - order.OpenTime).TotalMilliseconds > -2000 &&
+            if ((guestsComingTime - order.OpenTime).TotalMilliseconds > -2000 &&
                 reserve.Tables.Any(a => order.Tables.Contains(a)))
             {
                 _instanse.AddOrUpdate(order.Id, new ReserveTime(reserve.Id, DateTime.Now));
