@@ -16,7 +16,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Cache
     public class ReservesCache
     {
         private const string _fileName = @"ReservesCache.json";
-        private SerializableCache<ReserveTime> _instanse { get; set; }
+        private SerializableCache<ReserveTime> _cache { get; set; }
         private readonly string _cacheFilePath = Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(),
             _fileName);
 
@@ -25,7 +25,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Cache
         /// </summary>
         public ReservesCache()
         {
-            _instanse = new SerializableCache<ReserveTime>(_cacheFilePath);
+            _cache = new SerializableCache<ReserveTime>(_cacheFilePath);
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Cache
             if ((guestsComingTime - order.OpenTime).TotalMilliseconds > -2000 &&
                 reserve.Tables.Any(a => order.Tables.Contains(a)))
             {
-                _instanse.AddOrUpdate(order.Id, new ReserveTime(reserve.Id, DateTime.Now));
+                _cache.AddOrUpdate(order.Id, new ReserveTime(reserve.Id, DateTime.Now));
             }
         }
 
@@ -56,7 +56,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Cache
         public bool IsExistReserve(Guid id)
         {
             // Matches the reserve id stored in the value, not the order id key.
-            return _instanse.Items.Any(a => a.Id == id);
+            return _cache.Items.Any(a => a.Id == id);
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Cache
         /// <param name="orderId"></param>
         public void DeleteReserve(Guid orderId)
         {
-            _instanse.Delete(orderId);
+            _cache.Delete(orderId);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Cache
         {
             try
             {
-                if (_instanse.TryGetById(orderId, out ReserveTime reserveTime))
+                if (_cache.TryGetById(orderId, out ReserveTime reserveTime))
                 {
                     return PluginContext.Operations.GetReserveById(reserveTime.Id);
                 }
@@ -87,7 +87,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Cache
             {
                 // A reserve that no longer exists is removed from the cache so later lookups skip
                 // it.
-                _instanse.Delete(orderId);
+                _cache.Delete(orderId);
                 PluginContext.Log.Warn(
                     $"Got {ex.GetType()} in {nameof(TryGetReserveByOrderId)}, IReserve with id {orderId} will be delete from reserve cache!");
                 return null;
@@ -103,7 +103,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Cache
         {
             try
             {
-                if (_instanse.TryGetById(orderId, out ReserveTime reserveTime))
+                if (_cache.TryGetById(orderId, out ReserveTime reserveTime))
                 {
                     return reserveTime.CreatedTime;
                 }
