@@ -34,7 +34,7 @@ namespace LormeDor.Front.Remarked.Methods.GetStaffLogic {
         /// are not filtered.
         /// </summary>
         private static List<GetStaffObjToReturn> GetUsers(IReadOnlyList<IUser> usersList) {
-            List<GetStaffObjToReturn> _employerList = new List<GetStaffObjToReturn>();
+            List<GetStaffObjToReturn> staffList = new List<GetStaffObjToReturn>();
             foreach (var user in usersList) {
                 var fullName = PluginContext.Operations.GetUserFullName(user);
                 var obj = new GetStaffObjToReturn() {
@@ -44,9 +44,9 @@ namespace LormeDor.Front.Remarked.Methods.GetStaffLogic {
                     ShiftStatus = Convert.ToInt32(user.IsSessionOpen).ToString()
                 };
 
-                _employerList.Add(obj);
+                staffList.Add(obj);
             }
-            return _employerList;
+            return staffList;
         }
     }
 }
