@@ -521,7 +521,7 @@ namespace LormeDor.Front.Remarked.JsonRpc
 
                     if (_ordersChangeCache.TryGetById(order.Id, out var previousOrder))
                     {
-                        var checkTable = false;
+                        var tablesChanged = false;
 
                         foreach (var table in previousOrder.Tables)
                         {
@@ -530,11 +530,11 @@ namespace LormeDor.Front.Remarked.JsonRpc
                             // linked.
                             if (order.Tables.Any(t => t.Id != table.Id))
                             {
-                                checkTable = true;
+                                tablesChanged = true;
                             }
                         }
 
-                        if (checkTable && reserveOut != null)
+                        if (tablesChanged && reserveOut != null)
                         {
                             _ordersChangeCache.AddOrUpdate(order.Id, order);
                         }
