@@ -51,7 +51,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
                 Duration = (int)handledReserveation.Duration.TotalMinutes,
                 Number = "1",
                 Type = isBanquetOrder ? "banquet" : "reserve",
-                GuestCount = (int)handledReserveation.GuestsCount,
+                GuestCount = handledReserveation.GuestsCount,
                 Status = status,
                 Comment = handledReserveation.Comment.Length > 250 ? handledReserveation.Comment.Substring(0, 250) : handledReserveation.Comment,
                 TablesIds = tables,
@@ -63,7 +63,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
             };
             // The cache keeps the object just sent, including Delete-flagged entries. The next
             // update diffs against it.
-            RemarkedPlugin.ReservesObjectCache.AddOrUpdate(handledReserveation.Id, (UpdateReserveDTO.ReserveObj)UpdateObject);
+            RemarkedPlugin.ReservesObjectCache.AddOrUpdate(handledReserveation.Id, UpdateObject);
             RpcRequestConstructor<UpdateReserveDTO.ReserveObj> request = new RpcRequestConstructor<UpdateReserveDTO.ReserveObj>("UpdateReserve", UpdateObject);
             PluginContext.Log.Info("\n ************************************** \n IIKO => remarked: \n ************************************** \n " + request.ReadyJson + "\n ************************************** \n ");
             // A failed send is only logged, and the cache has already been updated. The change is
