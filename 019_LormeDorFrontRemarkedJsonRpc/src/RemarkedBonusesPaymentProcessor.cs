@@ -189,9 +189,9 @@ namespace LormeDor.Front.Remarked.JsonRpc
                     operationService.AddOrderExternalDataWithRetries("AddedTransactionId", JsonConvert.SerializeObject(transactionResponse), false, order, LoyaltyProvider.Credentials); // добавляем данные транзакции в кэш заказа
                 }
             }
-            catch (EntityModifiedException ee)
+            catch (EntityModifiedException entityModifiedException)
             {
-                PluginContext.Log.Error($"{LoyaltyProvider.Sourse}[{nameof(OnPaymentAdded)}] - Get entity modifier exception:\n{ee}");
+                PluginContext.Log.Error($"{LoyaltyProvider.Sourse}[{nameof(OnPaymentAdded)}] - Get entity modifier exception:\n{entityModifiedException}");
                 throw;
             }
             catch (Exception e)
