@@ -58,12 +58,12 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty.SplittedOrderLogic
             // Only the two parts with the smallest ResultSum are used, so at least two parts are
             // expected. Their combined sum must be non-zero, since it is used as a divisor below.
             var orders = splittedOrders.OrderBy(s => s.ResultSum).ToList();
-            var orderSum = orders[0].ResultSum;
-            var returnedPaymentSum = orders[1].ResultSum;
-            decimal orderResultSum = orderSum + returnedPaymentSum;
+            var firstOrderSum = orders[0].ResultSum;
+            var secondOrderSum = orders[1].ResultSum;
+            decimal orderResultSum = firstOrderSum + secondOrderSum;
 
-            var firstPercentage = orderSum / orderResultSum;
-            var secondPercentage = returnedPaymentSum / orderResultSum;
+            var firstPercentage = firstOrderSum / orderResultSum;
+            var secondPercentage = secondOrderSum / orderResultSum;
 
             decimal firstValue = Math.Round(bonusSum * firstPercentage, MidpointRounding.AwayFromZero);
             decimal secondvalue = Math.Round(bonusSum * secondPercentage, MidpointRounding.AwayFromZero);
