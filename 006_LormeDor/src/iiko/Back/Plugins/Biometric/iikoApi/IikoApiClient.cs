@@ -107,12 +107,12 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.iikoApi
 				// Without a token there is no session to end, so no request is sent.
 				if (_token == null) return;
 
-				var sgsg = new Dictionary<string, object>
+				var queryParameters = new Dictionary<string, object>
 				{
 					{ "key", _token },
 				};
 
-				var query = sgsg.Count > 0 ? "?" + string.Join("&", sgsg.Select(prm => prm.Key + "=" + prm.Value?.ToString())) : "";
+				var query = queryParameters.Count > 0 ? "?" + string.Join("&", queryParameters.Select(prm => prm.Key + "=" + prm.Value?.ToString())) : "";
 
 				HttpWebRequest _httpRequest = (HttpWebRequest)WebRequest.Create(new Uri(_chain + "resto/api/logout" + query));
 				_httpRequest.Method = "POST";
@@ -127,8 +127,8 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.iikoApi
 				NLogger.Log.Info("========================================");
 
 				HttpWebResponse httpResponse = (HttpWebResponse)_httpRequest.GetResponse();
-				var m = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
-				NLogger.Log.Info(m ?? "");
+				var responseText = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
+				NLogger.Log.Info(responseText ?? "");
 				// The token is cleared only after a successful logout; on failure the old key
 				// stays in _token.
 				_token = null;
@@ -296,8 +296,8 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.iikoApi
 							};
 							// DeleteAttendance logs out in its finally block, clearing _token; the
 							// next delete then signs in again because _token is null.
-							var sgsg = DeleteAttendance(attendanceElem);
-							anyDeleted |= sgsg;
+							var deleted = DeleteAttendance(attendanceElem);
+							anyDeleted |= deleted;
 						}
 					}
 
