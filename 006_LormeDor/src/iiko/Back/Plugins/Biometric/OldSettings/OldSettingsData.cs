@@ -123,10 +123,10 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
             // this throws.
             var dep = depId[0];
 
-            foreach (var modelse in employees)
+            foreach (var oldEmployee in employees)
             {
-                var card = modelse.Card;
-                var guid = modelse.EmployeeId;
+                var card = oldEmployee.Card;
+                var guid = oldEmployee.EmployeeId;
 
                 var allowedZones = new List<int> { 1 };
                 var allowedUnits = new List<int> { 20 };
@@ -166,17 +166,17 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
                 foreach (var fingerId in fingerprints)
                 {
                     owner.Add(null);
-                    var depzi = serverEmployees.Select(gui => gui.ExtId).ToList();
+                    var extIds = serverEmployees.Select(gui => gui.ExtId).ToList();
 
-                    for (int i = 0; i < depzi.Count; i++)
+                    for (int i = 0; i < extIds.Count; i++)
                     {
-                        var depnew = serverEmployees.Select(dkd => dkd.DefaultUnitId).ToList();
+                        var defaultUnitIds = serverEmployees.Select(dkd => dkd.DefaultUnitId).ToList();
 
                         var idInt = serverEmployees.Select(info => info.Id).ToList();
-                        var Dep = deps.FirstOrDefault(le => le.Id == depnew[i]);
+                        var Dep = deps.FirstOrDefault(le => le.Id == defaultUnitIds[i]);
                         if (Dep != null)
                         {
-                            if (fingerId.EmployeeId == depzi[i])
+                            if (fingerId.EmployeeId == extIds[i])
                             {
                                 owner[owner.Count - 1] = idInt[i];
 
