@@ -138,21 +138,21 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Mods
                 return default(TResult);
             var jSetting = PluginSettingsService.Deserialize(pluginSettings.RawValue);
             var customerJson = jSetting.FirstOrDefault(s => s.Key == "ModsSettings") as TextBox;
-            string tjs = customerJson.Value;
+            string settingsJson = customerJson.Value;
             TResult targetObject = default;
             try
             {
                 try
                 {
-                    targetObject = JsonConvert.DeserializeObject<TResult>(tjs);
+                    targetObject = JsonConvert.DeserializeObject<TResult>(settingsJson);
                     return targetObject;
                 }
                 catch (JsonException)
                 {
                     // Unwraps a value stored as a JSON string and saves it back in plain form.
-                    tjs = tjs.Substring(1, tjs.Length - 2).Replace("\\", "");
+                    settingsJson = settingsJson.Substring(1, settingsJson.Length - 2).Replace("\\", "");
 
-                    targetObject = JsonConvert.DeserializeObject<TResult>(tjs);
+                    targetObject = JsonConvert.DeserializeObject<TResult>(settingsJson);
                     SaveSettings(targetObject);
                     MessageBox.Show("Settings rewritten");
                     return targetObject;

@@ -222,22 +222,22 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
             var customerJson = jSetting.FirstOrDefault(s => s.Key == "CoreSettings") as TextBox;
             // If the record has no "CoreSettings" entry, customerJson is null and this throws
             // before the try block.
-            string tjs = customerJson.Value;
+            string settingsJson = customerJson.Value;
             OldSettingsData  targetObject = null;
             try
             {
                 try
                 {
-                    targetObject = JsonConvert.DeserializeObject<OldSettingsData>(tjs);
+                    targetObject = JsonConvert.DeserializeObject<OldSettingsData>(settingsJson);
                     return targetObject;
                 }
                 catch (JsonException)
                 {
                     // Fallback for a value stored as a JSON string inside a string: strip the
                     // outer quotes and backslashes, parse it, then save it back in plain form.
-                    tjs = tjs.Substring(1, tjs.Length - 2).Replace("\\", "");
+                    settingsJson = settingsJson.Substring(1, settingsJson.Length - 2).Replace("\\", "");
 
-                    targetObject = JsonConvert.DeserializeObject<OldSettingsData>(tjs);
+                    targetObject = JsonConvert.DeserializeObject<OldSettingsData>(settingsJson);
                     SaveSettings(targetObject);
                     System.Windows.Forms.MessageBox.Show("Settings rewritten");
                     return targetObject;
