@@ -163,7 +163,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
                 // For each fingerprint, takes the new id of the first server employee whose ExtId
                 // matches and whose default unit is a known department. A fingerprint with no
                 // match gets null in owner and is not posted.
-                foreach (var fingerId in fingerprints)
+                foreach (var oldFingerprint in fingerprints)
                 {
                     owner.Add(null);
                     var extIds = serverEmployees.Select(gui => gui.ExtId).ToList();
@@ -176,7 +176,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
                         var Dep = deps.FirstOrDefault(le => le.Id == defaultUnitIds[i]);
                         if (Dep != null)
                         {
-                            if (fingerId.EmployeeId == extIds[i])
+                            if (oldFingerprint.EmployeeId == extIds[i])
                             {
                                 owner[owner.Count - 1] = idInt[i];
 
