@@ -44,10 +44,10 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.FireBaseApiClient
                 WebResponse response = request.GetResponse();
                 string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 response.Close();
-                var experemental =
+                var ordersById =
                     JsonConvert.DeserializeObject<Dictionary<Guid, FireBaseOrder>>(result);
                 List<FireBaseOrder> orders =
-                    experemental.Select(p => p.Value)
+                    ordersById.Select(p => p.Value)
                         .Where(o => DateTime.Parse(o.Date).Date <= to.Date && DateTime.Parse(o.Date) >= from.Date)
                         .ToList();
                 return orders;
