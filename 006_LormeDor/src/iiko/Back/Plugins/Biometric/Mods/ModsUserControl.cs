@@ -88,7 +88,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Mods
 
             _grid.Rows.Clear();
             var number = 0;
-            var li = Resto.Framework.Data.EntityManager.INSTANCE.GetAll<Resto.Data.Role>()
+            var roleNames = Resto.Framework.Data.EntityManager.INSTANCE.GetAll<Resto.Data.Role>()
                 .Where(u => !u.Deleted)
                 .Select(role => role.ChildName)
                 .ToList();
@@ -96,8 +96,8 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Mods
 
             var positions = new List<string>();
             // Rows are pre-added, one per role name, so every write below must stay within
-            // li.Count rows.
-            _grid.Rows.Add(li.Count);
+            // roleNames.Count rows.
+            _grid.Rows.Add(roleNames.Count);
 
             if (ModsLoader.ModsForPositions != null)
             {
@@ -105,7 +105,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Mods
                 {
                     // A saved position whose role no longer exists is dropped from the grid and
                     // will be lost on the next save.
-                    var position = li.FirstOrDefault(x => x == mod.Key);
+                    var position = roleNames.FirstOrDefault(x => x == mod.Key);
                     if (position != null)
                     {
                         positions.Add(mod.Key);
@@ -120,7 +120,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Mods
 
                 // Except also removes duplicate names, so two roles with the same ChildName give
                 // one filled row and one empty row at the end.
-                var nonSettings = li.Except(positions).ToList();
+                var nonSettings = roleNames.Except(positions).ToList();
                 if (nonSettings != null)
                 {
                     foreach (var nonSetting in nonSettings)
@@ -133,7 +133,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Mods
             }
             else
             {
-                foreach (var position in li)
+                foreach (var position in roleNames)
                 {
                     _grid.Rows[number].Cells["Position"].Value = position;
                     _grid.Rows[number].Cells["Mode"].Value = Enum.GetNames(typeof(Mods)).First();
