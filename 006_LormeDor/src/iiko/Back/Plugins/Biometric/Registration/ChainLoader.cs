@@ -128,19 +128,19 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Registration
                 var apiUser = new ApiClient(SettingsLoader.ServerAddress, SettingsLoader.Timeout, login, pass);
                 var userEmployee = apiUser.GetEmployee();
 
-               var  org = api.GetOrganization();
+               var  organizations = api.GetOrganization();
                 // This is the organization whose ExtId equals the org GUID from the saved
                 // settings.
-                var org1 = org.FirstOrDefault(o => o.ExtId == SettingsLoader.GuidOrg);
+                var organization = organizations.FirstOrDefault(o => o.ExtId == SettingsLoader.GuidOrg);
 
                 var bioServerUserEmployee = api.GetEmployee();
 
-                if (org1 != null)
+                if (organization != null)
                 {
                     var access = new OrgAccess
                     {
                         AccessLevel = 2,
-                        Org = org1.Id,
+                        Org = organization.Id,
                         User = user.Id
                     };
                     // Cleanup runs only if access is granted. The settings account is deleted,
