@@ -159,14 +159,14 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Mods
                 _grid.Rows[0].Cells["Status"].Style.ForeColor = Color.Red;
                 var servers = client.GetServer();
                 var iikoAddr = settings.IikoServerAddress.ToString();
-                var q = 0;
+                var colonCount = 0;
                 var orgid = 0;
                 for (int i = 0; i < iikoAddr.Length; i++)
                 {
                     if (iikoAddr[i] == ':')
                     {
-                        q++;
-                        if (q == 2)
+                        colonCount++;
+                        if (colonCount == 2)
                         {
                             // The loop keeps running on the shortened string; a third colon would
                             // shorten it again.
