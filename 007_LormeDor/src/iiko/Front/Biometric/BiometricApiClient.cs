@@ -231,11 +231,11 @@ namespace LormeDor.iiko.Front.Biometric
         {
             try
             {
-                var kek = new List<Controller>();
+                var orgDevices = new List<Controller>();
                 var controller = _apiClient.GetControllers();
-                var o = _apiClient.GetOrganization();
+                var organizations = _apiClient.GetOrganization();
                 
-                foreach(var organization in o) {
+                foreach(var organization in organizations) {
                     if (SettingsLoader.GuidOrg == organization.ExtId){
                         
                             var officeList = _apiClient.GetOrgUnit();
@@ -259,14 +259,14 @@ namespace LormeDor.iiko.Front.Biometric
                             {
                                 if (t.OrgUnit == getOrg.Id)
                                 {
-                                    kek.Add(t);
+                                    orgDevices.Add(t);
                                 }
                             }
                     }
                 }
                 // The device cache is replaced only after a successful pass. On a WebException the
                 // previous list stays in place.
-                _cache.SetDevices(kek);
+                _cache.SetDevices(orgDevices);
             }
             catch (WebException e)
             {
@@ -289,7 +289,7 @@ namespace LormeDor.iiko.Front.Biometric
                 var users = PluginContext.Operations.GetUsers();
                 
                 var emplTrueId = new List<Employee>();
-                var kkek = new List<FingerprintModel>();
+                var ownedFingerprints = new List<FingerprintModel>();
                 
                 PluginContext.Log
                     .Info($" fingers : {fingerprints.Count}");
@@ -313,13 +313,13 @@ namespace LormeDor.iiko.Front.Biometric
                     {
                         if (finger.Owner == listsOfWorkersIds[i])
                         {
-                            kkek.Add(finger);
+                            ownedFingerprints.Add(finger);
                         }
                     }
                 }
                 // Fingerprints are stored before employees. Both lists are replaced together only
                 // when every request above succeeds.
-                _cache.SetFingers(kkek);
+                _cache.SetFingers(ownedFingerprints);
                 _cache.SetEmployees(emplTrueId);
             }
             catch (Exception e)
