@@ -559,7 +559,7 @@ namespace LormeDor.iiko.Front.Biometric
         {
             try
             {
-                var o = _apiClient.GetOrganization();
+                var organizations = _apiClient.GetOrganization();
                 var zones = _apiClient.GetZone();
                 
                 var users = PluginContext.Operations.GetUsers();
@@ -568,7 +568,7 @@ namespace LormeDor.iiko.Front.Biometric
                 var userIiko = users.FirstOrDefault(u => u.Card == result.EmployeeNo);
                 if (userIiko != null)
                 {
-                    foreach (var organization in o)
+                    foreach (var organization in organizations)
                     {
                         if (SettingsLoader.GuidOrg == organization.ExtId)
                         {
@@ -577,12 +577,12 @@ namespace LormeDor.iiko.Front.Biometric
                                 if (organization.Id == zone.Org)
                                 {
                                     var employees = _apiClient.GetEmployee();
-                                    var chec = employees.FirstOrDefault(ch => ch.Card == userIiko.Card);
+                                    var sameCardEmployee = employees.FirstOrDefault(ch => ch.Card == userIiko.Card);
                                     PluginContext.Log
-                                        .Info($"check {chec}");
+                                        .Info($"check {sameCardEmployee}");
                                     var officeList = _apiClient.GetOrgUnit();
                                     var getOrg = officeList.FirstOrDefault(x => x.Org == organization.Id);
-                                    if (chec == null)
+                                    if (sameCardEmployee == null)
                                     {
                                         var zoneList = new List<int>() {zone.Id};
                                         var officeIdList = new List<int>() {getOrg.Id};
