@@ -235,7 +235,7 @@ namespace LormeDor.iiko.Front.Biometric.BioWpf
                                     var check = employees.FirstOrDefault(ch => ch.Card == UserIiko.Card);
                                     PluginContext.Log.Info($"check {check}");
                                     var orgUnit = _apiClient.GetOrgUnit();
-                                    var check2 = orgUnit.FirstOrDefault(x => x.Org == org.Id);
+                                    var orgUnitOfOrg = orgUnit.FirstOrDefault(x => x.Org == org.Id);
 
                                     if (check == null)
                                     {
@@ -243,12 +243,12 @@ namespace LormeDor.iiko.Front.Biometric.BioWpf
                                         // is allowed into that unit. Otherwise a fixed unit list
                                         // is used, and an org unit keyed by the restaurant's
                                         // department id is created afterwards.
-                                        if (check2 != null)
+                                        if (orgUnitOfOrg != null)
                                         {
 
 
                                             var allowedZones = new List<int> { zon.Id };
-                                            var allowedUnits = new List<int> { check2.Id };
+                                            var allowedUnits = new List<int> { orgUnitOfOrg.Id };
                                             var employee = new Employee
                                             {
                                                 Card = UserIiko.Card,
@@ -276,13 +276,13 @@ namespace LormeDor.iiko.Front.Biometric.BioWpf
                                             };
                                             _apiClient.TryPostEmployee(employee);
                                             PluginContext.Log.Info($"Send employee {employee}");
-                                            var employee2 = new OrgUnit
+                                            var newOrgUnit = new OrgUnit
                                             {
                                                 ExtKey = guidOrgUnit,
                                                 Org = org.Id,
                                                 Title = org.Title,
                                             };
-                                            _apiClient.TryPostOrgUnit(employee2);
+                                            _apiClient.TryPostOrgUnit(newOrgUnit);
                                         }
                                     }
                                 }
