@@ -232,12 +232,12 @@ namespace LormeDor.iiko.Front.Biometric.BioWpf
                                     // An existing server employee is looked up by card. When one
                                     // is found, nothing is registered and only the fingerprint
                                     // upload below runs.
-                                    var check = employees.FirstOrDefault(ch => ch.Card == UserIiko.Card);
-                                    PluginContext.Log.Info($"check {check}");
+                                    var sameCardEmployee = employees.FirstOrDefault(ch => ch.Card == UserIiko.Card);
+                                    PluginContext.Log.Info($"check {sameCardEmployee}");
                                     var orgUnit = _apiClient.GetOrgUnit();
                                     var orgUnitOfOrg = orgUnit.FirstOrDefault(x => x.Org == org.Id);
 
-                                    if (check == null)
+                                    if (sameCardEmployee == null)
                                     {
                                         // When the organisation has an org unit, the new employee
                                         // is allowed into that unit. Otherwise a fixed unit list
@@ -300,14 +300,14 @@ namespace LormeDor.iiko.Front.Biometric.BioWpf
                 // registration above matched them by card. If no ExtId matches, nothing is
                 // uploaded and the finger is not marked as enrolled.
                 checkCard = _apiClient.GetEmployee();
-                foreach (var sm in checkCard)
+                foreach (var serverEmployee in checkCard)
                 {
-                    var idd = UserIiko.Id;
+                    var userId = UserIiko.Id;
                     // The fingerprint is posted and the finger marked for every server employee
                     // with this ExtId.
-                    if (sm.ExtId == idd)
+                    if (serverEmployee.ExtId == userId)
                     {
-                        var id = sm.Id;
+                        var id = serverEmployee.Id;
                         var fingerprintModel = new FingerprintModel
                         {
                             Number = fingerNumber, Fingerprint = finger, Owner = id,
