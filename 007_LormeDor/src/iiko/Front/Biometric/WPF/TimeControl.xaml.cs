@@ -347,9 +347,9 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     {
                         // Item2 false means the open never reached the back office, so the whole
                         // attendance, DateFrom through DateTo, is created in one call.
-                        bool finalCreat = IikoApiClient.Instance.CreateAttendanceFinal(attendance, true);
+                        bool finalCreated = IikoApiClient.Instance.CreateAttendanceFinal(attendance, true);
 
-                        if (finalCreat)
+                        if (finalCreated)
                         {
                             PluginContext.Log.Info($"[TimeControl] OpenClose: Attendance was finaly created (closed) for user {user.Name}");
                             AttendanceCache.Instance.Cache.Delete(user.Id);
@@ -386,7 +386,7 @@ namespace LormeDor.iiko.Front.Biometric.WPF
 
                         _timer.Start();
 
-                        if (finalCreat)
+                        if (finalCreated)
                         {
                             OpenClose.Text = Properties.Resources.AttendanceClose;
                             Time.Content = attendance.DateTo.ToString("yyyy-MM-dd HH:mm");
@@ -598,9 +598,9 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     {
                         // As in the fingerprint path, an open that never reached the back office
                         // is sent now as one complete attendance.
-                        bool finalCreat = IikoApiClient.Instance.CreateAttendanceFinal(attendance, true);
+                        bool finalCreated = IikoApiClient.Instance.CreateAttendanceFinal(attendance, true);
 
-                        if (finalCreat)
+                        if (finalCreated)
                         {
                             PluginContext.Log.Info($"[TimeControl] OpenCloseWithFace: Attendance was finaly created (closed) for user {user.Name}");
                             AttendanceCache.Instance.Cache.Delete(user.Id);
