@@ -110,7 +110,7 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     // so the click handler can find the employee again.
                     _employeeIds.Add(i, userId);
 
-                    var user1 = new TextBox()
+                    var userName = new TextBox()
                     {
                         Text = user.Name,
                         Background = Brushes.White,
@@ -121,7 +121,7 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                         IsReadOnly = true,
                         FontSize = 18
                     };
-                    stack.Children.Add(user1);
+                    stack.Children.Add(userName);
                     stack.Width = nWidth / 1.67;
 
                     var date = new TextBox()
