@@ -184,12 +184,12 @@ namespace LormeDor.iiko.Front.Biometric
         {
             IUser user = PluginContext.Operations.GetCurrentUser();
             IReadOnlyList<IRole> userRoles = PluginContext.Operations.GetUserRoles(user);
-            bool isTrue = false;
+            bool hasAcsRole = false;
             foreach (IRole userRole in userRoles)
             {
                 if (userRole.Name == "ACS")
                 {
-                    isTrue = true;
+                    hasAcsRole = true;
                     // The window is created on the UI dispatcher because menu callbacks may not
                     // run on the WPF thread.
                     UiDispatcher.DispatcherCallback(() =>
@@ -199,7 +199,7 @@ namespace LormeDor.iiko.Front.Biometric
                     });
                 }
             }
-            if (!isTrue)
+            if (!hasAcsRole)
             {
                 PluginContext.Operations.AddNotificationMessage(Resources.ErrorRole, "Biometric");
             }
@@ -223,12 +223,12 @@ namespace LormeDor.iiko.Front.Biometric
 
             IUser user = PluginContext.Operations.GetCurrentUser();
             IReadOnlyList<IRole> userRoles = PluginContext.Operations.GetUserRoles(user);
-            bool isTrue = false;
+            bool hasAcsRole = false;
             foreach (IRole userRole in userRoles)
             {
                 if (userRole.Name == "ACS")
                 {
-                    isTrue = true;
+                    hasAcsRole = true;
                     UiDispatcher.DispatcherCallback(() =>
                     {
                         dialog = new SearchUser();
@@ -236,7 +236,7 @@ namespace LormeDor.iiko.Front.Biometric
                     });
                 }
             }
-            if (!isTrue)
+            if (!hasAcsRole)
             {
                 PluginContext.Operations.AddNotificationMessage(Resources.ErrorRole, "Biometric");
             }
