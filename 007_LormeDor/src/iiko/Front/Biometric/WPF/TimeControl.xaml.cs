@@ -114,15 +114,15 @@ namespace LormeDor.iiko.Front.Biometric.WPF
 
                     LormeDor.Biometric.External.ExternalModels.IikoAttendance attendance = new LormeDor.Biometric.External.ExternalModels.IikoAttendance();
 
-                    CorporateItemDtoes obj = IikoApiClient.Instance.GetDepartments();
-                    MainXml cos = IikoApiClient.Instance.GetEmployees();
+                    CorporateItemDtoes corporateItems = IikoApiClient.Instance.GetDepartments();
+                    MainXml employeesXml = IikoApiClient.Instance.GetEmployees();
 
-                    var dep = obj.CorporateItemDto;
-                    var emp = cos.Employees.Employee;
+                    var dep = corporateItems.CorporateItemDto;
+                    var emp = employeesXml.Employees.Employee;
 
                     // The back-office employee is looked up by the scanned employee's ExtId, which
                     // supplies the preferred department code.
-                    var empid = emp.FirstOrDefault(adsa => adsa.Id == _emplo.ExtId.ToString());
+                    var backOfficeEmployee = emp.FirstOrDefault(adsa => adsa.Id == _emplo.ExtId.ToString());
 
                     // DateTo starts equal to DateFrom. The close branch overwrites it with the
                     // scan time.
@@ -131,15 +131,15 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     attendance.EmployeeId = user.Id.ToString();
                     attendance.Comment = "Opened with Biometric";
 
-                    // A code with no matching department leaves depid null. The resulting
+                    // A code with no matching department leaves preferredDepartment null. The resulting
                     // exception lands in the catch below, which falls back to the host
                     // restaurant's department.
-                    if (empid.PreferredDepartmentCode != null)
+                    if (backOfficeEmployee.PreferredDepartmentCode != null)
                     {
                         try
                         {
-                            var depid = dep.FirstOrDefault(adsa => adsa.Code.ToString() == empid.PreferredDepartmentCode);
-                            attendance.DepartmentId = depid.Id;
+                            var preferredDepartment = dep.FirstOrDefault(adsa => adsa.Code.ToString() == backOfficeEmployee.PreferredDepartmentCode);
+                            attendance.DepartmentId = preferredDepartment.Id;
                         }
                         catch (Exception)
                         {
@@ -465,14 +465,14 @@ namespace LormeDor.iiko.Front.Biometric.WPF
 
                     LormeDor.Biometric.External.ExternalModels.IikoAttendance attendance = new LormeDor.Biometric.External.ExternalModels.IikoAttendance();
 
-                    CorporateItemDtoes obj = IikoApiClient.Instance.GetDepartments();
-                    MainXml cos = IikoApiClient.Instance.GetEmployees();
+                    CorporateItemDtoes corporateItems = IikoApiClient.Instance.GetDepartments();
+                    MainXml employeesXml = IikoApiClient.Instance.GetEmployees();
 
 
-                    var dep = obj.CorporateItemDto;
-                    var emp = cos.Employees.Employee;
+                    var dep = corporateItems.CorporateItemDto;
+                    var emp = employeesXml.Employees.Employee;
 
-                    var empid = emp.FirstOrDefault(adsa => adsa.Id == _emplo.ExtId.ToString());
+                    var backOfficeEmployee = emp.FirstOrDefault(adsa => adsa.Id == _emplo.ExtId.ToString());
 
                   
 
@@ -481,12 +481,12 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     attendance.EmployeeId = user.Id.ToString();
                     attendance.Comment = "Opened with Biometric";
 
-                    if (empid.PreferredDepartmentCode != null)
+                    if (backOfficeEmployee.PreferredDepartmentCode != null)
                     {
                         try
                         {
-                            var depid = dep.FirstOrDefault(adsa => adsa.Code.ToString() == empid.PreferredDepartmentCode);
-                            attendance.DepartmentId = depid.Id;
+                            var preferredDepartment = dep.FirstOrDefault(adsa => adsa.Code.ToString() == backOfficeEmployee.PreferredDepartmentCode);
+                            attendance.DepartmentId = preferredDepartment.Id;
                         }
                         catch (Exception)
                         {
