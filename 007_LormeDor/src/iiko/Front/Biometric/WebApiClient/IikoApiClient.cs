@@ -546,9 +546,9 @@ namespace LormeDor.iiko.Front.Biometric.WebApiClient
 
                     // This retry goes back through OpenAttendance. Another 409 can lead here
                     // again only while each pass deletes a shift.
-                    bool op = OpenAttendance(attendance, out IikoAttendance attOpening);
+                    bool opened = OpenAttendance(attendance, out IikoAttendance attOpening);
                     resultOpening = attOpening;
-                    return op;
+                    return opened;
                 }
                 resultOpening = null;
                 return false;
