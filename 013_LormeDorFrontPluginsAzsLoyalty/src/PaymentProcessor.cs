@@ -129,6 +129,7 @@ namespace LormeDor.Front.Plugins.AzsLoyalty
                             // Buffered input is cleared first so that earlier keystrokes are not
                             // taken as the QR code.
                             _keyboardListener.Clear();
+                            _qrReceived.Reset();
                             _keyboardListener.NewText += ChangeCurrentQr;
                             progressBar.ChangeMessage("Просканируйте QR код...");
                             // Waits up to 10 seconds for a scan; the handler is always detached,
@@ -171,8 +172,8 @@ namespace LormeDor.Front.Plugins.AzsLoyalty
                 {
                     ClientCode = client.Code
                 };
-                var bonus = viewManager.ShowYesNoPopup("", "Использовать бонусы ?");
-                if (bonus)
+                var useBonus = viewManager.ShowYesNoPopup("", "Использовать бонусы ?");
+                if (useBonus)
                 {
                     // Only money-type wallets holding at least one bonus can be spent from.
                     var menuOptions = client.BonusWallets.Where(w => w.Value >= 1 && w.Class.Type == BonusType.Money).Select(w => w.Class.Name).ToList();

@@ -295,11 +295,11 @@ namespace LormeDor.Front.Plugins.EvreVik
                 {
                     _checkinCache.Delete(userSessionId);
                     
-                    var orderCheckin = PluginContext.Operations.GetOrderById(submittedOrderGuid);
+                    var submittedOrder = PluginContext.Operations.GetOrderById(submittedOrderGuid);
 
                     var products = new List<ProductsCache>();
 
-                    foreach (var item in orderCheckin.Items.ToList().Where(i => i is IOrderProductItem).Select(i => i as IOrderProductItem))
+                    foreach (var item in submittedOrder.Items.ToList().Where(i => i is IOrderProductItem).Select(i => i as IOrderProductItem))
                     {
                         products.Add(
                             new ProductsCache
@@ -311,8 +311,8 @@ namespace LormeDor.Front.Plugins.EvreVik
                     }
                     chekinCache.Order = new OrderCache
                     {
-                        Id = orderCheckin.Id,
-                        FullSum = orderCheckin.FullSum,
+                        Id = submittedOrder.Id,
+                        FullSum = submittedOrder.FullSum,
                         Products = products
                     };
                     chekinCache.PointsToSpend = Decimal.Zero;
@@ -446,10 +446,9 @@ namespace LormeDor.Front.Plugins.EvreVik
                     TransactionType = "P"
                 };
 
-                Guid sessid = userSessParsed;
-                _giftcard_reconciliation_cache.AddOrUpdate(sessid, reconciliationRecord);
+                _giftcard_reconciliation_cache.AddOrUpdate(userSessParsed, reconciliationRecord);
 
-                _giftCardCache.AddOrUpdate(sessid, tmpCache);
+                _giftCardCache.AddOrUpdate(userSessParsed, tmpCache);
                 PluginContext.Log.Info($"Order added to Gift Card Cache: {Newtonsoft.Json.JsonConvert.SerializeObject(reconciliationRecord)}");
 
                 const string templateName = "giftcard";
@@ -480,7 +479,6 @@ namespace LormeDor.Front.Plugins.EvreVik
                 rpcRequest.Params.TryGetValue("terminalCode", out var terminalCode);
 
                 Guid.TryParse(userSession.ToString(), out Guid userSessionId);
-                Guid sessionId = userSessionId;
 
                 if (isApproved)
                 {
@@ -510,7 +508,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                         TransactionType = "P"
                     };
                     
-                    _giftcard_reconciliation_cache.AddOrUpdate(sessionId, reconciliationRecord);
+                    _giftcard_reconciliation_cache.AddOrUpdate(userSessionId, reconciliationRecord);
 
                     PluginContext.Log.Info($"Order added to Gift Card Cache: {Newtonsoft.Json.JsonConvert.SerializeObject(reconciliationRecord)}");
                 }
@@ -570,8 +568,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                 tmpCache.TransactionNumber = transactionNumber;
                 tmpCache.Balance = balance;
 
-                Guid sessionId = userSessionId;
-                _giftCardCache.AddOrUpdate(sessionId, tmpCache);
+                _giftCardCache.AddOrUpdate(userSessionId, tmpCache);
 
                 rpcResponse.Success = true;
                 rpcResponse.Params = new Dictionary<string, object>
@@ -609,14 +606,14 @@ namespace LormeDor.Front.Plugins.EvreVik
             guestCheckin.Number = rnd.Next(1, 9999);
             //блок запроса
             var rpcRequest = Helper.ByteArrayToRequest(arg.bytesRequest);
-            rpcRequest.Params.TryGetValue("paymentSum", out var paymentResponse1);
+            rpcRequest.Params.TryGetValue("paymentSum", out var paymentSumRaw);
             rpcRequest.Params.TryGetValue("terminalCode", out var terminalCode);
             rpcRequest.Params.TryGetValue("sstId", out var sstId);
 
             try
             {
                 var response = SolvimexApiClient.ApiAuthPayCancelRequest("requestPay", guestCheckin,
-                    decimal.Parse(paymentResponse1.ToString()), true, terminalCode.ToString()) as AuthPayCancelResponse;
+                    decimal.Parse(paymentSumRaw.ToString()), true, terminalCode.ToString()) as AuthPayCancelResponse;
                 PluginContext.Log.Info(response.responseMessage);
                 if (!response.responseMessage.ToLower().Contains("success"))
                 {
@@ -630,7 +627,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                 int attempt = 0;
 
                 int numberOfAttempts = 20;
-                bool ccsuccess = false;
+                bool isPaid = false;
                 WebhookApiResponse webhook = new WebhookApiResponse();
 
                 do
@@ -654,7 +651,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                         else if (ResponseCode.SUCCESS_STATES.Contains(
                             (ResponseCode.WalletResponseCode)webhook.response_code.Value))
                         {
-                            ccsuccess = true;
+                            isPaid = true;
                         }
                         else if (ResponseCode.TRANSITION_STATES.Contains(
                             (ResponseCode.WalletResponseCode)webhook.response_code.Value))
@@ -692,7 +689,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                         Thread.Sleep(Properties.Settings.Default.CheckStatusTimeoutSeconds);
                     }
 
-                } while (!ccsuccess);
+                } while (!isPaid);
 
 
                 rpcResponse.Success = true;
@@ -705,7 +702,7 @@ namespace LormeDor.Front.Plugins.EvreVik
             catch (PaymentActionFailedException e)
             {
                 var response = SolvimexApiClient.ApiAuthPayCancelRequest("requestCancel", guestCheckin,
-                    decimal.Parse(paymentResponse1.ToString()), false, terminalCode.ToString()) as AuthPayCancelResponse;
+                    decimal.Parse(paymentSumRaw.ToString()), false, terminalCode.ToString()) as AuthPayCancelResponse;
                 PluginContext.Log.Info(response.responseMessage);
                 if (!response.responseMessage.ToLower().Contains("success"))
                 {

@@ -96,12 +96,12 @@ namespace LormeDor.Front.Plugins.EvreVik
             #region Карта
             // The loop runs once, and again only when the balance request fails and the cashier
             // chooses to retry.
-            bool flag = true;
+            bool retry = true;
             try
             {
-                while (flag)
+                while (retry)
                 {
-                    flag = false;
+                    retry = false;
 
                     PluginContext.Log.Info($"Start collecting order data {order.Number} for Gift payment");
 
@@ -131,19 +131,19 @@ namespace LormeDor.Front.Plugins.EvreVik
                     string transactionNumber = $"{ order.Number }{ DateTime.Now.ToString("yyMMddHHmm") }" ;
 
                     PluginContext.Log.Info("Call Gift ApiBalanceRequest.");
-                    ApiBalanceResponse balanceRequest = GiftCardApiClient.ApiBalanceRequest(cardNumber, transactionNumber, genCode);
+                    ApiBalanceResponse balanceResponse = GiftCardApiClient.ApiBalanceRequest(cardNumber, transactionNumber, genCode);
                     PluginContext.Log.Info($"End call.");
-                    if (!balanceRequest.IsSuccessful)
+                    if (!balanceResponse.IsSuccessful)
                     {
-                        if (balanceRequest.ErrorMessage != null)
+                        if (balanceResponse.ErrorMessage != null)
                         {
-                            viewManager.ShowErrorPopup($"{ balanceRequest.ErrorMessage.ToString() }" +
-                                $"\nError Code: { balanceRequest.ErrorCode }");
+                            viewManager.ShowErrorPopup($"{ balanceResponse.ErrorMessage.ToString() }" +
+                                $"\nError Code: { balanceResponse.ErrorCode }");
                         }
-                        // Declining the retry throws, which ends the loop; accepting sets flag and
+                        // Declining the retry throws, which ends the loop; accepting sets retry and
                         // repeats the scan.
-                        flag = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
-                        if (!flag)
+                        retry = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
+                        if (!retry)
                         {
                             throw new PaymentActionFailedException("The user canceled the repetition of the script.");
                         }
@@ -154,9 +154,9 @@ namespace LormeDor.Front.Plugins.EvreVik
                         // Tries the current culture first; if that fails, the dot is replaced with
                         // a comma for cultures that use a comma decimal separator. If both fail,
                         // result stays zero.
-                        if (!decimal.TryParse(balanceRequest.Balance, out result))
+                        if (!decimal.TryParse(balanceResponse.Balance, out result))
                         {
-                            decimal.TryParse(balanceRequest.Balance.Replace('.', ','), out result);
+                            decimal.TryParse(balanceResponse.Balance.Replace('.', ','), out result);
                         }
 
                         giftCardCheckin.CardNumber = cardNumber;
@@ -165,7 +165,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                         giftCardCheckin.Balance = result;
                         // Keyed by order id; Pay reads this entry and fails when it is absent.
                         _giftCardCache.AddOrUpdate(orderId, giftCardCheckin);
-                        PluginContext.Operations.AddNotificationMessage("Gift Card №" + cardNumber + " balance: " + balanceRequest.Balance + " AED", "Solvimex.GiftCard", TimeSpan.FromSeconds(10));
+                        PluginContext.Operations.AddNotificationMessage("Gift Card №" + cardNumber + " balance: " + balanceResponse.Balance + " AED", "Solvimex.GiftCard", TimeSpan.FromSeconds(10));
                     }
                 }
 
@@ -233,7 +233,7 @@ namespace LormeDor.Front.Plugins.EvreVik
         public void Pay(decimal sum, IOrder order, IPaymentItem paymentItem, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IOperationService operationService, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
         {
             #region Оплата
-            bool flag = false;
+            bool confirmationDeclined = false;
             string referenceNumber = "";
 
             // CollectData must have run for this order first; without a cached checkin no
@@ -246,22 +246,24 @@ namespace LormeDor.Front.Plugins.EvreVik
 
             try
             {
-                bool flag2 = true;
-                while (flag2)
+                bool retry = true;
+                ApiRedemptionResponse apiRedemptionResponse = null;
+                while (retry)
                 {
-                    flag2 = false;
+                    retry = false;
 
                     PluginContext.Log.Info("The process of order payment has started.");
 
-                    // Amount becomes the sum of the last payment of this type on the order; if
-                    // none matches, it keeps its earlier value.
+                    // Amount becomes the sum of the payment item being paid; if none matches,
+                    // it keeps its earlier value.
                     foreach (IPaymentItem item in order.Payments)
                     {
-                        if (item.Type.Id == paymentItem.Type.Id) checkin.Amount = item.Sum;
+                        if (item.Id == paymentItem.Id) checkin.Amount = item.Sum;
                     }
 
                     PluginContext.Log.Info("Call Gift ApiRedemptionRequest.");
-                    ApiRedemptionResponse apiRedemptionResponse = GiftCardApiClient.ApiRedemptionRequest(checkin);
+                    if (apiRedemptionResponse == null || !apiRedemptionResponse.IsSuccessful)
+                        apiRedemptionResponse = GiftCardApiClient.ApiRedemptionRequest(checkin);
                     PluginContext.Log.Info($"End call.");
 
                     // A null balance in the response keeps the previous balance.
@@ -275,9 +277,9 @@ namespace LormeDor.Front.Plugins.EvreVik
                                 $"\nError Code: { apiRedemptionResponse.ErrorCode }");
                         }
 
-                        flag2 = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
+                        retry = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
 
-                        if (!flag2)
+                        if (!retry)
                         {
                             throw new PaymentActionFailedException("The user canceled the repetition of the script.");
                         }
@@ -300,15 +302,15 @@ namespace LormeDor.Front.Plugins.EvreVik
                                     $"\nError Code: { confirmTransaction.ErrorCode }");
                             }
 
-                            // A retry here repeats the redemption as well, not only the
-                            // confirmation.
-                            flag2 = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
+                            // A retry here repeats only the confirmation; the earlier
+                            // successful redemption is kept.
+                            retry = viewManager.ShowYesNoPopup("Gift Card service is unavailable", "Try again?");
 
-                            if (!flag2)
+                            if (!retry)
                             {
                                 // Marks that redemption succeeded but confirmation was declined;
                                 // the catch block then writes a reconciliation record for it.
-                                flag = true;
+                                confirmationDeclined = true;
                                 throw new PaymentActionFailedException("The user canceled the repetition of the script.");
                             }
                         }
@@ -361,7 +363,7 @@ namespace LormeDor.Front.Plugins.EvreVik
 
                 // The record is written only when a redemption reached the confirmation step,
                 // using amounts from the checkin rather than from the service response.
-                if (flag == true)
+                if (confirmationDeclined)
                 {
                     int number = _giftcardreconciliationCache.Items.Count + 1;
 

@@ -91,7 +91,6 @@ namespace LormeDor.Front.Plugins.EvreVik
             {
                 PluginContext.Log.Info("The process of order payment has started.");
 
-                var orderId = order.Id;
                 // The card must have been attached earlier. Without a cache entry there is nothing
                 // to burn against, so payment fails.
                 if (!_orderCheckinCache.TryGetById(order.Id, out var orderCheckinCache))
@@ -100,12 +99,10 @@ namespace LormeDor.Front.Plugins.EvreVik
                     throw new PaymentActionFailedException(Properties.Resource.PayNotPoss);
                 }
 
-                int payMetCount = order.Payments.Count();
-                // Takes the sum of the payment whose type matches this item as the points to
-                // spend. If several payments share the type, the last one wins.
+                // Takes the sum of the payment item being paid as the points to spend.
                 foreach (var payment in order.Payments)
                 {
-                    if (payment.Type.Id == paymentItem.Type.Id)
+                    if (payment.Id == paymentItem.Id)
                     {
                         orderCheckinCache.PointsToSpend = payment.Sum;
                     }
@@ -235,8 +232,8 @@ namespace LormeDor.Front.Plugins.EvreVik
                 // 100*1234.567 = 123456.7, /10 = 12345.67, truncate = 12345, /100 = 123.45. If the
                 // current-culture parse fails, it retries with ',' as the decimal separator.
                 var depositBalanceTruncated = Math.Truncate((100 *
-                                                             (decimal.TryParse(depositBalance, out decimal en_us)
-                                                                 ? en_us
+                                                             (decimal.TryParse(depositBalance, out decimal parsedBalance)
+                                                                 ? parsedBalance
                                                                  : decimal.Parse(depositBalance.Replace('.', ','))))
                                                             / 10) / 100;
 
@@ -323,7 +320,7 @@ namespace LormeDor.Front.Plugins.EvreVik
 
                 // Same /10 conversion and two-decimal truncation as in OnPaymentAdded, so the
                 // notice shows the amount the payment will be capped at.
-                decimal depositBalanceTruncated = Math.Truncate(new decimal(100) * depositBalance / 10) / new decimal(100);
+                decimal depositBalanceTruncated = Math.Truncate(100 * depositBalance / 10) / 100;
 
                 PluginContext.Operations.AddNotificationMessage(
                     $"{Properties.Resource.AddCardOnOrder} Balance: {depositBalanceTruncated} AED", "EvreVik",
@@ -342,8 +339,7 @@ namespace LormeDor.Front.Plugins.EvreVik
 
                 // Points to spend starts at zero here. Pay later replaces it with the actual
                 // payment sum.
-                decimal pointToSpend = default(decimal);
-                checkinToAdd.PointsToSpend = pointToSpend;
+                checkinToAdd.PointsToSpend = decimal.Zero;
 
                 checkinToAdd.EarnOrBurn = PayOption.Burn;
                 checkinToAdd.ClientInfo = clientInfo;
@@ -384,10 +380,10 @@ namespace LormeDor.Front.Plugins.EvreVik
             try
             {
                 PluginContext.Log.Info("Call ApiMemberRequest.");
-                var t = SolvimexApiClient.ApiMemberRequest(result.Track2);
+                var memberLookup = SolvimexApiClient.ApiMemberRequest(result.Track2);
                 PluginContext.Log.Info("End call.");
 
-                return t;
+                return memberLookup;
             }
             catch (PaymentActionFailedException e)
             {

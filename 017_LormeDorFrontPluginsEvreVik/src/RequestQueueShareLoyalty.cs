@@ -31,16 +31,16 @@ namespace LormeDor.Front.Plugins.EvreVik
             _purchaseCheckinCache = purchaseSerializableCache;
             _orderCheckinCache = orderCheckinCache;
 
-            var subscription2 = PluginContext.Notifications.CafeSessionOpening.Subscribe(args => HandlerCafeSessionOpening(args));
-            var subscription3 = PluginContext.Notifications.CafeSessionClosing.Subscribe(args => HandlerCafeSessionClosing(args));
+            var sessionOpeningSubscription = PluginContext.Notifications.CafeSessionOpening.Subscribe(args => HandlerCafeSessionOpening(args));
+            var sessionClosingSubscription = PluginContext.Notifications.CafeSessionClosing.Subscribe(args => HandlerCafeSessionClosing(args));
 
             _cache = _apiCache;
             _timer = new Timer(OnTimer);
             // First run and interval are both 10 minutes; nothing is sent at start-up until the
             // first tick.
             _timer.Change(600000, 600000); // 600 000 мс = 10 мин
-            _subscriptions.Add(subscription2);
-            _subscriptions.Add(subscription3);
+            _subscriptions.Add(sessionOpeningSubscription);
+            _subscriptions.Add(sessionClosingSubscription);
         }
 
         /// <summary>
@@ -109,8 +109,8 @@ namespace LormeDor.Front.Plugins.EvreVik
                         PluginContext.Log.Info($"End call.");
                         // If the response is not an ApiEarnPointsShareResponse, the cast yields
                         // null and the Status access throws, which stops the loop.
-                        var emulateResponse = SolvimexApiClient.ApiEarnRequest(item.Order, item) as ApiEarnPointsShareResponse;
-                        if (emulateResponse.Status.ToLower().Contains("success"))
+                        var earnResponse = SolvimexApiClient.ApiEarnRequest(item.Order, item) as ApiEarnPointsShareResponse;
+                        if (earnResponse.Status.ToLower().Contains("success"))
                             PluginContext.Log.Info($"Offline Earn Share points DONE! orderId = {item.Order.Id}");
                     }
                 }

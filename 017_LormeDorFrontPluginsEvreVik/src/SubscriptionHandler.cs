@@ -69,14 +69,14 @@ namespace LormeDor.Front.Plugins.EvreVik
                     var orderCheckin = _orderCheckinCache.GetById(arg.Item1.Id);
                     // The prompt is skipped when the order type name already contains "GoGreen",
                     // so returning to the payment screen does not ask again.
-                    if (orderCheckin != null && !arg.Item1.OrderType.Name.Contains("GoGreen"))
+                    if (orderCheckin != null && arg.Item1.OrderType != null && !arg.Item1.OrderType.Name.Contains("GoGreen"))
                     {
                         if (arg.Item4.ShowYesNoPopup("Go Green", "Do you want to print a receipt?") == false)
                         {
                             // This looks for a type whose name contains both the current type name
                             // and "GoGreen". For example, "Delivery" matches "Delivery GoGreen".
                             // If no such type exists, the order keeps its type.
-                            var ordrType = arg.Item3.GetOrderTypes().Select(s => s).Where(w => w.Name.Contains(arg.Item1.OrderType.Name) && w.Name.Contains("GoGreen")).FirstOrDefault();
+                            var ordrType = arg.Item3.GetOrderTypes().Where(w => w.Name.Contains(arg.Item1.OrderType.Name) && w.Name.Contains("GoGreen")).FirstOrDefault();
                             if (ordrType != null)
                             {
                                 var orderEditor = arg.Item3.CreateEditSession();

@@ -134,7 +134,7 @@ namespace LormeDor.Front.Remarked.JsonRpc
                 // total of 450.70 and 500 chosen, the sum becomes 450.
                 if (sum > order.ResultSum)
                 {
-                    sum = Convert.ToInt32(order.ResultSum);
+                    sum = Math.Truncate(order.ResultSum);
                 }
 
                 // The order is re-read before each edit because each change makes the earlier
@@ -166,8 +166,8 @@ namespace LormeDor.Front.Remarked.JsonRpc
 
                 LoyaltyHelper.FillDiscountsForItems(order, itemConverter.ResultList);
 
-                // The request carries the amount from the window, not the capped sum.
-                var request = LoyaltyHelper.CreateTransactionRequest(order, guest.Id, transactionId, LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff);
+                // The request carries the capped sum that the payment item holds.
+                var request = LoyaltyHelper.CreateTransactionRequest(order, guest.Id, transactionId, Convert.ToInt32(sum));
 
                 // Blocks on the async call with .Result; a fault arrives wrapped in an
                 // AggregateException and is handled by the generic catch below.
@@ -189,9 +189,9 @@ namespace LormeDor.Front.Remarked.JsonRpc
                     operationService.AddOrderExternalDataWithRetries("AddedTransactionId", JsonConvert.SerializeObject(transactionResponse), false, order, LoyaltyProvider.Credentials); // добавляем данные транзакции в кэш заказа
                 }
             }
-            catch (EntityModifiedException ee)
+            catch (EntityModifiedException entityModifiedException)
             {
-                PluginContext.Log.Error($"{LoyaltyProvider.Sourse}[{nameof(OnPaymentAdded)}] - Get entity modifier exception:\n{ee}");
+                PluginContext.Log.Error($"{LoyaltyProvider.Sourse}[{nameof(OnPaymentAdded)}] - Get entity modifier exception:\n{entityModifiedException}");
                 throw;
             }
             catch (Exception e)

@@ -92,7 +92,7 @@ namespace Get.Front.TravelLineQrDiscounts
             IEnumerable<IDiscountType> discountTypes = PluginContext.Operations.GetDiscountTypes()
                 .Where(x => x.IsActive && !x.IsAutomatic);
 
-            LogPaymentTypes(discountTypes);
+            LogDiscountTypes(discountTypes);
             
             var discountIds = Properties.Settings.Default.DiscountIds
                 ?.Cast<string>()
@@ -138,9 +138,9 @@ namespace Get.Front.TravelLineQrDiscounts
             if (bonusDiscountTypes.Any())
             {
                 PluginContext.Log.Info("Discount type ids in the config:");
-                foreach ((string i, var d) in bonusDiscountTypes)
+                foreach ((string code, var discountType) in bonusDiscountTypes)
                 {
-                    PluginContext.Log.Info($"{i}. {d.Id} : {d.Name}");
+                    PluginContext.Log.Info($"{code}. {discountType.Id} : {discountType.Name}");
                 }
             }
 
@@ -341,7 +341,7 @@ namespace Get.Front.TravelLineQrDiscounts
                 .FirstOrDefault(i => i.Item1.Equals(discountStr)).Item2;
         }
 
-        private static bool LogPaymentTypes(IEnumerable<IDiscountType> discountTypes)
+        private static bool LogDiscountTypes(IEnumerable<IDiscountType> discountTypes)
         {
             string logs = "=========== DISCOUNT TYPES ===========\n" +
                           string.Join("\n", discountTypes.Select(pt => $"{pt.Id} : {pt.Name}"));

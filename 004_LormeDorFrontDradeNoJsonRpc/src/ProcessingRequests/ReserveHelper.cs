@@ -72,6 +72,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
                 var clientPhonesDto = new List<PhoneDto>();
                 // Only the first phone in the list is marked as the main one.
                 var isMainFlag = true;
+                if (guest.Phones != null)
                 foreach (var phone in guest.Phones)
                 {
                     clientPhonesDto.Add(new PhoneDto()
@@ -98,10 +99,10 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
 
         private static void DeletePrePay(IReserve reserve)
         {
-            var dradeNoPaymentTypeId = GetPaymentType();
+            var dradeNoPaymentType = GetPaymentType();
 
             // Only the first payment of the configured type is removed.
-            var prepay = reserve.Order.Payments.Where(p => p.Type.Id == dradeNoPaymentTypeId.Id).FirstOrDefault();
+            var prepay = reserve.Order.Payments.Where(p => p.Type.Id == dradeNoPaymentType.Id).FirstOrDefault();
             try
             {
                 if (prepay == null)
@@ -122,8 +123,14 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
                 }
                 PluginContext.Log.Info("IsAllCafeSessionsOpen - false, Opening CafeSession for 1 min for add Delet ePrePay");
                 PluginContext.Operations.OpenCafeSession(_credentials);
-                PluginContext.Operations.DeleteExternalPaymentItem(prepay, reserve.Order, _credentials);
-                PluginContext.Operations.CloseCafeSession(_credentials);
+                try
+                {
+                    PluginContext.Operations.DeleteExternalPaymentItem(prepay, reserve.Order, _credentials);
+                }
+                finally
+                {
+                    PluginContext.Operations.CloseCafeSession(_credentials);
+                }
             }
             catch (ConstraintViolationException ex)
             {
@@ -173,7 +180,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
                 var reseve = PluginContext.Operations.GetReserveById(reserveId);
                 currentOrder = reseve.Order;
 
-                var dradeNoPaymentTypeId = GetPaymentType();
+                var dradeNoPaymentType = GetPaymentType();
                 // In deferred mode the payment item must already be on the order, so no second one
                 // is added. First throws if it is missing, which ends up as PrePayFailed.
                 IPaymentItem prepayItem = isDeferred
@@ -183,7 +190,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
                         useSumWithoutDiscount: true,
                         additionalData: null,
                         organizationDetailsInfo: null,
-                        paymentType: dradeNoPaymentTypeId,
+                        paymentType: dradeNoPaymentType,
                         order: currentOrder,
                         validationToken: _credentials);
 
@@ -203,8 +210,14 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
                     {
                         PluginContext.Log.Info("IsAllCafeSessionsOpen - false, Opening CafeSession for 1 min for Add PrePay");
                         PluginContext.Operations.OpenCafeSession(_credentials);
-                        PluginContext.Operations.ProcessPrepay(currentOrder, prepayItem, _credentials, null, null);
-                        PluginContext.Operations.CloseCafeSession(_credentials);
+                        try
+                        {
+                            PluginContext.Operations.ProcessPrepay(currentOrder, prepayItem, _credentials, null, null);
+                        }
+                        finally
+                        {
+                            PluginContext.Operations.CloseCafeSession(_credentials);
+                        }
                     }
                 }
                 else
@@ -243,7 +256,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
             }
         }
 
-        public static Guid CreateReserve(Reserve reserveFromRP, IEditSession editSession, List<ITable> tables, IPaymentType dradeNoPaymentTypeId, out PrePayStatusType prePayStatus)
+        public static Guid CreateReserve(Reserve reserveFromRP, IEditSession editSession, List<ITable> tables, IPaymentType dradeNoPaymentType, out PrePayStatusType prePayStatus)
         {
             var reserveDate = reserveFromRP.Date;
             var duration = reserveFromRP.Duration;
@@ -338,7 +351,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
             {
                 var payments = currentReserve.Order.Payments;
                 prePayStatus = reserveFromRP.DepositSum.HasValue && (payments.Count == 0 ||
-                    payments.Where(p => p.Id == dradeNoPaymentTypeId.Id) == null)
+                    !payments.Any(p => p.Type.Id == dradeNoPaymentType.Id))
                         ? AddPrePay(reserve.Id, reserveFromRP.DepositSum.Value)
                         : PrePayStatusType.WithoutPrePay;
             }
@@ -350,7 +363,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
             return reserveId;
         }
 
-        public static Guid UpdateReserve(Reserve reserveFromRP, IEditSession editSession, List<ITable> tables, IPaymentType dradeNoPaymentTypeId, out PrePayStatusType prePayStatus)
+        public static Guid UpdateReserve(Reserve reserveFromRP, IEditSession editSession, List<ITable> tables, IPaymentType dradeNoPaymentType, out PrePayStatusType prePayStatus)
         {
             var reserve = PluginContext.Operations.TryGetReserveById(reserveFromRP.Guid.Value) ?? throw new NullReferenceException($"Reserve with id \"{reserveFromRP.Guid.Value}\" not found.");
 
@@ -424,7 +437,7 @@ namespace LormeDor.Front.DradeNo.JsonRpc.ProcessingRequests
 
                     var payments = PluginContext.Operations.TryGetReserveById(reserveFromRP.Guid.Value).Order.Payments;
                     prePayStatus = reserveFromRP.DepositSum.HasValue && (payments.Count == 0 ||
-                        payments.Where(p => p.Id == dradeNoPaymentTypeId.Id) == null)
+                        !payments.Any(p => p.Type.Id == dradeNoPaymentType.Id))
                             ? AddPrePay(reserve.Id, reserveFromRP.DepositSum.Value)
                             : PrePayStatusType.WithoutPrePay;
                 }

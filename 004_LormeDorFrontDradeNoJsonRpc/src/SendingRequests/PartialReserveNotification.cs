@@ -41,40 +41,40 @@ namespace LormeDor.Front.DradeNo.JsonRpc.SendingRequests
                 // Remove re-inserts it.
                 if (reserveInCollection.Status == Resto.Front.Api.Data.Brd.ReserveStatus.Closed)
                     ReserveCollection.Remove(reserveInCollection.Id);
-                // hasOrderFromIiko is true only when both the new and the cached reserve have
+                // isSameOrder is true only when both the new and the cached reserve have
                 // orders with the same id. If either side has no order it stays false.
-                var hasOrderFromIiko = false;
+                var isSameOrder = false;
                 if (reserveFromIiko.Order != null && reserveInCollection.Order != null)
-                    hasOrderFromIiko = reserveFromIiko.Order.Id.Equals(reserveInCollection.Order.Id);
+                    isSameOrder = reserveFromIiko.Order.Id.Equals(reserveInCollection.Order.Id);
                 // Any single difference triggers an update. The last term compares ShouldRemind
                 // against (cached ShouldRemind AND same order), so a reserve with ShouldRemind
                 // true and no matching order is always seen as changed. Client.Name and Comment
-                // are compared with Equals on the new value, so a null there throws.
+                // are compared with static string.Equals, so a null there does not throw.
                 if (!(reserveFromIiko.Client.Id.Equals(reserveInCollection.Client.Id) &&
-                    reserveFromIiko.Client.Name.Equals(reserveInCollection.Client.Name) &&
+                    string.Equals(reserveFromIiko.Client.Name, reserveInCollection.Client.Name) &&
                     ComparePhones(reserveInCollection.Client.Phones.Select(p => p.Value).ToList(), reserveFromIiko.Client.Phones.Select(p => p.Value).ToList()) &&
                     reserveFromIiko.EstimatedStartTime.Equals(reserveInCollection.EstimatedStartTime) &&
-                    reserveFromIiko.Comment.Equals(reserveInCollection.Comment) &&
+                    string.Equals(reserveFromIiko.Comment, reserveInCollection.Comment) &&
                     reserveFromIiko.Status == reserveInCollection.Status &&
                     CompareTables(reserveInCollection.Tables.Select(t => t.Id).ToList(), reserveFromIiko.Tables.Select(t => t.Id).ToList()) &&
                     reserveFromIiko.GuestsCount.Equals(reserveInCollection.GuestsCount) &&
                     reserveFromIiko.Duration.Equals(reserveInCollection.Duration) &&
-                    reserveFromIiko.ShouldRemind.Equals(reserveInCollection.ShouldRemind && hasOrderFromIiko)))
+                    reserveFromIiko.ShouldRemind.Equals(reserveInCollection.ShouldRemind && isSameOrder)))
                 {
                     Resto.Front.Api.PluginContext.Log.Info("--------------------------------------------------------------------------------------------");
                     Resto.Front.Api.PluginContext.Log.Info($"Client Id:          {reserveFromIiko.Client.Id.Equals(reserveInCollection.Client.Id)}");
-                    Resto.Front.Api.PluginContext.Log.Info($"Client Name:        {reserveFromIiko.Client.Name.Equals(reserveInCollection.Client.Name)}");
+                    Resto.Front.Api.PluginContext.Log.Info($"Client Name:        {string.Equals(reserveFromIiko.Client.Name, reserveInCollection.Client.Name)}");
                     // This logs reference equality of two fresh lists, so it always prints False.
                     // It does not reflect the phone comparison above.
                     Resto.Front.Api.PluginContext.Log.Info($"Client Phones:      {reserveFromIiko.Client.Phones.Select(p => p.Value).ToList().Equals(reserveInCollection.Client.Phones.Select(p => p.Value).ToList())}");
                     Resto.Front.Api.PluginContext.Log.Info($"EstimatedStartTime: {reserveFromIiko.EstimatedStartTime.Equals(reserveInCollection.EstimatedStartTime)}");
-                    Resto.Front.Api.PluginContext.Log.Info($"Comment:            {reserveFromIiko.Comment.Equals(reserveInCollection.Comment)}");
+                    Resto.Front.Api.PluginContext.Log.Info($"Comment:            {string.Equals(reserveFromIiko.Comment, reserveInCollection.Comment)}");
                     Resto.Front.Api.PluginContext.Log.Info($"Status:             {reserveFromIiko.Status.Equals(reserveInCollection.Status)}");
                     Resto.Front.Api.PluginContext.Log.Info($"Tables:             {CompareTables(reserveInCollection.Tables.Select(t => t.Id).ToList(), reserveFromIiko.Tables.Select(t => t.Id).ToList())}");
                     Resto.Front.Api.PluginContext.Log.Info($"GuestsCount:        {reserveFromIiko.GuestsCount.Equals(reserveInCollection.GuestsCount)}");
                     Resto.Front.Api.PluginContext.Log.Info($"Duration:           {reserveFromIiko.Duration.Equals(reserveInCollection.Duration)}");
                     Resto.Front.Api.PluginContext.Log.Info($"ShouldRemind:       {reserveFromIiko.ShouldRemind.Equals(reserveInCollection.ShouldRemind)}");
-                    Resto.Front.Api.PluginContext.Log.Info($"Order Id:           {hasOrderFromIiko}");
+                    Resto.Front.Api.PluginContext.Log.Info($"Order Id:           {isSameOrder}");
 
                     Resto.Front.Api.PluginContext.Log.Info($"Curr reserve start time: {reserveInCollection.EstimatedStartTime} | " +
                         $"New reserve start time: {reserveFromIiko.EstimatedStartTime}");

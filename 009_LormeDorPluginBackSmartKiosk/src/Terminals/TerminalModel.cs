@@ -61,7 +61,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     }
     public string LastRevision
     {
-      get { return this._config?.LastRevision.Value.ToString("dd-MM-yyyy HH:mm.ss") ?? "-"; }
+      get { return this._config?.LastRevision?.ToString("dd-MM-yyyy HH:mm.ss") ?? "-"; }
      
     }
 
@@ -70,7 +70,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
       get { return _config?.VisualConfig?.Layout ?? default(LayoutType); }
       set
       {
-        if (value != _config?.VisualConfig.Layout)
+        if (_config != null && value != _config.VisualConfig.Layout)
         {
           _config.VisualConfig.Layout = value;
           HasChanges = true;
@@ -123,7 +123,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
             foreach (string key in VisualConfig.LayoutPaletteOptions[_config.VisualConfig.Layout])
             {
               // A missing or blank colour is shown as black.
-              if (colorPalette.TryGetValue(key, out string palette) && !string.IsNullOrWhiteSpace(palette))
+              if (colorPalette.TryGetValue(key, out string storedColor) && !string.IsNullOrWhiteSpace(storedColor))
                 solidColorBrushDictionary[key] = colorPalette[key].ConvertColor();
               else
                 solidColorBrushDictionary[key] = Brushes.Black;
@@ -142,8 +142,8 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         foreach (KeyValuePair<string, SolidColorBrush> keyValuePair in value)
         {
           string convertColor = keyValuePair.Value.ConvertColor();
-          string str;
-          if (!this._config.VisualConfig.ColorPalette.TryGetValue(keyValuePair.Key, out str) || str != convertColor)
+          string storedColor;
+          if (!this._config.VisualConfig.ColorPalette.TryGetValue(keyValuePair.Key, out storedColor) || storedColor != convertColor)
           {
             this._config.VisualConfig.ColorPalette[keyValuePair.Key] = convertColor;
             this.HasChanges = true;
@@ -241,21 +241,9 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        bool? nullable;
-        if (_config == null)
-        {
-          nullable = new bool?();
-        }
-        else
-        {
-          Guid? salePointId = this._config.SalePointId;
-          nullable = salePointId.HasValue ? new bool?(true) : new bool?();
-        }
-        bool? flag = nullable;
-        bool flag1 = true;
         // Null when no config or no sale point is stored, or when the id matches no group in
         // Groups.
-        return !(flag.GetValueOrDefault() == flag1 & flag.HasValue) ? null : this.Groups.FirstOrDefault<Group>((Func<Group, bool>) (g => g.Id == this._config.SalePointId.Value));
+        return this._config?.SalePointId == null ? null : this.Groups.FirstOrDefault(g => g.Id == this._config.SalePointId.Value);
       }
       set
       {
@@ -263,19 +251,18 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           return;
         if (value == null)
         {
-          this._config.SalePointId = new Guid?();
+          this._config.SalePointId = null;
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (RestaurantGroup)));
         }
         else
         {
           Guid? salePointId = this._config.SalePointId;
           Guid id = value.Id;
-          // This expression is 1 when no sale point is stored or it differs from the chosen group,
-          // so an unchanged choice returns here with nothing touched.
-          if ((salePointId.HasValue ? (salePointId.HasValue ? (salePointId.GetValueOrDefault() != id ? 1 : 0) : 0) : 1) == 0)
+          // An unchanged choice returns here with nothing touched.
+          if (salePointId == id)
             return;
           this.HasChanges = true;
-          this._config.SalePointId = new Guid?(value.Id);
+          this._config.SalePointId = value.Id;
           // A new sale point rebuilds all three lists from that group's non-deleted tables,
           // ordered by Num. The stored default and takeaway table ids are kept even if they no
           // longer match any table in the lists.
@@ -284,7 +271,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
           this.TablesList.Clear();
           // Clearing the sale point only drops the id and notifies; HasChanges and the table lists
           // are left as they are.
-          foreach (Table table in ((IEnumerable<RestaurantSection>) value.RestaurantSections).SelectMany<RestaurantSection, Table>((Func<RestaurantSection, IEnumerable<Table>>) (s => s.Tables)).Where<Table>((Func<Table, bool>) (t => !t.Deleted)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in value.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted).OrderBy(t => t.Num))
           {
             this.Tables.Add(table);
             this.TakeawayTables.Add(table);
@@ -299,19 +286,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        bool? nullable;
-        if (this._config == null)
-        {
-          nullable = new bool?();
-        }
-        else
-        {
-          Guid? defaultTableId = this._config.DefaultTableId;
-          nullable = defaultTableId.HasValue ? new bool?(true) : new bool?();
-        }
-        bool? flag = nullable;
-        bool flag1 = true;
-        return !(flag.GetValueOrDefault() == flag1 & flag.HasValue) ? (Table) null : this.Tables.FirstOrDefault<Table>((Func<Table, bool>) (g => g.Id == this._config.DefaultTableId.Value));
+        return this._config?.DefaultTableId == null ? null : this.Tables.FirstOrDefault(g => g.Id == this._config.DefaultTableId.Value);
       }
       set
       {
@@ -324,40 +299,27 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         }
         else
         {
-          Guid? nullable = this._config.DefaultTableId;
+          Guid? defaultTableId = this._config.DefaultTableId;
           Guid id = value.Id;
           // Same test as the sale point: return when the stored default id already equals the
           // chosen table.
-          if ((nullable.HasValue ? (nullable.HasValue ? (nullable.GetValueOrDefault() != id ? 1 : 0) : 0) : 1) == 0)
+          if (defaultTableId == id)
             return;
           this.HasChanges = true;
-          this._config.DefaultTableId = new Guid?(value.Id);
-          nullable = this._config.TakeawayTableId;
-          Guid guid1;
-          Guid guid2;
-          if (!nullable.HasValue)
-          {
-            guid2 = Guid.Empty;
-            guid1 = guid2;
-          }
-          else
-          {
-            nullable = this._config.TakeawayTableId;
-            guid1 = nullable.Value;
-          }
-          Guid tt = guid1;
+          this._config.DefaultTableId = value.Id;
+          Guid takeawayId = this._config.TakeawayTableId ?? Guid.Empty;
           // The default and takeaway tables are kept distinct: the takeaway choices are rebuilt
           // from TablesList without the new default table.
           this.TakeawayTables.Clear();
-          foreach (Table table in this.TablesList.Select<Table, Table>((Func<Table, Table>) (s => s)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != value.Id)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id).OrderBy(t => t.Num))
             this.TakeawayTables.Add(table);
           // This goes through the TakeawayTable setter. Null only notifies, and a match has the
           // same id as the stored one, so that setter returns early and does not call back into
           // this one.
-          this.TakeawayTable = this.TablesList.Select<Table, Table>((Func<Table, Table>) (s => s)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != value.Id && t.Id == tt)).FirstOrDefault<Table>();
+          this.TakeawayTable = this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id && t.Id == takeawayId).FirstOrDefault();
           // The takeaway id read before the rebuild is written back. When none was stored it
           // becomes Guid.Empty, so after this setter TakeawayTableId always has a value.
-          this._config.TakeawayTableId = new Guid?(tt);
+          this._config.TakeawayTableId = takeawayId;
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (DefaultTable)));
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (TakeawayTable)));
         }
@@ -368,21 +330,9 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        bool? nullable;
-        if (this._config == null)
-        {
-          nullable = new bool?();
-        }
-        else
-        {
-          Guid? takeawayTableId = this._config.TakeawayTableId;
-          nullable = takeawayTableId.HasValue ? new bool?(true) : new bool?();
-        }
-        bool? flag = nullable;
-        bool flag1 = true;
         // A takeaway id equal to the default id yields null, so the same table is never shown in
         // both roles.
-        return !(flag.GetValueOrDefault() == flag1 & flag.HasValue) ? (Table) null : this.TakeawayTables.FirstOrDefault<Table>((Func<Table, bool>) (g => g.Id == this._config.TakeawayTableId.Value && g.Id != this._config.DefaultTableId.Value));
+        return this._config?.TakeawayTableId == null ? null : this.TakeawayTables.FirstOrDefault(g => g.Id == this._config.TakeawayTableId.Value && g.Id != this._config.DefaultTableId.Value);
       }
       set
       {
@@ -394,37 +344,24 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         }
         else
         {
-          Guid? nullable = this._config.TakeawayTableId;
+          Guid? takeawayTableId = this._config.TakeawayTableId;
           Guid id = value.Id;
-          if ((nullable.HasValue ? (nullable.HasValue ? (nullable.GetValueOrDefault() != id ? 1 : 0) : 0) : 1) == 0)
+          if (takeawayTableId == id)
             return;
           this.HasChanges = true;
-          this._config.TakeawayTableId = new Guid?(value.Id);
-          nullable = this._config.DefaultTableId;
-          Guid guid1;
-          Guid guid2;
-          if (!nullable.HasValue)
-          {
-            guid2 = Guid.Empty;
-            guid1 = guid2;
-          }
-          else
-          {
-            nullable = this._config.DefaultTableId;
-            guid1 = nullable.Value;
-          }
-          Guid defayltId = guid1;
+          this._config.TakeawayTableId = value.Id;
+          Guid defaultId = this._config.DefaultTableId ?? Guid.Empty;
           // Mirror of the DefaultTable setter: the default-table choices are rebuilt without the
           // new takeaway table.
           this.Tables.Clear();
-          foreach (Table table in this.TablesList.Select<Table, Table>((Func<Table, Table>) (s => s)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != value.Id)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id).OrderBy(t => t.Num))
             this.Tables.Add(table);
           // The nested DefaultTable setter returns early because the id is unchanged, so the two
           // setters do not recurse into each other.
-          this.DefaultTable = this.TablesList.Select<Table, Table>((Func<Table, Table>) (s => s)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != value.Id && t.Id == defayltId)).FirstOrDefault<Table>();
+          this.DefaultTable = this.TablesList.Select(s => s).Where(t => !t.Deleted && t.Id != value.Id && t.Id == defaultId).FirstOrDefault();
           // An unset default id is stored back as Guid.Empty, so DefaultTableId always has a value
           // afterwards.
-          this._config.DefaultTableId = new Guid?(defayltId);
+          this._config.DefaultTableId = defaultId;
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (TakeawayTable)));
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (DefaultTable)));
         }
@@ -435,19 +372,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        bool? nullable;
-        if (this._config == null)
-        {
-          nullable = new bool?();
-        }
-        else
-        {
-          Guid? takeawayOrderTypeId = this._config.TakeawayOrderTypeId;
-          nullable = takeawayOrderTypeId.HasValue ? new bool?(true) : new bool?();
-        }
-        bool? flag = nullable;
-        bool flag1 = true;
-        return !(flag.GetValueOrDefault() == flag1 & flag.HasValue) ? (OrderType) null : this.TakeawayOrderTypes.FirstOrDefault<OrderType>((Func<OrderType, bool>) (g => g.Id == this._config.TakeawayOrderTypeId.Value));
+        return this._config?.TakeawayOrderTypeId == null ? null : this.TakeawayOrderTypes.FirstOrDefault(g => g.Id == this._config.TakeawayOrderTypeId.Value);
       }
       set
       {
@@ -461,10 +386,10 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         {
           Guid? orderTypeId = this._config.TakeawayOrderTypeId;
           var id = value.Id;
-          if ((orderTypeId.HasValue ? (orderTypeId.HasValue ? (orderTypeId.GetValueOrDefault() != id ? 1 : 0) : 0) : 1 ) != 0)
+          if (orderTypeId != id)
           {
             this.HasChanges = true;
-            this._config.TakeawayOrderTypeId = new Guid?(value.Id);
+            this._config.TakeawayOrderTypeId = value.Id;
             PropertyChanged?.Invoke(this, new  PropertyChangedEventArgs(nameof (TakeawayOrderType)));
           }
         }
@@ -475,19 +400,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     {
       get
       {
-        bool? nullable;
-        if (this._config == null)
-        {
-          nullable = new bool?();
-        }
-        else
-        {
-          Guid? orderTypeId = this._config.OrderTypeId;
-          nullable = orderTypeId.HasValue ? new bool?(true) : new bool?();
-        }
-        bool? flag = nullable;
-        bool flag1 = true;
-        return !(flag.GetValueOrDefault() == flag1 & flag.HasValue) ? (OrderType) null : this.OrderTypes.FirstOrDefault<OrderType>((Func<OrderType, bool>) (g => g.Id == this._config.OrderTypeId.Value));
+        return this._config?.OrderTypeId == null ? null : this.OrderTypes.FirstOrDefault(g => g.Id == this._config.OrderTypeId.Value);
       }
       set
       {
@@ -501,10 +414,10 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         {
           Guid? orderTypeId = this._config.OrderTypeId;
           var id = value.Id;
-          if ((orderTypeId.HasValue ? (orderTypeId.HasValue ? (orderTypeId.GetValueOrDefault() != id ? 1 : 0) : 0) : 1 ) == 0)
+          if (orderTypeId == id)
             return;
           this.HasChanges = true;
-          this._config.OrderTypeId = new Guid?(value.Id);
+          this._config.OrderTypeId = value.Id;
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof (OrderType)));
         }
       }
@@ -515,7 +428,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
     /// </summary>
     public bool HasActiveTables
     {
-      get => this.Tables.Any<Table>();
+      get => this.Tables.Any();
     }
 
     public BindingList<Group> Groups { get; set; }
@@ -636,8 +549,8 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
       
         
       // Only COMMON and DELIVERY_PICKUP order types are offered, and both lists get the same ones.
-      foreach (OrderType orderType in EntityManager.INSTANCE.GetAllNotDeleted<OrderType>().Select<OrderType, OrderType>((Func<OrderType, OrderType>) (s => s)).Where<OrderType>((Func<OrderType, bool>) (w =>
-                 w.OrderServiceType == OrderServiceType.COMMON || w.OrderServiceType == OrderServiceType.DELIVERY_PICKUP)))
+      foreach (OrderType orderType in EntityManager.INSTANCE.GetAllNotDeleted<OrderType>().Select(s => s).Where(w =>
+                 w.OrderServiceType == OrderServiceType.COMMON || w.OrderServiceType == OrderServiceType.DELIVERY_PICKUP))
       {
         this.TakeawayOrderTypes.Add(orderType);
         this.OrderTypes.Add(orderType);
@@ -653,15 +566,15 @@ namespace LormeDor.Plugin.Back.SmartKiosk.Terminals
         {
           // TablesList holds every non-deleted table of the sale point and is the source for later
           // rebuilds of the two filtered lists.
-          foreach (Table table in ((IEnumerable<RestaurantSection>) restaurantGroup.RestaurantSections).SelectMany<RestaurantSection, Table>((Func<RestaurantSection, IEnumerable<Table>>) (s => s.Tables)).Where<Table>((Func<Table, bool>) (t => !t.Deleted)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in restaurantGroup.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted).OrderBy(t => t.Num))
             this.TablesList.Add(table);
           // The default-table choices leave out the stored takeaway table, and the takeaway
           // choices below leave out the stored default table.
           Guid takeawayId = this._config.TakeawayTableId ?? Guid.Empty;
-          foreach (Table table in ((IEnumerable<RestaurantSection>) restaurantGroup.RestaurantSections).SelectMany<RestaurantSection, Table>((Func<RestaurantSection, IEnumerable<Table>>) (s => s.Tables)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != takeawayId)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          foreach (Table table in restaurantGroup.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted && t.Id != takeawayId).OrderBy(t => t.Num))
             this.Tables.Add(table);
-          Guid defayltId = this._config.DefaultTableId ?? Guid.Empty;
-          foreach (Table table in ((IEnumerable<RestaurantSection>) restaurantGroup.RestaurantSections).SelectMany<RestaurantSection, Table>((Func<RestaurantSection, IEnumerable<Table>>) (s => s.Tables)).Where<Table>((Func<Table, bool>) (t => !t.Deleted && t.Id != defayltId)).OrderBy<Table, int>((Func<Table, int>) (t => t.Num)))
+          Guid defaultId = this._config.DefaultTableId ?? Guid.Empty;
+          foreach (Table table in restaurantGroup.RestaurantSections.SelectMany(s => s.Tables).Where(t => !t.Deleted && t.Id != defaultId).OrderBy(t => t.Num))
             this.TakeawayTables.Add(table);
         }
       }

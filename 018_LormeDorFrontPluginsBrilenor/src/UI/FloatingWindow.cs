@@ -295,7 +295,7 @@ public class FloatingWindow : IDisposable
                         {
                             // All lines for this order go into one edit session and are committed
                             // together by SubmitChanges.
-                            var begin = PluginContext.Operations.CreateEditSession();
+                            var editSession = PluginContext.Operations.CreateEditSession();
                             var guestItem = order.Guests.FirstOrDefault();
                             var error = false;
                             // Products are added to the first guest only. Without any guest,
@@ -319,7 +319,7 @@ public class FloatingWindow : IDisposable
                                                 // to the modifiers.
                                                 if (apiProduct.Quantity.HasValue && apiProduct.Quantity > 0)
                                                 {
-                                                    productItem = begin.AddOrderProductItem(
+                                                    productItem = editSession.AddOrderProductItem(
                                                         apiProduct.Quantity.Value,
                                                         product,
                                                         order,
@@ -347,7 +347,7 @@ public class FloatingWindow : IDisposable
                                                         && modifier.Quantity > 0
                                                     )
                                                     {
-                                                        begin.AddOrderModifierItem(
+                                                        editSession.AddOrderModifierItem(
                                                             (int)Math.Round(modifier.Quantity.Value),
                                                             modifierObj,
                                                             modifierGroup,
@@ -371,7 +371,7 @@ public class FloatingWindow : IDisposable
 
                                 try
                                 {
-                                    PluginContext.Operations.SubmitChanges(PluginContext.Operations.GetCredentials(), begin);
+                                    PluginContext.Operations.SubmitChanges(PluginContext.Operations.GetCredentials(), editSession);
                                 }
                                 catch (Exception e)
                                 {
@@ -466,19 +466,19 @@ public class FloatingWindow : IDisposable
                 _checkinCache.AddOrUpdate(_currentOrder.Id, orderCheckIn);
                 Update(clientInfo);
             }
-            catch (WebException e1)
+            catch (WebException webException)
             {
-                PluginContext.Log.Warn($"Ошибка при выполнении запроса информации о клиенте. {e1}");
+                PluginContext.Log.Warn($"Ошибка при выполнении запроса информации о клиенте. {webException}");
                 PluginContext.Operations.AddWarningMessage("Ошибка при выполнении запроса информации о клиенте.");
             }
-            catch (ApiException e2)
+            catch (ApiException apiException)
             {
-                PluginContext.Operations.AddErrorMessage(e2.Error);
+                PluginContext.Operations.AddErrorMessage(apiException.Error);
             }
-            catch (Exception e0)
+            catch (Exception ex)
             {
                 PluginContext.Log.Warn(
-                    $"Окно было закрыто во время выполнения запроса информации о клиенте. {e0}"
+                    $"Окно было закрыто во время выполнения запроса информации о клиенте. {ex}"
                 );
             }
         }

@@ -86,11 +86,11 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
         {
             try
             {
-                var guester = LoyaltyHelper.GetGuestInfoByInputResultAsync(balanceCheckDialogResult).Result;
+                var guestInfo = LoyaltyHelper.GetGuestInfoByInputResultAsync(balanceCheckDialogResult).Result;
                 viewManager.ShowOkPopup("Remarked loyalty",
                     string.Format(
-                        Resource.LoyaltyProviderGuestBalanceMessage, guester.Name,
-                        guester.TotalBalance, RemarkedPlugin.RestaurantCurrency));
+                        Resource.LoyaltyProviderGuestBalanceMessage, guestInfo.Name,
+                        guestInfo.TotalBalance, RemarkedPlugin.RestaurantCurrency));
             }
             catch (Exception exception)
             {
@@ -107,13 +107,13 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
         {
             try
             {
-                var guester = LoyaltyHelper.GetGuestInfoByInputResultAsync(checkinDialogResult).Result;
+                var guestInfo = LoyaltyHelper.GetGuestInfoByInputResultAsync(checkinDialogResult).Result;
 
-                var client = LoyaltyHelper.GetOrCreateOrChangeInfoClientByPhone(guester, operationService);
+                var client = LoyaltyHelper.GetOrCreateOrChangeInfoClientByPhone(guestInfo, operationService);
                 
-                var guestToOrderBonder = operationService.AddClientToOrder(order, client, Credentials);
+                var clientAdded = operationService.AddClientToOrder(order, client, Credentials);
 
-                if (guestToOrderBonder)
+                if (clientAdded)
                 {
                     PluginContext.Log.Info($"{Sourse}Client {client.Name} {client.Surname} was successfully binding to order {order.Number}");
                     PluginContext.Operations.AddNotificationMessage(string.Format(
@@ -125,14 +125,14 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                     order = PluginContext.Operations.GetOrderById(order.Id);
 
                     operationService.AddOrderExternalDataWithRetries(GuestInfoKey,
-                        JsonConvert.SerializeObject(guester),false, order, Credentials);
+                        JsonConvert.SerializeObject(guestInfo),false, order, Credentials);
 
                     // With the setting off, check-in only binds the guest and stores its info;
                     // discounts are then left to a later call.
                     if (!RemarkedPlugin.CurrentPluginSettings.Loyalty.MakeDiscountAfterCheckin)
                         return;
                     
-                    CheckLoyaltyResponse(LoyaltyHelper.GetDiscountsAndGiftsInfo(order, guester.Id, null), operationService, order);
+                    CheckLoyaltyResponse(LoyaltyHelper.GetDiscountsAndGiftsInfo(order, guestInfo.Id, null), operationService, order);
                 }
                 else
                 {
@@ -199,7 +199,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                 {
                     // Response items without discounts, or whose id is not an item of this order,
                     // are skipped.
-                    if (!item.Discounts.Any()) continue;
+                    if (!item.Discounts.Any() || string.IsNullOrEmpty(item.ItemId)) continue;
                     var orderItem = order.Items.FirstOrDefault(i => i.Id.Equals(Guid.Parse(item.ItemId)));
                     if (orderItem == null) continue;
                     
@@ -370,12 +370,14 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
             try
             {
                 operationService.SubmitChanges(editSession, Credentials);
+                order = operationService.GetOrderById(order.Id);
                 // Clients are removed only after the session has been submitted; if the submit
                 // throws, they stay bound to the order.
                 if (order.CustomerIds.Any())
                 {
-                    foreach (var customerId in order.CustomerIds)
+                    foreach (var customerId in order.CustomerIds.ToList())
                     {
+                        order = operationService.GetOrderById(order.Id);
                         operationService.RemoveOrderClient(order, operationService.GetClientById(customerId),
                             Credentials);
                     }

@@ -40,6 +40,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
     {
         private const string IikoWaiterOrderOriginName = "Waiter";
         private readonly CompositeDisposable _subscribers;
+        private static readonly HashSet<Guid> OrdersBeingConfirmed = new HashSet<Guid>();
 
         /// <summary>
         /// This handler is not subscribed in the constructor; only BeforeOrderBillHandler is. It
@@ -83,13 +84,12 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
                     ? "Get remarked payment type equals null" 
                     : "Get remarked payment type " + JsonConvert.SerializeObject(remarkedLoyaltyPaymentType));
                 
-                // Bonuses chosen above the order total are capped at the total. For example, 1500
-                // bonuses on a 1200.40 order become 1200, because Convert.ToInt32 rounds to the
-                // nearest integer (banker's rounding on .5).
+                // Bonuses chosen above the order total are capped at the total, truncated to a
+                // whole number. For example, 1500 bonuses on a 1200.60 order become 1200.
                 if (LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff > 0)
                 {
                     if (LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff > obj.Order.ResultSum)
-                        LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff = Convert.ToInt32(obj.Order.ResultSum);
+                        LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff = Convert.ToInt32(Math.Truncate(obj.Order.ResultSum));
 					
                     obj.OperationService.AddOrderExternalDataWithRetries("AddedBonuses", LoyaltyProvider.ShowBalanceWindow.BonusesToWriteOff.ToString(), false, order, LoyaltyProvider.Credentials);
                     
@@ -509,10 +509,16 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
         /// </summary>
         public async void OrderClosed(EntityChangedEventArgs<IOrder> obj)
         {
+            var confirming = false;
             try
             {
                 var order = obj.Entity;
                 if (ClosedOrdersCache.TryGet(order)) return;
+                lock (OrdersBeingConfirmed)
+                {
+                    if (ClosedOrdersCache.TryGet(order) || !OrdersBeingConfirmed.Add(order.Id)) return;
+                    confirming = true;
+                }
 
                 await LoyaltyHelper.SendUpdateTransactionIfBonusSumChangedAsync(order.TryGetOrderExternalDataByKey("AddedBonuses"),
                     order);
@@ -551,6 +557,11 @@ namespace LormeDor.Front.Remarked.JsonRpc.RemarkedLoyalty
             catch (Exception exception)
             {
                 HandleExceptionHelper.Handle(exception, nameof(OrderClosed));
+            }
+            finally
+            {
+                if (confirming)
+                    lock (OrdersBeingConfirmed) OrdersBeingConfirmed.Remove(obj.Entity.Id);
             }
         }
         

@@ -438,11 +438,11 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
 
                 // Будем удалять простые модификаторы, котоыре есть в заказе в бэке, но нет в заказе в киоске
                 var deleteSModifiers = kioskDish.SimpleModifiers.Count == 0 ?
-                    kioskDishFromIikoItem.SimpleModifiers : kioskDish.SimpleModifiers.Where(x => x.RemoteItemId.HasValue && !kioskDishFromIikoItem.SimpleModifiers.Any(y => y.RemoteItemId == x.RemoteItemId));
+                    kioskDishFromIikoItem.SimpleModifiers : kioskDishFromIikoItem.SimpleModifiers.Where(x => !kioskDish.SimpleModifiers.Any(y => y.RemoteItemId == x.RemoteItemId));
 
                 // Будем удалять групповые модификаторы, котоыре есть в заказе в бэке, но нет в заказе в киоске
                 var deleteGModifiers = kioskDish.GroupModifiers.Count == 0 ?
-                    kioskDishFromIikoItem.GroupModifiers : kioskDish.GroupModifiers.Where(x => x.RemoteItemId.HasValue && !kioskDishFromIikoItem.GroupModifiers.Any(y => y.RemoteItemId == x.RemoteItemId));
+                    kioskDishFromIikoItem.GroupModifiers : kioskDishFromIikoItem.GroupModifiers.Where(x => !kioskDish.GroupModifiers.Any(y => y.RemoteItemId == x.RemoteItemId));
 
                 // Если блюдо не комбо
                 var isDish = false;
@@ -607,11 +607,10 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
             temp.Add(mainCourseId);
 
             var result = combo.OrderRootItemsByGroups.Where(g => g.Key != mainCourseId).Select(g =>
-                new NewOrderRequestPackageGroup(g.Key, GenerateDishProduct(orderRootItems.Where(prod =>
-                        !_usedId.Contains(prod.Id) &&
-                        combo.OrderRootItemsByGroups.Any(a => a.Value == prod.Id)).FirstOrDefault() as IOrderProductItem,
-                    orderRootItems.Where(prod => !_usedId.Contains(prod.Id) && combo.OrderRootItemsByGroups.Any(a => a.Value == prod.Id)).FirstOrDefault(),
-                    ProductsType.Combo, combo.Amount, kioskCombo))).ToList();
+                new NewOrderRequestPackageGroup(g.Key,
+                    orderRootItems.FirstOrDefault(prod => prod.Id == g.Value) is IOrderRootItem groupItem && groupItem is IOrderProductItem groupProduct
+                        ? GenerateDishProduct(groupProduct, groupItem, ProductsType.Combo, combo.Amount, kioskCombo)
+                        : ProductToTypeConversion(orderRootItems.FirstOrDefault(prod => prod.Id == g.Value)))).ToList();
             _usedGroupId.Clear();
 
 
@@ -649,14 +648,14 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                     modifier.ResultSum / (int) orderProduct.Amount)).ToList();
 
             decimal summ = 0;
-            foreach (var num in orderProduct.PrimaryComponent.Modifiers.Select(s => s.ResultSum))
+            foreach (var modifierSum in orderProduct.PrimaryComponent.Modifiers.Select(s => s.ResultSum))
             {
-                summ += num;
+                summ += modifierSum;
             }
 
-            foreach (var num in orderProduct.CommonModifiers.Select(s => s.ResultSum))
+            foreach (var modifierSum in orderProduct.CommonModifiers.Select(s => s.ResultSum))
             {
-                summ += num;
+                summ += modifierSum;
             }
 
             NewOrderRequestDish basketDish = null;
@@ -699,9 +698,9 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                     modifier.ResultSum / (int) orderProduct.Amount)).ToList();
 
             decimal summ = 0;
-            foreach (var num in orderProduct.AssignedModifiers.Select(s => s.ResultSum))
+            foreach (var modifierSum in orderProduct.AssignedModifiers.Select(s => s.ResultSum))
             {
-                summ += num;
+                summ += modifierSum;
             }
 
             NewOrderRequestDish basketDish = null;
@@ -963,7 +962,7 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                 throw new JsonRpcException(-27000, "Finalize Exception.", "Field 'order' is null.");
             }
 
-            // Для предзаказов проверки пропускаются тк ордеров с такими статусами быть не может по сути K#102532
+            // Для предзаказов проверки пропускаются тк ордеров с такими статусами быть не может по сути
             if (!Settings.Default.PreorderMode)
             {
                 if (order.Payments == null || order.Payments.Count == 0 || order.ResultSum != order.Payments.Sum(x => x.Sum))
@@ -1640,16 +1639,16 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                 childItems.Add(mainCourseId, mainCourse);
             }
 
-            foreach (var package1 in package.Groups)
+            foreach (var packageGroup in package.Groups)
             {
-                var product = PluginContext.Operations.TryGetProductById(package1.Dish.BaseItemId);
-                var size = package1.Dish.Size.HasValue ? PluginContext.Operations.TryGetProductSizeById(package1.Dish.Size.Value) : null;
+                var product = PluginContext.Operations.TryGetProductById(packageGroup.Dish.BaseItemId);
+                var size = packageGroup.Dish.Size.HasValue ? PluginContext.Operations.TryGetProductSizeById(packageGroup.Dish.Size.Value) : null;
 
                 if (product.Template == null)
                 {
                     var productStub = session.AddOrderProductItem(package.Amount, product, order, orderGuestItem, size);
-                    FillOrderItemModifiers(package1.Dish, session, order, productStub);
-                    childItems.Add(package1.Id, productStub);
+                    FillOrderItemModifiers(packageGroup.Dish, session, order, productStub);
+                    childItems.Add(packageGroup.Id, productStub);
                 }
                 else
                 {
@@ -1659,8 +1658,8 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
                     session.ChangeOrderCookingItemAmount(package.Amount, productStub, order);
                     PluginContext.Log.Info("And it is compound: " + product.Template.Name);
 
-                    FillOrderItemModifiers(package1.Dish, product, session, primaryComponent, order, productStub);
-                    childItems.Add(package1.Id, productStub);
+                    FillOrderItemModifiers(packageGroup.Dish, product, session, primaryComponent, order, productStub);
+                    childItems.Add(packageGroup.Id, productStub);
                 }
             }
 

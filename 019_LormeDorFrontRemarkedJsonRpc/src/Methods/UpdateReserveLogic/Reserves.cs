@@ -29,9 +29,10 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
             var formatDateComing = handledReserveation.GuestsComingTime.HasValue ? handledReserveation.GuestsComingTime.Value.ToString("yyyy-MM-ddTHH:mm:sszzzz") : null;
 
             var guest = GuestHelper.GetGuestInfo(handledReserveation);
-            // A phone equal to this placeholder number is sent as null. This assumes the guest has
-            // at least one phone, since Phones[0] throws on an empty list.
-            guest.Phones[0] = guest.Phones[0] == "+70000000000" ? null : guest.Phones[0];
+            // A phone equal to this placeholder number is sent as null. Phones[0] is only read when
+            // the guest has at least one phone.
+            if (guest.Phones.Count > 0)
+                guest.Phones[0] = guest.Phones[0] == "+70000000000" ? null : guest.Phones[0];
             var status = reserveStatus ?? "other";
 
             // Dishes and deposits are read from the previous cached object before line 62
@@ -50,7 +51,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
                 Duration = (int)handledReserveation.Duration.TotalMinutes,
                 Number = "1",
                 Type = isBanquetOrder ? "banquet" : "reserve",
-                GuestCount = (int)handledReserveation.GuestsCount,
+                GuestCount = handledReserveation.GuestsCount,
                 Status = status,
                 Comment = handledReserveation.Comment.Length > 250 ? handledReserveation.Comment.Substring(0, 250) : handledReserveation.Comment,
                 TablesIds = tables,
@@ -62,7 +63,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
             };
             // The cache keeps the object just sent, including Delete-flagged entries. The next
             // update diffs against it.
-            RemarkedPlugin.ReservesObjectCache.AddOrUpdate(handledReserveation.Id, (UpdateReserveDTO.ReserveObj)UpdateObject);
+            RemarkedPlugin.ReservesObjectCache.AddOrUpdate(handledReserveation.Id, UpdateObject);
             RpcRequestConstructor<UpdateReserveDTO.ReserveObj> request = new RpcRequestConstructor<UpdateReserveDTO.ReserveObj>("UpdateReserve", UpdateObject);
             PluginContext.Log.Info("\n ************************************** \n IIKO => remarked: \n ************************************** \n " + request.ReadyJson + "\n ************************************** \n ");
             // A failed send is only logged, and the cache has already been updated. The change is
@@ -158,7 +159,7 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
             // left untouched.
             if (!RemarkedPlugin.CurrentPluginSettings.Reserve.EnableDishesExchange) return new List<Dish>();
 
-            if (handledReserveation.Order == null || handledReserveation.Order.Items.Count <= 0) return new List<Dish>();
+            if (handledReserveation.Order == null || (handledReserveation.Order.Items.Count <= 0 && !RemarkedPlugin.ReservesObjectCache.Contains(handledReserveation.Id))) return new List<Dish>();
 
             // An empty cache object is created here so TryGetById below finds one. Update later
             // replaces it with the full object.
@@ -230,8 +231,8 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
                             dish.ItemId = item.Id;
                             dish.DishId = ((IOrderCompoundItem)item).PrimaryComponent.Product.Id;
                             dish.Count = (int)((IOrderCompoundItem)item).Amount;
-                            // Unlike the product branch, no null check is made on Comment here.
-                            dish.Comment = string.IsNullOrEmpty(((IOrderCompoundItem)item).Comment.Comment) ? string.Empty : ((IOrderCompoundItem)item).Comment.Comment;
+                            // As in the product branch, a missing Comment is sent as an empty string.
+                            dish.Comment = string.IsNullOrEmpty(((IOrderCompoundItem)item).Comment?.Comment) ? string.Empty : ((IOrderCompoundItem)item).Comment.Comment;
                             if (dishesList.Any(d => d.ItemId == dish.ItemId))
                             {
                                 dishesList.RemoveAll(d => d.ItemId == dish.ItemId);

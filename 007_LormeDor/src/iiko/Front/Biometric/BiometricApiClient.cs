@@ -82,7 +82,7 @@ namespace LormeDor.iiko.Front.Biometric
                 {
                     // This must run before GetDevice, because GetDevice reads the controller list
                     // that RenewDevices puts into the cache. With an empty cache, GetDevice
-                    // returns null and the login below fails.
+                    // returns null and the login below is skipped.
                     UpdateDevicesSettings();
                     // The timer is created with no due time, so it does not fire until the Change
                     // call below starts it; it then calls Sync every 60000 ms (one minute), with
@@ -96,6 +96,11 @@ namespace LormeDor.iiko.Front.Biometric
                     _syncTimer.Change(60000, 60000);
                     
                     var settingDev = GetDevice();
+                    if (settingDev == null)
+                    {
+                        PluginContext.Log.Error("[BiometricApiClient:InitBioApiClient] No controller matches the configured scanner IP");
+                        return;
+                    }
                     PluginContext.Log.Info("GetDevice status "+settingDev.Ip + " " +settingDev.Login);
                     var statusLog = ScannerWorker.Instance.Login(settingDev.Ip, settingDev.Login, settingDev.Pass, cacheData);
                     PluginContext.Log.Info(String.Format("Scanner login status: {0}", statusLog));
@@ -226,11 +231,11 @@ namespace LormeDor.iiko.Front.Biometric
         {
             try
             {
-                var kek = new List<Controller>();
+                var orgDevices = new List<Controller>();
                 var controller = _apiClient.GetControllers();
-                var o = _apiClient.GetOrganization();
+                var organizations = _apiClient.GetOrganization();
                 
-                foreach(var organization in o) {
+                foreach(var organization in organizations) {
                     if (SettingsLoader.GuidOrg == organization.ExtId){
                         
                             var officeList = _apiClient.GetOrgUnit();
@@ -254,14 +259,14 @@ namespace LormeDor.iiko.Front.Biometric
                             {
                                 if (t.OrgUnit == getOrg.Id)
                                 {
-                                    kek.Add(t);
+                                    orgDevices.Add(t);
                                 }
                             }
                     }
                 }
                 // The device cache is replaced only after a successful pass. On a WebException the
                 // previous list stays in place.
-                _cache.SetDevices(kek);
+                _cache.SetDevices(orgDevices);
             }
             catch (WebException e)
             {
@@ -284,7 +289,7 @@ namespace LormeDor.iiko.Front.Biometric
                 var users = PluginContext.Operations.GetUsers();
                 
                 var emplTrueId = new List<Employee>();
-                var kkek = new List<FingerprintModel>();
+                var ownedFingerprints = new List<FingerprintModel>();
                 
                 PluginContext.Log
                     .Info($" fingers : {fingerprints.Count}");
@@ -308,13 +313,13 @@ namespace LormeDor.iiko.Front.Biometric
                     {
                         if (finger.Owner == listsOfWorkersIds[i])
                         {
-                            kkek.Add(finger);
+                            ownedFingerprints.Add(finger);
                         }
                     }
                 }
                 // Fingerprints are stored before employees. Both lists are replaced together only
                 // when every request above succeeds.
-                _cache.SetFingers(kkek);
+                _cache.SetFingers(ownedFingerprints);
                 _cache.SetEmployees(emplTrueId);
             }
             catch (Exception e)
@@ -554,7 +559,7 @@ namespace LormeDor.iiko.Front.Biometric
         {
             try
             {
-                var o = _apiClient.GetOrganization();
+                var organizations = _apiClient.GetOrganization();
                 var zones = _apiClient.GetZone();
                 
                 var users = PluginContext.Operations.GetUsers();
@@ -563,7 +568,7 @@ namespace LormeDor.iiko.Front.Biometric
                 var userIiko = users.FirstOrDefault(u => u.Card == result.EmployeeNo);
                 if (userIiko != null)
                 {
-                    foreach (var organization in o)
+                    foreach (var organization in organizations)
                     {
                         if (SettingsLoader.GuidOrg == organization.ExtId)
                         {
@@ -572,12 +577,12 @@ namespace LormeDor.iiko.Front.Biometric
                                 if (organization.Id == zone.Org)
                                 {
                                     var employees = _apiClient.GetEmployee();
-                                    var chec = employees.FirstOrDefault(ch => ch.Card == userIiko.Card);
+                                    var sameCardEmployee = employees.FirstOrDefault(ch => ch.Card == userIiko.Card);
                                     PluginContext.Log
-                                        .Info($"check {chec}");
+                                        .Info($"check {sameCardEmployee}");
                                     var officeList = _apiClient.GetOrgUnit();
                                     var getOrg = officeList.FirstOrDefault(x => x.Org == organization.Id);
-                                    if (chec == null)
+                                    if (sameCardEmployee == null)
                                     {
                                         var zoneList = new List<int>() {zone.Id};
                                         var officeIdList = new List<int>() {getOrg.Id};

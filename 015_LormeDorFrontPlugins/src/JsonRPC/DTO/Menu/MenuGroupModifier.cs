@@ -40,9 +40,9 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
             Name = groupModifier.ProductGroup.Name;
             // Items is materialized into a list here, so later changes to the source do not affect
             // this snapshot.
-            Items = groupModifier.Items.Select(i => { return new MenuChildModifier(i) as MenuChildModifier; }).ToList();
-            List<Guid> segment = Items.Select(i => i.ProductId).ToList();
-            Services.SSTMenu.TargetModifiersIds.AddRange(segment);
+            Items = groupModifier.Items.Select(i => { return new MenuChildModifier(i); }).ToList();
+            List<Guid> modifierIds = Items.Select(i => i.ProductId).ToList();
+            Services.SSTMenu.TargetModifiersIds.AddRange(modifierIds);
         }
 
         public override bool Equals(object obj)
@@ -56,10 +56,10 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
 
                 MenuGroupModifier modifier = obj as MenuGroupModifier;
 
-                // Items is compared by reference, so differences or matches between separately
-                // built child lists are not detected.
+                // Items is compared element by element, in order.
                 return GroupId == modifier.GroupId && MinimumAmount == modifier.MinimumAmount && MaximumAmount == modifier.MaximumAmount &&
-                       Name == modifier.Name && FreeOfChargeAmount == modifier.FreeOfChargeAmount && Items == modifier.Items;
+                       Name == modifier.Name && FreeOfChargeAmount == modifier.FreeOfChargeAmount &&
+                       (Items == modifier.Items || (Items != null && modifier.Items != null && Items.SequenceEqual(modifier.Items)));
             }
             catch (Exception)
             {

@@ -60,9 +60,9 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
         public List<string> Barcodes { get; set; }
 
         /// <summary>
-        /// productsFromFile supplies extra barcodes that are appended after the product number.
+        /// barcodesFromFile supplies extra barcodes that are appended after the product number.
         /// </summary>
-        public MenuProductFull(Guid productId, List<string> productsFromFile = null)
+        public MenuProductFull(Guid productId, List<string> barcodesFromFile = null)
         {
             IProduct product = PluginContext.Operations.GetProductById(productId);
             // The copy must run first, because the code below reads Id and TaxPercent from it.
@@ -71,25 +71,25 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
             // A missing tax is sent as -1, so the client always gets a number.
             TaxPercent = TaxPercent != null ? TaxPercent.Value : -1;
 
-            List<Guid> sizes = new List<Guid>();
-            sizes = PluginContext.Operations.TryGetDisabledSizesByProduct(product).Select(p => p.Id).ToList();
+            List<Guid> disabledSizeIds = new List<Guid>();
+            disabledSizeIds = PluginContext.Operations.TryGetDisabledSizesByProduct(product).Select(p => p.Id).ToList();
 
             // A scale on the product itself takes precedence. A template's scale is used only when
             // the product has none. With neither, Scale stays null.
             if (product.Scale != null)
             {
-                Scale = new MenuProductScaleFull(product, product.Scale, sizes);
+                Scale = new MenuProductScaleFull(product, product.Scale, disabledSizeIds);
             }
             else if (product.Template != null && product.Template.Scale != null)
             {
-                Scale = new MenuProductScaleFull(product, product.Template.Scale, sizes);
+                Scale = new MenuProductScaleFull(product, product.Template.Scale, disabledSizeIds);
             }
 
             // The product number is always the first barcode, even when it is null or empty.
             Barcodes = new List<string> { product.Number };
 
-            if (productsFromFile != null && productsFromFile.Count > 0)
-                Barcodes.AddRange(productsFromFile);
+            if (barcodesFromFile != null && barcodesFromFile.Count > 0)
+                Barcodes.AddRange(barcodesFromFile);
 
             // Relies on Id having been filled by the copier and on SSTMenu.DisabledIds being
             // loaded beforehand.
@@ -128,9 +128,10 @@ namespace LormeDor.Front.Plugins.JsonRPC.DTO.Menu
                     return false;
                 }
 
-                // Category and Scale are compared by reference, and Barcodes is not compared at
-                // all, so a barcode-only change never shows as a difference.
-                if ( !(Category == product.Category && MenuIndex == product.MenuIndex && Number == product.Number && Scale == product.Scale
+                // Category is compared by reference, Scale by its JSON form, and Barcodes is not
+                // compared at all, so a barcode-only change never shows as a difference.
+                if ( !(Category == product.Category && MenuIndex == product.MenuIndex && Number == product.Number
+                                                && JsonConvert.SerializeObject(Scale) == JsonConvert.SerializeObject(product.Scale)
                                                 && TaxPercent == product.TaxPercent && MeasuringUnitName == product.MeasuringUnitName) )
                 {
                     return false;

@@ -95,7 +95,7 @@ namespace LormeDor.SST.Plugins.Back.Terminals
             {
                 var allSettings = EntityManager.INSTANCE.GetAll<PluginSettings>();
 
-                var thisPluginSetting = allSettings.Where(s => s.PluginKey == ConfigurationPlugin.AssemblyId).ToList();
+                var thisPluginSetting = allSettings.Where(s => s.PluginKey == ConfigurationPlugin.AssemblyId).OrderBy(s => s.Deleted).ToList();
 
                 // This tests the count of all plugin records of every plugin, not just this
                 // plugin's. With two or more records anywhere, every copy of this plugin's record
@@ -106,11 +106,11 @@ namespace LormeDor.SST.Plugins.Back.Terminals
                     foreach (var s in thisPluginSetting.Skip(1))
                     {
                         s.Deleted = true;
-                        var serviceMethodCall1 = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(s) });
-                        new AsyncCallHelper<object>().Call(serviceMethodCall1);
+                        var deletionCall = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(s) });
+                        new AsyncCallHelper<object>().Call(deletionCall);
                     }
 
-                    var setting = allSettings.Where(s => s.PluginKey == ConfigurationPlugin.AssemblyId).FirstOrDefault();
+                    var setting = thisPluginSetting.FirstOrDefault();
                     setting.Deleted = false;
                     var serviceMethodCall = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(setting) });
                     new AsyncCallHelper<object>().Call(serviceMethodCall);
@@ -166,8 +166,8 @@ namespace LormeDor.SST.Plugins.Back.Terminals
                     foreach (var s in allSettingsRecords.Skip(1))
                     {
                         s.Deleted = true;
-                        var serviceMethodCall1 = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(s) });
-                        new AsyncCallHelper<object>().Call(serviceMethodCall1);
+                        var deletionCall = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(s) });
+                        new AsyncCallHelper<object>().Call(deletionCall);
                     }
 
                     var setting = settings.Where(s => s.PluginKey == configId).OrderByDescending(s => s.Created).FirstOrDefault();
@@ -246,8 +246,7 @@ namespace LormeDor.SST.Plugins.Back.Terminals
 
         /// <summary>
         /// Writes an empty settings record for the given key. It then returns the one read back
-        /// from the entity cache, not the local instance, so the caller sees whatever the cache
-        /// holds after the call.
+        /// from the entity cache, or the local instance while the cache does not hold it yet.
         /// </summary>
         private PluginSettings CreateSettingsRecord(Guid settingId)
         {
@@ -259,7 +258,7 @@ namespace LormeDor.SST.Plugins.Back.Terminals
             var serviceMethodCall = ServiceClientFactory.FrontUpdateService.UpdatePluginSettings(new List<ByValue<PluginSettings>> { new ByValue<PluginSettings>(newSetting) });
             new AsyncCallHelper<object>().Call(serviceMethodCall);
 
-            newSetting = EntityManager.INSTANCE.GetAllNotDeleted<PluginSettings>().FirstOrDefault(s => s.PluginKey == settingId);
+            newSetting = EntityManager.INSTANCE.GetAllNotDeleted<PluginSettings>().FirstOrDefault(s => s.PluginKey == settingId) ?? newSetting;
 
             return newSetting;
         }
@@ -298,6 +297,7 @@ namespace LormeDor.SST.Plugins.Back.Terminals
                     // Must run while _currConfig is still set, because DeleteConfig looks up and
                     // removes by its id.
                     DeleteConfig();
+                    _currConfig = null;
 
                     MessageBox.Show(Properties.Resources.ConfigDeleted ?? "");
                 }
@@ -347,13 +347,20 @@ namespace LormeDor.SST.Plugins.Back.Terminals
                 new AsyncCallHelper<object>().Call(serviceMethodCall);
                 
 
-                // The edited config is moved to the end of configs. That changes the order, which
-                // is why the caller refreshes the terminal list after saving.
+                // The edited config replaces its entry in place, so configs keeps the order the
+                // terminal list shows.
                 if (_currConfig != null)
                 {
                     _currConfig.LastRevision = DateTime.Now;
-                    configs.RemoveAll(c => c.Id == _currConfig.Id);
-                    configs.Add(_currConfig);
+                    var index = configs.ToList().FindIndex(c => c.Id == _currConfig.Id);
+                    if (index >= 0)
+                    {
+                        configs[index] = _currConfig;
+                    }
+                    else
+                    {
+                        configs.Add(_currConfig);
+                    }
                 }
 
                 // Each config is passed to SaveConfig. SaveConfig skips the server write when the

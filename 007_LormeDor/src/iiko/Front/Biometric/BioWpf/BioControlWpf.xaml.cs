@@ -232,23 +232,23 @@ namespace LormeDor.iiko.Front.Biometric.BioWpf
                                     // An existing server employee is looked up by card. When one
                                     // is found, nothing is registered and only the fingerprint
                                     // upload below runs.
-                                    var check = employees.FirstOrDefault(ch => ch.Card == UserIiko.Card);
-                                    PluginContext.Log.Info($"check {check}");
+                                    var sameCardEmployee = employees.FirstOrDefault(ch => ch.Card == UserIiko.Card);
+                                    PluginContext.Log.Info($"check {sameCardEmployee}");
                                     var orgUnit = _apiClient.GetOrgUnit();
-                                    var check2 = orgUnit.FirstOrDefault(x => x.Org == org.Id);
+                                    var orgUnitOfOrg = orgUnit.FirstOrDefault(x => x.Org == org.Id);
 
-                                    if (check == null)
+                                    if (sameCardEmployee == null)
                                     {
                                         // When the organisation has an org unit, the new employee
                                         // is allowed into that unit. Otherwise a fixed unit list
                                         // is used, and an org unit keyed by the restaurant's
                                         // department id is created afterwards.
-                                        if (check2 != null)
+                                        if (orgUnitOfOrg != null)
                                         {
 
 
                                             var allowedZones = new List<int> { zon.Id };
-                                            var allowedUnits = new List<int> { check2.Id };
+                                            var allowedUnits = new List<int> { orgUnitOfOrg.Id };
                                             var employee = new Employee
                                             {
                                                 Card = UserIiko.Card,
@@ -276,13 +276,13 @@ namespace LormeDor.iiko.Front.Biometric.BioWpf
                                             };
                                             _apiClient.TryPostEmployee(employee);
                                             PluginContext.Log.Info($"Send employee {employee}");
-                                            var employee2 = new OrgUnit
+                                            var newOrgUnit = new OrgUnit
                                             {
                                                 ExtKey = guidOrgUnit,
                                                 Org = org.Id,
                                                 Title = org.Title,
                                             };
-                                            _apiClient.TryPostOrgUnit(employee2);
+                                            _apiClient.TryPostOrgUnit(newOrgUnit);
                                         }
                                     }
                                 }
@@ -300,14 +300,14 @@ namespace LormeDor.iiko.Front.Biometric.BioWpf
                 // registration above matched them by card. If no ExtId matches, nothing is
                 // uploaded and the finger is not marked as enrolled.
                 checkCard = _apiClient.GetEmployee();
-                foreach (var sm in checkCard)
+                foreach (var serverEmployee in checkCard)
                 {
-                    var idd = UserIiko.Id;
+                    var userId = UserIiko.Id;
                     // The fingerprint is posted and the finger marked for every server employee
                     // with this ExtId.
-                    if (sm.ExtId == idd)
+                    if (serverEmployee.ExtId == userId)
                     {
-                        var id = sm.Id;
+                        var id = serverEmployee.Id;
                         var fingerprintModel = new FingerprintModel
                         {
                             Number = fingerNumber, Fingerprint = finger, Owner = id,

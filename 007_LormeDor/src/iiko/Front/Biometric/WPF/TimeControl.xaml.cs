@@ -114,15 +114,15 @@ namespace LormeDor.iiko.Front.Biometric.WPF
 
                     LormeDor.Biometric.External.ExternalModels.IikoAttendance attendance = new LormeDor.Biometric.External.ExternalModels.IikoAttendance();
 
-                    CorporateItemDtoes obj = IikoApiClient.Instance.GetDepartments();
-                    MainXml cos = IikoApiClient.Instance.GetEmployees();
+                    CorporateItemDtoes corporateItems = IikoApiClient.Instance.GetDepartments();
+                    MainXml employeesXml = IikoApiClient.Instance.GetEmployees();
 
-                    var dep = obj.CorporateItemDto;
-                    var emp = cos.Employees.Employee;
+                    var dep = corporateItems.CorporateItemDto;
+                    var emp = employeesXml.Employees.Employee;
 
                     // The back-office employee is looked up by the scanned employee's ExtId, which
                     // supplies the preferred department code.
-                    var empid = emp.FirstOrDefault(adsa => adsa.Id == _emplo.ExtId.ToString());
+                    var backOfficeEmployee = emp.FirstOrDefault(adsa => adsa.Id == _emplo.ExtId.ToString());
 
                     // DateTo starts equal to DateFrom. The close branch overwrites it with the
                     // scan time.
@@ -131,15 +131,15 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     attendance.EmployeeId = user.Id.ToString();
                     attendance.Comment = "Opened with Biometric";
 
-                    // A code with no matching department leaves depid null. The resulting
+                    // A code with no matching department leaves preferredDepartment null. The resulting
                     // exception lands in the catch below, which falls back to the host
                     // restaurant's department.
-                    if (empid.PreferredDepartmentCode != null)
+                    if (backOfficeEmployee.PreferredDepartmentCode != null)
                     {
                         try
                         {
-                            var depid = dep.FirstOrDefault(adsa => adsa.Code.ToString() == empid.PreferredDepartmentCode);
-                            attendance.DepartmentId = depid.Id;
+                            var preferredDepartment = dep.FirstOrDefault(adsa => adsa.Code.ToString() == backOfficeEmployee.PreferredDepartmentCode);
+                            attendance.DepartmentId = preferredDepartment.Id;
                         }
                         catch (Exception)
                         {
@@ -347,9 +347,9 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     {
                         // Item2 false means the open never reached the back office, so the whole
                         // attendance, DateFrom through DateTo, is created in one call.
-                        bool finalCreat = IikoApiClient.Instance.CreateAttendanceFinal(attendance, true);
+                        bool finalCreated = IikoApiClient.Instance.CreateAttendanceFinal(attendance, true);
 
-                        if (finalCreat)
+                        if (finalCreated)
                         {
                             PluginContext.Log.Info($"[TimeControl] OpenClose: Attendance was finaly created (closed) for user {user.Name}");
                             AttendanceCache.Instance.Cache.Delete(user.Id);
@@ -386,9 +386,18 @@ namespace LormeDor.iiko.Front.Biometric.WPF
 
                         _timer.Start();
 
-                        OpenClose.Text = Properties.Resources.CouldnotSendAttendence;
-                        MainBorder.Background = new SolidColorBrush(Colors.White);
-                        OpenClose.Margin = new Thickness(10, 84, 10, 45);
+                        if (finalCreated)
+                        {
+                            OpenClose.Text = Properties.Resources.AttendanceClose;
+                            Time.Content = attendance.DateTo.ToString("yyyy-MM-dd HH:mm");
+                            MainBorder.Background = new SolidColorBrush(Colors.Red);
+                        }
+                        else
+                        {
+                            OpenClose.Text = Properties.Resources.CouldnotSendAttendence;
+                            MainBorder.Background = new SolidColorBrush(Colors.White);
+                            OpenClose.Margin = new Thickness(10, 84, 10, 45);
+                        }
                     }
                 }
             }
@@ -456,14 +465,14 @@ namespace LormeDor.iiko.Front.Biometric.WPF
 
                     LormeDor.Biometric.External.ExternalModels.IikoAttendance attendance = new LormeDor.Biometric.External.ExternalModels.IikoAttendance();
 
-                    CorporateItemDtoes obj = IikoApiClient.Instance.GetDepartments();
-                    MainXml cos = IikoApiClient.Instance.GetEmployees();
+                    CorporateItemDtoes corporateItems = IikoApiClient.Instance.GetDepartments();
+                    MainXml employeesXml = IikoApiClient.Instance.GetEmployees();
 
 
-                    var dep = obj.CorporateItemDto;
-                    var emp = cos.Employees.Employee;
+                    var dep = corporateItems.CorporateItemDto;
+                    var emp = employeesXml.Employees.Employee;
 
-                    var empid = emp.FirstOrDefault(adsa => adsa.Id == _emplo.ExtId.ToString());
+                    var backOfficeEmployee = emp.FirstOrDefault(adsa => adsa.Id == _emplo.ExtId.ToString());
 
                   
 
@@ -472,12 +481,12 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     attendance.EmployeeId = user.Id.ToString();
                     attendance.Comment = "Opened with Biometric";
 
-                    if (empid.PreferredDepartmentCode != null)
+                    if (backOfficeEmployee.PreferredDepartmentCode != null)
                     {
                         try
                         {
-                            var depid = dep.FirstOrDefault(adsa => adsa.Code.ToString() == empid.PreferredDepartmentCode);
-                            attendance.DepartmentId = depid.Id;
+                            var preferredDepartment = dep.FirstOrDefault(adsa => adsa.Code.ToString() == backOfficeEmployee.PreferredDepartmentCode);
+                            attendance.DepartmentId = preferredDepartment.Id;
                         }
                         catch (Exception)
                         {
@@ -564,6 +573,7 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                             {
                                 PluginContext.Operations.AddErrorMessage($"{Properties.Resources.CouldnotSendAttendence} {user.Name}", "Biometric", default(TimeSpan?));
                                 PluginContext.Log.Error($"[TimeControl] OpenCloseWithFace: Attendance was not closed for user {user.Name}");
+                                AttendanceToSendCache.Instance.Cache.Add(attendanceTuple);
 
                                 BiometricApiClient.Instance
                                     .SendEvent(_emplo.Id, BiometricEventType.TimeControlInvalid, _biometricType);
@@ -588,9 +598,9 @@ namespace LormeDor.iiko.Front.Biometric.WPF
                     {
                         // As in the fingerprint path, an open that never reached the back office
                         // is sent now as one complete attendance.
-                        bool finalCreat = IikoApiClient.Instance.CreateAttendanceFinal(attendance, true);
+                        bool finalCreated = IikoApiClient.Instance.CreateAttendanceFinal(attendance, true);
 
-                        if (finalCreat)
+                        if (finalCreated)
                         {
                             PluginContext.Log.Info($"[TimeControl] OpenCloseWithFace: Attendance was finaly created (closed) for user {user.Name}");
                             AttendanceCache.Instance.Cache.Delete(user.Id);

@@ -123,10 +123,10 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
             // this throws.
             var dep = depId[0];
 
-            foreach (var modelse in employees)
+            foreach (var oldEmployee in employees)
             {
-                var card = modelse.Card;
-                var guid = modelse.EmployeeId;
+                var card = oldEmployee.Card;
+                var guid = oldEmployee.EmployeeId;
 
                 var allowedZones = new List<int> { 1 };
                 var allowedUnits = new List<int> { 20 };
@@ -156,28 +156,29 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
             // Not used below.
             var serverCards = serverEmployees.Select(info => info.Card).ToList();
 
-            var owner = new List<int>();
+            var owner = new List<int?>();
 
             try
             {
                 // For each fingerprint, takes the new id of the first server employee whose ExtId
                 // matches and whose default unit is a known department. A fingerprint with no
-                // match adds nothing to owner.
-                foreach (var fingerId in fingerprints)
+                // match gets null in owner and is not posted.
+                foreach (var oldFingerprint in fingerprints)
                 {
-                    var depzi = serverEmployees.Select(gui => gui.ExtId).ToList();
+                    owner.Add(null);
+                    var extIds = serverEmployees.Select(gui => gui.ExtId).ToList();
 
-                    for (int i = 0; i < depzi.Count; i++)
+                    for (int i = 0; i < extIds.Count; i++)
                     {
-                        var depnew = serverEmployees.Select(dkd => dkd.DefaultUnitId).ToList();
+                        var defaultUnitIds = serverEmployees.Select(dkd => dkd.DefaultUnitId).ToList();
 
                         var idInt = serverEmployees.Select(info => info.Id).ToList();
-                        var Dep = deps.FirstOrDefault(le => le.Id == depnew[i]);
+                        var Dep = deps.FirstOrDefault(le => le.Id == defaultUnitIds[i]);
                         if (Dep != null)
                         {
-                            if (fingerId.EmployeeId == depzi[i])
+                            if (oldFingerprint.EmployeeId == extIds[i])
                             {
-                                owner.Add(idInt[i]);
+                                owner[owner.Count - 1] = idInt[i];
 
                                 break;
                             }
@@ -194,11 +195,13 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
             //Достать ID сотрудников и FingerID
             for (int i = 0; i < fingerprints.Count; i++)
             {
+                if (i >= owner.Count || owner[i] == null)
+                    continue;
                 var fingerprint = new FingerprintModel
                 {
                     Number = fingerNumbers[i],
                     Fingerprint = fingerCodes[i],
-                    Owner = owner[i]
+                    Owner = owner[i].Value
                 };
                 api.TryPostFingerprint(fingerprint);
             }
@@ -219,22 +222,22 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.OldSettings
             var customerJson = jSetting.FirstOrDefault(s => s.Key == "CoreSettings") as TextBox;
             // If the record has no "CoreSettings" entry, customerJson is null and this throws
             // before the try block.
-            string tjs = customerJson.Value;
+            string settingsJson = customerJson.Value;
             OldSettingsData  targetObject = null;
             try
             {
                 try
                 {
-                    targetObject = JsonConvert.DeserializeObject<OldSettingsData>(tjs);
+                    targetObject = JsonConvert.DeserializeObject<OldSettingsData>(settingsJson);
                     return targetObject;
                 }
-                catch (InvalidOperationException)
+                catch (JsonException)
                 {
                     // Fallback for a value stored as a JSON string inside a string: strip the
                     // outer quotes and backslashes, parse it, then save it back in plain form.
-                    tjs = tjs.Substring(1, tjs.Length - 2).Replace("\\", "");
+                    settingsJson = settingsJson.Substring(1, settingsJson.Length - 2).Replace("\\", "");
 
-                    targetObject = JsonConvert.DeserializeObject<OldSettingsData>(tjs);
+                    targetObject = JsonConvert.DeserializeObject<OldSettingsData>(settingsJson);
                     SaveSettings(targetObject);
                     System.Windows.Forms.MessageBox.Show("Settings rewritten");
                     return targetObject;
