@@ -264,10 +264,11 @@ namespace Biometric.Back.Tests
             SaveSettings();
             var old = new OldFingerprintServer();
             old.Start(Servers.Program.FreePort());
-            var employeeId = Guid.NewGuid();
+            Guid employeeId = Guid.NewGuid(), noCard = Guid.NewGuid();
             old.Users.Add(JObject.FromObject(new { id = 1, employeeId, card = "2001", pin = 1 }));
-            old.Users.Add(JObject.FromObject(new { id = 2, employeeId = Guid.NewGuid(), card = "not a card", pin = 2 }));
+            old.Users.Add(JObject.FromObject(new { id = 2, employeeId = noCard, card = "not a card", pin = 2 }));
             old.Users.Add(JObject.FromObject(new { id = 3, employeeId = Guid.NewGuid(), card = (string)null, pin = 3 }));
+            old.Fingers.Add(JObject.FromObject(new { id = 4, number = 1, fingerprint = "LOST-TPL", employeeId = noCard }));
             old.Fingers.Add(JObject.FromObject(new { id = 5, number = 3, fingerprint = "OLD-TPL", employeeId }));
             try
             {
@@ -286,36 +287,6 @@ namespace Biometric.Back.Tests
             var finger = _acs.Items("acl/fingerprint").Single();
             Assert.Equal("OLD-TPL", (string)finger["Fingerprint"]);
             Assert.Equal((int)employee["Id"], (int)finger["Owner"]);
-        }
-
-        [Fact]
-        public void TransferSkipsAFingerprintWhoseEmployeeWasNotPostedAndKeepsTheOthersOwners()
-        {
-            SaveSettings();
-            // The transfer's cloud address is copied once a process: point it at this test's server.
-            LormeDor.iiko.Back.Plugins.Biometric.OldSettings.OldSettingsLoader.ServerAddress = new Uri(_acs.Address);
-            var old = new OldFingerprintServer();
-            old.Start(Servers.Program.FreePort());
-            Guid employeeId = Guid.NewGuid(), noCard = Guid.NewGuid();
-            old.Users.Add(JObject.FromObject(new { id = 1, employeeId, card = "2001", pin = 1 }));
-            old.Users.Add(JObject.FromObject(new { id = 2, employeeId = noCard, card = "not a card", pin = 2 }));
-            old.Fingers.Add(JObject.FromObject(new { id = 4, number = 1, fingerprint = "LOST-TPL", employeeId = noCard }));
-            old.Fingers.Add(JObject.FromObject(new { id = 5, number = 3, fingerprint = "OLD-TPL", employeeId }));
-            try
-            {
-                var dialog = new LormeDor.iiko.Back.Plugins.Biometric.OldSettings.OldConfigInputBox();
-                dialog.Show();
-                Find<System.Windows.Forms.TextBox>(dialog, "NameServerBD").Text = old.Address;
-                Find<System.Windows.Forms.TextBox>(dialog, "NameBD").Text = _org["Id"].ToString();
-                Find<Button>(dialog, "Submit").PerformClick();
-            }
-            finally
-            {
-                old.Dispose();
-            }
-            var finger = _acs.Items("acl/fingerprint").Single();
-            Assert.Equal("OLD-TPL", (string)finger["Fingerprint"]);
-            Assert.Equal((int)_acs.Items("acl/employee").Single()["Id"], (int)finger["Owner"]);
         }
 
         [Fact]
