@@ -117,7 +117,13 @@ namespace Servers.Sentry
         /// <summary>A self-signed certificate for 127.0.0.1, made with Mono.Security (Mono lacks CertificateRequest).</summary>
         private static X509Certificate2 MakeCertificate()
         {
-            var key = new RSACryptoServiceProvider(2048);
+            // Mono.Security writes a private key part that starts with a zero byte with a needless leading zero, and btls then
+            // fails the handshake (about one key in 64), so such a key is made again.
+            RSACryptoServiceProvider key;
+            RSAParameters parts;
+            do
+                parts = (key = new RSACryptoServiceProvider(2048)).ExportParameters(true);
+            while (Array.Exists(new[] { parts.D, parts.DP, parts.DQ, parts.InverseQ }, part => part[0] == 0));
             var builder = new Mono.Security.X509.X509CertificateBuilder(3)
             {
                 SerialNumber = Guid.NewGuid().ToByteArray(), IssuerName = "CN=127.0.0.1", SubjectName = "CN=127.0.0.1",
