@@ -141,6 +141,9 @@ namespace Biometric.Tests
             WaitFor(() => Printed("[FingerprintListener] 3 fingerprints of 2 employees loaded"));
             Finger("TPL-CASHIER-LEFT");
             WaitFor(() => Printed("Attempt number - 1"));
+            // the login ends here, so that no Fraud of its attempts reaches the next test's server
+            Host.LoginByCard("1001");
+            WaitFor(() => Events("Success").Count == 1);
         }
 
         [Fact]
