@@ -77,7 +77,8 @@ namespace Resto.Front.Api.Host
 
         /// <summary>Runs the cashier's action on a worker thread. Whenever the worker waits (a popup, a scan), the next
         /// input line is read: `scan <text>` goes to Scanner, anything else answers the worker's popup (a line read
-        /// while no popup is open waits for the next popup, or, once the action ended, is the next command).
+        /// while no popup is open waits for the next popup, and no further line is read before it is used; once the
+        /// action ended, it is the next command).
         /// The action's exception is thrown here.</summary>
         public void Interactive(Action action)
         {
@@ -116,7 +117,8 @@ namespace Resto.Front.Api.Host
                         continue;
                     }
                     waits = reader.Asking || (_interactiveWorker.ThreadState & ThreadState.WaitSleepJoin) != 0 ? waits + 1 : 0;
-                    if (waits < 3)
+                    // A line held for the next popup is used before the next one is read, so a later scan waits for it.
+                    if (waits < 3 || early.Count > 0)
                         continue;
                     waits = 0;
                     var line = source.ReadLine();
@@ -148,13 +150,16 @@ namespace Resto.Front.Api.Host
         private sealed class AnswerReader : TextReader
         {
             public BlockingCollection<string> Answers { get; } = new BlockingCollection<string>();
-            public volatile bool Asking;
+            private volatile bool _reading;
+
+            /// <summary>A popup waits for its answer; one handed on that the action has not taken yet does not count.</summary>
+            public bool Asking => _reading && Answers.Count == 0;
 
             public override string ReadLine()
             {
-                Asking = true;
+                _reading = true;
                 try { return Answers.TryTake(out var line, Timeout.Infinite) ? line : null; }
-                finally { Asking = false; }
+                finally { _reading = false; }
             }
         }
 
