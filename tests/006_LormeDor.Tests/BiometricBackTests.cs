@@ -299,32 +299,17 @@ namespace Biometric.Back.Tests
             typeof(BiometricPlugin).GetField("_cardSync", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(BiometricPlugin).Assembly.GetType("LormeDor.iiko.Back.Plugins.Biometric.Employees.EmployeeDataLoader")
                 .GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            var cloud = _acs.Add("acl/employee", new { ExtId = CashierId, Card = "1001", Org = (int)_org["Id"], AllowedUnits = new int[0], AllowedZones = new[] { 5 } });
-            Start();
-            for (var i = 0; i < 100 && (string)_acs.Items("acl/employee").Single()["Card"] != "5001"; i++)
-                Thread.Sleep(100);
-            Assert.Equal("5001", (string)_acs.Items("acl/employee").Single(e => (int)e["Id"] == (int)cloud["Id"])["Card"]);
-            Assert.Equal(new[] { 5 }, _acs.Items("acl/employee").Single()["AllowedZones"].ToObject<int[]>());
-        }
-
-        [Fact]
-        public void CardSyncGoesOnPastAnEmployeeWithoutACard()
-        {
-            SaveSettings();
-            BiometricPlugin.CancelTokenSource.Cancel();
-            BiometricPlugin.CancelTokenSource = new CancellationTokenSource();
-            typeof(BiometricPlugin).GetField("_cardSync", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            typeof(BiometricPlugin).Assembly.GetType("LormeDor.iiko.Back.Plugins.Biometric.Employees.EmployeeDataLoader")
-                .GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // a cook without a back-office card comes first: the sync goes on past him
             var cook = Guid.NewGuid();
             _host.Users.Add(new User { Id = cook, Name = new LocalizableName("Cook"), LoginName = "cook", Code = "12", Employee = true });
             _acs.Add("acl/employee", new { ExtId = cook, Card = "1003", Org = (int)_org["Id"], AllowedUnits = new int[0], AllowedZones = new[] { 5 } });
             var cloud = _acs.Add("acl/employee", new { ExtId = CashierId, Card = "1001", Org = (int)_org["Id"], AllowedUnits = new int[0], AllowedZones = new[] { 5 } });
             Start();
-            string Card() => (string)_acs.Items("acl/employee").Single(e => (int)e["Id"] == (int)cloud["Id"])["Card"];
-            for (var i = 0; i < 100 && Card() != "5001"; i++)
+            JToken Cashier() => _acs.Items("acl/employee").Single(e => (int)e["Id"] == (int)cloud["Id"]);
+            for (var i = 0; i < 100 && (string)Cashier()["Card"] != "5001"; i++)
                 Thread.Sleep(100);
-            Assert.Equal("5001", Card());
+            Assert.Equal("5001", (string)Cashier()["Card"]);
+            Assert.Equal(new[] { 5 }, Cashier()["AllowedZones"].ToObject<int[]>());
         }
 
         [Theory]

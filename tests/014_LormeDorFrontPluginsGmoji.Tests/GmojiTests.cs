@@ -61,23 +61,14 @@ namespace Gmoji.Tests
         [Fact]
         public void TwoCouponsAreSpentAndPayTheSmallerOfTotalAndCoupons()
         {
-            Assert.Null(Pay("0\nscan 4650001112223331\n0\n1234\nyes\nscan 4650001112224441\n0\n2345\nno\n"));
+            // the first coupon is scanned twice: the second scan, during the popups, does not skip the next coupon's scan
+            Assert.Null(Pay("0\nscan 4650001112223331\nscan 4650001112223331\n0\n1234\nyes\nscan 4650001112224441\n0\n2345\nno\n"));
 
             Assert.Equal("spent", State(1));
             Assert.Equal("spent", State(2));
             Assert.Equal(400m, _order.PaymentList.Single().Sum);
             Run("", () => _host.PayOrder(_order));
             Assert.Equal(Resto.Front.Api.Data.Orders.OrderStatus.Closed, _order.Status);
-        }
-
-        [Fact]
-        public void ASecondScanDuringThePopupsDoesNotSkipTheNextCouponsScan()
-        {
-            Assert.Null(Pay("0\nscan 4650001112223331\nscan 4650001112223331\n0\n1234\nyes\nscan 4650001112224441\n0\n2345\nno\n"));
-
-            Assert.Equal("spent", State(1));
-            Assert.Equal("spent", State(2));
-            Assert.Equal(400m, _order.PaymentList.Single().Sum);
         }
 
         [Fact]
