@@ -67,6 +67,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
+            var saved = true;
             // Only a hidden size needs a stored entry; if all sizes are visible, any saved entry
             // for the product is dropped instead.
             if (myData.Any(x => !x.IsVisible))
@@ -88,19 +89,18 @@ namespace LormeDor.Plugin.Back.SmartKiosk
                     SizeSettings = settings
                 };
                 GeneralSettingsHelper.GeneralSettings.ProductSettings.Add(_savedProductSettings);
-                GeneralSettingsHelper.TrySaveSettings();
+                saved = GeneralSettingsHelper.TrySaveSettings();
 
             }
             else if (_savedProductSettings != null)
             {
                 // Removing the entry restores the default of all sizes visible.
                 GeneralSettingsHelper.GeneralSettings.ProductSettings.Remove(GeneralSettingsHelper.GeneralSettings.ProductSettings.First(x => x.ProductId == _savedProductSettings.ProductId));
-                GeneralSettingsHelper.TrySaveSettings();
+                saved = GeneralSettingsHelper.TrySaveSettings();
                 _savedProductSettings = null;
             }
 
-            // Shown even when TrySaveSettings returns false, because its result is not checked.
-            MessageBox.Show(Properties.Resources.SettingsSaved);
+            MessageBox.Show(saved ? Properties.Resources.SettingsSaved : Properties.Resources.ErrorSavingSettings);
         }
 
         private void DataGrid_AutoGeneratingColumn(object sender, System.Windows.Controls.DataGridAutoGeneratingColumnEventArgs e)

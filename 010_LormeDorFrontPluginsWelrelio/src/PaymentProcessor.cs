@@ -260,6 +260,11 @@ namespace LormeDor.Front.Plugins.Welrelio
                 throw new PaymentActionFailedException("Оплата невозможна. К заказу не привязана карта гостя.");
             }
 
+            // The spending is registered once an order: paying again after an earlier payment
+            // was cancelled or retried keeps the spending already registered.
+            if (_paymentsCache.Contains(orderId.Value))
+                return;
+
             try
             {
                 // The order is read again here only to get its number for the server request.
@@ -276,8 +281,6 @@ namespace LormeDor.Front.Plugins.Welrelio
                 throw new PaymentActionFailedException("Отсутствует связь с сервером. Невозможно произвести платеж.");
             }
 
-            // Throws if this order already has a recorded payment, which happens after the
-            // spending has already been registered on the server.
             _paymentsCache.Add(orderId.Value, new LoyaltyPayment(orderId.Value, sum, card));
         }
 

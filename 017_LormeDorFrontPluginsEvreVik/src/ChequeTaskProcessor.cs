@@ -59,8 +59,8 @@ namespace LormeDor.Front.Plugins.EvreVik
                         if (!cancelResult.IsSuccessful)
                         {
                             PluginContext.Log.Error($"ApiVoidRequest returne Status: {cancelResult.IsSuccessful} Message: {cancelResult.ErrorMessage}");
-                            // Any CafeSessionException stops the remaining voids and skips
-                            // reconciliation; the outer catch only logs it.
+                            // Any CafeSessionException stops the remaining voids, skips
+                            // reconciliation and the Z report; the outer catch logs it.
                             throw new CafeSessionException(Resource.RefundFailed ?? "");
                         }
                         PluginContext.Log.Info($"End call.");
@@ -141,8 +141,10 @@ namespace LormeDor.Front.Plugins.EvreVik
             }
             catch (Resto.Front.Api.Exceptions.CafeSessionException ex)
             {
-                // Errors are only logged, so the Z report is never blocked by this method.
+                // A failed void stops the Z report, so the voids and the reconciliation are tried
+                // again before the session closes.
                 PluginContext.Log.Error(ex.Message);
+                throw;
             }
         }
 

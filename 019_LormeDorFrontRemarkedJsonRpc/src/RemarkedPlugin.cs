@@ -65,6 +65,12 @@ namespace LormeDor.Front.Remarked.JsonRpc
                 CurrentPluginSettings = PluginSettingsHelper.GetPluginSettingsAsync().Result
                     ?? throw new RemarkedSettingsException("Error retrieving plugin settings.");
 
+                // Made before any subscription, so a start step that throws later leaves no
+                // handler without its caches.
+                SetOrderCache = new SetOrderCache();
+                ReservesCache = new ReservesCache();
+                OrdersStateQueue = new OrderStateQueue();
+
                 if (CurrentPluginSettings.Reserve.Active)
                 {
                     _subscriptions.Add(PluginContext.Notifications.ReserveChanged
@@ -150,10 +156,6 @@ namespace LormeDor.Front.Remarked.JsonRpc
 
                 PluginContext.Operations.AddNotificationMessage(Resource.RemarkedPluginStartedSuccessfully,
                     nameof(RemarkedPlugin));
-
-                SetOrderCache = new SetOrderCache();
-                ReservesCache = new ReservesCache();
-                OrdersStateQueue = new OrderStateQueue();
 
                 _subscriptions.Add(PluginContext.Operations.AddButtonToPluginsMenu("Remarked TEST: StartReserve", TryStartReserve));
             }

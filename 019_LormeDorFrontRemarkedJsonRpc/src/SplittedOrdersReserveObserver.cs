@@ -50,9 +50,8 @@ namespace LormeDor.Front.Remarked.JsonRpc
 			
 			if (SplittedOrdersBehavior.IsAllOrdersIsClosed(order) && reserve != null)
 			{
-				// The cache entry is removed by this order's id, not by the source id used for the
-				// lookup above.
-				RemarkedPlugin.ReservesCache.DeleteReserve(order.Id);
+				// The cache entry is removed by the source order's id, the one it was looked up by.
+				RemarkedPlugin.ReservesCache.DeleteReserve(orderId);
 			}
 			
 			if (SplittedOrdersBehavior.IsAllOrdersIsDeleted(order) && reserve != null)

@@ -252,7 +252,15 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
             autoAddingDish.Type = (AutoAddingDishType)typeComboBox.SelectedIndex;
             autoAddingDish.Amount = amount;
 
-            GeneralSettingsControl.SaveSettings();
+            try
+            {
+                if (!GeneralSettingsControl.SaveSettings())
+                    MessageBox.Show(Resources.ErrorSavingSettings);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(Resources.ErrorSavingSettings + ": " + ex.Message);
+            }
             Close();
         }
 

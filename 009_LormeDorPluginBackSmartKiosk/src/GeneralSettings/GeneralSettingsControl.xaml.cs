@@ -29,6 +29,11 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
         /// replaces it, so the last one constructed wins.
         /// </summary>
         public static SKGeneralSettings GeneralSettings;
+        /// <summary>
+        /// Whether GeneralSettings holds what the store has (or the store has nothing yet), so
+        /// that SaveSettings may send it.
+        /// </summary>
+        private static bool _settingsLoaded;
         private List<ViewAutoAddingDish> _autoAddingDishes;
         /// <summary>
         /// Must be set before LoadSettings or SaveSettings runs, since both key the storage request
@@ -164,6 +169,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
             Uri uri = new Uri(string.Format("{0}?org={1}&data_type=SKGeneralSettings", Properties.Settings.Default.PluginStorageUrl, Registration.CompanyId));
             const string method = "GET";
 
+            _settingsLoaded = false;
             try
             {
                 // GetResponse throws WebException for error statuses, so the non-OK branch is
@@ -179,12 +185,15 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
                         SettingsResponse response = JsonConvert.DeserializeObject<SettingsResponse>(apiResponse);
                         SKGeneralSettings settings =
                             JsonConvert.DeserializeObject<SKGeneralSettings>(response.RawData);
+                        _settingsLoaded = true;
                         return settings;
                     }
                 }
             }
             catch (WebException ex)
             {
+                // 404: nothing is stored yet, so the defaults below are the settings to save.
+                _settingsLoaded = (ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound;
                 ex.Response?.Close();
                 MessageBox.Show("Failed to get SKGeneralSettings:\n" + ex.Message);
             }
@@ -193,13 +202,17 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
                 MessageBox.Show("Failed to get SKGeneralSettings:\n" + ex.Message);
             }
             // Any failure or non-OK reply yields default settings after the message. The page
-            // still opens, and a later save sends these defaults.
+            // still opens, but SaveSettings sends these defaults only when nothing was stored.
             return new SKGeneralSettings();
         }
 
         //Метод для сохранения файла с доборами
         public static bool SaveSettings()
         {
+            // Defaults from a failed load are never sent over the stored settings.
+            if (!_settingsLoaded)
+                return false;
+
             // The whole settings object is sent every time. raw_data is a JSON string nested
             // inside the JSON body, the same shape LoadSettings unpacks from RawData.
             string parameters = JsonConvert.SerializeObject(GeneralSettings);
@@ -381,9 +394,14 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
                 GeneralSettings.PromoDishId = null;
 
             // Saved in every branch, so unchecking and saving clears the stored promo dish.
-            SaveSettings();
-
-            MessageBox.Show((Properties.Resources.SettingsSaved ?? ""));
+            try
+            {
+                MessageBox.Show(SaveSettings() ? (Properties.Resources.SettingsSaved ?? "") : Properties.Resources.ErrorSavingSettings);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(Properties.Resources.ErrorSavingSettings + ": " + ex.Message);
+            }
         }
 
         private void GeneralSettingsTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -502,8 +520,14 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
             // A copy, so the settings change only when Save is pressed.
             GeneralSettings.AutoRefreshTime = new List<string>(_autoRefreshTime.Data.ToList());
 
-            SaveSettings();
-            MessageBox.Show((Properties.Resources.SettingsSaved ?? ""));
+            try
+            {
+                MessageBox.Show(SaveSettings() ? (Properties.Resources.SettingsSaved ?? "") : Properties.Resources.ErrorSavingSettings);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(Properties.Resources.ErrorSavingSettings + ": " + ex.Message);
+            }
         }
     }
 

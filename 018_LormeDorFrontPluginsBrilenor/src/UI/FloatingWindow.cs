@@ -385,11 +385,11 @@ public class FloatingWindow : IDisposable
                                     PluginContext.Operations.AddNotificationMessage($"В заказ №{order.Number} добавлены продукты");
                             }
                         }
-
-                        // Each queued entry is processed once and then removed, whatever the
-                        // outcome.
-                        KeyPresses.Remove(keyPress);
                     }
+
+                    // Each queued entry is processed once and then removed, whatever the
+                    // outcome, also when its card was unlinked meanwhile.
+                    KeyPresses.Remove(keyPress);
                 }
         }
     }

@@ -83,13 +83,12 @@ namespace LormeDor.Biometric.ApiClient
 
         public bool PutEmployee(int id, Employee employee)
         {
-            // Fetches the full filtered list before sending anything. First throws
-            // InvalidOperationException when no returned employee has the same Id as the body, so
-            // the PUT is then never sent.
+            // Fetches the filtered list before sending anything. The list leaves out employees
+            // whose card does not parse, so a missing match does not stop the PUT.
             var employees = GetEmployee();
             // Ids are compared by their string form, so the comparison works whatever numeric or
             // string type Id has. The URL still uses the id argument, not employee.Id.
-            var employeeId = employees.First(x => x.Id.ToString().Equals(employee.Id.ToString()));
+            var employeeId = employees.FirstOrDefault(x => x.Id.ToString().Equals(employee.Id.ToString()));
 
             var Employee = PutRequest<Employee>($"acl/employee/{id}/", employee);
             if (Employee == System.Net.HttpStatusCode.OK)
@@ -104,10 +103,9 @@ namespace LormeDor.Biometric.ApiClient
 
         public bool PatchEmployee(int id, Employee employee)
         {
-            // Same precondition as PutEmployee: the body's Id must be among the employees whose
-            // card parses, or First throws before the PATCH.
+            // As in PutEmployee, an employee whose card does not parse is still patched.
             var employees = GetEmployee();
-            var employeeId = employees.First(x => x.Id.ToString().Equals(employee.Id.ToString()));
+            var employeeId = employees.FirstOrDefault(x => x.Id.ToString().Equals(employee.Id.ToString()));
 
             var Employee = PatchRequest<Employee>($"acl/employee/{id}/", employee);
             if (Employee == System.Net.HttpStatusCode.OK)

@@ -140,10 +140,9 @@ namespace LormeDor.Biometric.DeviceClient
         }
 
         /// <summary>
-        /// Sends the deletion as PUT, as this endpoint expects; the response is discarded, so a
-        /// failed delete goes unnoticed.
+        /// Sends the deletion as PUT, as this endpoint expects, and returns the device's status.
         /// </summary>
-        public void DeleteEmployee(DeleteEmp delete)
+        public HttpStatusCode DeleteEmployee(DeleteEmp delete)
         {
             var data = JsonConvert.SerializeObject(delete);
             var url = new Uri("http://" + _ip + "/ISAPI/AccessControl/UserInfo/Delete");
@@ -164,6 +163,7 @@ namespace LormeDor.Biometric.DeviceClient
                         request.Content = new StringContent(data);
                         request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/json");
                         var response = httpClient.SendAsync(request).Result;
+                        return response.StatusCode;
                     }
                 }
             }

@@ -119,14 +119,12 @@ namespace LormeDor.Biometric.NewApiClient
 
         public Boolean PutEmployee(int id, Employee employee)
         {
-            // Reads the filtered employee list before sending. First throws
-            // InvalidOperationException when no listed employee has the body's Id, so an employee
-            // with an unparsable card cannot be updated here. The result is not used beyond that
-            // check.
+            // Reads the filtered employee list before sending. It leaves out employees whose card
+            // does not parse, so a missing match does not stop the update. The result is not used.
             var employ = GetEmployee();
             // Ids are compared as strings. The URL uses the id parameter, which is not compared
             // with employee.Id.
-            var except = employ.First(x => x.Id.ToString().Equals(employee.Id.ToString()));
+            var except = employ.FirstOrDefault(x => x.Id.ToString().Equals(employee.Id.ToString()));
             // Only 200 counts as success. Any other status, including other 2xx codes, gives
             // false.
             var repose = PutRequest<Employee>($@"acl/employee/{id}/", employee);
@@ -138,10 +136,9 @@ namespace LormeDor.Biometric.NewApiClient
         }
         public Boolean PatchEmployee(int id, Employee employee)
         {
-            // Same precondition as PutEmployee: the body's Id must appear in the card-filtered
-            // list, or First throws before any PATCH is sent.
+            // As in PutEmployee, an employee missing from the card-filtered list is still patched.
             var employ = GetEmployee();
-            var except = employ.First(x => x.Id.ToString().Equals(employee.Id.ToString()));
+            var except = employ.FirstOrDefault(x => x.Id.ToString().Equals(employee.Id.ToString()));
             var repose = PatchRequest<Employee>($@"acl/employee/{id}/", employee);
             if (repose == HttpStatusCode.OK)
             {

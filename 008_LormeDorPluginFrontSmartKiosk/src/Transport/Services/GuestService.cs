@@ -21,6 +21,11 @@ namespace LormeDor.Plugin.Front.SmartKiosk.Transport.Services
         [JsonRpcMethod("identifyGuest")]
         public GuestIdentificationResult Identify(string identifier, string identifierType, string userSession)
         {
+            if (RPCServer.CheckAuthorization((Guid)JsonRpcContext.Current().Value) == null)
+            {
+                throw new JsonRpcException(-32604, "Unauthorized", "Authorize first!");
+            }
+
             if (RemoteCallService.HasForeignIdentification)
             {
                 var authResult = RemoteCallService.IdentifyGuestExternal(identifier, identifierType);

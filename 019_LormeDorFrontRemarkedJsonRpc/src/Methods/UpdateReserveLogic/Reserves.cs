@@ -35,8 +35,11 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
                 guest.Phones[0] = guest.Phones[0] == "+70000000000" ? null : guest.Phones[0];
             var status = reserveStatus ?? "other";
 
-            // Dishes and deposits are read from the previous cached object before line 62
-            // overwrites it. Reordering these steps would lose the diff.
+            // What was last sent, taken before the handlers below change the cached object in place.
+            var lastSentJson = RemarkedPlugin.ReservesObjectCache.TryGetById(handledReserveation.Id, out var lastSent) ? JsonConvert.SerializeObject(lastSent) : null;
+
+            // Dishes and deposits are read from the previous cached object before the AddOrUpdate
+            // below overwrites it. Reordering these steps would lose the diff.
             var dishesList = DishesHandler(handledReserveation);
             var prepaymentsList = DepositsHandler(handledReserveation);
 
@@ -66,9 +69,15 @@ namespace LormeDor.Front.Remarked.JsonRpc.Methods.UpdateReserveLogic
             RemarkedPlugin.ReservesObjectCache.AddOrUpdate(handledReserveation.Id, UpdateObject);
             RpcRequestConstructor<UpdateReserveDTO.ReserveObj> request = new RpcRequestConstructor<UpdateReserveDTO.ReserveObj>("UpdateReserve", UpdateObject);
             PluginContext.Log.Info("\n ************************************** \n IIKO => remarked: \n ************************************** \n " + request.ReadyJson + "\n ************************************** \n ");
-            // A failed send is only logged, and the cache has already been updated. The change is
-            // not retried.
-            RequestSender(request.ReadyJson);
+            // A failed send puts back what was last sent, so the next update diffs against it and
+            // sends this change again.
+            if (!RequestSender(request.ReadyJson))
+            {
+                if (lastSentJson == null)
+                    RemarkedPlugin.ReservesObjectCache.Delete(handledReserveation.Id);
+                else
+                    RemarkedPlugin.ReservesObjectCache.AddOrUpdate(handledReserveation.Id, JsonConvert.DeserializeObject<UpdateReserveDTO.ReserveObj>(lastSentJson));
+            }
         }
 
         private static List<Deposits> DepositsHandler(IReserve handledReserveation)

@@ -1,7 +1,9 @@
+using System;
 using AustinHarris.JsonRpc;
 using LormeDor.Front.Plugins.JsonRPC.DTO;
 using LormeDor.Front.Plugins.JsonRPC.Transport.Services.Interfaces;
 using LormeDor.Front.Plugins.JsonRPC.Utils;
+using LormeDor.Front.Plugins.RPC.JSON.Socket;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Search;
 
@@ -14,6 +16,9 @@ namespace LormeDor.Front.Plugins.JsonRPC.Transport.Services
         [JsonRpcMethod("identifyGuest")]
         public GuestIdentificationResult Identify(string identifier, IdentifierType identifierType, string userSession)
         {
+            if (RPCServer.CheckAuthorization((Guid)JsonRpcContext.Current().Value) == null)
+                throw new JsonRpcException(-32604, "Unauthorized", "Authorize first!");
+
             if (RemoteCallService.HasForeignIdentification)
             {
                 GuestIdentificationResult external = RemoteCallService.IdentifyGuestExternal(identifier, identifierType, userSession);

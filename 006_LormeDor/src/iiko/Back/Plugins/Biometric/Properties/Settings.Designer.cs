@@ -33,5 +33,21 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Properties {
                 return ((string)(this["ChainServerAddress"]));
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<admin-login>")]
+        public string ChainAdminLogin {
+            get {
+                return ((string)(this["ChainAdminLogin"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<admin-password>")]
+        public string ChainAdminPassword {
+            get {
+                return ((string)(this["ChainAdminPassword"]));
+            }
+        }
     }
 }

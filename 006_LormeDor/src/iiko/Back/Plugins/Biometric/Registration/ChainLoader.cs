@@ -178,7 +178,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Registration
                 var settings = GetCurrentConfig();
                 var oldApi = new api(ServerAddress.ToString(), "123", 10000);
                    var oldToken = oldApi.TokenHardCode();
-                var apiHardAdmin = new ApiClient(ServerAddress, 10000, "<admin-login>", "<admin-password>");
+                var apiHardAdmin = new ApiClient(ServerAddress, 10000, Properties.Settings.Default.ChainAdminLogin, Properties.Settings.Default.ChainAdminPassword);
                 var company = apiHardAdmin.GetCompany();
                 // If several companies share the name, the last match wins. If none matches,
                 // IdCompany keeps its previous value.
@@ -268,7 +268,7 @@ namespace LormeDor.iiko.Back.Plugins.Biometric.Registration
                 // Any failure above ends by deleting the organization with idOrg.
                 NLogger.Log.Info("Произошла ошибка при регистрации"+e);
                 System.Windows.Forms.MessageBox.Show(LormeDor.iiko.Back.Plugins.Biometric.Properties.Resources.FailReg??"");
-                var apiChain = new ApiClient(SettingsLoader.ServerAddress, SettingsLoader.Timeout, "<admin-login>", "<admin-password>");
+                var apiChain = new ApiClient(SettingsLoader.ServerAddress, SettingsLoader.Timeout, Properties.Settings.Default.ChainAdminLogin, Properties.Settings.Default.ChainAdminPassword);
                 apiChain.TryDeleteOrganization(idOrg);
             }
            
