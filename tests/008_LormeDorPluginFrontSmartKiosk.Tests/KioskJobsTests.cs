@@ -32,6 +32,16 @@ namespace SmartKioskPluginTests
         }
 
         [Fact]
+        public void OnlyAnAuthorizedKioskIdentifiesAGuest()
+        {
+            Host.Clients.Add(new Client { Id = Guid.NewGuid(), Name = "Anna", PhoneList = { new Phone { Value = "+79001234567" } } });
+            var guest = new { identifier = "900123", identifierType = "phone", userSession = Guid.NewGuid().ToString() };
+
+            Assert.Equal(-32604, (int)Connect("AA:BB:CC:DD:EE:99").Call("identifyGuest", guest)["error"]["code"]);
+            Assert.Equal("Anna", (string)Result(Authorized().Call("identifyGuest", guest))["guestName"]);
+        }
+
+        [Fact]
         public void DirectoryGivesTheKioskMenu()
         {
             var kiosk = Authorized();

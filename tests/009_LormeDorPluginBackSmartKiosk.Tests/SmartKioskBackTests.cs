@@ -280,6 +280,24 @@ namespace SmartKiosk.Back.Tests
             Assert.Throws<FormatException>(() => times.AddData("24:00"));
         }
 
+        [Fact]
+        public void SettingsThatFailedToLoadAreNotSavedOverTheStoredOnes()
+        {
+            var registration = Register("Cafe");
+            Answer("OK");
+            OpenGeneralSettings().AutoRefreshTime.Add("7:05");
+            Assert.True(GeneralSettingsControl_SaveSettings());
+
+            var settings = (System.Configuration.ApplicationSettingsBase)Type("Properties.Settings").GetProperty("Default").GetValue(null);
+            settings["PluginStorageUrl"] = $"http://127.0.0.1:{Servers.Program.FreePort()}/api/data/";
+            Answer("OK");
+            try { Assert.Empty(OpenGeneralSettings().AutoRefreshTime); }
+            finally { settings["PluginStorageUrl"] = $"http://127.0.0.1:{Port}/api/data/"; }
+
+            Assert.False(GeneralSettingsControl_SaveSettings());
+            Assert.Equal(new[] { "7:05" }, StoredSettings(registration).AutoRefreshTime);
+        }
+
         private static bool GeneralSettingsControl_SaveSettings() => (bool)Call(Control, null, "SaveSettings");
 
         [Fact]

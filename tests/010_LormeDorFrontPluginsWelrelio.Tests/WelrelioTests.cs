@@ -88,6 +88,20 @@ namespace Welrelio.Tests
         }
 
         [Fact]
+        public void PayingTheOrderAgainAfterARetrySpendsThePointsOnce()
+        {
+            Assert.Null(Pay("1\nscan 123456789\n"));
+            var payment = _order.PaymentList.Single();
+            Run("", () => _host.PaymentProcessorOf("Welrelio").Pay(payment.Sum, _order, payment, Guid.NewGuid(), null, _host.Users.First(),
+                _host.Operations, _host.Operations.TryGetReceiptChequePrinter(false), _host.Operations.ViewManager, null));
+
+            Run("", () => _host.PayOrder(_order));
+
+            Assert.Equal(500m, Client("123456789").Balance);
+            Assert.Equal(Resto.Front.Api.Data.Orders.OrderStatus.Closed, _order.Status);
+        }
+
+        [Fact]
         public void ButtonsRegisterFindAndReplaceACard()
         {
             void Press(string caption, string input) => Run(input, () => _host.PluginsMenuButtons.Single(b => b.Caption == caption).Callback(_host.Operations.ViewManager));

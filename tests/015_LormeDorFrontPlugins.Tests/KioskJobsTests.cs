@@ -64,10 +64,12 @@ namespace JsonRpcPlugin.Tests
         [InlineData("GetConfig")]
         [InlineData("GetPaymentTypes")]
         [InlineData("AddMessage")]
+        [InlineData("identifyGuest")]
         public void UnauthorizedConnectionIsRefused(string method)
         {
             var kiosk = Connect();
-            var reply = kiosk.Call(method, method == "AddMessage" ? new { message = "x", level = 2 } : null);
+            var reply = kiosk.Call(method, method == "AddMessage" ? new { message = "x", level = 2 }
+                : method == "identifyGuest" ? new { identifier = "+7900", identifierType = 2, userSession = "s" } : (object)null);
             Assert.Equal(-32604, (int)reply["error"]["code"]);
         }
 

@@ -287,6 +287,20 @@ namespace EvreVik.Tests
         }
 
         [Fact]
+        public void AVoidTheServerRefusesStopsTheZReport()
+        {
+            File.WriteAllText(Path.Combine(_host.DataDirectory, "giftCardCancellationCache.json"), JsonConvert.SerializeObject(new Dictionary<Guid, object>
+                { [Guid.NewGuid()] = new { referenceNumber = "R-UNKNOWN", transactionNumber = "T1", gencode = "101", cardNumber = "6000000000000001", finalStatus = "N" } }));
+            Start();
+            var sent = Server.Reconciliations.Count;
+
+            Assert.Throws<CafeSessionException>(() => _host.ZReport());
+
+            Assert.False(_host.CafeSession.IsClosed);
+            Assert.Equal(sent, Server.Reconciliations.Count);
+        }
+
+        [Fact]
         public void ARefusedReconciliationIsTriedThreeTimesThenTheCashierIsAsked()
         {
             File.WriteAllText(Path.Combine(_host.DataDirectory, "giftCardReconciliationCache.json"), JsonConvert.SerializeObject(new Dictionary<Guid, object>
