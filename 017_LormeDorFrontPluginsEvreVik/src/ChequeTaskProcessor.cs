@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using LormeDor.Common.Cache;
@@ -66,6 +67,8 @@ namespace LormeDor.Front.Plugins.EvreVik
                         PluginContext.Log.Info($"End call.");
                         // A fresh key each time, so voiding the same item twice adds it twice.
                         _giftcard_reconciliation_cache.AddOrUpdate(Guid.NewGuid(), item);
+                        // A voided item leaves the queue, so the next Z report does not void it again.
+                        _giftCancelCache.Delete(_giftCancelCache.KeyValuePair.First(p => p.Value == item).Key);
                     }
                     catch (WebException ex)
                     {

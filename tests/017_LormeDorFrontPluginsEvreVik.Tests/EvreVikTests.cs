@@ -283,6 +283,7 @@ namespace EvreVik.Tests
             Assert.Equal(_host.CafeSession.OpenTime.ToString("yyyyMMdd"), (string)sent["businessDate"]);
             Assert.Equal(new[] { "N", "Y" }, sent["reconciliationRecords"].Select(r => (string)r["finalStatus"]).OrderBy(s => s));
             Assert.Empty(Cache<Dictionary<Guid, JObject>>("giftCardReconciliationCache.json"));
+            Assert.Empty(Cache<Dictionary<Guid, JObject>>("giftCardCancellationCache.json"));
             Assert.True(_host.CafeSession.IsClosed);
         }
 
