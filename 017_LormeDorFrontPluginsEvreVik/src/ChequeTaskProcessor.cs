@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Threading;
 using LormeDor.Common.Cache;
@@ -49,8 +48,9 @@ namespace LormeDor.Front.Plugins.EvreVik
         {
             try
             {
-                foreach (var item in _giftCancelCache.Items)
+                foreach (var queued in _giftCancelCache.KeyValuePair)
                 {
+                    var item = queued.Value;
                     try
                     {
                         PluginContext.Log.Info($"Call Gift ApiVoidRequest.");
@@ -68,7 +68,7 @@ namespace LormeDor.Front.Plugins.EvreVik
                         // A fresh key each time, so voiding the same item twice adds it twice.
                         _giftcard_reconciliation_cache.AddOrUpdate(Guid.NewGuid(), item);
                         // A voided item leaves the queue, so the next Z report does not void it again.
-                        _giftCancelCache.Delete(_giftCancelCache.KeyValuePair.First(p => p.Value == item).Key);
+                        _giftCancelCache.Delete(queued.Key);
                     }
                     catch (WebException ex)
                     {

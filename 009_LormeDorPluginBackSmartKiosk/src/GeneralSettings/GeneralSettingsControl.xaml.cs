@@ -249,6 +249,19 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
         }
 
 
+        /// <summary>Saves and tells the user whether the store took the settings.</summary>
+        private static void SaveSettingsAndTell()
+        {
+            try
+            {
+                MessageBox.Show(SaveSettings() ? (Properties.Resources.SettingsSaved ?? "") : Properties.Resources.ErrorSavingSettings);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(Properties.Resources.ErrorSavingSettings + ": " + ex.Message);
+            }
+        }
+
         private SKRegistration LoadRegistrationSettings()
         {
             try
@@ -394,14 +407,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
                 GeneralSettings.PromoDishId = null;
 
             // Saved in every branch, so unchecking and saving clears the stored promo dish.
-            try
-            {
-                MessageBox.Show(SaveSettings() ? (Properties.Resources.SettingsSaved ?? "") : Properties.Resources.ErrorSavingSettings);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(Properties.Resources.ErrorSavingSettings + ": " + ex.Message);
-            }
+            SaveSettingsAndTell();
         }
 
         private void GeneralSettingsTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -520,14 +526,7 @@ namespace LormeDor.Plugin.Back.SmartKiosk.GeneralSettings
             // A copy, so the settings change only when Save is pressed.
             GeneralSettings.AutoRefreshTime = new List<string>(_autoRefreshTime.Data.ToList());
 
-            try
-            {
-                MessageBox.Show(SaveSettings() ? (Properties.Resources.SettingsSaved ?? "") : Properties.Resources.ErrorSavingSettings);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(Properties.Resources.ErrorSavingSettings + ": " + ex.Message);
-            }
+            SaveSettingsAndTell();
         }
     }
 
